@@ -1,0 +1,9 @@
+public class ArtJSONContainer
+{
+	public string id;
+	public string url;
+
+	public ArtJSONContainer()
+	{
+	}
+}

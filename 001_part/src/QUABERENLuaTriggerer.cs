@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class QUABERENLuaTriggerer : MonoBehaviour
+{
+	void OnEnable()
+	{
+		PLLuaManager.GetInstance().RaiseEvent("ObObjectEnabled", "\"" + gameObject.name + "\"");
+	}
+	
+	void OnClick()
+	{
+		PLLuaManager.GetInstance().RaiseEvent("ObObjectDisabled", "\"" + gameObject.name + "\"");
+	}
+}

@@ -1,0 +1,37 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class RaidButton : GameUIButton {
+	// MARK: - Controller
+	void Awake() {
+		RemainingTimeIndicator indicator = base.GetComponent<RemainingTimeIndicator>();
+		if (indicator != null)
+		{
+			// The deadline shown is the earliest close_time among the current raids.
+			indicator.timeLimitDelegate = delegate {
+				List<Raid> raids = LobbyUIController.GetInstance().GetCurrentRaids();
+				if (raids == null) {
+					// DateTime.MinValue is returned when there is no raid list, and also when the
+					// list is empty.
+					return DateTime.MinValue;
+				}
+				Raid tmp = null;
+				foreach (Raid raid in raids) {
+					if (tmp == null || raid.close_time < tmp.close_time) {
+						tmp = raid;
+					}
+				}
+				if (tmp == null) {
+					return DateTime.MinValue;
+				} else {
+					return tmp.close_time;
+				}
+			};
+		}
+	}
+	void Start() {
+	}
+	void Update() {
+	}
+}

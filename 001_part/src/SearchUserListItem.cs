@@ -1,0 +1,6 @@
+public class SearchUserListItem : FriendListItem
+{
+    private void OnPress(bool isPress)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public class SellPointJSON
+{
+	public int monster_id;
+
+	public InventoryJSON inventory;
+}

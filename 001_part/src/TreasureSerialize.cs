@@ -1,0 +1,7 @@
+/// <summary>
+/// Saved treasure, stored by its appear ID only.
+/// </summary>
+public class TreasureSerialize
+{
+	public int mAppearTreasureID;
+}
