@@ -32,7 +32,7 @@ public class BattleResult {
 		float mcritCount = 0;
 		for (int i = 0; i < playerActiveBuffs.Count; i++) 
 		{
-			if((int)playerActiveBuffs[i].mAOEType == (int)Buff.AOEType.LastAttacked 
+			if((int)playerActiveBuffs[i].mAOEType == (int)AOEType.Normal 
 				&& playerActiveBuffs[i].mAttack > 0
 				&& playerActiveBuffs[i].mCriticalChance == 0)
 			{

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 
 using LitJson;
 
-using StringExtensions = QUABERENExtensions.StringExtensions;
 
 public class BingoManager
 {

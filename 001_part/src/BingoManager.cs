@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MiniJSON;
-using DeviceKit;
-using VelreDor;
 
 public class BingoLineRewardJSON
 {

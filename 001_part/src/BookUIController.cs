@@ -1042,7 +1042,7 @@ public class BookUIController				: GameUIController
 		}
 	}
 
-	public void HideBookmarks(bool animated)
+	public void HideBookmarks(bool animated = true)
 	{
 		if(bookmarkUI != null)
 		{

@@ -70,7 +70,7 @@ public class ConfirmToDrawGachaViewController : ConfirmViewController {
 	// Interface
 	// ----------------------------------------
 
-	public override void Show(bool animated, Action didFinishDelegate = null)
+	public override void Show(bool animated = true, Action didFinishDelegate = null)
 	{
 		// While the image is still loading, the object is activated with its contents hidden and
 		// no animation runs; the load callback shows it.

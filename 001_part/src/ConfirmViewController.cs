@@ -50,7 +50,7 @@ public class ConfirmViewController : GameUIController {
 	// Interface
 	// ----------------------------------------
 
-	public override void Show(bool animated, Action didFinishDelegate = null)
+	public override void Show(bool animated = true, Action didFinishDelegate = null)
 	{
 		// Stop any running show or hide so its completion cannot deactivate or unblock buttons
 		// mid-transition.

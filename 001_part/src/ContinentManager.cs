@@ -228,7 +228,7 @@ public class ContinentManager
     }
 
     // コンテナ情報取得
-    public void GetContinentRequest( string continentID , Action<ContinentJSON> success , Action cancel )
+    public void GetContinentRequest( string continentID , Action<ContinentJSON> success , Action cancel = null )
     {
         // A cached continent is passed to success at once. Otherwise success runs only after the
         // response, once it has been cached.

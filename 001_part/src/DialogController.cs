@@ -305,14 +305,14 @@ public class DialogController : MonoBehaviour
 		}
 		
 		// Playback starts only after Show reports completion.
-		dialogUI.Show(animated: false, completion: () => {
+		dialogUI.Show(animated: false, didFinishDelegate: () => {
 			PlayScenario();
 		});
 	}
 
 	public void HideDialog(bool animated = true)
 	{
-		dialogUI.Hide(animated: animated, completion: () => {
+		dialogUI.Hide(animated: animated, didFinishDelegate: () => {
 			if (didFinishDialogDelegate != null)
 			{
 				QUABERENActionDelay.Action(0.0f).Play(didFinishDialogDelegate);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
 
-using KopiLua;
 using LuaInterface;
 
 /// <summary>
@@ -456,7 +455,7 @@ public class DialogUIController : MonoBehaviour {
     /// The previous fade is stopped before the null check. The button fades in from 0.001 after
     /// delay.
     /// </summary>
-    public void ShowSkipButton(bool animated, float delay=0.0f) {
+    public void ShowSkipButton(bool animated = true, float delay=0.0f) {
         if(showingSkipButtonAnimation != null) {
             showingSkipButtonAnimation.Stop();
         }
@@ -475,7 +474,7 @@ public class DialogUIController : MonoBehaviour {
         }
     }
 
-    public void HideSkipButton(bool animated) {
+    public void HideSkipButton(bool animated = true) {
         if(showingSkipButtonAnimation != null) {
             showingSkipButtonAnimation.Stop();
         }

@@ -1,6 +1,4 @@
 using UnityEngine;
-using QUABERENStateMachine;
-using QUABERENCollection;
 
 /// <summary>
 /// Pause menu: disables gameplay input while open, lets the player retire the run, close the menu

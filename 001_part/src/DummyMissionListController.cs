@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using QUABERENCollection;
 
 /// <summary>
 /// Scrollable list with one numbered card per mission id, laid out in a grid inside a stretched

@@ -1,6 +1,4 @@
 using UnityEngine;
-using QUABERENCollection;
-using QUABERENStateMachine;
 
 public class DummyMissionWindowController : MonoBehaviour {
 	[SerializeField]

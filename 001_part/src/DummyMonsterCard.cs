@@ -5,7 +5,7 @@ using UnityEngine;
 /// A card view for a monster, a material, a bot slot or an empty slot, with press, long-press, drag
 /// and select handling driven by NGUI touch messages.
 /// </summary>
-public class DummyMonsterCard : MonoBehaviour
+public partial class MonsterCard : MonoBehaviour
 {
     private MonsterSlot slot;
     private MonsterData monsterData;
@@ -43,16 +43,16 @@ public class DummyMonsterCard : MonoBehaviour
     private float dragDetectingTime;
     private bool isDragging;
     private Vector2 dragDelta;
-    public Action<DummyMonsterCard> didDragDelegate;
-    public Action<DummyMonsterCard> didDropDelegate;
+    public Action<MonsterCard> didDragDelegate;
+    public Action<MonsterCard> didDropDelegate;
     private bool isSelectable;
     private bool isSelected;
-    public Action<DummyMonsterCard> didSelectDelegate;
-    public Action<DummyMonsterCard> didDeselectDelegate;
+    public Action<MonsterCard> didSelectDelegate;
+    public Action<MonsterCard> didDeselectDelegate;
     private float pressingDuration;
-    public Action<DummyMonsterCard> didPressLongDelegate;
-    public Action<DummyMonsterCard> didPressDelegate;
-    public Action<DummyMonsterCard> didReleaseDelegate;
+    public Action<MonsterCard> didPressLongDelegate;
+    public Action<MonsterCard> didPressDelegate;
+    public Action<MonsterCard> didReleaseDelegate;
     private bool isPressing;
     private bool isClicked;
     [SerializeField]
@@ -157,7 +157,7 @@ public class DummyMonsterCard : MonoBehaviour
     /// element name picks the frame and background sprites, and the callback runs synchronously at
     /// the end.
     /// </summary>
-    public void SetMonsterData(MonsterData monsterData, Action<DummyMonsterCard> didFinishDelegate = null)
+    public void SetMonsterData(MonsterData monsterData, Action<MonsterCard> didFinishDelegate = null)
     {
         this.isEmpty = false;
         MonsterArchetype monsterArchetypeFromID = MonsterManager.GetInstance().GetMonsterArchetypeFromID(monsterData.mID);
@@ -384,7 +384,7 @@ public class DummyMonsterCard : MonoBehaviour
     {
         this.rarityIcon.enabled = false;
     }
-    public void Enable(bool isEnabled, bool animated = true)
+    public void Enable(bool isEnabled = true, bool animated = true)
     {
         this.isEnabled = isEnabled;
         this.HideOverlayLabel();

@@ -406,7 +406,7 @@ public class FusionDeck : MonsterDeck {
 	/**
 	 * ベースモンスターのステータス情報を表示する
 	 */
-	public void ShowBaseMonsterStatus(bool animated, Action didFinishDelegate = null) {
+	public void ShowBaseMonsterStatus(bool animated = true, Action didFinishDelegate = null) {
 		// HideFuseeSlots reads this flag to decide whether the fusee message stays visible.
 		isShowBaseMonsterIndicator = true;
 		if (showingBaseMonsterStatusAnimation != null) { showingBaseMonsterStatusAnimation.Stop(); }
@@ -443,7 +443,7 @@ public class FusionDeck : MonsterDeck {
 	/**
 	 * ベースモンスターのステータス情報を隠す
 	 */
-	public void HideBaseMonsterStatus(bool animated, Action didFinishDelegate = null) {
+	public void HideBaseMonsterStatus(bool animated = true, Action didFinishDelegate = null) {
 		isShowBaseMonsterIndicator = false;
 		if (showingBaseMonsterStatusAnimation != null) { showingBaseMonsterStatusAnimation.Stop(); }
 		baseMonsterMessage.SetActive(true);
@@ -500,7 +500,7 @@ public class FusionDeck : MonsterDeck {
 	/**
 	 * 被合成スロットを隠す
 	 */
-	public void HideFuseeSlots(bool animated, Action didFinishDelegate = null) {
+	public void HideFuseeSlots(bool animated = true, Action didFinishDelegate = null) {
 		if (showingFuseeSlotsAnimation != null) { showingFuseeSlotsAnimation.Stop(); }
 		// The fusee message stays fully visible only while the base status is shown; otherwise it
 		// fades to near zero.

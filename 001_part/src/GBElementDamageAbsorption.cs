@@ -1,8 +1,5 @@
 using System;
 using UnityEngine;
-using com.LuaHook;
-using KopiLua;
-using Aperture;
 
 public class GBElementDamageAbsorption : GBBuff
 {

@@ -50,7 +50,7 @@ public class GameUIController : UnityEngine.MonoBehaviour {
         });
     }
 
-    public virtual void Hide(bool animated, System.Action didFinishDelegate = null) {
+    public virtual void Hide(bool animated = true, System.Action didFinishDelegate = null) {
         if (layout == null) {
             if (!InitializeLayout()) {
                 return;

@@ -52,7 +52,7 @@ public class GameUINavigationController : GameUIController {
 	/// Returns the UI that will be on top before any animation has finished. With an empty stack,
 	/// rootUI is returned and shown if it is hidden.
 	/// </summary>
-	public virtual GameUIController PopUI(bool animated, Action didFinishDelegate = null, bool hidesBackButtonIfNecessary = true) {
+	public virtual GameUIController PopUI(bool animated = true, Action didFinishDelegate = null, bool hidesBackButtonIfNecessary = true) {
 		GameUIController lastUI = (contentUIs.Count < 1) ? null : contentUIs[contentUIs.Count - 1];
 		GameUIController prevUI = (contentUIs.Count < 2) ? rootUI : contentUIs[contentUIs.Count - 2];
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Aperture;
 using LitJson;
 using FiveRocksUnity;
 

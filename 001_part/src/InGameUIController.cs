@@ -558,7 +558,7 @@ public class InGameUIController : MonoBehaviour
         );
     }
 
-    public void HidePopup(bool animated, System.Action didCloseDelegate = null)
+    public void HidePopup(bool animated = true, System.Action didCloseDelegate = null)
     {
         popupUI.Hide(animated, didCloseDelegate);
     }
@@ -733,7 +733,7 @@ public class InGameUIController : MonoBehaviour
 
     public string FindEnemyCounter()
     {
-        GameObject[] enemyArray = Labyrinth.GetInstance().GetTileObjectsOfType(TileObjectType.Enemy);
+        GameObject[] enemyArray = Labyrinth.GetInstance().GetTileObjectsOfType(TileObjectType.Enemy).ToArray();
         foreach (GameObject enemy in enemyArray)
         {
             Enemy enemyComponent = enemy.GetComponent<Enemy>();

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using PressAssert;
 
 public class InventoryListViewController : GameUIScrollViewController
 {
@@ -63,7 +62,7 @@ public class InventoryListViewController : GameUIScrollViewController
 		});
 	}
 	
-	public override void	Hide (bool animated, Action didFinishDelegate = null)
+	public override void	Hide (bool animated = true, Action didFinishDelegate = null)
 	{
 		//Hide Imp	
 		base.Hide(animated, delegate ()

@@ -91,7 +91,7 @@ public class InventoryManager
     {
         string itemsJson = LitJson.JsonMapper.ToJson(inventories);
 
-        NetworkRequest request = Aperture.PLNetworkManager.Instance.UseInventories(itemsJson);
+        NetworkRequest request = PLNetworkManager.Instance.UseInventories(itemsJson);
         
         request.Send(                                                                                
             (response) =>                                                                            
@@ -106,7 +106,7 @@ public class InventoryManager
             },                                                                                       
             (response) =>                                                                            
             {                                                                                        
-                Aperture.PLNetworkManager.ShowNetworkErrorAlertView("通信に失敗しました:030", response.error,
+                PLNetworkManager.ShowNetworkErrorAlertView("通信に失敗しました:030", response.error,
                     () =>
                     {
                         //Retry Sending Request

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using PressAssert;
 
 public class ItemShopViewController : GameUIScrollViewController
 {
@@ -65,7 +64,7 @@ public class ItemShopViewController : GameUIScrollViewController
 		});
 	}
 	
-	public override void	Hide (bool animated, Action didFinishDelegate = null)
+	public override void	Hide (bool animated = true, Action didFinishDelegate = null)
 	{
 		// Clearing targetItemID means a later Show opens the shop without jumping to an item.
 		targetItemID = string.Empty;

@@ -1491,7 +1491,7 @@ public class Labyrinth : StateMachine {
 	/// and the mission was not already cleared. Save data is cleared only once the exit response
 	/// arrives.
 	/// </summary>
-	public void ExitLabyrinthRequest(Action<LabyrinthResult> cb, bool cleared, ExitLabyrinthReason reason)
+	public void ExitLabyrinthRequest(Action<LabyrinthResult> cb, bool cleared, ExitLabyrinthReason reason = ExitLabyrinthReason.Unknown)
 	{
 		InGameLogManager.GetInstance().UpdateStageAction(Player.GetInstance().health, cleared);
 		InGameLogManager.GetInstance().UpdateLabyrinthAction(Player.GetInstance().continueCount, cleared, reason);
@@ -3185,7 +3185,7 @@ public class Labyrinth : StateMachine {
 	/// row+1, col-1, col+1; otherwise up to eight. Positions outside the grid are left out, so edge
 	/// tiles get fewer.
 	/// </summary>
-	public List<GameObject> GetSurroundingTiles(int inRowIndex, int inColIndex, bool inbIgnoreCorners) {
+	public List<GameObject> GetSurroundingTiles(int inRowIndex, int inColIndex, bool inbIgnoreCorners = false) {
 		List<GameObject> surroundingTiles = new List<GameObject>();
 		if (inbIgnoreCorners) {
 			int checkRowIndex = inRowIndex - 1;

@@ -1,12 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using GameUI;
-using DeckAPI;
-using JSONSerializableGame;
-using Battle;
-using AppAssets;
-using DialogAPI;
 using LitJson;
 
 #region JSON serializable variables

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Aperture;
 using LitJson;
-using KopiLua;
 using FiveRocksUnity;
 
 /// <summary>

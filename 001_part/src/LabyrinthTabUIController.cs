@@ -576,7 +576,7 @@ public class LabyrinthTabUIController : GameUINavigationController {
 
 
 	
-	public void ShowEventDetailView(string regionID, bool animated, Action didFinishDelegate = null)
+	public void ShowEventDetailView(string regionID, bool animated = true, Action didFinishDelegate = null)
 	{
 		RegionManager.GetInstance().ShowRegionRequest (regionID, delegate(RegionJSON region) 
 		{
@@ -604,7 +604,7 @@ public class LabyrinthTabUIController : GameUINavigationController {
 		});
 	}
 	
-	public void ShowRaidListView(string regionID, bool animated, Action didFinishDelegate = null)
+	public void ShowRaidListView(string regionID, bool animated = true, Action didFinishDelegate = null)
 	{
 		RegionManager.GetInstance().ShowRegionRequest (regionID, delegate(RegionJSON region) 
 		{

@@ -1430,7 +1430,7 @@ public class LobbyUIController : GameUIController, FiveRocksActionRequestHandler
 		});
 	}
 
-	public void JumpToPremiumCurrencyShop(bool animated, System.Action didFinishDelegate = null)
+	public void JumpToPremiumCurrencyShop(bool animated = true, System.Action didFinishDelegate = null)
 	{
 		InitTabGroupByIndex (LobbySelectionState.Shop, () => {
 			shopTabUI.PopToRoot(false);

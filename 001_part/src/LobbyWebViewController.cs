@@ -50,7 +50,7 @@ public class LobbyWebViewController: WebViewController {
 				AudioManager.GetInstance().PlaySE("MenuCancel");
 			}
 
-			LobbyUIController.GetInstance().JumpToHome();
+			LobbyUIController.GetInstance().JumpToHome(true);
 		});
 	}
 	

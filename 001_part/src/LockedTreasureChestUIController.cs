@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Toast;
 
 public class LockedTreasureChestUIController : MonoBehaviour
 {

@@ -33,7 +33,7 @@ public class LoginBonusSlot : RewardChest {
 	/// A cell without content clears the icon and skips SetUp, so that slot never receives
 	/// initialStatus.
 	/// </summary>
-	public void SetLoginBonus(int index, LoginBonusCell loginBonusCell, RewardChest.Status initialStatus = Status.Normal) {
+	public void SetLoginBonus(int index, LoginBonusCell loginBonusCell, RewardChest.Status initialStatus = Status.Unopened) {
 		SetDay(index + 1);
 		
 		loginBonusContent = loginBonusCell.content.content;

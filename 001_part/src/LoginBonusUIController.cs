@@ -71,10 +71,10 @@ public class LoginBonusUIController : GameUIController {
 			obj.transform.localPosition = UnityEngine.Vector3.zero;
 			
 			LoginBonusSlot loginBonusSlot = obj.GetComponent<LoginBonusSlot>();
-			// A received cell is Open. An unreceived cell is Partly when the previous cell was
-			// received, and Normal otherwise; the first cell is never Partly. For example,
-			// received [T, T, F, F] gives Open, Open, Partly, Normal.
-			RewardChest.Status slotStatus = loginBonusCard.cells[i].is_get_bonus ? RewardChest.Status.Open : (i > 0 && openPartlyNext ? RewardChest.Status.Partly : RewardChest.Status.Normal);
+			// A received cell is Opened. An unreceived cell is PartlyOpened when the previous cell was
+			// received, and Unopened otherwise; the first cell is never PartlyOpened. For example,
+			// received [T, T, F, F] gives Opened, Opened, PartlyOpened, Unopened.
+			RewardChest.Status slotStatus = loginBonusCard.cells[i].is_get_bonus ? RewardChest.Status.Opened : (i > 0 && openPartlyNext ? RewardChest.Status.PartlyOpened : RewardChest.Status.Unopened);
 			
 			loginBonusSlot.SetLoginBonus(i, loginBonusCard.cells[i], slotStatus);
 			openPartlyNext = loginBonusCard.cells[i].is_get_bonus;
@@ -136,7 +136,7 @@ public class LoginBonusUIController : GameUIController {
 		return null;
 	}
 	
-	public override void Show(bool animated, Action didFinishDelegate = null) {
+	public override void Show(bool animated = true, Action didFinishDelegate = null) {
 		// Stop animation
 		if (showingAnimation != null) {
 			showingAnimation.Stop();

@@ -1,9 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Battle;
-using DeckAPI;
-using AppAssets;
 
 /// <summary>
 /// Per-monster state: stats, the active skill gauge and stock, and the passive skill. The cage is
@@ -88,7 +85,7 @@ public class Monster : MonoBehaviour
 		    !DialogController.GetInstance().IsDialogHidden()) return false;
 		
 		Labyrinth labyrinth = Labyrinth.GetInstance();
-		if (labyrinth.gameState != Labyrinth.GAME_STATE.IN_GAME ||
+		if (labyrinth.gameState != GameState.PlayerWait ||
 			labyrinth.mbVictory) return false;
 		return true;
 	}

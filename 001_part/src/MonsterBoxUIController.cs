@@ -1,4 +1,3 @@
-using Aperture;
 using UnityEngine;
 using System.Collections;
 using System.Runtime.InteropServices;
@@ -7,6 +6,11 @@ using System.Collections.Generic;
 public class MonsterBoxUIController : GameUIController
 {
 	private const float kMonsterIconDimensions = 97f; // サイズ（１辺）
+	protected const int LEVEL = (int)MonsterCard.StatusKey.Level;
+	protected const int HEALTH = (int)MonsterCard.StatusKey.Health;
+	protected const int ATTACK = (int)MonsterCard.StatusKey.Attack;
+	protected const int COST = (int)MonsterCard.StatusKey.Cost;
+	protected const int STATE = (int)MonsterCard.StatusKey.StatusText;
 
     [SerializeField]
     protected GameUINavigationController navigationUI;

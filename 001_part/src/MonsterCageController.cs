@@ -517,7 +517,7 @@ public class MonsterCageController : MonoBehaviour
 		}
 	}
 
-	public void ResetAttackAtIndex(int index, bool animated)
+	public void ResetAttackAtIndex(int index, bool animated = true)
 	{
 		if (index < 0 || index > bgs.Length - 1)
 		{
@@ -539,7 +539,7 @@ public class MonsterCageController : MonoBehaviour
 	/// <summary>
 	/// Stops any previous sequence, so only the latest request updates the values.
 	/// </summary>
-	public void UpdateAttack(bool animated, bool withEffect = true, float delay = 0, float ratioValue = 0, Element element = Element.None, bool inbPlayPassiveSkillBonus = true)
+	public void UpdateAttack(bool animated = true, bool withEffect = true, float delay = 0, float ratioValue = 0, Element element = Element.None, bool inbPlayPassiveSkillBonus = true)
 	{
 		if (updateAttackAnimation != null)
 		{

@@ -1,10 +1,6 @@
-using PlayerPreference;
-using Message;
 using System;
 using UnityEngine;
-using Message.DataObject;
 
-using ChangePlayerPreference = Message.ApiObject.ChangePlayerPreference;
 
 public class MonsterDeckUIController : MonsterNewBoxUIController
 {

@@ -1,12 +1,7 @@
-using PlayerPreference;
-using Message;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Message.ApiObject;
-using Message.DataObject;
 
-using ChangePlayerPreference = Message.ApiObject.ChangePlayerPreference;
 
 public class MonsterEncyclopediaUIController : MonsterNewBoxUIController
 {

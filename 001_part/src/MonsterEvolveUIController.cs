@@ -1,11 +1,7 @@
-using PlayerPreference;
-using Message;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Message.DataObject;
 
-using ChangePlayerPreference = Message.ApiObject.ChangePlayerPreference;
 
 public class MonsterEvolveUIController : MonsterNewBoxUIController
 {

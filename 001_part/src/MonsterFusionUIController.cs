@@ -404,7 +404,7 @@ public class MonsterFusionUIController : MonsterNewBoxUIController
 		{
 			System.Action didSelectDelegate = () => {
 				(this.navigationUI as MonsterNewTabUIController).SetCardForFusionDeck(targetCard, newSlot);
-				EnableCard(targetCard.GetUID());
+				EnableCard(targetCard.GetUID(), true);
 				// Slot 0 (the base) shows no number; feeders show their slot index, which matches
 				// the numbering used when cards are rebuilt.
 				if (newSlot.GetIndex() >= 1)

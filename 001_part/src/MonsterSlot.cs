@@ -205,7 +205,7 @@ public class MonsterSlot : MonoBehaviour
 	}
 	
 	// リーダーマーカープレースホルダを表示する
-	public void ShowLeaderMonsterMarkerPlaceholder(bool animated)
+	public void ShowLeaderMonsterMarkerPlaceholder(bool animated = true)
 	{
 		// The placeholder is created on first use and reused after that.
 		if(leaderMonsterMarkerPlaceholder == null)
@@ -249,7 +249,7 @@ public class MonsterSlot : MonoBehaviour
 	}
 	
 	// リーダーマーカープレースホルダを非表示にする
-	public void HideLeaderMonsterMarkerPlaceholder(bool animated)
+	public void HideLeaderMonsterMarkerPlaceholder(bool animated = true)
 	{
 		if(leaderMonsterMarkerPlaceholder == null)
 		{

@@ -40,7 +40,7 @@ public class MonsterSlotStatusIndicator : MonoBehaviour
 	}
 
 	// 座標を設定する
-	public void SetPosition(Vector3 worldPos, bool animated, Action didFinishDelegate = null)
+	public void SetPosition(Vector3 worldPos, bool animated = true, Action didFinishDelegate = null)
 	{
 		// アニメーションを歩止めする
 		if(movingAnimation != null)

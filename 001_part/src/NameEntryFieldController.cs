@@ -214,7 +214,7 @@ public class NameEntryFieldController : MonoBehaviour
         // and every other failing result gets the other.
         string text = this.labelInput.text.Trim();
         NGWordCheck.Result result = NGWordCheck.CheckWords(text);
-        if (result != NGWordCheck.Result.CHECK_OK)
+        if (result != NGWordCheck.Result.SUSCCESSFUL)
         {
             string message;
             switch (result)

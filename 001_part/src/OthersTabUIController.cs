@@ -139,7 +139,7 @@ public class OthersTabUIController : GameUINavigationController
         });
     }
 
-    public void ShowFriendListView(bool animated, Action didFinishDelegate = null)
+    public void ShowFriendListView(bool animated = true, Action didFinishDelegate = null)
     {
         base.PushUI(this.mFriendNewListUIGroup, animated, delegate
         {
@@ -157,7 +157,7 @@ public class OthersTabUIController : GameUINavigationController
         });
     }
 
-    public void ShowFriendRequestListView(bool animated, Action didFinishDelegate = null)
+    public void ShowFriendRequestListView(bool animated = true, Action didFinishDelegate = null)
     {
         base.PushUI(this.mFriendNewRequestUIGroup, animated, delegate
         {
@@ -175,7 +175,7 @@ public class OthersTabUIController : GameUINavigationController
         });
     }
 
-    public void ShowSearchUserView(bool animated, Action didFinishDelegate = null)
+    public void ShowSearchUserView(bool animated = true, Action didFinishDelegate = null)
     {
         this.mFriendMenuViewGroup.Hide(animated, delegate
         {
@@ -189,7 +189,7 @@ public class OthersTabUIController : GameUINavigationController
         });
     }
 
-    public void ShowInviteFriendView(bool animated, Action didFinishDelegate = null)
+    public void ShowInviteFriendView(bool animated = true, Action didFinishDelegate = null)
     {
         this.mFriendMenuViewGroup.Hide(animated, delegate
         {

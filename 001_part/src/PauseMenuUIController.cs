@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using MiniJSON;
 
 /// <summary>
 /// Pause menu overlay. Settings changed while it is open are saved locally and sent to the server

@@ -2861,7 +2861,7 @@ public class Player : MonoBehaviour {
 		}
 	}
 	
-	public void PlayDamageAnimation(bool inbLarge, Enemy inFromEnemy) {
+	public void PlayDamageAnimation(bool inbLarge, Enemy inFromEnemy = null) {
 		string damageAnimation = "B_Dmg";
 		if (inbLarge) {
 			damageAnimation = "B_Down";

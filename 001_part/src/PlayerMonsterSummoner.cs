@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Battle;
-using AppAssets;
 
 /// <summary>
 /// Plays the summon effect: a sprite of the attacking monster rises from the ring, shows the hit,

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using MiniJSON;
 
 /// <summary>
 /// Shows one popup at a time. Requests made while a popup is up are queued and shown in order from

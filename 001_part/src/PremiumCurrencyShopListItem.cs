@@ -1,5 +1,4 @@
 using UnityEngine;
-using PressAssert;
 
 /// <summary>
 /// One currency product row, pairing the server's item record with the store's product.

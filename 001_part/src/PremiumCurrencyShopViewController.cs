@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using PressAssert;
 
 /// <summary>
 /// Rows are built and the view is shown only after both the item list and the store prices have
@@ -127,7 +126,7 @@ public class PremiumCurrencyShopViewController : GameUIScrollViewController
 		});
 	}
 	
-	public override	void	Hide (bool animated, Action didFinishDelegate = null)
+	public override	void	Hide (bool animated = true, Action didFinishDelegate = null)
 	{
 		//Hide Imp	
 		base.Hide(animated, delegate ()

@@ -253,7 +253,7 @@ public class Profile
 	{
 		var md = GetMonsterDataForUID(monsterUID);
 		// we want the boosted value, so pass true
-		return md.GetAttack(includesSkillBoost: true);
+		return md.GetAttack(withAwakenedBonus: true);
 	}
 	
 	/// <summary>
@@ -280,7 +280,7 @@ public class Profile
 	public int GetHealthFromMonsterUID(string monsterUID)
 	{
 		var md = GetMonsterDataForUID(monsterUID);
-		return md.GetHealth(includesSkillBoost: true);
+		return md.GetHealth(withAwakenedBonus: true);
 	}
 	
 	public bool IsMonsterInAnyDeck(string monsterUID)

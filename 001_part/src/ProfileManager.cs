@@ -435,7 +435,7 @@ public class ProfileManager : MonoBehaviour
 	public void ReconcileSave()
 	{
 		bool needsToSave = false;
-		if (mCurrentProfile.profileVersion < 1) {
+		if ((int)mCurrentProfile.profileVersion < 1) {
 			for (int i = 0; i < mCurrentProfile.monsterBox.Count; i++) {
 				MonsterData monsterData = mCurrentProfile.monsterBox[i];
 				monsterData.mUID = i.ToString ();
@@ -449,7 +449,7 @@ public class ProfileManager : MonoBehaviour
 			needsToSave = true;
 		}
 
-		if (mCurrentProfile.profileVersion < 1) {
+		if ((int)mCurrentProfile.profileVersion < 1) {
 			for (int i = 0; i < mCurrentProfile.monsterBox.Count; i++) {
 				MonsterData monsterData = mCurrentProfile.monsterBox[i];
 				monsterData.mUID = UnityEngine.Random.Range(-100000000, 1000000000).ToString();

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using MiniJSON;
 
 public class PvPActor : Enemy
 {
@@ -163,7 +162,7 @@ public class PvPActor : Enemy
 				// Of the one-shot attack buffs with no critical value, the index of the strongest
 				// is tracked. Only the largest mCriticalChance among all team buffs is added; the
 				// values are never summed.
-				if( bufflist[i].mAOEType==Buff.AOEType.OneShot && 0 < bufflist[i].mAttack && 0==bufflist[i].mCriticalChance) {
+				if( bufflist[i].mAOEType==AOEType.Normal && 0 < bufflist[i].mAttack && 0==bufflist[i].mCriticalChance) {
 					if(criticalBuffIndex==-1 || bufflist[criticalBuffIndex].mAttack < bufflist[i].mAttack) {
 						criticalBuffIndex = i;
 					}
@@ -1104,7 +1103,7 @@ public class PvPActor : Enemy
             for (int index = buffs.Count - 1; index >= 0; --index)
             {
                 Buff curbuff = buffs[index];
-                if (curbuff.buffType == "GBBuffInactive" && curbuff.recoverType == (int)Buff.RecoverType.Damage)
+                if (curbuff.buffType == "GBBuffInactive" && curbuff.recoverType == 2)
                 {
                     buffs.Remove(curbuff);
                     break;
@@ -1853,7 +1852,7 @@ public class PvPActor : Enemy
 
 		// 睡眠状態 -> Zzzz・・・
 		if(this.HasBuffOfType("GBBuffInactive", delegate (Buff a) {
-			return a.recoverType == (int)Buff.RecoverType.Damage;
+			return a.recoverType == 2;
 		}))
 		{
 			if(this.sleepEffect == null)

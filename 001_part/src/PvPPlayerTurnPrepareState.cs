@@ -93,7 +93,7 @@ public class PvPPlayerTurnPrepareState : PvPTurnPrepareState {
 	void EvTapMonster(EventContext context) {
 		PvPActor actor = context.sender.GetComponent<PvPActor>();
 		// Taps on the opponent's monsters are ignored in this state.
-		if (actor.myTeam.teamId != PvPActor.TeamId.Player) {
+		if (actor.myTeam.teamId != PvPTeamId.PlayerTeamId) {
 			return;
 		}
 

@@ -22,7 +22,7 @@ public class PvPPlayerTurnSelectSkillTargetState : StateMachine {
 
 	void EvTapMonster(EventContext context) {
 		PvPActor actor = context.sender.GetComponent<PvPActor>();
-		if (actor.myTeam.teamId == PvPActor.TeamId.Player) {
+		if (actor.myTeam.teamId == PvPTeamId.PlayerTeamId) {
 			if (!actor.IsHighlighted()) {
 				if (AudioManager.GetInstance()) {
 					AudioManager.GetInstance().PlaySE("MenuConfirm");

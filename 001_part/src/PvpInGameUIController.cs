@@ -207,7 +207,7 @@ public class PvpInGameUIController : InGameUIController
 	/// <summary>
 	/// 完了ボタンの非表示.
 	/// </summary>
-	public void HideDoneButton( bool animated )
+	public void HideDoneButton( bool animated = true )
 	{
 		if ( !doneButton.activeSelf )
 		{

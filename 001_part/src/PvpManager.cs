@@ -1,8 +1,6 @@
-using MySceneFador;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 using LitJson;
 
 /// <summary>

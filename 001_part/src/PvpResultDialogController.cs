@@ -505,7 +505,7 @@ public class PvpResultDialogController : MonoBehaviour
 		});
 	}
 	
-	public void Show(bool bwin,PvpResultUIController parent, bool animated = true, float delay = 0, Action didFinishDelegate = null, Action closeDelegate = null)
+	public void Show(bool bwin,PvpResultUIController parent = null, bool animated = true, float delay = 0, Action didFinishDelegate = null, Action closeDelegate = null)
 	{
 	    // Cancel old animation if it has not stopped
 	    if (showingAnimation != null)

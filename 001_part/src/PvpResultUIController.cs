@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using ABGActions;
 
 /// <summary>
 /// Drives the post-match sequence: result dialog, then bingo card progress, then an optional friend

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using ABGActions;
 
 /// <summary>
 /// Shows the rewards earned in a match and then steps through them one dialog at a time in a fixed

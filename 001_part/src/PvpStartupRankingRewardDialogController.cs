@@ -36,7 +36,7 @@ public class PvpStartupRankingRewardDialogController : GameUIController {
 	/// Any running show or hide animation is stopped first, so two tweens never fight over the same
 	/// widgets.
 	/// </summary>
-	public override void Show (bool animated, System.Action didFinishDelegate = null)
+	public override void Show (bool animated = true, System.Action didFinishDelegate = null)
 	{
 		if (showingAnimation != null)
 		{

@@ -1,6 +1,4 @@
 using System;
-using Aperture;
-using FiveRocks;
 using UnityEngine;
 
 /// <summary>
@@ -273,7 +271,7 @@ public class PvpViewController : GameUINavigationController
 	public override void Show(bool animated, Action didFinishDelegate = null)
 	{
 		SetUp();
-		PvpDataMngr.GetInstance().SetPvp(value: true);
+		PvpDataMngr.GetInstance().SetPvp(true);
 		if (pvpOpponentView.IsHidden() && pvpRankingView.IsHidden())
 		{
 			float delay = ((!animated) ? 0f : 0.2f);
@@ -325,7 +323,7 @@ public class PvpViewController : GameUINavigationController
 
 	public override void Hide(bool animated, Action didFinishDelegate = null)
 	{
-		PvpDataMngr.GetInstance().SetPvp(value: false);
+		PvpDataMngr.GetInstance().SetPvp(false);
 		HideBackground(animated);
 		// The stack is popped and every child hidden only after the hide finishes, so the next
 		// Show starts from the top view.
@@ -496,7 +494,7 @@ public class PvpViewController : GameUINavigationController
 				string titleLabel = string.Empty;
 				string messageLabel = $"*{ApplicationManager.GetInstance().GetPvpEntryTicketInventoryName()}×{inventoryJSON.count}*を購入しました。";
 				RewardDialogController.GetInstance().SetType(RewardDialogController.Type.Normal);
-				RewardDialogController.ShowWithContent(content, showSelectable: false, titleLabel, messageLabel);
+				RewardDialogController.ShowWithContent(content, withChest: false, titleLabel, messageLabel);
 				if (SocialBarUIController.GetInstance() != null)
 				{
 					SocialBarUIController.GetInstance().UpdateLabels();

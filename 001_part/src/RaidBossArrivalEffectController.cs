@@ -92,7 +92,7 @@ public class RaidBossArrivalEffectController : GameUIController {
 	
 	// MARK: - GameUIController
 	
-	public override void Show(bool animated, System.Action didFinishDelegate = null) {
+	public override void Show(bool animated = true, System.Action didFinishDelegate = null) {
 		// Stopping the pending start lets Show be called again without the sprite and sounds
 		// playing twice.
 		if (this.showingAnimation != null) {
@@ -113,7 +113,7 @@ public class RaidBossArrivalEffectController : GameUIController {
 		});
 	}
 	
-	public override void Hide(bool animated, System.Action didFinishDelegate = null) {
+	public override void Hide(bool animated = true, System.Action didFinishDelegate = null) {
 		if (this.showingAnimation != null) {
 			this.showingAnimation.Stop();
 		}

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using StatusUpdate;
 
 /// <summary>
 /// Client for the raid endpoints. Results go to callbacks. Most failures show a numbered error
@@ -203,7 +202,7 @@ public class RaidManager
         bool cleared,
         string labyrinth_action,
         Action<LabyrinthResult> success,
-        Action cancel)
+        Action cancel = null)
     {
         NetworkRequest request = PLNetworkManager.Instance.ExitRaid(raid_id, cleared, labyrinth_action);
         request.Send(

@@ -330,7 +330,7 @@ public class RaidResultUIController : GameUIScrollViewController
 	/// When animated, the count-up starts 0.1 s after the content has shown. When not animated, no
 	/// count-up is started; only one already running is finished.
 	/// </summary>
-	public override void Show(bool animated, Action didFinishDelegate = null)
+	public override void Show(bool animated = true, Action didFinishDelegate = null)
 	{
 		if (showingAnimation != null) {
 			showingAnimation.Stop();

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using StatusUpdate;
 
 /// <summary>
 /// Locked region entry from the server. Field names match the JSON keys used for LitJson mapping.

@@ -1239,7 +1239,7 @@ public class ResultUIController : MonoBehaviour
 		{
 			// The friend request view is shown only for a chosen bot that is not yet a friend and
 			// carries a request. In every other case the screen closes directly.
-			if (!cb.is_friend && cb.request != Bot.BotRequest.None)
+			if (!cb.is_friend && cb.request != PendingRequest.None)
 			{
 				userDetailView.didFinishActionDelegate = () =>
 				{

@@ -129,7 +129,7 @@ public class RewardChest : MonoBehaviour {
 		openChestEffect.SetActive(false);
 	}
 	
-	public virtual void Open(bool animated, float delay = 0f, System.Action didFinishDelegate = null) {
+	public virtual void Open(bool animated = true, float delay = 0f, System.Action didFinishDelegate = null) {
 		// Tracked on every call, including non-animated and repeated opens.
 		if (mContentJSON != null && mContentJSON.stone > 0)
 		{

@@ -168,7 +168,7 @@ public class RewardDialogController : MonoBehaviour
 		GetInstance().ShowDialog(animated, delay, didFinishDelegate, didCloseDelegate);
 	}
 	
-	public static void ShowWithContent(ContentJSON content, bool withChest, string title = null, string message = null, bool animated = true, float delay = 0, System.Action didFinishDelegate = null, System.Action didCloseDelegate = null)
+	public static void ShowWithContent(ContentJSON content, bool withChest = false, string title = null, string message = null, bool animated = true, float delay = 0, System.Action didFinishDelegate = null, System.Action didCloseDelegate = null)
 	{
 		if (message == null)
 		{

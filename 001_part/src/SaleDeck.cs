@@ -54,7 +54,7 @@ public class SaleDeck : MonsterDeck
 		}
 	}
 	
-	public void HideSaleSlots(bool animated, System.Action didFinishDelegate = null)
+	public void HideSaleSlots(bool animated = true, System.Action didFinishDelegate = null)
 	{
 		if (shoiwngSaleSlotsAnimation != null)
 		{

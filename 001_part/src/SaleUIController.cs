@@ -165,7 +165,7 @@ public class SaleUIController : MonsterBoxUIController
 	protected override CanEnableCardReason CanEnableCard(MonsterCard card, int cost = -1)
 	{
 		Profile profile = ProfileManager.GetInstance().currentProfile;
-		int monsterUID = card.GetMonsterUID();
+		string monsterUID = card.GetMonsterUID();
 		// The order of these checks decides the reason: being in a deck outranks being a
 		// favourite.
 		if (profile.IsMonsterInAnyDeck(monsterUID)) {

@@ -1,4 +1,3 @@
-using UnityEAssert = UnityEngine.Assertions.Assert;
 using UnityEngine;
 using System.Collections.Generic;
 using LitJson;

@@ -39,13 +39,13 @@ public class ServerInfo
 
 	public static string APISecureServerRoot {
 		get {
-			return "https://api.publisher.example/";
+			return string.IsNullOrEmpty(System.Environment.GetEnvironmentVariable("GAME_SERVER_ROOT")) ? "https://api.publisher.example/" : System.Environment.GetEnvironmentVariable("GAME_SERVER_ROOT");
 		}
 	}
 
 	public static string APIServerRoot {
 		get {
-			return "http://api.publisher.example/";
+			return string.IsNullOrEmpty(System.Environment.GetEnvironmentVariable("GAME_SERVER_ROOT")) ? "http://api.publisher.example/" : System.Environment.GetEnvironmentVariable("GAME_SERVER_ROOT");
 		}
 	}
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using GameProtocol;
 
 public class SkillPanelController : GameUIController
 {
@@ -32,7 +31,7 @@ public class SkillPanelController : GameUIController
 	{
 	}
 
-	public override void Show ( bool animated, Action didFinishDelegate = null)
+	public override void Show ( bool animated = true, Action didFinishDelegate = null)
 	{
 		// Stopping a running scale tween first keeps a Show and a Hide from competing over the
 		// scale.
@@ -62,7 +61,7 @@ public class SkillPanelController : GameUIController
 		}
 	}
 
-	public override void Hide ( bool animated, Action didFinishDelegate = null)
+	public override void Hide ( bool animated = true, Action didFinishDelegate = null)
 	{
 		if ( showingAnimation != null )
 		{

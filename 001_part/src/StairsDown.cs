@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using Direction = DirectionEnum;
 
 /// <summary>
 /// Exit tile: shows an arrow facing the tile's direction once the key is held, opens the border and

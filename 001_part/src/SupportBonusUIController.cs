@@ -84,7 +84,7 @@ public class SupportBonusUIController : GameUIController
 		}
 	}
 
-	public override void Show (bool animated, System.Action didFinishDelegate = null)
+	public override void Show (bool animated = true, System.Action didFinishDelegate = null)
 	{
 		gameObject.SetActive (true);
 		

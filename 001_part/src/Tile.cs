@@ -1049,7 +1049,7 @@ public class Tile : MonoBehaviour
     {
         Player player = Player.GetInstance();
 
-        if (Labyrinth.GetInstance().gameState != GameState.Game)
+        if (Labyrinth.GetInstance().gameState != GameState.PlayerWait)
         {
             return;
         }

@@ -1,4 +1,5 @@
 using UnityEngine;
+using MonsterRarity = Rarity;
 
 public class TileMaterial : TileObject
 {

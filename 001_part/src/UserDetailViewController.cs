@@ -201,7 +201,7 @@ public class UserDetailViewController : MonoBehaviour
 	/// When user is set, the popup appears only after ShowBotRequest succeeds. If that request
 	/// fails, nothing is shown.
 	/// </summary>
-	public void ShowWithDetail(UserDetailViewType type, bool animated, Action didFinishDelegate = null)
+	public void ShowWithDetail(UserDetailViewType type, bool animated = true, Action didFinishDelegate = null)
 	{
 		if (user == null) {
 			Show(type, animated);
@@ -760,7 +760,7 @@ public class UserDetailViewController : MonoBehaviour
 		// empty or space-only.
 		string name = nameField.text.Trim();
 		NGWordCheck.Result nameResult = NGWordCheck.CheckWords(name);
-		if (nameResult != NGWordCheck.Result.PASS) {
+		if (nameResult != NGWordCheck.Result.SUSCCESSFUL) {
 			string message;
 			switch (nameResult) {
 			case NGWordCheck.Result.IS_EMPTY_TEXT: 

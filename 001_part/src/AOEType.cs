@@ -1,0 +1,6 @@
+public enum AOEType {
+	Normal,
+	Area,
+	All,
+	Line,
+}

@@ -1,0 +1,5 @@
+public enum AlertViewButtonType {
+	Yes,
+	No,
+	Confirm,
+}

@@ -1,0 +1,5 @@
+public enum AlertViewType {
+	Notification,
+	YesNo,
+	Loading,
+}

@@ -1,0 +1,6 @@
+public enum BattleLogResult {
+	NONE,
+	HIT,
+	CRITICAL,
+	MISS,
+}

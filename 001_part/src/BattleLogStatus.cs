@@ -1,0 +1,5 @@
+public enum BattleLogStatus {
+	none,
+	poison,
+	regeneration,
+}

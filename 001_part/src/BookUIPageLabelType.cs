@@ -1,0 +1,5 @@
+public enum BookUIPageLabelType {
+	PageNumber,
+	ContentNumber,
+	Custom,
+}

@@ -1,0 +1,16 @@
+public enum CanEnableCardReason {
+	AvailableToSet,
+	UnavailableToSet,
+	AlreadySet,
+	AlreadySetInMonsterDeck,
+	AlreadySetAsFusionBase,
+	AlreadySetAsFusee,
+	AlreadySetForSale,
+	UnavailableToSetMonsterCard,
+	UnavailableToSetMaterialCard,
+	CostExceeds,
+	Favorite,
+	MaxLevel,
+	NotEnoughLevel,
+	SameMonsterSet,
+}

@@ -1,0 +1,5 @@
+public enum DebBingoStatus {
+	NotYet,
+	Cleared,
+	NowClear,
+}

@@ -1,0 +1,8 @@
+public enum Element {
+	None,
+	Fire,
+	Water,
+	Green,
+	Light,
+	Dark,
+}

@@ -1,0 +1,4 @@
+public enum EnemyWaitingAnimationType {
+	Normal,
+	Floating,
+}

@@ -1,0 +1,7 @@
+public enum ExitLabyrinthReason {
+	Unknown,
+	Cleared,
+	Retired,
+	GaveUp,
+	RaidTurnOver,
+}

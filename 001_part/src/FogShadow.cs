@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// The drop shadow under the fog.
+/// </summary>
+public class FogShadow : MonoBehaviour {
+}

@@ -1,0 +1,5 @@
+public enum FusionType {
+	Unknown,
+	Fusion,
+	Evolution,
+}

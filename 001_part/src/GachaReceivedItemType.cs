@@ -1,0 +1,8 @@
+public enum GachaReceivedItemType {
+	Monster,
+	Material,
+	Inventory,
+	PhilosophersStones,
+	FriendPoints,
+	Gold,
+}

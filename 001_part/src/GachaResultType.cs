@@ -1,0 +1,4 @@
+public enum GachaResultType {
+	NORMAL,
+	RARE,
+}

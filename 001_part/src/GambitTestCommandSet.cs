@@ -1,0 +1,7 @@
+using System;
+
+//テスト用スキルシード
+[Serializable]
+public class GambitTestCommandSet : GambitCommandSet
+{
+}

@@ -1,0 +1,6 @@
+public enum GrowthValue {
+	None,
+	Attack,
+	Defence,
+	Health,
+}

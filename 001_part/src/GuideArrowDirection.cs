@@ -1,0 +1,6 @@
+public enum GuideArrowDirection {
+	Up,
+	Right,
+	Down,
+	Left,
+}

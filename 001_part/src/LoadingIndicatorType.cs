@@ -1,0 +1,7 @@
+public enum LoadingIndicatorType {
+	Overlay,
+	OverlayWithProgress,
+	Simple,
+	SimpleWithProgress,
+	Pvp,
+}

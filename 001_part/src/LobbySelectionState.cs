@@ -1,0 +1,9 @@
+public enum LobbySelectionState {
+	Home,
+	Monster,
+	Gacha,
+	Shop,
+	EldaRix,
+	Others,
+	Unknown,
+}

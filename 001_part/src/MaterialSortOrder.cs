@@ -1,0 +1,7 @@
+public enum MaterialSortOrder {
+	Element,
+	Rarity,
+	Evo,
+	ReceivedDate,
+	GetDate = ReceivedDate,
+}

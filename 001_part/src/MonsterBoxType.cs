@@ -1,0 +1,6 @@
+public enum MonsterBoxType {
+	Monster,
+	Material,
+	MONSTER = Monster,
+	Box = Material,
+}

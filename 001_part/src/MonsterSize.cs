@@ -1,0 +1,6 @@
+public enum MonsterSize {
+	None,
+	Small,
+	Medium,
+	Large,
+}

@@ -1,0 +1,11 @@
+public enum MonsterSortOrder {
+	Element,
+	Rarity,
+	Level,
+	Health,
+	Attack,
+	Cost,
+	ReceivedDate,
+	Race,
+	Number,
+}

@@ -1,0 +1,8 @@
+public enum MonsterStyle {
+	None,
+	Attacker,
+	Tank,
+	Healer,
+	Supporter,
+	Balance,
+}

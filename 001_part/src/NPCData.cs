@@ -1,0 +1,5 @@
+/// <summary>
+/// An NPC entry of the labyrinth data.
+/// </summary>
+public class NPCData {
+}

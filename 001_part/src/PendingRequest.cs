@@ -1,0 +1,8 @@
+public enum PendingRequest {
+	None,
+	SEND,
+	RECEIVE,
+	Sent = SEND,
+	Receive = RECEIVE,
+	SENT_CONFIRM = SEND,
+}

@@ -1,0 +1,6 @@
+public enum PopupUIWindowPosition {
+	Top,
+	Center,
+	Bottom,
+	PlayerRelative,
+}

@@ -1,0 +1,8 @@
+public enum PresentType {
+	NONE,
+	STAMINA,
+	MONSTERBOX,
+	ITEM,
+	MONSTER,
+	MATERIAL,
+}

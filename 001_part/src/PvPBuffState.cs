@@ -1,0 +1,4 @@
+public enum PvPBuffState {
+	None,
+	StatusDown,
+}

@@ -1,0 +1,5 @@
+public enum PvPInteractType {
+	Attack,
+	Miss,
+	Cricical,
+}

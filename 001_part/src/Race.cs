@@ -1,0 +1,9 @@
+public enum Race {
+	None,
+	DemiHuman,
+	Beast,
+	Elemental,
+	Celestial,
+	Magical,
+	Dragon,
+}

@@ -1,0 +1,5 @@
+public enum RaidBossArrivalEffectType {
+	Normal,
+	Raid,
+	Rescue,
+}

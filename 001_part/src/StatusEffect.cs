@@ -1,0 +1,7 @@
+using System;
+
+[Flags]
+public enum StatusEffect {
+	None = 0,
+	Sleep = 1,
+}

@@ -1,0 +1,7 @@
+public enum TileLayerType {
+	None,
+	BackgroundLayer,
+	LowerPropsLayer,
+	YSortedLayer,
+	UpperPropsLayer,
+}

@@ -1,0 +1,14 @@
+public enum TileObjectType {
+	None,
+	Enemy,
+	StairsDown,
+	Blocked,
+	Chest,
+	Item,
+	Coin,
+	Soul,
+	Material,
+	Portal,
+	NPC,
+	PlayerMeatShield,
+}

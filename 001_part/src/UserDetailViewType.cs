@@ -1,0 +1,9 @@
+public enum UserDetailViewType {
+	Friend,
+	FriendRequest,
+	Wanderer,
+	Profile,
+	EditProfile,
+	SearchResult,
+	PvpOpponent,
+}

@@ -1,0 +1,6 @@
+public enum effectState {
+	wait,
+	expand,
+	flow,
+	collapse,
+}

@@ -1,0 +1,167 @@
+// Stand-in for the game server's data: one user and a key-value warehouse kept in memory, seeded from data/user.json; every other answer is the file data/api/<path>.json (or data/api/<path>/<id>.json for the paths that name one thing).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	public class GameState
+	{
+		readonly string mDataFolder;
+		static readonly Dictionary<string, string> kIdOfPath = new Dictionary<string, string> {
+			{ "/continent/show", "continent_id" },
+			{ "/region/show", "region_id" },
+			{ "/labyrinth/enter", "labyrinth_id" },
+		};
+
+		readonly object mLock = new object();
+		readonly TimeZoneInfo mTimeZone;
+		readonly Dictionary<string, JsonObject> mWarehouse = new Dictionary<string, JsonObject>();
+		JsonObject mLogin;
+
+		public GameState(string dataFolder)
+		{
+			mDataFolder = dataFolder;
+			JsonNode settings = ReadData("api/application/settings.json");
+			mTimeZone = TimeZoneInfo.FindSystemTimeZoneById((string)settings["settings"]["server_timezone"]);
+		}
+
+		public string Root { get; set; }
+
+		public string Uiid { get; private set; }
+
+		public string AccessToken { get; private set; }
+
+		public string Timestamp(DateTime utc)
+		{
+			return TimeZoneInfo.ConvertTimeFromUtc(utc, mTimeZone).ToString("yyyy-MM-dd HH:mm:ss");
+		}
+
+		public JsonNode Answer(ApiRequest request)
+		{
+			lock (mLock)
+			{
+				switch (request.path)
+				{
+				case "/login/user/create":
+					return CreateUser();
+				case "/login/session/start":
+					return StartSession(request.Get("uiid"));
+				case "/login/user":
+					return LoginBlock();
+				case "/warehouse/get":
+					return GetWarehouse(request.Get("key"));
+				case "/warehouse/set":
+					return SetWarehouse(request.Get("key"), request.Get("body"), request.Get("hash"));
+				case "/master/assets/show":
+					return AssetList();
+				}
+				string name = request.path.TrimStart('/');
+				if (kIdOfPath.ContainsKey(request.path))
+				{
+					name += "/" + request.Get(kIdOfPath[request.path]);
+				}
+				string file = Path.Combine(mDataFolder, "api", name + ".json");
+				if (!File.Exists(file))
+				{
+					throw new ApiException(404, "API " + request.path + " is not offered by this server.");
+				}
+				return JsonNode.Parse(File.ReadAllText(file));
+			}
+		}
+
+		JsonNode CreateUser()
+		{
+			Uiid = Guid.NewGuid().ToString("N");
+			AccessToken = Guid.NewGuid().ToString("N");
+			mLogin = (JsonObject)ReadData("user.json");
+			string now = Timestamp(DateTime.UtcNow);
+			mLogin["stamina_start"] = now;
+			mLogin["battle_start"] = now;
+			mWarehouse.Clear();
+
+			JsonObject result = LoginBlock();
+			result["uiid"] = Uiid;
+			result["access_token"] = AccessToken;
+			return result;
+		}
+
+		JsonNode StartSession(string uiid)
+		{
+			if (mLogin == null || uiid != Uiid)
+			{
+				throw new ApiException(404, "No user has this uiid.");
+			}
+			AccessToken = Guid.NewGuid().ToString("N");
+			JsonObject result = LoginBlock();
+			result["access_token"] = AccessToken;
+			return result;
+		}
+
+		JsonObject LoginBlock()
+		{
+			if (mLogin == null)
+			{
+				CreateUser();
+			}
+			JsonObject result = new JsonObject();
+			result["login"] = mLogin.DeepClone();
+			return result;
+		}
+
+		JsonNode GetWarehouse(string key)
+		{
+			JsonObject result = new JsonObject();
+			JsonObject entry;
+			result["warehouse"] = key != null && mWarehouse.TryGetValue(key, out entry) ? entry.DeepClone() : new JsonObject();
+			return result;
+		}
+
+		JsonNode SetWarehouse(string key, string body, string hash)
+		{
+			if (key == null || body == null || hash != "md5:" + Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(body))))
+			{
+				throw new ApiException(400, "The warehouse body does not match its hash.");
+			}
+			JsonObject entry = new JsonObject();
+			entry["body"] = body;
+			entry["hash"] = hash;
+			mWarehouse[key] = entry;
+			JsonObject result = new JsonObject();
+			result["warehouse"] = entry.DeepClone();
+			return result;
+		}
+
+		JsonNode AssetList()
+		{
+			string assets = Path.Combine(mDataFolder, "assets");
+			JsonArray list = new JsonArray();
+			foreach (string file in Directory.GetFiles(assets, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
+			{
+				string relative = Path.GetRelativePath(assets, file).Replace('\\', '/');
+				JsonObject asset = new JsonObject();
+				asset["url"] = Root + "cdn/" + relative;
+				asset["directory"] = Path.GetDirectoryName(relative).Replace('\\', '/');
+				asset["updated_at"] = Timestamp(File.GetLastWriteTimeUtc(file));
+				asset["size"] = (int)new FileInfo(file).Length;
+				list.Add(asset);
+			}
+			return list;
+		}
+
+		public string AssetFile(string relative)
+		{
+			string file = Path.Combine(mDataFolder, "assets", relative);
+			return File.Exists(file) ? file : null;
+		}
+
+		JsonNode ReadData(string relative)
+		{
+			return JsonNode.Parse(File.ReadAllText(Path.Combine(mDataFolder, relative)));
+		}
+	}
+}

@@ -1,0 +1,58 @@
+-- Main script of the game's Lua side, run by QUABERENLuaManager.InitLuaContext after the saved flags.
+VERSION = "1.1"
+
+Flag = Flag or {}
+
+App = App or {}
+App.currentStateName = "Title"
+App.Levels = App.Levels or {}
+
+local stateOfEvent = {
+	OnEnterToLobby = "Lobby",
+	OnEnterToLevel = "Labyrinth",
+}
+
+function callEvent(name, ...)
+	if stateOfEvent[name] ~= nil then
+		App.currentStateName = stateOfEvent[name]
+	end
+	return false
+end
+
+function getFullStatePath()
+	return ".App." .. App.currentStateName
+end
+
+function serializeFlag()
+	local lines = { "Flag = Flag or {}" }
+	local keys = {}
+	for key in pairs(Flag) do
+		keys[#keys + 1] = key
+	end
+	table.sort(keys, function(a, b) return tostring(a) < tostring(b) end)
+	for _, key in ipairs(keys) do
+		local value = Flag[key]
+		if type(value) == "string" then
+			lines[#lines + 1] = string.format("Flag[%q] = %q", key, value)
+		elseif type(value) == "boolean" or type(value) == "number" then
+			lines[#lines + 1] = string.format("Flag[%q] = %s", key, tostring(value))
+		end
+	end
+	return table.concat(lines, "\n")
+end
+
+function getNGWord()
+	return "admin,運営"
+end
+
+function IsRaidAvailable()
+	return true
+end
+
+function IsBingoAvailable()
+	return true
+end
+
+function IsNextContinentAvailable(continentID)
+	return true
+end

@@ -1,0 +1,38 @@
+// Stand-in for the Unity player: builds what the "TitleScreen" scene holds (Loader, TitleScreen), runs the frame loop until the boot leaves the title, and prints the game's log.
+using System;
+using UnityEngine;
+
+public static class Program
+{
+	const float kMaxSeconds = 300f;
+
+	public static int Main(string[] args)
+	{
+		GameServer.Server server = null;
+		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_SERVER_ROOT")))
+		{
+			server = new GameServer.Server();
+			server.Start(GameServer.Program.DefaultPort);
+			Environment.SetEnvironmentVariable("GAME_SERVER_ROOT", server.RootUrl);
+		}
+		Console.WriteLine("Game server: " + Environment.GetEnvironmentVariable("GAME_SERVER_ROOT") + ", data: " + Application.persistentDataPath);
+
+		FrameLoop.levelLoaded += (name) => {
+			if (name == "TitleScreen")
+			{
+				new GameObject("Loader").AddComponent<Loader>();
+				new GameObject("TitleScreen").AddComponent<TitleScreen>();
+			}
+		};
+		Application.LoadLevel("TitleScreen");
+
+		bool left = FrameLoop.RunUntil(() => Application.loadedLevelName != "TitleScreen", kMaxSeconds);
+		Console.WriteLine(left ? "Loaded level: " + Application.loadedLevelName : "Still on the title after " + kMaxSeconds + " s.");
+
+		if (server != null)
+		{
+			server.Stop();
+		}
+		return left ? 0 : 1;
+	}
+}

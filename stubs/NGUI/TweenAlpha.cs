@@ -1,0 +1,14 @@
+// Stand-in for NGUI 2.x's TweenAlpha: tweens the alpha of the widget on its object from "from" to "to".
+using UnityEngine;
+
+public class TweenAlpha : UITweener
+{
+	public float from = 1f;
+	public float to = 1f;
+
+	protected override void OnUpdate(float factor, bool isFinished)
+	{
+		UIWidget widget = GetComponent<UIWidget>();
+		if (widget != null) widget.alpha = Mathf.Lerp(from, to, factor);
+	}
+}

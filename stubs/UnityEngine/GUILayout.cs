@@ -1,0 +1,109 @@
+// Stand-in for Unity's GUILayout: immediate-mode controls laid out automatically. Nothing is drawn; each control answers as an untouched one does.
+namespace UnityEngine
+{
+	public static class GUILayout
+	{
+		public static GUILayoutOption Width(float width)
+		{
+			return new GUILayoutOption();
+		}
+
+		public static GUILayoutOption Height(float height)
+		{
+			return new GUILayoutOption();
+		}
+
+		public static void BeginArea(Rect screenRect)
+		{
+		}
+
+		public static void EndArea()
+		{
+		}
+
+		public static void BeginHorizontal(params GUILayoutOption[] options)
+		{
+		}
+
+		public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options)
+		{
+		}
+
+		public static void EndHorizontal()
+		{
+		}
+
+		public static void BeginVertical(params GUILayoutOption[] options)
+		{
+		}
+
+		public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options)
+		{
+		}
+
+		public static void EndVertical()
+		{
+		}
+
+		public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options)
+		{
+			return scrollPosition;
+		}
+
+		public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar, params GUILayoutOption[] options)
+		{
+			return scrollPosition;
+		}
+
+		public static void EndScrollView()
+		{
+		}
+
+		public static void Space(float pixels)
+		{
+		}
+
+		public static void Label(string text, params GUILayoutOption[] options)
+		{
+		}
+
+		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options)
+		{
+		}
+
+		public static bool Button(string text, params GUILayoutOption[] options)
+		{
+			return false;
+		}
+
+		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options)
+		{
+			return false;
+		}
+
+		public static bool Toggle(bool value, string text, params GUILayoutOption[] options)
+		{
+			return value;
+		}
+
+		public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options)
+		{
+			return value;
+		}
+
+		public static string TextField(string text, params GUILayoutOption[] options)
+		{
+			return text;
+		}
+
+		public static string TextField(string text, int maxLength, params GUILayoutOption[] options)
+		{
+			return text;
+		}
+
+		public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options)
+		{
+			return selected;
+		}
+	}
+}
