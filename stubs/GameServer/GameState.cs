@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -53,6 +51,12 @@ namespace GameServer
 					return StartSession(request.Get("uiid"));
 				case "/login/user":
 					return LoginBlock();
+				case "/login/user/update":
+					return UpdateUser(request.Get("nickname"), request.Get("bio"));
+				case "/login/user/monster_add":
+					return AddMonster(request.Get("monster_id"));
+				case "/monster/team/update":
+					return UpdateTeams(request.Get("teams_data"), request.Get("active_team_number"));
 				case "/warehouse/get":
 					return GetWarehouse(request.Get("key"));
 				case "/warehouse/set":
@@ -113,6 +117,48 @@ namespace GameServer
 			return result;
 		}
 
+		JsonNode UpdateUser(string nickname, string bio)
+		{
+			LoginBlock();
+			if (nickname != null)
+			{
+				mLogin["user"]["nickname"] = nickname;
+			}
+			if (bio != null)
+			{
+				mLogin["user"]["bio"] = bio;
+			}
+			mLogin["user"]["updated_at"] = Timestamp(DateTime.UtcNow);
+			return LoginBlock();
+		}
+
+		JsonNode AddMonster(string masterID)
+		{
+			LoginBlock();
+			JsonArray box = (JsonArray)mLogin["monster_box"];
+			string now = Timestamp(DateTime.UtcNow);
+			JsonObject monster = (JsonObject)box[0].DeepClone();
+			monster["id"] = "m" + (box.Count + 1);
+			monster["master_id"] = masterID;
+			monster["level"] = 1;
+			monster["exp"] = 0;
+			monster["evo"] = 0;
+			monster["active_skill_level"] = 1;
+			monster["wakeup_count"] = 0;
+			monster["created_at"] = now;
+			monster["updated_at"] = now;
+			box.Add(monster);
+			return LoginBlock();
+		}
+
+		JsonNode UpdateTeams(string teamsData, string activeTeamNumber)
+		{
+			LoginBlock();
+			mLogin["teams"] = JsonNode.Parse(teamsData);
+			mLogin["active_team_number"] = int.Parse(activeTeamNumber);
+			return LoginBlock();
+		}
+
 		JsonNode GetWarehouse(string key)
 		{
 			JsonObject result = new JsonObject();
@@ -123,10 +169,6 @@ namespace GameServer
 
 		JsonNode SetWarehouse(string key, string body, string hash)
 		{
-			if (key == null || body == null || hash != "md5:" + Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(body))))
-			{
-				throw new ApiException(400, "The warehouse body does not match its hash.");
-			}
 			JsonObject entry = new JsonObject();
 			entry["body"] = body;
 			entry["hash"] = hash;

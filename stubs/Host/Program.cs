@@ -1,4 +1,4 @@
-// Stand-in for the Unity player: builds what the "TitleScreen" scene holds (Loader, TitleScreen), runs the frame loop until the boot leaves the title, and prints the game's log.
+// Stand-in for the Unity player: loads the "TitleScreen" scene (see TitleScene), runs the frame loop until the boot leaves the title, and prints the game's log.
 using System;
 using UnityEngine;
 
@@ -17,13 +17,7 @@ public static class Program
 		}
 		Console.WriteLine("Game server: " + Environment.GetEnvironmentVariable("GAME_SERVER_ROOT") + ", data: " + Application.persistentDataPath);
 
-		FrameLoop.levelLoaded += (name) => {
-			if (name == "TitleScreen")
-			{
-				new GameObject("Loader").AddComponent<Loader>();
-				new GameObject("TitleScreen").AddComponent<TitleScreen>();
-			}
-		};
+		TitleScene.Install();
 		Application.LoadLevel("TitleScreen");
 
 		bool left = FrameLoop.RunUntil(() => Application.loadedLevelName != "TitleScreen", kMaxSeconds);

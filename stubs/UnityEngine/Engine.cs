@@ -37,11 +37,6 @@ namespace UnityEngine
 			return sGameObjects.ToArray();
 		}
 
-		internal static MonoBehaviour[] AllBehaviours()
-		{
-			return sBehaviours.ToArray();
-		}
-
 		internal static Type FindType(string name)
 		{
 			Type found;
@@ -97,7 +92,7 @@ namespace UnityEngine
 		internal static void ComponentAdded(Component c)
 		{
 			MonoBehaviour mb = c as MonoBehaviour;
-			if (mb == null) return;
+			if (mb == null || c.gameObject.mIsAsset) return;
 			mb.mRegistered = true;
 			sBehaviours.Add(mb);
 			if (c.gameObject.activeInHierarchy && !c.gameObject.mDestroyed) AwakeAndEnable(mb);
@@ -123,6 +118,7 @@ namespace UnityEngine
 		// Called after activeSelf or the parent of go changed; sends OnEnable/OnDisable down the hierarchy.
 		internal static void ActiveChanged(GameObject go, bool wasActive)
 		{
+			if (go.mIsAsset) return;
 			bool nowActive = go.activeInHierarchy;
 			if (wasActive == nowActive) return;
 			List<GameObject> all = new List<GameObject>();
@@ -149,6 +145,26 @@ namespace UnityEngine
 			foreach (Transform child in go.transform.mChildren.ToArray()) CollectActive(child.gameObject, list, false);
 		}
 
+		// Takes a hierarchy out of the scene and keeps it as a prefab (stored active, as prefabs are).
+		internal static void MakeAsset(GameObject root)
+		{
+			List<GameObject> all = new List<GameObject>();
+			Collect(root, all);
+			foreach (GameObject go in all) {
+				go.mIsAsset = true;
+				RemoveRef(sGameObjects, go);
+				foreach (Component c in go.mComponents) {
+					MonoBehaviour mb = c as MonoBehaviour;
+					if (mb == null) continue;
+					StopCoroutines(mb, null);
+					CancelInvokes(mb);
+					RemoveRef(sBehaviours, mb);
+					mb.mRegistered = false;
+				}
+			}
+			root.mActiveSelf = true;
+		}
+
 		// ---- destroy ----
 
 		internal static void ScheduleDestroy(Object obj, float delay)
@@ -156,15 +172,15 @@ namespace UnityEngine
 			sPendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
 			if (!sInFrame && delay <= 0f) {
 				// Outside a frame there is no end of frame to wait for.
-				FlushDestroys(false);
+				FlushDestroys();
 			}
 		}
 
-		internal static void FlushDestroys(bool all)
+		internal static void FlushDestroys()
 		{
 			for (int i = 0; i < sPendingDestroy.Count; i++) {
 				KeyValuePair<Object, float> p = sPendingDestroy[i];
-				if (!all && p.Value > Time.time) continue;
+				if (p.Value > Time.time) continue;
 				sPendingDestroy.RemoveAt(i);
 				i--;
 				if (!p.Key.mDestroyed) DestroyNow(p.Key);
@@ -199,8 +215,10 @@ namespace UnityEngine
 
 		static void DestroyGameObject(GameObject root)
 		{
+			if (root.mDestroying) return;
 			List<GameObject> all = new List<GameObject>();
 			Collect(root, all);
+			foreach (GameObject g in all) g.mDestroying = true;
 			bool active = root.activeInHierarchy;
 			if (active) {
 				foreach (GameObject g in all) {

@@ -10,6 +10,9 @@ namespace UnityEngine
 		public static float frameTime = 1f / 30f;
 
 		// Builds the asset that Resources.Load(path, type) asks for (there are no packed assets); unset, loads give null.
+		// A GameObject returned becomes a prefab: taken out of the scene (no messages, not found, kept across loads)
+		// with its root active. Build it with its root inactive (SetActive(false) first, children parented before
+		// their components are added) so that no Awake runs on it.
 		public static Func<string, Type, Object> loadResource;
 
 		// Raised after Application.LoadLevel*/LoadLevelAsync completes, with the level name: the host builds that scene's objects.
@@ -45,7 +48,7 @@ namespace UnityEngine
 				Engine.RunMessage("OnGUI");
 				Engine.RunEndOfFrame();
 				Application.RunPendingLoads();
-				Engine.FlushDestroys(false);
+				Engine.FlushDestroys();
 			} finally {
 				Engine.sInFrame = false;
 			}
@@ -86,6 +89,7 @@ namespace UnityEngine
 			Engine.sInFrame = false;
 			Engine.Clear();
 			Application.Reset();
+			Resources.Reset();
 			Time.time = 0f;
 			Time.deltaTime = 0f;
 			Time.frameCount = 0;

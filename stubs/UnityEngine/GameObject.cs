@@ -15,6 +15,9 @@ namespace UnityEngine
 		internal readonly List<Component> mComponents = new List<Component>();
 		internal bool mActiveSelf = true;
 		internal bool mDontDestroyOnLoad;
+		internal bool mDestroying;
+		// A prefab given by Resources.Load: outside the scene, it gets no messages and is not found.
+		internal bool mIsAsset;
 		Transform mTransform;
 
 		public GameObject() : this("New Game Object")

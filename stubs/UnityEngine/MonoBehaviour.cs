@@ -1,7 +1,5 @@
 // Stand-in for Unity's MonoBehaviour: script component whose messages (Awake, Start, Update...) are found by name; coroutines and Invoke.
-using System;
 using System.Collections;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -9,14 +7,12 @@ namespace UnityEngine
 	{
 		internal bool mAwoken;
 		internal bool mStarted;
-		internal bool mStarting;
 		internal bool mRegistered;
 
 		internal override void OnCloned()
 		{
 			mAwoken = false;
 			mStarted = false;
-			mStarting = false;
 			mRegistered = false;
 		}
 

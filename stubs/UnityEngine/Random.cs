@@ -17,6 +17,5 @@ namespace UnityEngine
 		}
 
 		public static float value { get { return (float)sRandom.NextDouble(); } }
-
 	}
 }

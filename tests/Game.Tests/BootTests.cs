@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
-// Job 1, the boot: TitleScreen with the real managers against the game server stand-in, run in-process.
+// Job 1, the boot: the title scene of the host example (TitleScene) with the real managers, against the game server stand-in run in-process.
 public class BootTests : IDisposable
 {
 	readonly string mDataPath;
@@ -19,6 +19,7 @@ public class BootTests : IDisposable
 		mServer.Start(FreePort());
 		Environment.SetEnvironmentVariable("GAME_SERVER_ROOT", mServer.RootUrl);
 		FrameLoop.Reset();
+		TitleScene.Install();
 		// What a new process would start with: no credentials, no Lua state.
 		PLNetworkManager.Instance.uiid = string.Empty;
 		PLNetworkManager.Instance.accessToken = string.Empty;
@@ -27,6 +28,7 @@ public class BootTests : IDisposable
 
 	public void Dispose()
 	{
+		TitleScene.Uninstall();
 		FrameLoop.Reset();
 		mServer.Stop();
 		Environment.SetEnvironmentVariable("GAME_SERVER_ROOT", null);
@@ -39,7 +41,7 @@ public class BootTests : IDisposable
 	{
 		AppInfo.tutorialProgress = 2;
 
-		LoadTitleScreen();
+		Application.LoadLevel("TitleScreen");
 		Assert.True(FrameLoop.RunUntil(() => Application.loadedLevelName == "Lobby", 120f), "still on " + Application.loadedLevelName);
 
 		Assert.False(string.IsNullOrEmpty(mServer.State.Uiid));
@@ -69,7 +71,7 @@ public class BootTests : IDisposable
 	{
 		AppInfo.tutorialProgress = 0;
 
-		LoadTitleScreen();
+		Application.LoadLevel("TitleScreen");
 		Assert.True(FrameLoop.RunUntil(() => Application.loadedLevelName != "TitleScreen", 120f), "still on the title");
 
 		Assert.Equal("InGameLabyrinth", Application.loadedLevelName);
@@ -80,22 +82,6 @@ public class BootTests : IDisposable
 		Assert.Equal(1, PlayerPrefs.GetInt("LoadLevelFromJSON"));
 		Assert.Equal(1, PlayerPrefs.GetInt("UnpackResources"));
 		Assert.Equal("1.1", PLLuaManager.GetInstance().GetStringValue("VERSION"));
-	}
-
-	static void LoadTitleScreen()
-	{
-		FrameLoop.levelLoaded += BuildTitleScreen;
-		try {
-			Application.LoadLevel("TitleScreen");
-		} finally {
-			FrameLoop.levelLoaded -= BuildTitleScreen;
-		}
-	}
-
-	static void BuildTitleScreen(string level)
-	{
-		new GameObject("Loader").AddComponent<Loader>();
-		new GameObject("TitleScreen").AddComponent<TitleScreen>();
 	}
 
 	static int FreePort()
