@@ -7,7 +7,7 @@ using System.Text.Json.Nodes;
 
 namespace GameServer
 {
-	public class GameState
+	public partial class GameState
 	{
 		readonly string mDataFolder;
 		static readonly Dictionary<string, string> kIdOfPath = new Dictionary<string, string> {

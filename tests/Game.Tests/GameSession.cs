@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+
+// The engine and the game's singletons are static, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// What a test starts from: a new data folder, the game server stand-in run in-process and the host example's title scene, as a new process of the host would have them.
+public class GameSession : IDisposable
+{
+	readonly string mDataPath;
+	public readonly GameServer.Server server;
+
+	public GameSession()
+	{
+		mDataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", mDataPath);
+		server = new GameServer.Server();
+		server.Start(FreePort());
+		Environment.SetEnvironmentVariable("GAME_SERVER_ROOT", server.RootUrl);
+		FrameLoop.Reset();
+		TitleScene.Install();
+		// What a new process would start with: no credentials, no Lua state.
+		PLNetworkManager.Instance.uiid = string.Empty;
+		PLNetworkManager.Instance.accessToken = string.Empty;
+		LuaState.Forget();
+	}
+
+	public void Dispose()
+	{
+		TitleScene.Uninstall();
+		FrameLoop.Reset();
+		server.Stop();
+		Environment.SetEnvironmentVariable("GAME_SERVER_ROOT", null);
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
+		Directory.Delete(mDataPath, true);
+	}
+
+	// The boot of a player whose tutorial is done, from the title to the lobby.
+	public void BootToLobby()
+	{
+		AppInfo.tutorialProgress = 2;
+		Application.LoadLevel("TitleScreen");
+		Assert.True(FrameLoop.RunUntil(() => Application.loadedLevelName == "Lobby", 120f), "still on " + Application.loadedLevelName);
+	}
+
+	// Runs frames until a request's callback has set done, or fails the test.
+	public static void Await(Func<bool> done, string what)
+	{
+		Assert.True(FrameLoop.RunUntil(done, 60f), "no answer: " + what);
+	}
+
+	static int FreePort()
+	{
+		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return port;
+	}
+
+	class LuaState : QUABERENLuaManager
+	{
+		public static void Forget()
+		{
+			instance = null;
+		}
+	}
+}
