@@ -49,8 +49,7 @@ namespace GameServer
 					return CreateUser();
 				case "/login/session/start":
 					return StartSession(request.Get("uiid"));
-				case "/login/user":
-					return LoginBlock();
+				case "/login/user": case "/loginbonus/ids": case "/loginbonus/receive": case "/bot/reward/receive": case "/locked/region/list": case "/locked/region/unlock": return AnswerLobby(request);
 				case "/login/user/update":
 					return UpdateUser(request.Get("nickname"), request.Get("bio"));
 				case "/login/user/monster_add":
@@ -63,6 +62,10 @@ namespace GameServer
 					return SetWarehouse(request.Get("key"), request.Get("body"), request.Get("hash"));
 				case "/master/assets/show":
 					return AssetList();
+				case "/gacha/draw": case "/monster/library/list": case "/monster/sell": case "/monster/fuse": case "/monster/evolve": case "/pvp/list": case "/pvp/enter": case "/pvp/npc/enter": case "/pvp/exit": case "/pvp/npc/exit": case "/pvp/deck": case "/pvp/lottery/list": case "/pvp/lottery/draw": return AnswerMonster(request);
+				case "/shop/iab/purchase": case "/shop/item/purchase": case "/inventory/use": case "/friend/ids": case "/friend/show": case "/friend/list": case "/friend/request": case "/friend/delete": case "/friend/pending/ids": case "/friend/pending/show": case "/friend/pending/list": case "/friend/pending/answer": case "/bot/search": case "/dorbetor/invite_create": case "/present/ids": case "/present/receive": case "/message/ids": case "/message/show": case "/message/read": case "/message/readall": case "/message/delete": case "/login/user/settings": case "/login/user/edit_settings": case "/login/user/migration": case "/login/user/migration/out": case "/login/user/migration/in": return AnswerAccount(request);
+				case "/login/user/recover_stamina": case "/login/user/recover_bp": case "/labyrinth/enter": case "/labyrinth/exit": case "/raid/enter": case "/raid/exit": case "/raid/result/list": case "/raid/result/receive": return AnswerLabyrinth(request);
+				case "/bingo/list": case "/bingo/show": case "/bingo/open": case "/dorbetor/register_check": case "/debug/user/set": return AnswerMisc(request);
 				}
 				string name = request.path.TrimStart('/');
 				if (kIdOfPath.ContainsKey(request.path))

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: answers the client's API calls (root + "1.0" + path) with the meta/result/updates envelope, and serves the asset files under "cdn/".
+// Stand-in for the game's server: answers the client's API calls (root + "1.0" + path) with the meta/result/updates envelope, serves its web pages (data/api/<path>.html) and the asset files under "cdn/".
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -94,6 +94,12 @@ namespace GameServer
 
 		void ServeApi(HttpListenerContext context, string path)
 		{
+			if (path.EndsWith(".html"))
+			{
+				string page = mState.PageFile(path);
+				Reply(context, page == null ? 404 : 200, "text/html; charset=utf-8", page == null ? Encoding.UTF8.GetBytes("not found") : File.ReadAllBytes(page));
+				return;
+			}
 			if (path.EndsWith(".json"))
 			{
 				path = path.Substring(0, path.Length - ".json".Length);
@@ -129,7 +135,7 @@ namespace GameServer
 			JsonObject envelope = new JsonObject();
 			envelope["meta"] = meta;
 			envelope["result"] = result;
-			envelope["updates"] = new JsonArray();
+			envelope["updates"] = request.updates;
 			Reply(context, 200, "application/json; charset=utf-8", Encoding.UTF8.GetBytes(envelope.ToJsonString()));
 		}
 
@@ -207,6 +213,8 @@ namespace GameServer
 		public string path;
 		public string accessToken;
 		public Dictionary<string, string> parameters;
+		// What the answer changed of the replies that the client keeps (uri and content), sent as the envelope's updates.
+		public JsonArray updates = new JsonArray();
 
 		public string Get(string key)
 		{

@@ -12,6 +12,12 @@ namespace LuaInterface
 	{
 		readonly NLua.Lua mLua = new NLua.Lua();
 
+		public Lua()
+		{
+			// Strings cross over byte for byte, as LuaInterface gave them: the game itself decodes Lua's UTF-8 (LuaToCSharpStringConverter).
+			mLua.State.Encoding = System.Text.Encoding.Latin1;
+		}
+
 		public object this[string fullPath]
 		{
 			get { return ToGame(GetPath(fullPath)); }

@@ -1,6 +1,9 @@
 -- Main script of the game's Lua side, run by QUABERENLuaManager.InitLuaContext after the saved flags.
 VERSION = "1.1"
 
+-- The loading tips (GetRandomTips) are also asked for once this context is up.
+require "Tips"
+
 Flag = Flag or {}
 
 App = App or {}
@@ -56,3 +59,20 @@ end
 function IsNextContinentAvailable(continentID)
 	return true
 end
+
+-- Labyrinth missions (bingo cells and labyrinth missions): OnGetValue is the mission's count so far, OnCheck whether it reaches
+-- the mission's "count" parameter, OnProgress keeps the run's count in Flag when the run ends (before the run's values are reset).
+App.LabyrinthMissions = App.LabyrinthMissions or {}
+
+App.LabyrinthMissions.BreakFog = {
+	OnGetValue = function(missionID)
+		return (Flag["BreakFog:" .. missionID] or 0) + (GetLabyrinthMissionValueFromGame("BrokenFogCount") or 0)
+	end,
+	OnCheck = function(missionID)
+		local params = GetLabyrinthMissionParams(missionID)
+		return params ~= nil and App.LabyrinthMissions.BreakFog.OnGetValue(missionID) >= params.count
+	end,
+	OnProgress = function(missionID)
+		Flag["BreakFog:" .. missionID] = App.LabyrinthMissions.BreakFog.OnGetValue(missionID)
+	end,
+}

@@ -1,0 +1,276 @@
+// Stand-in for the game server's labyrinth and raid answers: stamina and battle points paid and recovered, labyrinth entry and exit with the run's rewards, raid entry and exit against the raid boss's life, and the raid results to receive.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	public partial class GameState
+	{
+		string mEnteredLabyrinthID;
+		readonly Dictionary<string, int> mRaidBossLife = new Dictionary<string, int>();
+		readonly List<JsonObject> mRaidResults = new List<JsonObject>();
+
+		JsonNode AnswerLabyrinth(ApiRequest request)
+		{
+			LoginBlock();
+			switch (request.path)
+			{
+			case "/login/user/recover_stamina":
+				return RecoverPoints("stamina_point", "stamina_start", "stamina_max", "stamina_interval");
+			case "/login/user/recover_bp":
+				return RecoverPoints("battle_point", "battle_start", "battle_max", "battle_interval");
+			case "/labyrinth/enter":
+				return EnterLabyrinth(request.Get("labyrinth_id"));
+			case "/labyrinth/exit":
+				return ExitLabyrinth(request.Get("labyrinth_action"));
+			case "/raid/enter":
+				return EnterRaid(request.Get("raid_id"), int.Parse(request.Get("bp_point") ?? "0"));
+			case "/raid/exit":
+				return ExitRaid(request.Get("raid_id"), request.Get("labyrinth_action"));
+			case "/raid/result/list":
+				return ObjectOf("RaidResults", new JsonArray(mRaidResults.Select(r => r.DeepClone()).ToArray()));
+			default:
+				return ReceiveRaidResult(request.Get("raid_id"));
+			}
+		}
+
+		// Points (stamina or BP) are kept as their value at the start time; one comes back every interval of the settings, up to the maximum.
+		int CurrentPoints(string pointKey, string startKey, string maxKey, string intervalKey, out DateTime start)
+		{
+			int points = (int)mLogin[pointKey];
+			int max = (int)mLogin[maxKey];
+			int interval = (int)ReadData("api/application/settings.json")["settings"][intervalKey];
+			DateTime now = ServerNow();
+			string startText = (string)mLogin[startKey];
+			if (string.IsNullOrEmpty(startText) || interval <= 0)
+			{
+				start = now;
+				return points;
+			}
+			start = DateTime.ParseExact(startText, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+			int recovered = Math.Max(0, (int)((now - start).TotalSeconds / interval));
+			if (points + recovered >= max)
+			{
+				start = now;
+				return Math.Max(points, max);
+			}
+			start = start.AddSeconds(recovered * interval);
+			return points + recovered;
+		}
+
+		void PayPoints(string pointKey, string startKey, string maxKey, string intervalKey, int cost)
+		{
+			DateTime start;
+			int current = CurrentPoints(pointKey, startKey, maxKey, intervalKey, out start);
+			if (current < cost)
+			{
+				throw new ApiException(400, "Not enough " + pointKey + ".");
+			}
+			mLogin[pointKey] = current - cost;
+			mLogin[startKey] = start.ToString("yyyy-MM-dd HH:mm:ss");
+		}
+
+		// One premium stone fills the points up to the maximum.
+		JsonNode RecoverPoints(string pointKey, string startKey, string maxKey, string intervalKey)
+		{
+			PayFrom("stone", 1);
+			mLogin[pointKey] = (int)mLogin[maxKey];
+			mLogin[startKey] = Timestamp(DateTime.UtcNow);
+			return LoginBlock();
+		}
+
+		JsonNode EnterLabyrinth(string labyrinthID)
+		{
+			string file = Path.Combine(mDataFolder, "api", "labyrinth", "enter", labyrinthID + ".json");
+			if (!File.Exists(file))
+			{
+				throw new ApiException(404, "No labyrinth has the id " + labyrinthID + ".");
+			}
+			JsonNode entered = JsonNode.Parse(File.ReadAllText(file));
+			string regionFile = Path.Combine(mDataFolder, "api", "region", "show", (string)entered["labyrinth"]["region_id"] + ".json");
+			int cost = 0;
+			if (File.Exists(regionFile))
+			{
+				JsonNode listed = ((JsonArray)JsonNode.Parse(File.ReadAllText(regionFile))["region"]["labyrinths"]).FirstOrDefault(l => (string)l["id"] == labyrinthID);
+				cost = listed == null ? 0 : (int)listed["stamina_cost"];
+			}
+			PayPoints("stamina_point", "stamina_start", "stamina_max", "stamina_interval", cost);
+			mEnteredLabyrinthID = labyrinthID;
+			return entered;
+		}
+
+		// The run's log names what the player took: the drops of its stages and the enemies it defeated, whose gold and exp the entered labyrinth lists.
+		JsonObject RunRewards(JsonNode labyrinth, string labyrinthAction, out int goldBase, out int expBase)
+		{
+			JsonNode action = JsonNode.Parse(labyrinthAction);
+			JsonArray enemies = (JsonArray)labyrinth["monsters"];
+			JsonArray drops = new JsonArray();
+			goldBase = 0;
+			expBase = 0;
+			foreach (JsonNode stage in action["stages"]?.AsArray() ?? new JsonArray())
+			{
+				if (stage == null)
+				{
+					continue;
+				}
+				foreach (JsonNode drop in stage["drops"]?.AsArray() ?? new JsonArray())
+				{
+					JsonObject reward = new JsonObject();
+					reward["monsters"] = new JsonArray();
+					reward["materials"] = new JsonArray();
+					if ((string)drop["monster"] != null)
+					{
+						reward["monsters"].AsArray().Add((string)drop["monster"]);
+					}
+					if ((string)drop["material"] != null)
+					{
+						reward["materials"].AsArray().Add((string)drop["material"]);
+					}
+					JsonObject given = GiveReward(reward);
+					given["gold"] = (int)drop["gold"];
+					goldBase += (int)drop["gold"];
+					drops.Add(given);
+				}
+				foreach (JsonNode enemy in stage["enemies"]?.AsArray() ?? new JsonArray())
+				{
+					JsonNode listed = enemies.FirstOrDefault(m => (string)m["monsterID"] == (string)enemy["master_id"]);
+					if (listed != null && (int)enemy["died_turn"] > -1)
+					{
+						goldBase += (int)listed["gold"];
+						expBase += (int)listed["exp"];
+					}
+				}
+			}
+			mLogin["gold"] = (int)mLogin["gold"] + goldBase;
+			mLogin["exp"] = (int)mLogin["exp"] + expBase;
+			JsonObject result = new JsonObject();
+			result["drops"] = drops;
+			result["gold_base"] = goldBase;
+			result["exp_base"] = expBase;
+			result["percent_gold_bonus"] = 0;
+			result["percent_exp_bonus"] = 0;
+			return result;
+		}
+
+		JsonNode ExitLabyrinth(string labyrinthAction)
+		{
+			if (mEnteredLabyrinthID == null)
+			{
+				throw new ApiException(400, "The user is in no labyrinth.");
+			}
+			JsonNode labyrinth = ReadData("api/labyrinth/enter/" + mEnteredLabyrinthID + ".json")["labyrinth"];
+			int goldBase, expBase;
+			JsonObject result = RunRewards(labyrinth, labyrinthAction, out goldBase, out expBase);
+			result["labyrinth_id"] = mEnteredLabyrinthID;
+			result["missions"] = new JsonArray();
+			mEnteredLabyrinthID = null;
+			return result;
+		}
+
+		JsonNode RaidEvent()
+		{
+			return ReadData("api/raid/event.json")["event"];
+		}
+
+		JsonNode FindRaid(string raidID)
+		{
+			JsonNode raidEvent = RaidEvent();
+			JsonNode raid = raidEvent == null ? null : ((JsonArray)ReadData("api/region/show/" + (string)raidEvent["region_id"] + ".json")["region"]["raids"]).FirstOrDefault(r => (string)r["id"] == raidID);
+			if (raid == null)
+			{
+				throw new ApiException(404, "No raid has the id " + raidID + ".");
+			}
+			if (!mRaidBossLife.ContainsKey(raidID))
+			{
+				mRaidBossLife[raidID] = (int)raid["boss"]["life"];
+			}
+			return raid;
+		}
+
+		// Entering pays the battle points chosen; a boss already defeated is answered as killed.
+		JsonNode EnterRaid(string raidID, int battlePoints)
+		{
+			JsonNode raid = FindRaid(raidID);
+			JsonObject result = new JsonObject();
+			if (mRaidBossLife[raidID] <= 0)
+			{
+				result["killed"] = true;
+				return result;
+			}
+			PayPoints("battle_point", "battle_start", "battle_max", "battle_interval", battlePoints);
+			result["labyrinth"] = ReadData("api/raid/enter/" + raidID + ".json")["labyrinth"].DeepClone();
+			result["boss_life"] = mRaidBossLife[raidID];
+			result["turn_count"] = (int)raid["turn_count"];
+			result["killed"] = false;
+			return result;
+		}
+
+		// The boss loses the points of the player's hits in the run's battles; the run's result waits to be received.
+		JsonNode ExitRaid(string raidID, string labyrinthAction)
+		{
+			JsonNode raid = FindRaid(raidID);
+			int damage = 0;
+			foreach (JsonNode stage in JsonNode.Parse(labyrinthAction)["stages"]?.AsArray() ?? new JsonArray())
+			{
+				foreach (JsonNode battle in stage?["battles"]?.AsArray() ?? new JsonArray())
+				{
+					if ((string)battle["target"] == "pte" && (string)battle["enemy_monster_id"] == (string)raid["boss"]["master_id"])
+					{
+						damage += (int)battle["player_point"];
+					}
+				}
+			}
+			bool wasAlive = mRaidBossLife[raidID] > 0;
+			mRaidBossLife[raidID] = Math.Max(0, mRaidBossLife[raidID] - damage);
+			bool killed = wasAlive && mRaidBossLife[raidID] == 0;
+
+			int goldBase, expBase;
+			JsonObject result = RunRewards(ReadData("api/raid/enter/" + raidID + ".json")["labyrinth"], labyrinthAction, out goldBase, out expBase);
+			result["killed"] = killed;
+			result["can_help_request"] = !killed && mRaidBossLife[raidID] > 0;
+
+			mRaidResults.RemoveAll(r => (string)r["raid_id"] == raidID);
+			JsonObject raidResult = new JsonObject();
+			raidResult["raid_id"] = raidID;
+			raidResult["received"] = false;
+			raidResult["under_holding"] = mRaidBossLife[raidID] > 0;
+			raidResult["killed_by_user"] = killed;
+			mRaidResults.Add(raidResult);
+			return result;
+		}
+
+		// A defeated boss's result gives the event's rewards of its raid level: attending, clearing and, to the player whose hit defeated it, the killing reward.
+		JsonNode ReceiveRaidResult(string raidID)
+		{
+			JsonObject raidResult = mRaidResults.FirstOrDefault(r => (string)r["raid_id"] == raidID && !(bool)r["received"] && !(bool)r["under_holding"]);
+			if (raidResult == null)
+			{
+				throw new ApiException(404, "No result of the raid " + raidID + " is to be received.");
+			}
+			JsonNode raidEvent = RaidEvent();
+			int level = (int)raidEvent["raid_level"];
+			JsonNode rewards = ((JsonArray)raidEvent["rewards"]).FirstOrDefault(r => (int)r["min_level"] <= level && level <= (int)r["max_level"]);
+			JsonObject given = new JsonObject();
+			given["attend"] = rewards == null ? null : GiveReward(rewards["attend_content"]);
+			given["clear"] = rewards == null ? null : GiveReward(rewards["clear_content"]);
+			given["killed"] = rewards == null || !(bool)raidResult["killed_by_user"] ? null : GiveReward(rewards["killed_content"]);
+			given["mvp"] = null;
+			raidResult["received"] = true;
+
+			JsonObject received = new JsonObject();
+			foreach (string key in new[] { "name", "raid_level", "continent_id", "spot_id", "region_id", "open_time", "close_time", "bp1_turn", "bp3_turn" })
+			{
+				received[key] = raidEvent[key].DeepClone();
+			}
+			JsonNode raid = FindRaid(raidID).DeepClone();
+			raid["boss"]["life"] = mRaidBossLife[raidID];
+			received["raid"] = raid;
+			received["rewards"] = given;
+			return ObjectOf("RaidResult", received);
+		}
+	}
+}

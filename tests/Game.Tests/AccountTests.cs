@@ -1,0 +1,362 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// Jobs 20 (premium stones), 21 (item shop, box expansion, inventory use), 22 (friends), 26 (presents, message box), 28 (options), 29 (profile edit), 30 (account migration).
+public class AccountTests : IDisposable
+{
+	readonly GameSession mSession = new GameSession();
+
+	public void Dispose()
+	{
+		Store.testPaysNextPurchase = false;
+		mSession.Dispose();
+	}
+
+	static Profile CurrentProfile
+	{
+		get { return ProfileManager.GetInstance().currentProfile; }
+	}
+
+	// Sets a serialized field as the prefab would.
+	static void Serialize(object component, string field, object value)
+	{
+		component.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(component, value);
+	}
+
+	static T Widget<T>(GameObject parent, string name) where T : Component
+	{
+		GameObject child = new GameObject(name);
+		child.transform.parent = parent.transform;
+		return child.AddComponent<T>();
+	}
+
+	// A controller that the scene would hold, not yet shown: its Start does not run.
+	static T SceneController<T>() where T : Component
+	{
+		GameObject owner = new GameObject(typeof(T).Name);
+		owner.SetActive(false);
+		return owner.AddComponent<T>();
+	}
+
+	// Presses the button of the alert on top, as the player's tap (NGUI's OnClick) would.
+	static void PressAlertButton(string title)
+	{
+		GameSession.Await(() => QUABERENAlertView.GetCountOfAlertViews() > 0, "an alert with " + title);
+		QUABERENAlertViewButton button = UnityEngine.Object.FindObjectsOfType<QUABERENAlertViewButton>().Last(b => b.name == title);
+		button.gameObject.SendMessage("OnClick");
+	}
+
+	static int InventoryCount(string masterID)
+	{
+		return CurrentProfile.GetInventoryCount(masterID);
+	}
+
+	[Fact]
+	public void PremiumShopPricesTheListedProductsAndOnlyAPaidPurchaseAddsStones()
+	{
+		mSession.BootToLobby();
+		PurchaseManager purchaseManager = PurchaseManager.GetInstance();
+		int stones = CurrentProfile.premiumCurrency;
+
+		IapItemJSON[] iapItems = null;
+		PurchaseManager.UpdateProductIdentifiers(items => iapItems = items, () => { });
+		GameSession.Await(() => iapItems != null, "/shop/iap/list");
+		Assert.Equal(new[] { "stone1", "stone6", "stone30" }, iapItems.Select(i => i.id));
+		Dictionary<string, SKProduct> products = null;
+		purchaseManager.callbackRequestProduct = info => products = info;
+		Assert.True(purchaseManager.RequestProductPriceInfo());
+		GameSession.Await(() => products != null, "the store's prices");
+		Assert.Equal(new[] { "stone1", "stone6", "stone30" }, products.Keys);
+		Assert.Equal("¥100", products["stone6"].localizedPriceString);
+
+		bool finished = false;
+		purchaseManager.PurchaseSequence("stone6", () => finished = true);
+		PressAlertButton("OK");
+		Assert.True(finished);
+		Assert.Equal(stones, CurrentProfile.premiumCurrency);
+		Assert.Null(PurchaseManager.CheckPendingPurchase());
+
+		Store.testPaysNextPurchase = true;
+		finished = false;
+		purchaseManager.PurchaseSequence("stone6", () => finished = true);
+		GameSession.Await(() => finished, "/shop/iab/purchase");
+		Assert.Equal(stones + 6, CurrentProfile.premiumCurrency);
+		Assert.Null(PurchaseManager.CheckPendingPurchase());
+		Assert.Equal(0, QUABERENAlertView.GetCountOfAlertViews());
+	}
+
+	[Fact]
+	public void ItemShopPageBuysTheItemAndTheBoxExpansionAndInventoryUseReachTheProfile()
+	{
+		mSession.BootToLobby();
+		int stones = CurrentProfile.premiumCurrency;
+		int potions = InventoryCount("IN0010");
+		int boxCapacity = CurrentProfile.monsterBoxCapacity;
+
+		// The item shop view as Init wires it: the web view's purchase URLs go to PurchaseShopItem.
+		ShopWebViewController webView = new GameObject("ItemShopWebView").AddComponent<ShopWebViewController>();
+		ItemShopViewController itemShop = SceneController<ItemShopViewController>();
+		Serialize(itemShop, "itemShopWebView", webView);
+		webView.SetCallback((Action<string, int, string, string>)Delegate.CreateDelegate(typeof(Action<string, int, string, string>), itemShop, "PurchaseShopItem"));
+
+		itemShop.gameObject.SendMessage("ShowItemShopWebView");
+		GameSession.Await(() => !webView.IsLoading, "/shop/item/view.html");
+		Assert.True(webView.IsVisible());
+
+		// The page's link, as the player taps it.
+		webView.GetComponent<NativeWebView>().LoadURL(AppInfo.customURLScheme + "://shop/item/purchase?shop_id=stamina_potion_1");
+		PressAlertButton("OK");
+		Assert.Equal(stones - 1, CurrentProfile.premiumCurrency);
+		Assert.Equal(potions + 1, InventoryCount("IN0010"));
+		GameSession.Await(() => !webView.IsLoading, "/shop/item/view.html again");
+		Assert.True(webView.IsVisible());
+
+		ContentJSON content = null;
+		ShopManager.GetInstance().PurchaseShopItemRequest("monster_box_5", 1, c => content = c, () => { });
+		GameSession.Await(() => content != null, "/shop/item/purchase monster_box_5");
+		Assert.Equal(5, content.monsterbox);
+		Assert.Equal(boxCapacity + 5, CurrentProfile.monsterBoxCapacity);
+		Assert.Equal(stones - 2, CurrentProfile.premiumCurrency);
+
+		bool used = false;
+		InventoryJSON potion = new InventoryJSON();
+		potion.master_id = "IN0010";
+		potion.count = 1;
+		InventoryManager.GetInstance().UseInventoriesRequest(new[] { potion }, () => used = true, () => { });
+		GameSession.Await(() => used, "/inventory/use");
+		Assert.Equal(potions, InventoryCount("IN0010"));
+	}
+
+	[Fact]
+	public void FriendRequestsAreAnsweredSentAndRemovedAndSearchAndInviteCodeWork()
+	{
+		mSession.BootToLobby();
+		FriendManager friends = FriendManager.GetInstance();
+
+		Friendship[] list = null;
+		friends.ShowFriendListRequest(l => list = l, () => { });
+		GameSession.Await(() => list != null, "/friend/list");
+		Assert.Equal("アカネ", Assert.Single(list).user.nickname);
+
+		Pending[] pendings = null;
+		friends.UpdatePendingIdsRequest(() => friends.ShowPendingListRequest(0, 10, p => pendings = p, () => { }), () => { });
+		GameSession.Await(() => pendings != null, "/friend/pending/ids and show");
+		Pending received = Assert.Single(pendings);
+		Assert.Equal(PendingRequest.Receive, received.request);
+
+		bool? accepted = null;
+		friends.AnswerPendingFriendRequest(received.user.id, true, ok => accepted = ok, () => { });
+		GameSession.Await(() => accepted != null, "/friend/pending/answer");
+		Assert.True(accepted);
+
+		Bot[] found = null;
+		BotManager.GetInstance().SearchBotRequest("200003", bots => found = bots, () => { });
+		GameSession.Await(() => found != null, "/bot/search");
+		Bot stranger = Assert.Single(found);
+		Assert.False(stranger.is_friend);
+
+		bool? requested = null;
+		friends.SendFriendRequest(stranger.user.id, ok => requested = ok, () => { });
+		GameSession.Await(() => requested != null, "/friend/request");
+		Assert.True(requested);
+
+		bool answered = false;
+		friends.UpdateFriendIdsRequest(() => answered = true, () => { });
+		GameSession.Await(() => answered, "/friend/ids");
+		bool? removed = null;
+		friends.SendFriendDeleteRequest("200001", ok => removed = ok, () => { });
+		GameSession.Await(() => removed != null, "/friend/delete");
+		Assert.True(removed);
+
+		list = null;
+		friends.ShowFriendListRequest(l => list = l, () => { });
+		GameSession.Await(() => list != null, "/friend/list again");
+		Assert.Equal("200002", Assert.Single(list).user.id);
+		pendings = null;
+		friends.ShowPendingListRequest(p => pendings = p, () => { });
+		GameSession.Await(() => pendings != null, "/friend/pending/list");
+		Assert.Equal(PendingRequest.Sent, Assert.Single(pendings).request);
+
+		bool created = false;
+		CampaignManager campaign = CampaignManager.GetInstance();
+		campaign.CreateInviteCodeRequest(ApplicationManager.GetInstance().GetInviteCampaignID(), () => created = true, () => { });
+		GameSession.Await(() => created, "/dorbetor/invite_create");
+		Assert.Equal(CurrentProfile.invitationCode.ToString(), campaign.inviteCode);
+		Assert.EndsWith("?code=" + campaign.inviteCode, campaign.inviteURL);
+	}
+
+	[Fact]
+	public void PresentIsReceivedOnce()
+	{
+		mSession.BootToLobby();
+		LobbyUIController lobby = SceneController<LobbyUIController>();
+		int boosters = InventoryCount("IN0027");
+
+		ContentJSON content = null;
+		lobby.ReceivePresent("campaign_booster", c => content = c);
+		GameSession.Await(() => content != null, "/present/receive");
+		Assert.Equal("IN0027", Assert.Single(content.inventories).master_id);
+		Assert.Equal(boosters + 2, InventoryCount("IN0027"));
+
+		bool again = false;
+		lobby.ReceivePresent("campaign_booster", c => {
+			content = c;
+			again = true;
+		});
+		GameSession.Await(() => again, "/present/ids");
+		Assert.Null(content);
+		Assert.Equal(boosters + 2, InventoryCount("IN0027"));
+	}
+
+	[Fact]
+	public void MessagesAreReadForTheirContentReadAllAndDeleted()
+	{
+		mSession.BootToLobby();
+		MessageManager messages = MessageManager.GetInstance();
+		int stones = CurrentProfile.premiumCurrency;
+		int gold = CurrentProfile.money;
+
+		Message[] shown = null;
+		messages.UpdateMessageIdsRequest(() => messages.ShowMessageListRequest(0, 10, m => shown = m, () => { }), () => { });
+		GameSession.Await(() => shown != null, "/message/ids and show");
+		Assert.Equal(3, shown.Length);
+		Assert.Equal(3, messages.GetUnreadMessageCount());
+
+		List<int> updated = null;
+		ContentJSON content = null;
+		messages.ReadMessageRequest(0, (c, indexes) => { content = c; updated = indexes; }, () => { });
+		GameSession.Await(() => updated != null, "/message/read");
+		Assert.Equal(1, content.stone);
+		Assert.Equal(new[] { 0 }, updated);
+		Assert.True(messages.GetMessage(0).is_read);
+		Assert.Equal(stones + 1, CurrentProfile.premiumCurrency);
+
+		ContentJSON[] contents = null;
+		messages.ReadAllMessageRequest((c, indexes) => { contents = c; updated = indexes; }, () => { });
+		GameSession.Await(() => contents != null, "/message/readall");
+		Assert.Equal(500, Assert.Single(contents).gold);
+		Assert.Equal(new[] { 1, 2 }, updated);
+		Assert.Equal(gold + 500, CurrentProfile.money);
+
+		bool deleted = false;
+		messages.DeleteMessageRequest(1, () => deleted = true, () => { });
+		GameSession.Await(() => deleted, "/message/delete");
+		Assert.Equal(MessageContainer.TRASH, messages.GetMessage(1).container);
+		bool listed = false;
+		messages.UpdateMessageIdsRequest(() => listed = true, () => { });
+		GameSession.Await(() => listed, "/message/ids again");
+		Assert.Equal(2, messages.GetMessageCount());
+		Assert.Equal(0, messages.GetUnreadMessageCount());
+	}
+
+	[Fact]
+	public void OptionsKeepTheChangedVolumeAndNotificationOnTheServerAndInThePreferences()
+	{
+		mSession.BootToLobby();
+		OptionsViewController options = SceneController<OptionsViewController>();
+		UISlider bgmSlider = Widget<UISlider>(options.gameObject, "BGMVolumeSlider");
+		Serialize(options, "bgmVolumeSlider", bgmSlider);
+		Serialize(options, "seVolumeSlider", Widget<UISlider>(options.gameObject, "SEVolumeSlider"));
+		UISysFontLabel staminaLabel = Widget<UISysFontLabel>(options.gameObject, "StaminaNotificationLabel");
+		Serialize(options, "staminaNotificationButtonLabel", staminaLabel);
+
+		// What Show does with the server's settings.
+		UserSetting shown = null;
+		UserSettingManager.GetInstance().RequestLoginUserSettings(s => shown = s);
+		GameSession.Await(() => shown != null, "/login/user/settings");
+		CurrentProfile.userSettings = shown;
+		Assert.Equal(10, shown.volumeBGM);
+
+		bgmSlider.sliderValue = 0.3f;
+		options.gameObject.SendMessage("DidBGMVolumeSliderChange");
+		options.gameObject.SendMessage("DidPressStaminaNotificationButton");
+		// The BGM source is the AudioManager's first AudioSource.
+		Assert.Equal(0.3f, AudioManager.GetInstance().GetComponent<AudioSource>().volume, 3);
+		Assert.Equal("OFF", staminaLabel.Text);
+
+		options.Hide(false);
+		GameSession.Await(() => (int)mSession.server.State.Settings["volume_bgm"] == 3, "/login/user/edit_settings");
+		Assert.False((bool)mSession.server.State.Settings["notification_stamina"]);
+		Assert.Contains("\"volumeBGM\":3", PlayerPrefs.GetString("Profile"));
+
+		UserSetting reloaded = null;
+		UserSettingManager.GetInstance().RequestLoginUserSettings(s => reloaded = s);
+		GameSession.Await(() => reloaded != null, "/login/user/settings again");
+		Assert.Equal(3, reloaded.volumeBGM);
+		Assert.False(reloaded.notificationStamina);
+	}
+
+	[Fact]
+	public void ProfileEditRefusesAnNGWordAndSavesAnAcceptedName()
+	{
+		mSession.BootToLobby();
+		UserDetailViewController detail = SceneController<UserDetailViewController>();
+		UISysFontLabelInput nameField = Widget<UISysFontLabelInput>(detail.gameObject, "NameField");
+		Serialize(detail, "nameField", nameField);
+
+		nameField.text = " 運営 ";
+		detail.gameObject.SendMessage("DidPressDoneEditingButton");
+		PressAlertButton("OK");
+		Assert.True(nameField.selected);
+
+		// The view's first frame hides it (Start); shown again, it saves an accepted name through SaveProfileChanges.
+		detail.gameObject.SetActive(true);
+		FrameLoop.RunFrame();
+		detail.gameObject.SetActive(true);
+		bool saved = false;
+		MethodInfo save = typeof(UserDetailViewController).GetMethod("SaveProfileChanges", BindingFlags.Instance | BindingFlags.NonPublic);
+		detail.StartCoroutine((IEnumerator)save.Invoke(detail, new object[] { "ミナト", "", null, (Action)(() => saved = true), (Action)(() => { }) }));
+		GameSession.Await(() => saved, "/login/user/update");
+		Assert.Equal("ミナト", CurrentProfile.name);
+	}
+
+	[Fact]
+	public void MigrationOutThenInMovesTheUserToTheNewCredentials()
+	{
+		mSession.BootToLobby();
+		MigrationManager migration = MigrationManager.GetInstance();
+
+		// The move-out screen: Show fills in the migration ID, the player sets a password.
+		OutMigrationViewController outMigration = SceneController<OutMigrationViewController>();
+		UISysFontLabelInput outIDField = Widget<UISysFontLabelInput>(outMigration.gameObject, "MigrationIDField");
+		UISysFontLabelInput outPasswordField = Widget<UISysFontLabelInput>(outMigration.gameObject, "PasswordField");
+		Serialize(outMigration, "migrationIDField", outIDField);
+		Serialize(outMigration, "passwordField", outPasswordField);
+		string migrationID = null;
+		migration.GetMigrationID(id => migrationID = id, () => { });
+		GameSession.Await(() => migrationID != null, "/login/user/migration");
+		outIDField.text = migrationID;
+		outPasswordField.text = "pass1234";
+		outMigration.gameObject.SendMessage("DidPressMigrateButton");
+		PressAlertButton("設定する");
+		PressAlertButton("OK");
+		string oldUiid = PLNetworkManager.Instance.uiid;
+
+		// The title's migration screen on the other device.
+		InMigrationUIController inMigration = SceneController<InMigrationUIController>();
+		UISysFontLabelInput idField = Widget<UISysFontLabelInput>(inMigration.gameObject, "MigrationIDField");
+		UISysFontLabelInput passwordField = Widget<UISysFontLabelInput>(inMigration.gameObject, "PasswordField");
+		Serialize(inMigration, "migrationIDField", idField);
+		Serialize(inMigration, "passwordField", passwordField);
+		idField.text = migrationID;
+		passwordField.text = "pass1234";
+		inMigration.gameObject.SendMessage("DidPressMigrateButton");
+		PressAlertButton("移行する");
+		GameSession.Await(() => PlayerPrefs.GetInt("NeedsToLoadPreferences") == 1, "/login/user/migration/in");
+
+		Assert.NotEqual(oldUiid, mSession.server.State.Uiid);
+		Assert.Equal(mSession.server.State.Uiid, PLNetworkManager.Instance.uiid);
+		Assert.Equal(mSession.server.State.AccessToken, PLNetworkManager.Instance.accessToken);
+		Assert.False(PlayerPrefs.HasKey("Profile"));
+		Assert.Equal(2, AppInfo.tutorialProgress);
+
+		Application.LoadLevel("TitleScreen");
+		Assert.True(FrameLoop.RunUntil(() => Application.loadedLevelName == "Lobby", 120f), "still on " + Application.loadedLevelName);
+		Assert.Equal("100001", CurrentProfile.profileID);
+	}
+}

@@ -1,0 +1,338 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using LitJson;
+using UnityEngine;
+using Xunit;
+
+// Jobs 6, 7, 8, 11, 12 and 31: entering a labyrinth, what runs of it without its scene, finishing or resuming a run, raids, and the cloud backup of preferences and Lua flags.
+public class LabyrinthTests : IDisposable
+{
+	readonly GameSession mSession = new GameSession();
+
+	public void Dispose()
+	{
+		mSession.Dispose();
+	}
+
+	// The profile is made anew by each login.
+	static Profile Current()
+	{
+		return ProfileManager.GetInstance().currentProfile;
+	}
+
+	static void Run(Action<Action> request, string what)
+	{
+		bool done = false;
+		request(() => done = true);
+		GameSession.Await(() => done, what);
+	}
+
+	// The helper list of ChooseBotListViewController (BotManager), as LabyrinthTabUIController.DidChooseBot receives it.
+	static Bot ChooseBot()
+	{
+		Run(done => BotManager.GetInstance().UpdateBotListRequest(done, null), "/bot/list");
+		return BotManager.GetInstance().GetBot(0);
+	}
+
+	// LabyrinthTabUIController.UpdateMonsterTeam: every deck to /monster/team/update, then the login again.
+	static void UpdateMonsterTeam()
+	{
+		Profile profile = ProfileManager.GetInstance().currentProfile;
+		List<TeamJSON> teams = new List<TeamJSON>();
+		foreach (Deck deck in profile.monsterDeckList)
+		{
+			TeamJSON team = new TeamJSON();
+			team.number = deck.number;
+			team.monster_ids = deck.monsterIDs.ToArray();
+			team.leader_monster_id = deck.leaderMonster;
+			team.friend_index = deck.friendIndex;
+			teams.Add(team);
+		}
+		NetworkRequest request = PLNetworkManager.Instance.UpdateMonsterTeam(JsonMapper.ToJson(teams.ToArray()), profile.monsterDeck.number);
+		Run(done => request.Send(response => ProfileManager.GetInstance().UpdateProfile(done), response => Assert.Fail(response.text)), "/monster/team/update");
+	}
+
+	// LabyrinthTabUIController.EnterLabyrinth: /labyrinth/enter, then the data to load, the chosen helper and the level-only save (the preferences are saved while the transition fog plays).
+	static void EnterLabyrinth(string labyrinthID, Bot bot)
+	{
+		UpdateMonsterTeam();
+		NetworkRequest request = PLNetworkManager.Instance.EnterLabyrinth(labyrinthID, bot.user.id, bot.leader_monster.id, ProfileManager.GetInstance().currentProfile.monsterDeck.number);
+		Run(done => request.Send(response => done(), response => Assert.Fail(response.text)), "/labyrinth/enter");
+		Run(done => PreferencesManager.GetInstance().SavePreferences(done), "/warehouse/set");
+		PLLuaManager.GetInstance().RaiseEvent("OnEnterLabyrinth", labyrinthID);
+		JSONLabyrinthData labyrinthData = JsonMapper.ToObject<JSONLabyrinthData>(JsonMapper.ToObject(request.response.result)["labyrinth"].ToJson());
+		ProfileManager.GetInstance().mJSONToLoad = JsonMapper.ToJson(labyrinthData);
+		ProfileManager.GetInstance().currentProfile.chosenBot = bot;
+		ProfileManager.GetInstance().Save();
+		SerializeManager.GetInstance().SaveGame(true);
+	}
+
+	// The lobby's LobbyUIController (under its UI root, as in the scene) loads the level; its own Start, which builds the lobby's screens, is not run.
+	static void LoadLabyrinthLevel()
+	{
+		GameObject uiRoot = new GameObject("UI Root");
+		uiRoot.AddComponent<UIRoot>();
+		GameObject lobbyObject = new GameObject("LobbyUIController");
+		lobbyObject.transform.parent = uiRoot.transform;
+		LobbyUIController lobby = lobbyObject.AddComponent<LobbyUIController>();
+		lobby.enabled = false;
+		LobbyUIController.GetInstance().EnterLabyrinth();
+		GameSession.Await(() => Application.loadedLevelName == "InGameLabyrinth", "the level InGameLabyrinth");
+	}
+
+	// What Labyrinth.Initialize starts the run's log with, then a turn: a tile opened, an enemy met, hit and defeated (BattleLog of Player/Enemy), and a chest with its drop.
+	static void PlayFirstTurn(JSONLabyrinthData labyrinth, string enemyID, int damage)
+	{
+		Profile profile = ProfileManager.GetInstance().currentProfile;
+		InGameLogManager log = InGameLogManager.GetInstance();
+		log.Initialize(labyrinth.id, profile.monsterDeck, new int[6], labyrinth.stages.Count);
+		log.AddStageActionTurn();
+		log.AddOpenTile(0, 1);
+		int enemy = log.AddAppearMonsterAndDrop(enemyID, labyrinth.monsters[0].life, 0, 1, null, null, null, 0);
+		log.AddBattle(profile.monsterDeck.leaderMonster, enemyID, null, null, BattleLogTarget.P_T_E, BattleLogResult.HIT, damage, 0, null);
+		log.UpdateAppearMonster(enemy, -1);
+		int chest = log.AddAppearTreasureAndDrop(1, 1, null, "MT0002", null, 30);
+		log.UpdateAppearTreasure(chest);
+	}
+
+	[Fact]
+	public void EnteringALabyrinthWithAHelperAndTheSkillBoosterPaysItsStaminaAndLoadsTheLevel()
+	{
+		mSession.BootToLobby();
+		ProfileManager profiles = ProfileManager.GetInstance();
+		Assert.Equal(20, profiles.CalculateCurrentStaminaPoint());
+		Bot bot = ChooseBot();
+		Assert.Equal("200001", bot.user.id);
+		Assert.Equal("PL0015", bot.leader_monster.master_id);
+
+		// LabyrinthTabUIController.UseSkillBooster
+		InventoryJSON booster = new InventoryJSON();
+		booster.master_id = ApplicationManager.GetInstance().GetSkillBoosterInventoryID();
+		booster.count = ApplicationManager.GetInstance().GetSkillBoosterInventoryRequirement();
+		Assert.Equal(1, Current().GetSkillBoosterCount());
+		Run(done => InventoryManager.GetInstance().UseInventoriesRequest(new InventoryJSON[] { booster }, done, null), "/inventory/use");
+		Current().skillBoosted = true;
+		Assert.Equal(0, Current().GetSkillBoosterCount());
+
+		EnterLabyrinth("labyrinth_1", bot);
+		Run(done => profiles.UpdateProfile(done), "/login/user");
+		Assert.Equal(15, profiles.CalculateCurrentStaminaPoint());
+		Assert.Equal(1, PlayerPrefs.GetInt("LoadOnStart"));
+
+		// ConfirmToRestoreStaminaByUsingPhilosophersStones
+		Run(done => profiles.RecoverStaminaRequest(done, null), "/login/user/recover_stamina");
+		Assert.Equal(20, profiles.CalculateCurrentStaminaPoint());
+		Assert.Equal(4, Current().premiumCurrency);
+
+		LoadLabyrinthLevel();
+		JSONLabyrinthData labyrinth = LabyrinthManager.GetInstance().GetLabyrinthFromJSON(profiles.mJSONToLoad);
+		Assert.Equal("labyrinth_1", labyrinth.id);
+		Assert.Equal("200001", Current().chosenBot.user.id);
+		Assert.True(Current().skillBoosted);
+		Assert.Equal(1, PlayerPrefs.GetInt("LoadLevelFromJSON"));
+	}
+
+	[Fact]
+	public void TheEnteredLabyrinthIsLoggedAndAnItemOfBattleLuaRunsThroughGambitPlayer()
+	{
+		mSession.BootToLobby();
+		EnterLabyrinth("labyrinth_1", ChooseBot());
+		LoadLabyrinthLevel();
+		JSONLabyrinthData labyrinth = LabyrinthManager.GetInstance().GetLabyrinthFromJSON(ProfileManager.GetInstance().mJSONToLoad);
+		Assert.Single(labyrinth.stages);
+		Assert.Equal("PL0012", labyrinth.monsters[0].monsterID);
+
+		// The deck's elements against the enemy's (Fire): the attack ratios of PlayerAttackCalculator.
+		MonsterManager monsters = MonsterManager.GetInstance();
+		Element enemyElement = monsters.GetMonsterArchetypeFromID(labyrinth.monsters[0].monsterID).mElement;
+		List<float> ratios = new List<float>();
+		foreach (string uid in ProfileManager.GetInstance().currentProfile.monsterDeck.monsterIDs)
+		{
+			if (!string.IsNullOrEmpty(uid))
+			{
+				string masterID = ProfileManager.GetInstance().currentProfile.GetMonsterDataForUID(uid).mID;
+				ratios.Add(MonsterManager.GetAttackElementBonusRatio(enemyElement, monsters.GetMonsterArchetypeFromID(masterID).mElement));
+			}
+		}
+		Assert.Equal(new float[] { 1.0f, 1.5f, 0.5f, 0.9f }, ratios);
+
+		PlayFirstTurn(labyrinth, "PL0012", 50);
+		LabyrinthActionJSON action = JsonMapper.ToObject<LabyrinthActionJSON>(InGameLogManager.GetInstance().GetLabyrinthActionJSON());
+		Assert.Equal("labyrinth_1", action.labyrinth_id);
+		Assert.Equal(1, action.GetTurnCount());
+		Assert.Equal(1, action.GetNumDefeatedEnemies());
+		Assert.Equal("MT0002", action.GetDropList()[0].material);
+		Assert.Equal("b1", action.initial_party.monster_5.id);
+		Assert.Equal("pte", action.stages[0].battles[0].target);
+
+		// TileItem.OnCreate and OnClick: the item's commands from Items.IT0001.OnActive, played, then Items.IT0001.OnFinish.
+		GambitPlayer gambit = new GameObject("Item").AddComponent<GambitPlayer>();
+		gambit.InitCommandWithLua("Items.IT0001.OnActive", "IT0001");
+		Assert.Equal(new string[] { "GBPlaySE", "GBWaitTime", "GBRunLuaScript" }, Array.ConvertAll(gambit.commands, c => c.GetType().Name));
+		Assert.Equal("回復薬", QUABERENLuaManager.LuaToCSharpStringConverter(gambit.GetLuaString("Items.IT0001.Label")));
+		gambit.StartGambitSequence();
+		gambit.gambitEndActionDelegate = () => { PLLuaManager.GetInstance().CallFunction("Items.IT0001.OnFinish"); };
+		FrameLoop.RunFrame();
+		Assert.True(gambit.Running);
+		GameSession.Await(() => !gambit.Running, "the item's commands");
+		Assert.Equal(1, PLLuaManager.GetInstance().GetIntValue("Flag.usedPotionCount", 0));
+		Assert.Equal("IT0001", PLLuaManager.GetInstance().GetStringValue("Flag.lastUsedItem"));
+	}
+
+	[Fact]
+	public void AClearedRunPaysItsRewardsThroughTheExitChainAndReturnsToTheLobby()
+	{
+		mSession.BootToLobby();
+		int materials = Current().materials.Count;
+		EnterLabyrinth("labyrinth_1", ChooseBot());
+		LoadLabyrinthLevel();
+		PlayFirstTurn(LabyrinthManager.GetInstance().GetLabyrinthFromJSON(ProfileManager.GetInstance().mJSONToLoad), "PL0012", 50);
+
+		// Labyrinth.ExitLabyrinthRequest, with the InGameNetworkManager that Labyrinth.Start adds.
+		InGameNetworkManager network = new GameObject("Labyrinth").AddComponent<InGameNetworkManager>();
+		InGameLogManager.GetInstance().UpdateStageAction(Current().GetHealth(), true);
+		InGameLogManager.GetInstance().UpdateLabyrinthAction(0, true, ExitLabyrinthReason.Cleared);
+		InGameLogManager.GetInstance().UpdateAccomplishedLabyrinthMissions(new string[0]);
+		LabyrinthResult result = null;
+		network.ExitLabyrinth(r => result = r, true, InGameLogManager.GetInstance().GetLabyrinthActionJSON());
+		GameSession.Await(() => result != null, "/labyrinth/exit");
+		PLLuaManager.GetInstance().RaiseEvent("OnExitLabyrinth", true);
+		SerializeManager.GetInstance().ClearData();
+
+		Assert.Equal(40, result.goldBase);
+		Assert.Equal(5, result.expBase);
+		Assert.Single(result.drops);
+		Assert.Equal(1040, Current().money);
+		Assert.Equal(materials + 1, Current().materials.Count);
+		Assert.Contains(result.drops[0].materials[0], Current().preferences.newReceivedMaterials);
+		Assert.Equal(string.Empty, PlayerPrefs.GetString("ExitLabyrinthResponse"));
+		Assert.Equal(0, PlayerPrefs.GetInt("LoadOnStart"));
+
+		// InGameUIController.CheckReturnToLobby once the fog of ReturnToLobby has stopped; the fog and content are the prefab's.
+		GameObject uiObject = new GameObject("InGameUIController");
+		InGameUIController ui = uiObject.AddComponent<InGameUIController>();
+		GameObject fog = new GameObject("TransitionFog");
+		fog.transform.parent = uiObject.transform;
+		GameObject content = new GameObject("Content");
+		content.transform.parent = uiObject.transform;
+		SetField(ui, "transitionFog", fog.AddComponent<SsSprite>());
+		SetField(ui, "inGameUIContent", content);
+		ui.CallBackToLobby(null);
+		GameSession.Await(() => Application.loadedLevelName == "Lobby", "the level Lobby");
+	}
+
+	[Fact]
+	public void AnInterruptedRunIsResumedByTheTitle()
+	{
+		mSession.BootToLobby();
+		EnterLabyrinth("labyrinth_1", ChooseBot());
+		LoadLabyrinthLevel();
+
+		Application.LoadLevel("TitleScreen");
+		GameSession.Await(() => Application.loadedLevelName == "TitleScreen", "the title");
+		GameSession.Await(() => Application.loadedLevelName != "TitleScreen", "the boot");
+		Assert.Equal("InGameLabyrinth", Application.loadedLevelName);
+		SerializeObject saved = JsonMapper.ToObject<SerializeObject>(PlayerPrefs.GetString("SaveData"));
+		Assert.True(saved.levelOnly);
+		Assert.Equal("labyrinth_1", LabyrinthManager.GetInstance().GetLabyrinthFromJSON(saved.mLabyrinthJSONFull).id);
+	}
+
+	[Fact]
+	public void ARaidIsEnteredWithBattlePointsAndItsDefeatedBossPaysTheRaidResult()
+	{
+		mSession.BootToLobby();
+		ProfileManager profiles = ProfileManager.GetInstance();
+
+		// LobbyUIController.CheckRaidEvent, then the raid list of the event's region.
+		RaidEvent raidEvent = null;
+		Run(done => RaidManager.GetInstance().ShowRaidEventRequest(e => { raidEvent = e; done(); }, null), "/raid/event");
+		RegionJSON region = null;
+		Run(done => RegionManager.GetInstance().ShowRegionRequest(raidEvent.region_id, r => { region = r; done(); }), "/region/show");
+		Raid raid = new Raid(region.raids[0]);
+		Assert.Equal(500, raid.GetAdjustedBossMaxLife());
+
+		// DidPressRaidUseTPButton, then PrepareToEnterRaid and EnterRaid.
+		Assert.Equal(3, profiles.CalculateCurrentBattlePoint());
+		Bot bot = ChooseBot();
+		UpdateMonsterTeam();
+		int bossLife = 0;
+		int turns = 0;
+		string labyrinthData = null;
+		Run(done => RaidManager.GetInstance().EnterRaidRequest(raid.id, bot.user.id, bot.leader_monster.id, Current().monsterDeck.number, 1, (data, life, turnCount) => {
+			labyrinthData = data;
+			bossLife = life;
+			turns = turnCount;
+			done();
+		}, null, message => Assert.Fail(message)), "/raid/enter");
+		Assert.Equal(500, bossLife);
+		Assert.Equal(raidEvent.turn_count, turns);
+		Run(done => profiles.UpdateProfile(done), "/login/user");
+		Assert.Equal(2, profiles.CalculateCurrentBattlePoint());
+
+		// Labyrinth.ExitRaidRequest: the boss takes the hits of the run.
+		JSONLabyrinthData labyrinth = LabyrinthManager.GetInstance().GetLabyrinthFromJSON(labyrinthData);
+		Assert.Equal(raid.id, labyrinth.raid_id);
+		PlayFirstTurn(labyrinth, raid.boss.master_id, bossLife);
+		InGameLogManager.GetInstance().UpdateStageAction(Current().GetHealth(), true);
+		InGameLogManager.GetInstance().UpdateLabyrinthAction(0, true, ExitLabyrinthReason.Cleared);
+		LabyrinthResult result = null;
+		RaidManager.GetInstance().ExitRaidRequest(labyrinth.raid_id, true, InGameLogManager.GetInstance().GetLabyrinthActionJSON(), r => result = r);
+		GameSession.Await(() => result != null, "/raid/exit");
+		Assert.True(result.killed);
+		Assert.False(result.canRequestRescue);
+		string killedMessage = null;
+		Run(done => RaidManager.GetInstance().EnterRaidRequest(raid.id, bot.user.id, bot.leader_monster.id, Current().monsterDeck.number, 1, (data, life, turnCount) => Assert.Fail("entered a defeated raid"), null, message => {
+			killedMessage = message;
+			done();
+		}), "/raid/enter of the defeated boss");
+		Assert.Equal("すでに討伐されています。", killedMessage);
+
+		// LobbyUIController.CheckRaidResult and ShowRaidResultUI.
+		RaidResultJSON[] results = null;
+		Run(done => RaidManager.GetInstance().GetRaidResultList(r => { results = r; done(); }, null), "/raid/result/list");
+		Assert.False(results[0].received || results[0].under_holding);
+		int gold = Current().money;
+		int stones = Current().premiumCurrency;
+		ReceivedRaidResultJSON received = null;
+		Run(done => RaidManager.GetInstance().ReceiveRaidResult(results[0].raid_id, r => { received = r; profiles.UpdateProfile(done); }, null), "/raid/result/receive");
+		Assert.Equal(0, received.raid.boss.life);
+		Assert.Equal(gold + 150, Current().money);
+		Assert.Equal(stones + 1, Current().premiumCurrency);
+
+		// SuggestToRestoreBP: a stone fills the battle points.
+		Run(done => profiles.RecoverBPRequest(done, null), "/login/user/recover_bp");
+		Assert.Equal(3, profiles.CalculateCurrentBattlePoint());
+		Assert.Equal(stones, Current().premiumCurrency);
+	}
+
+	[Fact]
+	public void PreferencesAndLuaFlagsSavedToTheWarehouseAreRestored()
+	{
+		mSession.BootToLobby();
+		Profile profile = ProfileManager.GetInstance().currentProfile;
+		PLLuaManager lua = PLLuaManager.GetInstance();
+		lua.luaContext.DoString("Flag.metSage = true");
+		lua.SaveLuaFlag();
+		profile.AddFavoriteMonster("m2");
+		profile.preferences.pvpProgressID = "progress-1";
+		Run(done => PreferencesManager.GetInstance().SavePreferences(done), "/warehouse/set");
+
+		// What this device loses (ProfileManager.ClearCache marks the keys to clear on the next load).
+		lua.luaContext.DoString("Flag.metSage = nil");
+		PlayerPrefs.DeleteKey("advertizemental");
+		profile.preferences = new PreferencesJSON();
+		PlayerPrefs.SetString("preferenceKeysWillBeCleared", "pvpProgressID");
+
+		Run(done => PreferencesManager.GetInstance().LoadPreferences(done, () => Assert.Fail("/warehouse/get")), "/warehouse/get");
+		Assert.True(lua.GetBoolValue("Flag.metSage", false));
+		Assert.Contains("metSage", PlayerPrefs.GetString("advertizemental"));
+		Assert.Equal(new string[] { "m2" }, ProfileManager.GetInstance().currentProfile.preferences.favoriteMonsters);
+		Assert.Null(ProfileManager.GetInstance().currentProfile.preferences.pvpProgressID);
+	}
+
+	static void SetField(object target, string name, object value)
+	{
+		target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+	}
+}

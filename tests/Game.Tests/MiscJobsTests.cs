@@ -1,0 +1,326 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// Jobs 24 (bingo), 27 (labyrinth missions, achievements), 32 (tutorial), 33 (EldaRix links), 34 (deep links, campaigns), 35 (analytics), 36 (debug menu).
+public class MiscJobsTests : IDisposable
+{
+	readonly GameSession mSession = new GameSession();
+	readonly TextWriter mConsole = Console.Out;
+	readonly StringWriter mLog = new StringWriter();
+
+	public MiscJobsTests()
+	{
+		// The plug-in stand-ins and Application.OpenURL only log their calls.
+		Console.SetOut(TextWriter.Synchronized(mLog));
+	}
+
+	public void Dispose()
+	{
+		Console.SetOut(mConsole);
+		Social.Active = null;
+		// A new process starts with no bingo card in memory.
+		BingoManager.GetInstance().activeCardData = null;
+		mSession.Dispose();
+	}
+
+	string Log
+	{
+		get { return mLog.ToString(); }
+	}
+
+	// Sets a serialized field as the prefab would.
+	static void Serialize(object component, string field, object value)
+	{
+		component.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(component, value);
+	}
+
+	static T Widget<T>(GameObject parent, string name) where T : Component
+	{
+		GameObject child = new GameObject(name);
+		child.transform.parent = parent.transform;
+		return child.AddComponent<T>();
+	}
+
+	static BingoCardData[] ListBingoCards()
+	{
+		BingoCardData[] cards = null;
+		BingoManager.GetInstance().GetBingoCardList(list => cards = list, () => { });
+		GameSession.Await(() => cards != null, "/bingo/list");
+		return cards;
+	}
+
+	static BingoCardData SelectBingoCard(string id)
+	{
+		BingoCardData chosen = null;
+		bool answered = false;
+		BingoManager.GetInstance().SelectBingoCard(id, card => { chosen = card; answered = true; }, () => { });
+		GameSession.Await(() => answered, "/bingo/show");
+		return chosen;
+	}
+
+	[Fact]
+	public void ChosenBingoCardOpensCellsAndPaysTheCompletedLine()
+	{
+		mSession.BootToLobby();
+		BingoManager bingo = BingoManager.GetInstance();
+
+		BingoCardData offered = Assert.Single(ListBingoCards());
+		Assert.Equal("bundle_1:card_1", offered.id);
+		Assert.False(offered.isStarted);
+
+		BingoCardData chosen = SelectBingoCard(offered.id);
+		Assert.True(chosen.isStarted);
+		Assert.True(chosen.expireDateTime > DateTime.Now);
+		Assert.Equal(offered.id, ProfileManager.GetInstance().currentProfile.preferences.activeBingoCardID);
+		Assert.Same(chosen, bingo.activeCardData);
+		Assert.Equal(25, chosen.cells.Length);
+
+		// A run cleared the missions of the top row.
+		BingoCellCoordinate[] row = Enumerable.Range(1, 5).Select(x => new BingoCellCoordinate(x, 1)).ToArray();
+		BingoCardData before = null;
+		BingoCardData after = null;
+		BingoLineRewardJSON[] rewards = null;
+		bingo.OpenBingoCells(offered.id, row, (b, a, r) => { before = b; after = a; rewards = r; }, () => { });
+		GameSession.Await(() => after != null, "/bingo/open");
+		BingoCellData[] opened = after.CompareCellsTo(before);
+		Assert.Equal(5, opened.Length);
+		Assert.All(opened, cell => { Assert.Equal(1, cell.y); Assert.Equal(BingoCellStatus.Cleared, cell.status); });
+		BingoLineRewardJSON reward = Assert.Single(rewards);
+		Assert.Equal(1, reward.line);
+		Assert.Equal(1, reward.content.stone);
+		Assert.Single(after.GetLinesIncludeCellAt(1, 1), line => line.isBingo);
+
+		// The next list shows the card from its progress.
+		BingoCardData listed = Assert.Single(ListBingoCards());
+		Assert.True(listed.isStarted);
+		Assert.Equal(5, listed.cells.Count(cell => cell.status == BingoCellStatus.Cleared));
+	}
+
+	[Fact]
+	public void AnExpiredBingoCardIsNeitherShownNorChosen()
+	{
+		mSession.BootToLobby();
+		BingoManager bingo = BingoManager.GetInstance();
+
+		BingoCardData shown = new BingoCardData();
+		bingo.GetBingoCard("bundle_0:card_1", card => shown = card, () => { }, true);
+		GameSession.Await(() => shown == null, "/bingo/show");
+
+		Assert.Null(SelectBingoCard("bundle_0:card_1"));
+		Assert.Equal(string.Empty, bingo.activeCardID ?? string.Empty);
+	}
+
+	[Fact]
+	public void BingoCellMissionCountsBrokenFogAcrossRuns()
+	{
+		mSession.BootToLobby();
+		BingoCardData card = SelectBingoCard("bundle_1:card_1");
+		MissionJSON mission = card.GetCellAt(1, 1).mission;
+		Assert.Equal("{\"count\":15}", mission.param_json);
+
+		LabyrinthMissionManager missions = new GameObject("LabyrinthMissionManager").AddComponent<LabyrinthMissionManager>();
+		missions.Init();
+		missions.AddBrokenFogCount(10);
+		Assert.False(LabyrinthMissionManager.IsAccomplished(mission));
+
+		// The run ends: the missions keep its count, the run's values start again.
+		LabyrinthMissionManager.ProgressLabyrinthMissions();
+		Assert.Contains("Flag[\"BreakFog:" + mission.id + "\"] = 10", PlayerPrefs.GetString("advertizemental"));
+
+		missions.Init();
+		missions.AddBrokenFogCount(5);
+		int value;
+		Assert.True(LabyrinthMissionManager.GetLabyrinthMissionProgress(mission, out value));
+		Assert.Equal(15, value);
+		Assert.True(LabyrinthMissionManager.IsAccomplished(mission));
+	}
+
+	[Fact]
+	public void FinishingTheTutorialUnlocksItsAchievementOnceSignedIn()
+	{
+		GameObject handler = new GameObject("DialogEventHandler");
+		handler.AddComponent<DialogEventHandler>();
+
+		handler.SendMessage("OnFinishTutorial");
+		Assert.Contains("Partytrack: sendEvent 18697", Log);
+		Assert.DoesNotContain("ReportProgress", Log);
+
+		GPGinterface.GooglePlayGamesActivate();
+		bool signedIn = false;
+		GPGinterface.GooglePlayGamesSignIn(ok => signedIn = ok);
+		Assert.True(signedIn);
+		handler.SendMessage("OnFinishTutorial");
+		Assert.Contains("PlayGamesPlatform: ReportProgress " + AppInfo.TutorialClearAchievementID + " 30", Log);
+	}
+
+	[Fact]
+	public void FirstMonsterChoiceAddsItAndTheNextBootReachesTheLobby()
+	{
+		AppInfo.tutorialProgress = 0;
+		Application.LoadLevel("TitleScreen");
+		Assert.True(FrameLoop.RunUntil(() => Application.loadedLevelName != "TitleScreen", 120f), "still on the title");
+		Assert.Equal("InGameLabyrinth", Application.loadedLevelName);
+		// The tutorial labyrinth was cleared (Labyrinth.cs raises the progress to 1).
+		AppInfo.tutorialProgress = 1;
+
+		GameObject root = new GameObject("OpeningSelectMonster");
+		root.SetActive(false);
+		OpeningSelectMonsterUIController screen = root.AddComponent<OpeningSelectMonsterUIController>();
+		screen.fireMonster = Widget<UISprite>(root, "Fire");
+		screen.waterMonster = Widget<UISprite>(root, "Water");
+		screen.grassMonster = Widget<UISprite>(root, "Grass");
+		screen.blackBack = Widget<UISprite>(root, "BlackBack");
+		screen.bg = Widget<UISprite>(root, "BG");
+		Serialize(screen, "content", new GameObject("Content"));
+		Serialize(screen, "monsterIDs", new[] { "PL0013", "PL0015", "PL0017" });
+		Serialize(screen, "monsterContainers", new[] { screen.fireMonster.gameObject, screen.waterMonster.gameObject, screen.grassMonster.gameObject });
+		root.SetActive(true);
+
+		screen.Open();
+		root.SendMessage("DidPressWaterMonsterButton");
+		Assert.Equal("PL0015", ProfileManager.GetInstance().currentProfile.chosenMonsterID);
+		screen.DecideFirstMonster();
+		GameSession.Await(() => !root.activeSelf, "/login/user/monster_add");
+
+		Assert.Contains(ProfileManager.GetInstance().currentProfile.monsterBox, monster => monster.mID == "PL0015");
+		Assert.Contains("FiveRocks: TrackEvent 進行度, 御三家選択, PL0015", Log);
+		Assert.Equal(2, AppInfo.tutorialProgress);
+		Assert.Equal("2", File.ReadAllText(FileUtility.applicationFolder + "cache.0"));
+
+		Application.LoadLevel("TitleScreen");
+		Assert.True(FrameLoop.RunUntil(() => Application.loadedLevelName != "TitleScreen", 120f), "still on the title");
+		Assert.Equal("Lobby", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void NameEntryRefusesAnNGWordAndSavesTheTrimmedNameCutToTwentyCharacters()
+	{
+		mSession.BootToLobby();
+		GameObject root = new GameObject("NameEntryField");
+		root.SetActive(false);
+		NameEntryFieldController entry = root.AddComponent<NameEntryFieldController>();
+		entry.labelInput = Widget<UISysFontLabelInput>(root, "Input");
+		entry.overlay = Widget<UISprite>(root, "Overlay");
+		entry.bg = Widget<UISprite>(root, "BG");
+		entry.content = new GameObject("Content");
+		root.SetActive(true);
+		entry.Open();
+		FrameLoop.RunUntil(() => entry.labelInput.selected, 5f);
+
+		// The NG words come from the Lua getNGWord.
+		entry.labelInput.text = "運営";
+		root.SendMessage("OnSubmit", entry.labelInput.text);
+		Assert.Contains("AlertView:  / 入力できない名前です。", Log);
+		FrameLoop.RunFrame();
+		Assert.True(root.activeSelf);
+		Assert.Equal(string.Empty, ProfileManager.GetInstance().currentProfile.name);
+
+		string name = "アイウエオカキクケコサシスセソタチツテトナニヌネノ";
+		entry.labelInput.text = "  " + name + " ";
+		root.SendMessage("OnSubmit", entry.labelInput.text);
+		GameSession.Await(() => !root.activeSelf, "/login/user/update");
+
+		Assert.Equal(name.Substring(0, 20), ProfileManager.GetInstance().currentProfile.name);
+		Assert.Contains("FiveRocks: TrackEvent 進行度, 名前入力, " + name.Substring(0, 20) + ",", Log);
+	}
+
+	[Fact]
+	public void TipsShowATipOfTheTipsScript()
+	{
+		mSession.BootToLobby();
+		TipsUIController tips = new GameObject("Tips").AddComponent<TipsUIController>();
+		UISysFontLabel label = Widget<UISysFontLabel>(tips.gameObject, "TipsLabel");
+		Serialize(tips, "tipsLabel", label);
+		FrameLoop.RunFrame();
+
+		Assert.False(string.IsNullOrEmpty(label.Text));
+		Assert.Contains("\"" + label.Text + "\"", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "assets", "LuaScripts", "Tips.lua")));
+	}
+
+	[Fact]
+	public void EldaRixOfficialSiteButtonOpensTheSiteInTheBrowser()
+	{
+		GameObject menu = new GameObject("EldaRixMenu");
+		menu.AddComponent<EldaRixMenuViewController>();
+
+		menu.SendMessage("DidPressOfficialSiteButton");
+
+		Assert.Contains("OpenURL: http://game.example" + Environment.NewLine, Log);
+		Assert.Contains("FiveRocks: TrackEvent ソーシャル, EldaRixメニュー, 公式サイト,", Log);
+	}
+
+	[Fact]
+	public void DeepLinkToAnOutsidePageOpensItInTheBrowserOnce()
+	{
+		mSession.BootToLobby();
+		GameObject root = new GameObject("LobbyUIController");
+		root.SetActive(false);
+		LobbyUIController lobby = root.AddComponent<LobbyUIController>();
+
+		lobby.OpenURL("ohttps://game.example/event?id=3");
+
+		Assert.Contains("OpenURL: https://game.example/event?id=3" + Environment.NewLine, Log);
+		Assert.False(PlayerPrefs.HasKey("UrlScheme"));
+	}
+
+	[Fact]
+	public void CampaignLinkIsRegisteredWithTheServerOnce()
+	{
+		mSession.BootToLobby();
+		CustomURLScheme.url = AppInfo.customURLScheme + "://campaign?cid=spring&serial=AB12";
+		Assert.Equal(CustomURLScheme.Type.Campaign, CustomURLScheme.type);
+		CampaignHandler handler = new GameObject("CampaignHandler").AddComponent<CampaignHandler>();
+		FrameLoop.RunFrame();
+		Assert.False(PlayerPrefs.HasKey("UrlScheme"));
+
+		bool registered = false;
+		Assert.True(handler.CheckCampaign(() => registered = true));
+		GameSession.Await(() => registered, "/dorbetor/register_check");
+
+		Assert.Equal(new[] { "spring:AB12" }, mSession.server.State.CampaignRegistrations);
+		Assert.False(handler.CheckCampaign());
+	}
+
+	[Fact]
+	public void AdPlacementRewardReceivesItsPresentOnce()
+	{
+		mSession.BootToLobby();
+		GameObject root = new GameObject("LobbyUIController");
+		root.SetActive(false);
+		LobbyUIController lobby = root.AddComponent<LobbyUIController>();
+		int before = ProfileManager.GetInstance().currentProfile.GetInventoryCount("IN0027");
+		FiveRocksUnity.FiveRocksActionRequest reward = new FiveRocksUnity.FiveRocksActionRequest("reward_1", "campaign_booster", 1, "token");
+
+		reward.DispatchTo(lobby);
+		GameSession.Await(() => ProfileManager.GetInstance().currentProfile.GetInventoryCount("IN0027") == before + 2, "/present/receive");
+
+		// Shown again, the placement's reward is already received.
+		reward.DispatchTo(lobby);
+		GameSession.Await(() => Log.Split("/present/ids -> 0").Length == 3, "/present/ids");
+		FrameLoop.RunFrame();
+		Assert.Equal(1, Log.Split("/present/receive ->").Length - 1);
+		Assert.Equal(before + 2, ProfileManager.GetInstance().currentProfile.GetInventoryCount("IN0027"));
+	}
+
+	[Fact]
+	public void DebugMenuClonesATemplateUserIntoTheProfile()
+	{
+		mSession.BootToLobby();
+		OnDeviceDebugItem_PLServerAPI panel = new GameObject("PLServerAPI").AddComponent<OnDeviceDebugItem_PLServerAPI>();
+		FieldInfo templateIDs = typeof(OnDeviceDebugItem_PLServerAPI).GetField("userTemplateIDs", BindingFlags.Instance | BindingFlags.NonPublic);
+		// The panel asks for the template list when it is first drawn.
+		GameSession.Await(() => templateIDs.GetValue(panel) is string[] ids && ids.Length > 0, "/debug/user/template_list");
+		string templateID = ((string[])templateIDs.GetValue(panel))[0];
+
+		// What its "clone user" button starts.
+		MethodInfo debugUser = typeof(OnDeviceDebugItem_PLServerAPI).GetMethod("DebugUser", BindingFlags.Instance | BindingFlags.NonPublic);
+		panel.StartCoroutine((System.Collections.IEnumerator)debugUser.Invoke(panel, new object[] { templateID }));
+		GameSession.Await(() => ProfileManager.GetInstance().currentProfile.name == templateID, "/debug/user/set");
+
+		Assert.Equal(10000, ProfileManager.GetInstance().currentProfile.premiumCurrency);
+	}
+}
