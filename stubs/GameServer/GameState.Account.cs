@@ -241,11 +241,25 @@ namespace GameServer
 			return ObjectOf("content", content);
 		}
 
+		// What one restoring item gives back, as the client's InventoryManager counts it.
+		static readonly Dictionary<string, int> kStaminaOfItem = new Dictionary<string, int> { { "IN0001", 20 }, { "IN0002", 40 }, { "IN0003", 60 } };
+		static readonly Dictionary<string, int> kBattlePointsOfItem = new Dictionary<string, int> { { "IN0004", 1 }, { "IN0006", 3 } };
+
 		JsonNode UseInventories(string inventories)
 		{
 			foreach (JsonNode inventory in (JsonArray)JsonNode.Parse(inventories))
 			{
-				AddInventory((string)inventory["master_id"], -(int)inventory["count"]);
+				string masterID = (string)inventory["master_id"];
+				int count = (int)inventory["count"];
+				AddInventory(masterID, -count);
+				if (kStaminaOfItem.ContainsKey(masterID))
+				{
+					PayPoints("stamina_point", "stamina_start", "stamina_max", "stamina_interval", -kStaminaOfItem[masterID] * count);
+				}
+				if (kBattlePointsOfItem.ContainsKey(masterID))
+				{
+					PayPoints("battle_point", "battle_start", "battle_max", "battle_interval", -kBattlePointsOfItem[masterID] * count);
+				}
 			}
 			return new JsonObject();
 		}

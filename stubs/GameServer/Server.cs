@@ -131,6 +131,11 @@ namespace GameServer
 			meta["timestamp"] = mState.Timestamp(DateTime.UtcNow);
 			meta["cache"] = false;
 			meta["seq_id"] = Interlocked.Increment(ref mSequence).ToString();
+			if (status != 0)
+			{
+				// The button of the client's error alert.
+				meta["desc"] = new JsonObject { ["button_text"] = "OK", ["url_scheme"] = string.Empty, ["log"] = message };
+			}
 
 			JsonObject envelope = new JsonObject();
 			envelope["meta"] = meta;

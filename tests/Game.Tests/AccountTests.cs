@@ -95,7 +95,7 @@ public class AccountTests : IDisposable
 	{
 		mSession.BootToLobby();
 		int stones = CurrentProfile.premiumCurrency;
-		int potions = InventoryCount("IN0010");
+		int potions = InventoryCount("IN0001");
 		int boxCapacity = CurrentProfile.monsterBoxCapacity;
 
 		// The item shop view as Init wires it: the web view's purchase URLs go to PurchaseShopItem.
@@ -112,7 +112,7 @@ public class AccountTests : IDisposable
 		webView.GetComponent<NativeWebView>().LoadURL(AppInfo.customURLScheme + "://shop/item/purchase?shop_id=stamina_potion_1");
 		PressAlertButton("OK");
 		Assert.Equal(stones - 1, CurrentProfile.premiumCurrency);
-		Assert.Equal(potions + 1, InventoryCount("IN0010"));
+		Assert.Equal(potions + 1, InventoryCount("IN0001"));
 		GameSession.Await(() => !webView.IsLoading, "/shop/item/view.html again");
 		Assert.True(webView.IsVisible());
 
@@ -125,11 +125,11 @@ public class AccountTests : IDisposable
 
 		bool used = false;
 		InventoryJSON potion = new InventoryJSON();
-		potion.master_id = "IN0010";
+		potion.master_id = "IN0001";
 		potion.count = 1;
 		InventoryManager.GetInstance().UseInventoriesRequest(new[] { potion }, () => used = true, () => { });
 		GameSession.Await(() => used, "/inventory/use");
-		Assert.Equal(potions, InventoryCount("IN0010"));
+		Assert.Equal(potions, InventoryCount("IN0001"));
 	}
 
 	[Fact]

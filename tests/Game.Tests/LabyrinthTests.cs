@@ -134,6 +134,22 @@ public class LabyrinthTests : IDisposable
 	}
 
 	[Fact]
+	public void AStaminaPotionRefillsTheStaminaThatEnteringCost()
+	{
+		mSession.BootToLobby();
+		EnterLabyrinth("labyrinth_1", ChooseBot());
+		Run(done => ProfileManager.GetInstance().UpdateProfile(done), "/login/user");
+		Assert.Equal(15, ProfileManager.GetInstance().CalculateCurrentStaminaPoint());
+
+		// ConfirmToRestoreStaminaByUsingInventories: one potion of InventoryManager.staminaRestoration (20), up to the maximum
+		InventoryJSON potion = new InventoryJSON();
+		potion.master_id = "IN0001";
+		potion.count = 1;
+		Run(done => InventoryManager.GetInstance().UseInventoriesRequest(new InventoryJSON[] { potion }, done, null), "/inventory/use");
+		Assert.Equal(Current().maxStamina, ProfileManager.GetInstance().CalculateCurrentStaminaPoint());
+	}
+
+	[Fact]
 	public void TheEnteredLabyrinthIsLoggedAndAnItemOfBattleLuaRunsThroughGambitPlayer()
 	{
 		mSession.BootToLobby();

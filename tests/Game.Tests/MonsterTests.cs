@@ -225,7 +225,7 @@ public class MonsterTests : IDisposable
 		Call(AddTo<MonsterNewMenuUIController>("MonsterMenu"), "GetSellPointGacha", (Action<GachaJSON>)(g => { gacha = g; answered = true; }), null);
 		GameSession.Await(() => answered, "/gacha/list");
 		Assert.Equal("sellpoint", gacha.gachaID);
-		Assert.Equal("IN0002", gacha.currencyKey);
+		Assert.Equal("IN0012", gacha.currencyKey);
 	}
 
 	[Fact]
