@@ -137,18 +137,6 @@ namespace GameServer
 			}
 		}
 
-		static JsonObject IdsOf(IEnumerable<string> ids)
-		{
-			return ObjectOf("ids", new JsonArray(ids.Select(id => (JsonNode)id).ToArray()));
-		}
-
-		static JsonObject ObjectOf(string key, JsonNode value)
-		{
-			JsonObject result = new JsonObject();
-			result[key] = value;
-			return result;
-		}
-
 		// What the client keeps of a reply, under the URL it asks it with.
 		void AddUpdate(ApiRequest request, string pathAndQuery, JsonNode content)
 		{

@@ -115,8 +115,7 @@ namespace GameServer
 			notify["id"] = mPendingLoginBonusId;
 			AddUpdate(request, "/loginbonus/notify.json", notify);
 
-			JsonObject rewardNotify = new JsonObject();
-			rewardNotify["ids"] = new JsonArray(mHelperRewards.Select(reward => (JsonNode)JsonValue.Create((string)reward["id"])).ToArray());
+			JsonObject rewardNotify = IdsOf(mHelperRewards.Select(reward => (string)reward["id"]));
 			rewardNotify["exp_ids"] = new JsonArray();
 			AddUpdate(request, "/bot/reward/notify.json", rewardNotify);
 			return result;
@@ -130,9 +129,7 @@ namespace GameServer
 
 		JsonNode LoginBonusIds()
 		{
-			JsonObject result = new JsonObject();
-			result["ids"] = new JsonArray(mReceivedLoginBonusIds.Select(id => (JsonNode)JsonValue.Create(id)).ToArray());
-			return result;
+			return IdsOf(mReceivedLoginBonusIds);
 		}
 
 		// Only the bonus granted to this game day can be received; any other is expired.
@@ -171,9 +168,7 @@ namespace GameServer
 				mHelperRewards.Remove(reward);
 				received.Add(reward);
 			}
-			JsonObject result = new JsonObject();
-			result["rewards"] = received;
-			return result;
+			return ObjectOf("rewards", received);
 		}
 
 		JsonNode LockedRegionList()
@@ -191,17 +186,14 @@ namespace GameServer
 			JsonObject locked = new JsonObject();
 			locked["succeed"] = true;
 			locked["list_regions"] = list;
-			JsonObject result = new JsonObject();
-			result["locked"] = locked;
-			return result;
+			return ObjectOf("locked", locked);
 		}
 
 		// Pays "number" of the item "key" and opens the region for "duration" minutes.
 		JsonNode UnlockRegion(string regionID)
 		{
 			JsonObject locked = new JsonObject();
-			JsonObject result = new JsonObject();
-			result["locked"] = locked;
+			JsonObject result = ObjectOf("locked", locked);
 			JsonNode region = mLockedRegions.FirstOrDefault(item => (string)item["region_id"] == regionID);
 			JsonNode inventory = region == null ? null : ((JsonArray)mLogin["inventories"]).FirstOrDefault(item => (string)item["master_id"] == (string)region["key"]);
 			if (region == null || inventory == null || (int)inventory["count"] < (int)region["number"])

@@ -145,9 +145,7 @@ namespace GameServer
 			JsonObject bingo = new JsonObject();
 			bingo["bundles"] = bundles;
 			bingo["progresss"] = progresses;
-			JsonObject result = new JsonObject();
-			result["bingo"] = bingo;
-			return result;
+			return ObjectOf("bingo", bingo);
 		}
 
 		// Showing a card that the user has not started starts it.
@@ -162,9 +160,7 @@ namespace GameServer
 			}
 			JsonObject bingo = new JsonObject();
 			bingo["progress"] = progress.DeepClone();
-			JsonObject result = new JsonObject();
-			result["bingo"] = bingo;
-			return result;
+			return ObjectOf("bingo", bingo);
 		}
 
 		// Opens the cells and answers the progress before, with the line rewards of the lines that this opening completed.
@@ -201,9 +197,7 @@ namespace GameServer
 			JsonObject bingo = new JsonObject();
 			bingo["progress_before"] = before;
 			bingo["rewards"] = rewards;
-			JsonObject result = new JsonObject();
-			result["bingo"] = bingo;
-			return result;
+			return ObjectOf("bingo", bingo);
 		}
 
 		// The debug menu's "clone user": the user's login data becomes the template's (data/debug_users/<template_id>.json).

@@ -406,16 +406,9 @@ namespace GameServer
 			return result;
 		}
 
-		static JsonObject PvpAnswer(JsonObject pvp)
-		{
-			JsonObject result = new JsonObject();
-			result["pvp"] = pvp;
-			return result;
-		}
-
 		static JsonObject PvpRefused(string message)
 		{
-			return PvpAnswer(new JsonObject { ["succeed"] = false, ["message"] = message });
+			return ObjectOf("pvp", new JsonObject { ["succeed"] = false, ["message"] = message });
 		}
 
 		// A list costs one entry ticket, unless it is asked for again with the progress id that the last ticket bought.
@@ -438,7 +431,7 @@ namespace GameServer
 			pvp["succeed"] = true;
 			pvp["progress_id"] = mPvpProgressID;
 			pvp["opponents"] = ReadData("pvp/opponents.json");
-			return PvpAnswer(pvp);
+			return ObjectOf("pvp", pvp);
 		}
 
 		JsonNode EnterPvp(string progressID, string opponentID)
@@ -449,7 +442,7 @@ namespace GameServer
 			}
 			mPvpEntered = true;
 			mPvpOpponentID = opponentID;
-			return PvpAnswer(new JsonObject { ["succeed"] = true });
+			return ObjectOf("pvp", new JsonObject { ["succeed"] = true });
 		}
 
 		JsonObject PvpRankRow(JsonArray table, int rank)
@@ -505,7 +498,7 @@ namespace GameServer
 			}
 			result["pvprewards"] = rewards;
 			result["pvpdailyranking"] = new JsonObject { ["before"] = before, ["after"] = ranking.DeepClone() };
-			return PvpAnswer(result);
+			return ObjectOf("pvp", result);
 		}
 
 		JsonNode UpdatePvpDeck(ApiRequest request)
@@ -522,7 +515,7 @@ namespace GameServer
 			JsonObject deck = (JsonObject)mLogin["pvp"]["deck"];
 			deck["monsters"] = monsters;
 			deck["updated_at"] = Timestamp(DateTime.UtcNow);
-			return PvpAnswer(new JsonObject { ["succeed"] = true });
+			return ObjectOf("pvp", new JsonObject { ["succeed"] = true });
 		}
 
 		// Each level is a box of prizes that draws take out; the list fills again the boxes of the levels it names.
@@ -544,7 +537,7 @@ namespace GameServer
 					prize["number"] = (int)prize["number_max"];
 				}
 			}
-			return PvpAnswer(new JsonObject { ["list_lottery"] = PvpLotteries().DeepClone() });
+			return ObjectOf("pvp", new JsonObject { ["list_lottery"] = PvpLotteries().DeepClone() });
 		}
 
 		JsonNode DrawLottery(int level, int count)
@@ -575,7 +568,7 @@ namespace GameServer
 				got["content"] = GiveReward(prize["content"]);
 				drawn.Add(got);
 			}
-			return PvpAnswer(new JsonObject { ["draw_lottery"] = drawn });
+			return ObjectOf("pvp", new JsonObject { ["draw_lottery"] = drawn });
 		}
 	}
 }

@@ -115,9 +115,19 @@ namespace GameServer
 			{
 				CreateUser();
 			}
+			return ObjectOf("login", mLogin.DeepClone());
+		}
+
+		static JsonObject ObjectOf(string key, JsonNode value)
+		{
 			JsonObject result = new JsonObject();
-			result["login"] = mLogin.DeepClone();
+			result[key] = value;
 			return result;
+		}
+
+		static JsonObject IdsOf(IEnumerable<string> ids)
+		{
+			return ObjectOf("ids", new JsonArray(ids.Select(id => (JsonNode)id).ToArray()));
 		}
 
 		JsonNode UpdateUser(string nickname, string bio)
@@ -164,10 +174,8 @@ namespace GameServer
 
 		JsonNode GetWarehouse(string key)
 		{
-			JsonObject result = new JsonObject();
 			JsonObject entry;
-			result["warehouse"] = key != null && mWarehouse.TryGetValue(key, out entry) ? entry.DeepClone() : new JsonObject();
-			return result;
+			return ObjectOf("warehouse", key != null && mWarehouse.TryGetValue(key, out entry) ? entry.DeepClone() : new JsonObject());
 		}
 
 		JsonNode SetWarehouse(string key, string body, string hash)
@@ -176,9 +184,7 @@ namespace GameServer
 			entry["body"] = body;
 			entry["hash"] = hash;
 			mWarehouse[key] = entry;
-			JsonObject result = new JsonObject();
-			result["warehouse"] = entry.DeepClone();
-			return result;
+			return ObjectOf("warehouse", entry.DeepClone());
 		}
 
 		JsonNode AssetList()

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static GameSession;
 
 // Jobs 20 (premium stones), 21 (item shop, box expansion, inventory use), 22 (friends), 26 (presents, message box), 28 (options), 29 (profile edit), 30 (account migration).
 public class AccountTests : IDisposable
@@ -15,24 +16,6 @@ public class AccountTests : IDisposable
 	{
 		Store.testPaysNextPurchase = false;
 		mSession.Dispose();
-	}
-
-	static Profile CurrentProfile
-	{
-		get { return ProfileManager.GetInstance().currentProfile; }
-	}
-
-	// Sets a serialized field as the prefab would.
-	static void Serialize(object component, string field, object value)
-	{
-		component.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(component, value);
-	}
-
-	static T Widget<T>(GameObject parent, string name) where T : Component
-	{
-		GameObject child = new GameObject(name);
-		child.transform.parent = parent.transform;
-		return child.AddComponent<T>();
 	}
 
 	// A controller that the scene would hold, not yet shown: its Start does not run.
@@ -101,7 +84,7 @@ public class AccountTests : IDisposable
 		// The item shop view as Init wires it: the web view's purchase URLs go to PurchaseShopItem.
 		ShopWebViewController webView = new GameObject("ItemShopWebView").AddComponent<ShopWebViewController>();
 		ItemShopViewController itemShop = SceneController<ItemShopViewController>();
-		Serialize(itemShop, "itemShopWebView", webView);
+		SetField(itemShop, "itemShopWebView", webView);
 		webView.SetCallback((Action<string, int, string, string>)Delegate.CreateDelegate(typeof(Action<string, int, string, string>), itemShop, "PurchaseShopItem"));
 
 		itemShop.gameObject.SendMessage("ShowItemShopWebView");
@@ -260,10 +243,10 @@ public class AccountTests : IDisposable
 		mSession.BootToLobby();
 		OptionsViewController options = SceneController<OptionsViewController>();
 		UISlider bgmSlider = Widget<UISlider>(options.gameObject, "BGMVolumeSlider");
-		Serialize(options, "bgmVolumeSlider", bgmSlider);
-		Serialize(options, "seVolumeSlider", Widget<UISlider>(options.gameObject, "SEVolumeSlider"));
+		SetField(options, "bgmVolumeSlider", bgmSlider);
+		SetField(options, "seVolumeSlider", Widget<UISlider>(options.gameObject, "SEVolumeSlider"));
 		UISysFontLabel staminaLabel = Widget<UISysFontLabel>(options.gameObject, "StaminaNotificationLabel");
-		Serialize(options, "staminaNotificationButtonLabel", staminaLabel);
+		SetField(options, "staminaNotificationButtonLabel", staminaLabel);
 
 		// What Show does with the server's settings.
 		UserSetting shown = null;
@@ -297,7 +280,7 @@ public class AccountTests : IDisposable
 		mSession.BootToLobby();
 		UserDetailViewController detail = SceneController<UserDetailViewController>();
 		UISysFontLabelInput nameField = Widget<UISysFontLabelInput>(detail.gameObject, "NameField");
-		Serialize(detail, "nameField", nameField);
+		SetField(detail, "nameField", nameField);
 
 		nameField.text = " 運営 ";
 		detail.gameObject.SendMessage("DidPressDoneEditingButton");
@@ -325,8 +308,8 @@ public class AccountTests : IDisposable
 		OutMigrationViewController outMigration = SceneController<OutMigrationViewController>();
 		UISysFontLabelInput outIDField = Widget<UISysFontLabelInput>(outMigration.gameObject, "MigrationIDField");
 		UISysFontLabelInput outPasswordField = Widget<UISysFontLabelInput>(outMigration.gameObject, "PasswordField");
-		Serialize(outMigration, "migrationIDField", outIDField);
-		Serialize(outMigration, "passwordField", outPasswordField);
+		SetField(outMigration, "migrationIDField", outIDField);
+		SetField(outMigration, "passwordField", outPasswordField);
 		string migrationID = null;
 		migration.GetMigrationID(id => migrationID = id, () => { });
 		GameSession.Await(() => migrationID != null, "/login/user/migration");
@@ -341,8 +324,8 @@ public class AccountTests : IDisposable
 		InMigrationUIController inMigration = SceneController<InMigrationUIController>();
 		UISysFontLabelInput idField = Widget<UISysFontLabelInput>(inMigration.gameObject, "MigrationIDField");
 		UISysFontLabelInput passwordField = Widget<UISysFontLabelInput>(inMigration.gameObject, "PasswordField");
-		Serialize(inMigration, "migrationIDField", idField);
-		Serialize(inMigration, "passwordField", passwordField);
+		SetField(inMigration, "migrationIDField", idField);
+		SetField(inMigration, "passwordField", passwordField);
 		idField.text = migrationID;
 		passwordField.text = "pass1234";
 		inMigration.gameObject.SendMessage("DidPressMigrateButton");

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -51,6 +52,26 @@ public class GameSession : IDisposable
 	public static void Await(Func<bool> done, string what)
 	{
 		Assert.True(FrameLoop.RunUntil(done, 60f), "no answer: " + what);
+	}
+
+	// The profile is made anew by each login.
+	public static Profile CurrentProfile
+	{
+		get { return ProfileManager.GetInstance().currentProfile; }
+	}
+
+	// Sets a field that a test cannot reach, or a serialized one as the prefab would.
+	public static void SetField(object target, string name, object value)
+	{
+		target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+	}
+
+	// A widget under its parent, as the prefab would hold it.
+	public static T Widget<T>(GameObject parent, string name) where T : Component
+	{
+		GameObject child = new GameObject(name);
+		child.transform.parent = parent.transform;
+		return child.AddComponent<T>();
 	}
 
 	static int FreePort()

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using LitJson;
 using UnityEngine;
 using Xunit;
+using static GameSession;
 
 // Jobs 6, 7, 8, 11, 12 and 31: entering a labyrinth, what runs of it without its scene, finishing or resuming a run, raids, and the cloud backup of preferences and Lua flags.
 public class LabyrinthTests : IDisposable
@@ -13,12 +13,6 @@ public class LabyrinthTests : IDisposable
 	public void Dispose()
 	{
 		mSession.Dispose();
-	}
-
-	// The profile is made anew by each login.
-	static Profile Current()
-	{
-		return ProfileManager.GetInstance().currentProfile;
 	}
 
 	static void Run(Action<Action> request, string what)
@@ -38,7 +32,7 @@ public class LabyrinthTests : IDisposable
 	// LabyrinthTabUIController.UpdateMonsterTeam: every deck to /monster/team/update, then the login again.
 	static void UpdateMonsterTeam()
 	{
-		Profile profile = ProfileManager.GetInstance().currentProfile;
+		Profile profile = CurrentProfile;
 		List<TeamJSON> teams = new List<TeamJSON>();
 		foreach (Deck deck in profile.monsterDeckList)
 		{
@@ -57,13 +51,13 @@ public class LabyrinthTests : IDisposable
 	static void EnterLabyrinth(string labyrinthID, Bot bot)
 	{
 		UpdateMonsterTeam();
-		NetworkRequest request = PLNetworkManager.Instance.EnterLabyrinth(labyrinthID, bot.user.id, bot.leader_monster.id, ProfileManager.GetInstance().currentProfile.monsterDeck.number);
+		NetworkRequest request = PLNetworkManager.Instance.EnterLabyrinth(labyrinthID, bot.user.id, bot.leader_monster.id, CurrentProfile.monsterDeck.number);
 		Run(done => request.Send(response => done(), response => Assert.Fail(response.text)), "/labyrinth/enter");
 		Run(done => PreferencesManager.GetInstance().SavePreferences(done), "/warehouse/set");
 		PLLuaManager.GetInstance().RaiseEvent("OnEnterLabyrinth", labyrinthID);
 		JSONLabyrinthData labyrinthData = JsonMapper.ToObject<JSONLabyrinthData>(JsonMapper.ToObject(request.response.result)["labyrinth"].ToJson());
 		ProfileManager.GetInstance().mJSONToLoad = JsonMapper.ToJson(labyrinthData);
-		ProfileManager.GetInstance().currentProfile.chosenBot = bot;
+		CurrentProfile.chosenBot = bot;
 		ProfileManager.GetInstance().Save();
 		SerializeManager.GetInstance().SaveGame(true);
 	}
@@ -84,7 +78,7 @@ public class LabyrinthTests : IDisposable
 	// What Labyrinth.Initialize starts the run's log with, then a turn: a tile opened, an enemy met, hit and defeated (BattleLog of Player/Enemy), and a chest with its drop.
 	static void PlayFirstTurn(JSONLabyrinthData labyrinth, string enemyID, int damage)
 	{
-		Profile profile = ProfileManager.GetInstance().currentProfile;
+		Profile profile = CurrentProfile;
 		InGameLogManager log = InGameLogManager.GetInstance();
 		log.Initialize(labyrinth.id, profile.monsterDeck, new int[6], labyrinth.stages.Count);
 		log.AddStageActionTurn();
@@ -110,10 +104,10 @@ public class LabyrinthTests : IDisposable
 		InventoryJSON booster = new InventoryJSON();
 		booster.master_id = ApplicationManager.GetInstance().GetSkillBoosterInventoryID();
 		booster.count = ApplicationManager.GetInstance().GetSkillBoosterInventoryRequirement();
-		Assert.Equal(1, Current().GetSkillBoosterCount());
+		Assert.Equal(1, CurrentProfile.GetSkillBoosterCount());
 		Run(done => InventoryManager.GetInstance().UseInventoriesRequest(new InventoryJSON[] { booster }, done, null), "/inventory/use");
-		Current().skillBoosted = true;
-		Assert.Equal(0, Current().GetSkillBoosterCount());
+		CurrentProfile.skillBoosted = true;
+		Assert.Equal(0, CurrentProfile.GetSkillBoosterCount());
 
 		EnterLabyrinth("labyrinth_1", bot);
 		Run(done => profiles.UpdateProfile(done), "/login/user");
@@ -123,13 +117,13 @@ public class LabyrinthTests : IDisposable
 		// ConfirmToRestoreStaminaByUsingPhilosophersStones
 		Run(done => profiles.RecoverStaminaRequest(done, null), "/login/user/recover_stamina");
 		Assert.Equal(20, profiles.CalculateCurrentStaminaPoint());
-		Assert.Equal(4, Current().premiumCurrency);
+		Assert.Equal(4, CurrentProfile.premiumCurrency);
 
 		LoadLabyrinthLevel();
 		JSONLabyrinthData labyrinth = LabyrinthManager.GetInstance().GetLabyrinthFromJSON(profiles.mJSONToLoad);
 		Assert.Equal("labyrinth_1", labyrinth.id);
-		Assert.Equal("200001", Current().chosenBot.user.id);
-		Assert.True(Current().skillBoosted);
+		Assert.Equal("200001", CurrentProfile.chosenBot.user.id);
+		Assert.True(CurrentProfile.skillBoosted);
 		Assert.Equal(1, PlayerPrefs.GetInt("LoadLevelFromJSON"));
 	}
 
@@ -146,7 +140,7 @@ public class LabyrinthTests : IDisposable
 		potion.master_id = "IN0001";
 		potion.count = 1;
 		Run(done => InventoryManager.GetInstance().UseInventoriesRequest(new InventoryJSON[] { potion }, done, null), "/inventory/use");
-		Assert.Equal(Current().maxStamina, ProfileManager.GetInstance().CalculateCurrentStaminaPoint());
+		Assert.Equal(CurrentProfile.maxStamina, ProfileManager.GetInstance().CalculateCurrentStaminaPoint());
 	}
 
 	[Fact]
@@ -163,11 +157,11 @@ public class LabyrinthTests : IDisposable
 		MonsterManager monsters = MonsterManager.GetInstance();
 		Element enemyElement = monsters.GetMonsterArchetypeFromID(labyrinth.monsters[0].monsterID).mElement;
 		List<float> ratios = new List<float>();
-		foreach (string uid in ProfileManager.GetInstance().currentProfile.monsterDeck.monsterIDs)
+		foreach (string uid in CurrentProfile.monsterDeck.monsterIDs)
 		{
 			if (!string.IsNullOrEmpty(uid))
 			{
-				string masterID = ProfileManager.GetInstance().currentProfile.GetMonsterDataForUID(uid).mID;
+				string masterID = CurrentProfile.GetMonsterDataForUID(uid).mID;
 				ratios.Add(MonsterManager.GetAttackElementBonusRatio(enemyElement, monsters.GetMonsterArchetypeFromID(masterID).mElement));
 			}
 		}
@@ -200,14 +194,14 @@ public class LabyrinthTests : IDisposable
 	public void AClearedRunPaysItsRewardsThroughTheExitChainAndReturnsToTheLobby()
 	{
 		mSession.BootToLobby();
-		int materials = Current().materials.Count;
+		int materials = CurrentProfile.materials.Count;
 		EnterLabyrinth("labyrinth_1", ChooseBot());
 		LoadLabyrinthLevel();
 		PlayFirstTurn(LabyrinthManager.GetInstance().GetLabyrinthFromJSON(ProfileManager.GetInstance().mJSONToLoad), "PL0012", 50);
 
 		// Labyrinth.ExitLabyrinthRequest, with the InGameNetworkManager that Labyrinth.Start adds.
 		InGameNetworkManager network = new GameObject("Labyrinth").AddComponent<InGameNetworkManager>();
-		InGameLogManager.GetInstance().UpdateStageAction(Current().GetHealth(), true);
+		InGameLogManager.GetInstance().UpdateStageAction(CurrentProfile.GetHealth(), true);
 		InGameLogManager.GetInstance().UpdateLabyrinthAction(0, true, ExitLabyrinthReason.Cleared);
 		InGameLogManager.GetInstance().UpdateAccomplishedLabyrinthMissions(new string[0]);
 		LabyrinthResult result = null;
@@ -219,9 +213,9 @@ public class LabyrinthTests : IDisposable
 		Assert.Equal(40, result.goldBase);
 		Assert.Equal(5, result.expBase);
 		Assert.Single(result.drops);
-		Assert.Equal(1040, Current().money);
-		Assert.Equal(materials + 1, Current().materials.Count);
-		Assert.Contains(result.drops[0].materials[0], Current().preferences.newReceivedMaterials);
+		Assert.Equal(1040, CurrentProfile.money);
+		Assert.Equal(materials + 1, CurrentProfile.materials.Count);
+		Assert.Contains(result.drops[0].materials[0], CurrentProfile.preferences.newReceivedMaterials);
 		Assert.Equal(string.Empty, PlayerPrefs.GetString("ExitLabyrinthResponse"));
 		Assert.Equal(0, PlayerPrefs.GetInt("LoadOnStart"));
 
@@ -275,7 +269,7 @@ public class LabyrinthTests : IDisposable
 		int bossLife = 0;
 		int turns = 0;
 		string labyrinthData = null;
-		Run(done => RaidManager.GetInstance().EnterRaidRequest(raid.id, bot.user.id, bot.leader_monster.id, Current().monsterDeck.number, 1, (data, life, turnCount) => {
+		Run(done => RaidManager.GetInstance().EnterRaidRequest(raid.id, bot.user.id, bot.leader_monster.id, CurrentProfile.monsterDeck.number, 1, (data, life, turnCount) => {
 			labyrinthData = data;
 			bossLife = life;
 			turns = turnCount;
@@ -290,7 +284,7 @@ public class LabyrinthTests : IDisposable
 		JSONLabyrinthData labyrinth = LabyrinthManager.GetInstance().GetLabyrinthFromJSON(labyrinthData);
 		Assert.Equal(raid.id, labyrinth.raid_id);
 		PlayFirstTurn(labyrinth, raid.boss.master_id, bossLife);
-		InGameLogManager.GetInstance().UpdateStageAction(Current().GetHealth(), true);
+		InGameLogManager.GetInstance().UpdateStageAction(CurrentProfile.GetHealth(), true);
 		InGameLogManager.GetInstance().UpdateLabyrinthAction(0, true, ExitLabyrinthReason.Cleared);
 		LabyrinthResult result = null;
 		RaidManager.GetInstance().ExitRaidRequest(labyrinth.raid_id, true, InGameLogManager.GetInstance().GetLabyrinthActionJSON(), r => result = r);
@@ -298,7 +292,7 @@ public class LabyrinthTests : IDisposable
 		Assert.True(result.killed);
 		Assert.False(result.canRequestRescue);
 		string killedMessage = null;
-		Run(done => RaidManager.GetInstance().EnterRaidRequest(raid.id, bot.user.id, bot.leader_monster.id, Current().monsterDeck.number, 1, (data, life, turnCount) => Assert.Fail("entered a defeated raid"), null, message => {
+		Run(done => RaidManager.GetInstance().EnterRaidRequest(raid.id, bot.user.id, bot.leader_monster.id, CurrentProfile.monsterDeck.number, 1, (data, life, turnCount) => Assert.Fail("entered a defeated raid"), null, message => {
 			killedMessage = message;
 			done();
 		}), "/raid/enter of the defeated boss");
@@ -308,25 +302,25 @@ public class LabyrinthTests : IDisposable
 		RaidResultJSON[] results = null;
 		Run(done => RaidManager.GetInstance().GetRaidResultList(r => { results = r; done(); }, null), "/raid/result/list");
 		Assert.False(results[0].received || results[0].under_holding);
-		int gold = Current().money;
-		int stones = Current().premiumCurrency;
+		int gold = CurrentProfile.money;
+		int stones = CurrentProfile.premiumCurrency;
 		ReceivedRaidResultJSON received = null;
 		Run(done => RaidManager.GetInstance().ReceiveRaidResult(results[0].raid_id, r => { received = r; profiles.UpdateProfile(done); }, null), "/raid/result/receive");
 		Assert.Equal(0, received.raid.boss.life);
-		Assert.Equal(gold + 150, Current().money);
-		Assert.Equal(stones + 1, Current().premiumCurrency);
+		Assert.Equal(gold + 150, CurrentProfile.money);
+		Assert.Equal(stones + 1, CurrentProfile.premiumCurrency);
 
 		// SuggestToRestoreBP: a stone fills the battle points.
 		Run(done => profiles.RecoverBPRequest(done, null), "/login/user/recover_bp");
 		Assert.Equal(3, profiles.CalculateCurrentBattlePoint());
-		Assert.Equal(stones, Current().premiumCurrency);
+		Assert.Equal(stones, CurrentProfile.premiumCurrency);
 	}
 
 	[Fact]
 	public void PreferencesAndLuaFlagsSavedToTheWarehouseAreRestored()
 	{
 		mSession.BootToLobby();
-		Profile profile = ProfileManager.GetInstance().currentProfile;
+		Profile profile = CurrentProfile;
 		PLLuaManager lua = PLLuaManager.GetInstance();
 		lua.luaContext.DoString("Flag.metSage = true");
 		lua.SaveLuaFlag();
@@ -343,12 +337,7 @@ public class LabyrinthTests : IDisposable
 		Run(done => PreferencesManager.GetInstance().LoadPreferences(done, () => Assert.Fail("/warehouse/get")), "/warehouse/get");
 		Assert.True(lua.GetBoolValue("Flag.metSage", false));
 		Assert.Contains("metSage", PlayerPrefs.GetString("advertizemental"));
-		Assert.Equal(new string[] { "m2" }, ProfileManager.GetInstance().currentProfile.preferences.favoriteMonsters);
-		Assert.Null(ProfileManager.GetInstance().currentProfile.preferences.pvpProgressID);
-	}
-
-	static void SetField(object target, string name, object value)
-	{
-		target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+		Assert.Equal(new string[] { "m2" }, CurrentProfile.preferences.favoriteMonsters);
+		Assert.Null(CurrentProfile.preferences.pvpProgressID);
 	}
 }

@@ -3,6 +3,7 @@ using System.Linq;
 using LitJson;
 using UnityEngine;
 using Xunit;
+using static GameSession;
 
 // Jobs 2 (the lobby's start-up checks), 3 (world map), 4 (locked event regions, traversal events), 5 (news, announcements), 23 (helper rewards), 25 (login bonus).
 public class LobbyTests : IDisposable
@@ -12,11 +13,6 @@ public class LobbyTests : IDisposable
 	public void Dispose()
 	{
 		mSession.Dispose();
-	}
-
-	static Profile CurrentProfile
-	{
-		get { return ProfileManager.GetInstance().currentProfile; }
 	}
 
 	// The lobby's controller without its screen: Start (InitLobbyUI) needs the scene's widgets, so it is kept from running.

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static GameSession;
 
 // Jobs 24 (bingo), 27 (labyrinth missions, achievements), 32 (tutorial), 33 (EldaRix links), 34 (deep links, campaigns), 35 (analytics), 36 (debug menu).
 public class MiscJobsTests : IDisposable
@@ -30,19 +31,6 @@ public class MiscJobsTests : IDisposable
 	string Log
 	{
 		get { return mLog.ToString(); }
-	}
-
-	// Sets a serialized field as the prefab would.
-	static void Serialize(object component, string field, object value)
-	{
-		component.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(component, value);
-	}
-
-	static T Widget<T>(GameObject parent, string name) where T : Component
-	{
-		GameObject child = new GameObject(name);
-		child.transform.parent = parent.transform;
-		return child.AddComponent<T>();
 	}
 
 	static BingoCardData[] ListBingoCards()
@@ -75,7 +63,7 @@ public class MiscJobsTests : IDisposable
 		BingoCardData chosen = SelectBingoCard(offered.id);
 		Assert.True(chosen.isStarted);
 		Assert.True(chosen.expireDateTime > DateTime.Now);
-		Assert.Equal(offered.id, ProfileManager.GetInstance().currentProfile.preferences.activeBingoCardID);
+		Assert.Equal(offered.id, CurrentProfile.preferences.activeBingoCardID);
 		Assert.Same(chosen, bingo.activeCardData);
 		Assert.Equal(25, chosen.cells.Length);
 
@@ -175,18 +163,18 @@ public class MiscJobsTests : IDisposable
 		screen.grassMonster = Widget<UISprite>(root, "Grass");
 		screen.blackBack = Widget<UISprite>(root, "BlackBack");
 		screen.bg = Widget<UISprite>(root, "BG");
-		Serialize(screen, "content", new GameObject("Content"));
-		Serialize(screen, "monsterIDs", new[] { "PL0013", "PL0015", "PL0017" });
-		Serialize(screen, "monsterContainers", new[] { screen.fireMonster.gameObject, screen.waterMonster.gameObject, screen.grassMonster.gameObject });
+		SetField(screen, "content", new GameObject("Content"));
+		SetField(screen, "monsterIDs", new[] { "PL0013", "PL0015", "PL0017" });
+		SetField(screen, "monsterContainers", new[] { screen.fireMonster.gameObject, screen.waterMonster.gameObject, screen.grassMonster.gameObject });
 		root.SetActive(true);
 
 		screen.Open();
 		root.SendMessage("DidPressWaterMonsterButton");
-		Assert.Equal("PL0015", ProfileManager.GetInstance().currentProfile.chosenMonsterID);
+		Assert.Equal("PL0015", CurrentProfile.chosenMonsterID);
 		screen.DecideFirstMonster();
 		GameSession.Await(() => !root.activeSelf, "/login/user/monster_add");
 
-		Assert.Contains(ProfileManager.GetInstance().currentProfile.monsterBox, monster => monster.mID == "PL0015");
+		Assert.Contains(CurrentProfile.monsterBox, monster => monster.mID == "PL0015");
 		Assert.Contains("FiveRocks: TrackEvent 進行度, 御三家選択, PL0015", Log);
 		Assert.Equal(2, AppInfo.tutorialProgress);
 		Assert.Equal("2", File.ReadAllText(FileUtility.applicationFolder + "cache.0"));
@@ -217,14 +205,14 @@ public class MiscJobsTests : IDisposable
 		Assert.Contains("AlertView:  / 入力できない名前です。", Log);
 		FrameLoop.RunFrame();
 		Assert.True(root.activeSelf);
-		Assert.Equal(string.Empty, ProfileManager.GetInstance().currentProfile.name);
+		Assert.Equal(string.Empty, CurrentProfile.name);
 
 		string name = "アイウエオカキクケコサシスセソタチツテトナニヌネノ";
 		entry.labelInput.text = "  " + name + " ";
 		root.SendMessage("OnSubmit", entry.labelInput.text);
 		GameSession.Await(() => !root.activeSelf, "/login/user/update");
 
-		Assert.Equal(name.Substring(0, 20), ProfileManager.GetInstance().currentProfile.name);
+		Assert.Equal(name.Substring(0, 20), CurrentProfile.name);
 		Assert.Contains("FiveRocks: TrackEvent 進行度, 名前入力, " + name.Substring(0, 20) + ",", Log);
 	}
 
@@ -234,7 +222,7 @@ public class MiscJobsTests : IDisposable
 		mSession.BootToLobby();
 		TipsUIController tips = new GameObject("Tips").AddComponent<TipsUIController>();
 		UISysFontLabel label = Widget<UISysFontLabel>(tips.gameObject, "TipsLabel");
-		Serialize(tips, "tipsLabel", label);
+		SetField(tips, "tipsLabel", label);
 		FrameLoop.RunFrame();
 
 		Assert.False(string.IsNullOrEmpty(label.Text));
@@ -292,18 +280,18 @@ public class MiscJobsTests : IDisposable
 		GameObject root = new GameObject("LobbyUIController");
 		root.SetActive(false);
 		LobbyUIController lobby = root.AddComponent<LobbyUIController>();
-		int before = ProfileManager.GetInstance().currentProfile.GetInventoryCount("IN0027");
+		int before = CurrentProfile.GetInventoryCount("IN0027");
 		FiveRocksUnity.FiveRocksActionRequest reward = new FiveRocksUnity.FiveRocksActionRequest("reward_1", "campaign_booster", 1, "token");
 
 		reward.DispatchTo(lobby);
-		GameSession.Await(() => ProfileManager.GetInstance().currentProfile.GetInventoryCount("IN0027") == before + 2, "/present/receive");
+		GameSession.Await(() => CurrentProfile.GetInventoryCount("IN0027") == before + 2, "/present/receive");
 
 		// Shown again, the placement's reward is already received.
 		reward.DispatchTo(lobby);
 		GameSession.Await(() => Log.Split("/present/ids -> 0").Length == 3, "/present/ids");
 		FrameLoop.RunFrame();
 		Assert.Equal(1, Log.Split("/present/receive ->").Length - 1);
-		Assert.Equal(before + 2, ProfileManager.GetInstance().currentProfile.GetInventoryCount("IN0027"));
+		Assert.Equal(before + 2, CurrentProfile.GetInventoryCount("IN0027"));
 	}
 
 	[Fact]
@@ -319,8 +307,8 @@ public class MiscJobsTests : IDisposable
 		// What its "clone user" button starts.
 		MethodInfo debugUser = typeof(OnDeviceDebugItem_PLServerAPI).GetMethod("DebugUser", BindingFlags.Instance | BindingFlags.NonPublic);
 		panel.StartCoroutine((System.Collections.IEnumerator)debugUser.Invoke(panel, new object[] { templateID }));
-		GameSession.Await(() => ProfileManager.GetInstance().currentProfile.name == templateID, "/debug/user/set");
+		GameSession.Await(() => CurrentProfile.name == templateID, "/debug/user/set");
 
-		Assert.Equal(10000, ProfileManager.GetInstance().currentProfile.premiumCurrency);
+		Assert.Equal(10000, CurrentProfile.premiumCurrency);
 	}
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static GameSession;
 
 // Jobs 9 and 13 to 19: treasure chests, PvP and its box gacha, the monster box, fusion and evolution, sale, the encyclopedia and the gacha, from the lobby against the game server stand-in.
 public class MonsterTests : IDisposable
@@ -16,14 +17,9 @@ public class MonsterTests : IDisposable
 		mSession.Dispose();
 	}
 
-	static Profile profile
-	{
-		get { return ProfileManager.GetInstance().currentProfile; }
-	}
-
 	static bool Owns(string uid)
 	{
-		return profile.monsterBox.Any(m => m.mUID == uid) || profile.materials.Any(m => m.mUID == uid);
+		return CurrentProfile.monsterBox.Any(m => m.mUID == uid) || CurrentProfile.materials.Any(m => m.mUID == uid);
 	}
 
 	// The screens' private steps, called as their buttons call them.
@@ -58,9 +54,9 @@ public class MonsterTests : IDisposable
 		GameSession.Await(() => content != null, "/gacha/draw");
 
 		Assert.False(Content.IsEmpty(content));
-		Assert.Equal(4, profile.premiumCurrency);
-		Assert.Equal(1000 + content.gold, profile.money);
-		Assert.All(content.materials, uid => Assert.Equal("MT0004", profile.GetMaterialDataForUID(uid).mID));
+		Assert.Equal(4, CurrentProfile.premiumCurrency);
+		Assert.Equal(1000 + content.gold, CurrentProfile.money);
+		Assert.All(content.materials, uid => Assert.Equal("MT0004", CurrentProfile.GetMaterialDataForUID(uid).mID));
 	}
 
 	[Fact]
@@ -78,7 +74,7 @@ public class MonsterTests : IDisposable
 		pvp.GetOpponentList(false, false, list => opponents = list, null);
 		GameSession.Await(() => opponents != null, "/pvp/list");
 		string progressID = pvp.progressID;
-		Assert.Equal(5, profile.GetInventoryCount("IN0029"));
+		Assert.Equal(5, CurrentProfile.GetInventoryCount("IN0029"));
 		Assert.Equal(6, pvp.GetEntryTicketCount());
 
 		// A refresh keeps the ticket already spent.
@@ -109,11 +105,11 @@ public class MonsterTests : IDisposable
 
 		PvpRewardsJSON rewards = result.pvpResult.pvprewards;
 		Assert.True(rewards.is_rankup);
-		Assert.Equal(2, profile.pvp.rank);
-		Assert.Equal(10, profile.pvp.rankpoint);
-		Assert.Equal(1000 + 100 + 50 + 200, profile.money);
-		Assert.Equal(5 - 1 + 1, profile.premiumCurrency);
-		Assert.Equal(200, profile.preferences.lastReceivedPvpDailyReward.gold);
+		Assert.Equal(2, CurrentProfile.pvp.rank);
+		Assert.Equal(10, CurrentProfile.pvp.rankpoint);
+		Assert.Equal(1000 + 100 + 50 + 200, CurrentProfile.money);
+		Assert.Equal(5 - 1 + 1, CurrentProfile.premiumCurrency);
+		Assert.Equal(200, CurrentProfile.preferences.lastReceivedPvpDailyReward.gold);
 	}
 
 	class RunningLabyrinth : Labyrinth
@@ -138,12 +134,12 @@ public class MonsterTests : IDisposable
 		PvpLotteryJSON[] drawn = null;
 		pvp.DrawLottery(box.level, 1, prizes => drawn = prizes, null);
 		GameSession.Await(() => drawn != null, "/pvp/lottery/draw");
-		profile.UpdateReceivedMonstersAndMaterials(drawn.Select(p => p.content).ToArray());
+		CurrentProfile.UpdateReceivedMonstersAndMaterials(drawn.Select(p => p.content).ToArray());
 
 		ContentJSON content = drawn.Single().content;
-		Assert.Equal(0, profile.GetInventoryCount(box.inv_id));
-		Assert.Equal(1000 + content.gold, profile.money);
-		Assert.All(content.monsters, uid => Assert.True(profile.IsMonsterInEncyclopedia(profile.GetMonsterDataForUID(uid).mID)));
+		Assert.Equal(0, CurrentProfile.GetInventoryCount(box.inv_id));
+		Assert.Equal(1000 + content.gold, CurrentProfile.money);
+		Assert.All(content.monsters, uid => Assert.True(CurrentProfile.IsMonsterInEncyclopedia(CurrentProfile.GetMonsterDataForUID(uid).mID)));
 		Assert.All(content.materials, uid => Assert.True(Owns(uid)));
 
 		boxes = null;
@@ -157,21 +153,21 @@ public class MonsterTests : IDisposable
 	public void AnEditedTeamIsUploadedAndComesBackWithTheProfile()
 	{
 		mSession.BootToLobby();
-		profile.monsterDeckIndex = 1;
-		Deck deck = profile.monsterDeck;
+		CurrentProfile.monsterDeckIndex = 1;
+		Deck deck = CurrentProfile.monsterDeck;
 		deck.monsterIDs = new List<string> { "m3", "m1", null, null, null };
 		deck.leaderMonster = "m3";
-		profile.AddFavoriteMonster("m3");
+		CurrentProfile.AddFavoriteMonster("m3");
 
 		bool done = false;
 		DeckEditor editor = AddTo<DeckEditor>("MonsterNewTabUIGroup");
 		editor.StartCoroutine(editor.Upload(() => done = true));
 		GameSession.Await(() => done, "/monster/team/update");
 
-		Assert.Equal(2, profile.monsterDeck.number);
-		Assert.Equal("m3", profile.monsterDeck.leaderMonster);
-		Assert.Equal(new[] { "m3", "m1" }, profile.monsterDeck.monsterIDs.Where(id => !string.IsNullOrEmpty(id)));
-		Assert.True(profile.IsFavoriteMonster("m3"));
+		Assert.Equal(2, CurrentProfile.monsterDeck.number);
+		Assert.Equal("m3", CurrentProfile.monsterDeck.leaderMonster);
+		Assert.Equal(new[] { "m3", "m1" }, CurrentProfile.monsterDeck.monsterIDs.Where(id => !string.IsNullOrEmpty(id)));
+		Assert.True(CurrentProfile.IsFavoriteMonster("m3"));
 	}
 
 	[Fact]
@@ -183,11 +179,11 @@ public class MonsterTests : IDisposable
 		Call(tab, "FuseMonsters", "m1", new[] { "m2", "m3" });
 		GameSession.Await(() => !Owns("m2"), "/monster/fuse");
 
-		MonsterData fused = profile.GetMonsterDataForUID("m1");
+		MonsterData fused = CurrentProfile.GetMonsterDataForUID("m1");
 		Assert.Equal(200, fused.mExperience);
 		Assert.Equal(2, fused.mLevel);
 		Assert.False(Owns("m3"));
-		Assert.Equal(1000 - 100 * 1 * 2, profile.money);
+		Assert.Equal(1000 - 100 * 1 * 2, CurrentProfile.money);
 	}
 
 	[Fact]
@@ -195,16 +191,16 @@ public class MonsterTests : IDisposable
 	{
 		mSession.BootToLobby();
 		MonsterNewTabUIController tab = AddTo<MonsterNewTabUIController>("MonsterNewTabUIGroup");
-		typeof(MonsterNewTabUIController).GetField("fusionBaseMonsterData", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(tab, profile.GetMonsterDataForUID("m1"));
+		typeof(MonsterNewTabUIController).GetField("fusionBaseMonsterData", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(tab, CurrentProfile.GetMonsterDataForUID("m1"));
 
 		Call(tab, "EvolveMonsters", "m1", new[] { "t1", "t2", "t4", "t5" });
-		GameSession.Await(() => profile.IsMonsterInEncyclopedia("PL0013"), "/monster/evolve");
+		GameSession.Await(() => CurrentProfile.IsMonsterInEncyclopedia("PL0013"), "/monster/evolve");
 
-		MonsterData evolved = profile.monsterBox.Single(m => m.mID == "PL0013");
+		MonsterData evolved = CurrentProfile.monsterBox.Single(m => m.mID == "PL0013");
 		Assert.False(Owns("m1"));
-		Assert.Equal(evolved.mUID, profile.monsterDeck.leaderMonster);
-		Assert.Equal(new[] { "t3" }, profile.materials.Select(m => m.mUID));
-		Assert.Equal(1000 - 1000 / 60 * (10 + 10 + 20 + 20), profile.money);
+		Assert.Equal(evolved.mUID, CurrentProfile.monsterDeck.leaderMonster);
+		Assert.Equal(new[] { "t3" }, CurrentProfile.materials.Select(m => m.mUID));
+		Assert.Equal(1000 - 1000 / 60 * (10 + 10 + 20 + 20), CurrentProfile.money);
 	}
 
 	[Fact]
@@ -217,8 +213,8 @@ public class MonsterTests : IDisposable
 		GameSession.Await(() => !Owns("m4"), "/monster/sell");
 
 		Assert.False(Owns("t5"));
-		Assert.Equal(1000 + 100 * 1 + 200, profile.money);
-		Assert.Equal(1 + 2, profile.GetTotalSellPoint());
+		Assert.Equal(1000 + 100 * 1 + 200, CurrentProfile.money);
+		Assert.Equal(1 + 2, CurrentProfile.GetTotalSellPoint());
 
 		GachaJSON gacha = null;
 		bool answered = false;
@@ -246,10 +242,10 @@ public class MonsterTests : IDisposable
 		Assert.True(tab.IsWebViewVisible());
 
 		webView.GetComponent<NativeWebView>().LoadURL("pocketlabyrinth://gacha/draw?gacha_id=premium&count=1&currency_key=stone");
-		GameSession.Await(() => profile.monsterBox.Count == 5, "/gacha/draw");
+		GameSession.Await(() => CurrentProfile.monsterBox.Count == 5, "/gacha/draw");
 
-		Assert.Equal(0, profile.premiumCurrency);
-		Assert.Contains(profile.monsterBox.Last().mID, new[] { "PL0012", "PL0015", "PL0017", "PL0019" });
+		Assert.Equal(0, CurrentProfile.premiumCurrency);
+		Assert.Contains(CurrentProfile.monsterBox.Last().mID, new[] { "PL0012", "PL0015", "PL0017", "PL0019" });
 		Assert.False(tab.IsWebViewVisible());
 	}
 
@@ -257,25 +253,25 @@ public class MonsterTests : IDisposable
 	public void TheLibraryFillsTheEncyclopediaWithWhatWasMet()
 	{
 		mSession.BootToLobby();
-		Assert.False(profile.IsMonsterInEncyclopedia("PL0012"));
+		Assert.False(CurrentProfile.IsMonsterInEncyclopedia("PL0012"));
 
 		bool done = false;
 		MonsterManager.GetInstance().ShowListMonsterLibraryRequest((monsters, materials) => {
 			foreach (LibraryMonsterJSONContainer monster in monsters)
 			{
-				profile.UpdateMonsterEncyclopedia(monster.master_id, monster);
+				CurrentProfile.UpdateMonsterEncyclopedia(monster.master_id, monster);
 			}
 			foreach (LibraryMaterialJSONContainer material in materials)
 			{
-				profile.UpdateMaterialEncyclopedia(material.master_id, material);
+				CurrentProfile.UpdateMaterialEncyclopedia(material.master_id, material);
 			}
 			done = true;
 		}, null, false);
 		GameSession.Await(() => done, "/monster/library/list");
 
-		Assert.True(profile.IsMonsterInEncyclopedia("PL0012"));
-		Assert.True(profile.IsMonsterInEncyclopedia("PL0019"));
-		Assert.False(profile.IsMonsterInEncyclopedia("PL0013"));
-		Assert.True(profile.IsMaterialInEncyclopedia("MT0005"));
+		Assert.True(CurrentProfile.IsMonsterInEncyclopedia("PL0012"));
+		Assert.True(CurrentProfile.IsMonsterInEncyclopedia("PL0019"));
+		Assert.False(CurrentProfile.IsMonsterInEncyclopedia("PL0013"));
+		Assert.True(CurrentProfile.IsMaterialInEncyclopedia("MT0005"));
 	}
 }

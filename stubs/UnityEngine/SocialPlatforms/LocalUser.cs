@@ -5,16 +5,31 @@ namespace UnityEngine.SocialPlatforms
 {
 	public class LocalUser : ILocalUser
 	{
-		private bool mAuthenticated;
+		readonly string mService;
+		readonly string mUserName;
+		readonly string mId;
+		protected bool mAuthenticated;
+
+		public LocalUser() : this("Social", "LocalUser", "0")
+		{
+		}
+
+		/// A games service's own local user: its name in the log and the player it signs in as.
+		protected LocalUser(string service, string userName, string id)
+		{
+			mService = service;
+			mUserName = userName;
+			mId = id;
+		}
 
 		public string userName
 		{
-			get { return "LocalUser"; }
+			get { return mUserName; }
 		}
 
 		public string id
 		{
-			get { return "0"; }
+			get { return mId; }
 		}
 
 		public bool underage
@@ -30,7 +45,7 @@ namespace UnityEngine.SocialPlatforms
 		public void Authenticate(Action<bool> callback)
 		{
 			mAuthenticated = true;
-			Debug.Log("Social: local user authenticated");
+			Debug.Log(mService + ": signed in as " + mUserName);
 			if (callback != null)
 			{
 				callback(true);
