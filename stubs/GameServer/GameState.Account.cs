@@ -64,6 +64,8 @@ namespace GameServer
 				return AnswerPending(request, request.Get("user_id"), request.Get("action") == "accept");
 			case "/bot/search":
 				return SearchPlayers(request.Get("user_id"), request.Get("nickname"));
+			case "/bot/show":
+				return ObjectOf("bot", BotDetail(request.Get("user_id")));
 			case "/dorbetor/invite_create":
 				return CreateInvite();
 			case "/present/ids":
@@ -345,17 +347,33 @@ namespace GameServer
 			{
 				if ((userID != null && (string)player["user"]["id"] == userID) || (nickname != null && ((string)player["user"]["nickname"]).Contains(nickname)))
 				{
-					string id = (string)player["user"]["id"];
-					JsonObject pending = mPendings.FirstOrDefault(p => (string)p["user_id"] == id);
-					JsonObject bot = new JsonObject();
-					bot["user"] = player["user"].DeepClone();
-					bot["leader_monster"] = player["leader_monster"].DeepClone();
-					bot["is_friend"] = mFriendIds.Contains(id);
-					bot["pending"] = pending == null ? null : (string)pending["request"];
-					bots.Add(bot);
+					bots.Add(Bot(player));
 				}
 			}
 			return ObjectOf("bots", bots);
+		}
+
+		// A player as the user sees it: its leader, and whether it is a friend or has a request with the user.
+		JsonObject Bot(JsonObject player)
+		{
+			string id = (string)player["user"]["id"];
+			JsonObject pending = mPendings.FirstOrDefault(p => (string)p["user_id"] == id);
+			JsonObject bot = new JsonObject();
+			bot["user"] = player["user"].DeepClone();
+			bot["leader_monster"] = player["leader_monster"].DeepClone();
+			bot["is_friend"] = mFriendIds.Contains(id);
+			bot["pending"] = pending == null ? null : (string)pending["request"];
+			return bot;
+		}
+
+		// A player's detail: its team is its leader alone.
+		JsonNode BotDetail(string userID)
+		{
+			JsonObject bot = Bot(Player(userID));
+			string leaderID = (string)bot["leader_monster"]["id"];
+			bot["team"] = new JsonObject { ["number"] = 1, ["friend_index"] = 0, ["leader_monster_id"] = leaderID, ["monster_ids"] = new JsonArray(leaderID) };
+			bot["monsters"] = new JsonArray(bot["leader_monster"].DeepClone());
+			return bot;
 		}
 
 		JsonNode CreateInvite()

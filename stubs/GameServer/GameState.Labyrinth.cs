@@ -1,4 +1,4 @@
-// Stand-in for the game server's labyrinth and raid answers: stamina and battle points paid and recovered, labyrinth entry and exit with the run's rewards, raid entry and exit against the raid boss's life, and the raid results to receive.
+// Stand-in for the game server's labyrinth and raid answers: stamina and battle points paid and recovered, labyrinth entry (also the debug menu's), continue and exit with the run's rewards, raid entry and exit against the raid boss's life, friends asked for help, and the raid results to receive.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -33,6 +33,16 @@ namespace GameServer
 				return ExitRaid(request.Get("raid_id"), request.Get("labyrinth_action"));
 			case "/raid/result/list":
 				return ObjectOf("RaidResults", new JsonArray(mRaidResults.Select(r => r.DeepClone()).ToArray()));
+			case "/debug/labyrinth/list":
+				return DebugLabyrinthList(int.Parse(request.Get("start")), int.Parse(request.Get("end")));
+			case "/debug/labyrinth/enter":
+				return DebugEnterLabyrinth(request.Get("labyrinth_id"));
+			case "/labyrinth/continue":
+				return ContinueLabyrinth(request.Get("labyrinth_action"));
+			case "/raid/help/list":
+				return RaidHelpers();
+			case "/raid/help/request":
+				return RequestRaidHelp(request.Get("raid_id"), request.Get("helpers"));
 			default:
 				return ReceiveRaidResult(request.Get("raid_id"));
 			}
@@ -103,6 +113,33 @@ namespace GameServer
 			return entered;
 		}
 
+		// The debug menu lists every labyrinth whose id lies in the range, and enters one without paying its stamina.
+		JsonNode DebugLabyrinthList(int start, int end)
+		{
+			JsonArray labyrinths = new JsonArray();
+			foreach (string file in Directory.GetFiles(Path.Combine(mDataFolder, "api", "labyrinth", "enter"), "*.json"))
+			{
+				JsonNode labyrinth = JsonNode.Parse(File.ReadAllText(file))["labyrinth"];
+				int id;
+				if (int.TryParse((string)labyrinth["id"], out id) && start <= id && id <= end)
+				{
+					labyrinths.Add(new JsonObject { ["id"] = id.ToString(), ["name"] = (string)labyrinth["name"], ["region_id"] = (string)labyrinth["region_id"], ["theme"] = (string)labyrinth["theme"], ["stage_count"] = ((JsonArray)labyrinth["stages"]).Count });
+				}
+			}
+			return ObjectOf("labyrinths", labyrinths);
+		}
+
+		JsonNode DebugEnterLabyrinth(string labyrinthID)
+		{
+			string file = Path.Combine(mDataFolder, "api", "labyrinth", "enter", labyrinthID + ".json");
+			if (!File.Exists(file))
+			{
+				throw new ApiException(404, "No labyrinth has the id " + labyrinthID + ".");
+			}
+			mEnteredLabyrinthID = labyrinthID;
+			return JsonNode.Parse(File.ReadAllText(file));
+		}
+
 		// The run's log names what the player took: the drops of its stages and the enemies it defeated, whose gold and exp the entered labyrinth lists.
 		JsonObject RunRewards(JsonNode labyrinth, string labyrinthAction, out int goldBase, out int expBase)
 		{
@@ -169,6 +206,45 @@ namespace GameServer
 			result["missions"] = new JsonArray();
 			mEnteredLabyrinthID = null;
 			return result;
+		}
+
+		// A continue costs the settings' continue price in stones; the answer counts the run's continues.
+		JsonNode ContinueLabyrinth(string labyrinthAction)
+		{
+			if (mEnteredLabyrinthID == null)
+			{
+				throw new ApiException(400, "The user is in no labyrinth.");
+			}
+			PayFrom("stone", (int)ReadData("api/application/settings.json")["settings"]["continue_price"]);
+			return ObjectOf("count", (int)JsonNode.Parse(labyrinthAction)["continue_count"] + 1);
+		}
+
+		// The user's friends can be asked for help, at the raid level of the event.
+		JsonNode RaidHelpers()
+		{
+			LoadAccount();
+			JsonArray helpers = new JsonArray();
+			foreach (string id in mFriendIds)
+			{
+				helpers.Add(new JsonObject { ["raid_level"] = (int)RaidEvent()["raid_level"], ["user"] = Bot(Player(id)) });
+			}
+			return ObjectOf("helpers", helpers);
+		}
+
+		// Help is asked of friends, for a boss that is still alive.
+		JsonNode RequestRaidHelp(string raidID, string helperIDs)
+		{
+			LoadAccount();
+			FindRaid(raidID);
+			if (mRaidBossLife[raidID] <= 0)
+			{
+				throw new ApiException(400, "The boss of " + raidID + " is already defeated.");
+			}
+			foreach (string id in (helperIDs ?? string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries))
+			{
+				Friendship(id);
+			}
+			return new JsonObject();
 		}
 
 		JsonNode RaidEvent()

@@ -63,9 +63,12 @@ namespace GameServer
 				case "/master/assets/show":
 					return AssetList();
 				case "/gacha/draw": case "/monster/library/list": case "/monster/sell": case "/monster/fuse": case "/monster/evolve": case "/pvp/list": case "/pvp/enter": case "/pvp/npc/enter": case "/pvp/exit": case "/pvp/npc/exit": case "/pvp/deck": case "/pvp/lottery/list": case "/pvp/lottery/draw": return AnswerMonster(request);
-				case "/shop/iab/purchase": case "/shop/item/purchase": case "/inventory/use": case "/friend/ids": case "/friend/show": case "/friend/list": case "/friend/request": case "/friend/delete": case "/friend/pending/ids": case "/friend/pending/show": case "/friend/pending/list": case "/friend/pending/answer": case "/bot/search": case "/dorbetor/invite_create": case "/present/ids": case "/present/receive": case "/message/ids": case "/message/show": case "/message/read": case "/message/readall": case "/message/delete": case "/login/user/settings": case "/login/user/edit_settings": case "/login/user/migration": case "/login/user/migration/out": case "/login/user/migration/in": return AnswerAccount(request);
-				case "/login/user/recover_stamina": case "/login/user/recover_bp": case "/labyrinth/enter": case "/labyrinth/exit": case "/raid/enter": case "/raid/exit": case "/raid/result/list": case "/raid/result/receive": return AnswerLabyrinth(request);
+				case "/shop/iab/purchase": case "/shop/item/purchase": case "/inventory/use": case "/friend/ids": case "/friend/show": case "/friend/list": case "/friend/request": case "/friend/delete": case "/friend/pending/ids": case "/friend/pending/show": case "/friend/pending/list": case "/friend/pending/answer": case "/bot/search": case "/dorbetor/invite_create": case "/present/ids": case "/present/receive": case "/message/ids": case "/message/show": case "/message/read": case "/message/readall": case "/message/delete": case "/login/user/settings": case "/login/user/edit_settings": case "/login/user/migration": case "/login/user/migration/out": case "/login/user/migration/in": case "/bot/show": return AnswerAccount(request);
+				case "/login/user/recover_stamina": case "/login/user/recover_bp": case "/labyrinth/enter": case "/labyrinth/exit": case "/raid/enter": case "/raid/exit": case "/raid/result/list": case "/raid/result/receive": case "/raid/help/list": case "/raid/help/request": case "/labyrinth/continue": case "/debug/labyrinth/list": case "/debug/labyrinth/enter": return AnswerLabyrinth(request);
 				case "/bingo/list": case "/bingo/show": case "/bingo/open": case "/dorbetor/register_check": case "/debug/user/set": return AnswerMisc(request);
+				case "/debug/monster_add":
+					AddUpdate(request, "/login/user.json", AddMonster(request.Get("monster_id")));
+					return new JsonObject();
 				}
 				string name = request.path.TrimStart('/');
 				if (kIdOfPath.ContainsKey(request.path))

@@ -94,6 +94,7 @@ namespace UnityEngine
 			Time.deltaTime = 0f;
 			Time.frameCount = 0;
 			Time.timeScale = 1f;
+			GUI.tappedButton = null;
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's GUILayout: immediate-mode controls laid out automatically. Nothing is drawn; each control answers as an untouched one does.
+// Stand-in for Unity's GUILayout: immediate-mode controls laid out automatically. Nothing is drawn; each control answers as an untouched one does, but for the button that GUI.tappedButton names.
 namespace UnityEngine
 {
 	public static class GUILayout
@@ -73,12 +73,12 @@ namespace UnityEngine
 
 		public static bool Button(string text, params GUILayoutOption[] options)
 		{
-			return false;
+			return GUI.Tapped(text);
 		}
 
 		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options)
 		{
-			return false;
+			return GUI.Tapped(text);
 		}
 
 		public static bool Toggle(bool value, string text, params GUILayoutOption[] options)

@@ -142,6 +142,11 @@ public class AccountTests : IDisposable
 		GameSession.Await(() => found != null, "/bot/search");
 		Bot stranger = Assert.Single(found);
 		Assert.False(stranger.is_friend);
+		// The user detail of a search result (LobbyUIController.ShowUserDetailView, then ShowWithDetail).
+		BotDetail detail = null;
+		BotManager.GetInstance().ShowBotRequest(stranger.user.id, d => detail = d, () => { });
+		GameSession.Await(() => detail != null, "/bot/show");
+		Assert.Equal(stranger.leader_monster.id, detail.team.leader_monster_id);
 
 		bool? requested = null;
 		friends.SendFriendRequest(stranger.user.id, ok => requested = ok, () => { });

@@ -50,7 +50,7 @@ public class BootTests : IDisposable
 		Assert.Equal("InGameLabyrinth", Application.loadedLevelName);
 		Assert.Equal(mSession.server.State.Uiid, PLNetworkManager.Instance.uiid);
 		JSONLabyrinthData labyrinth = LabyrinthManager.GetInstance().GetLabyrinthFromJSON(ProfileManager.GetInstance().mJSONToLoad);
-		Assert.Equal("tutorial_1", labyrinth.id);
+		Assert.Equal("1", labyrinth.id);
 		Assert.Equal(AppInfo.tutorialRegionID, labyrinth.region_id);
 		Assert.Equal(1, PlayerPrefs.GetInt("LoadLevelFromJSON"));
 		Assert.Equal(1, PlayerPrefs.GetInt("UnpackResources"));

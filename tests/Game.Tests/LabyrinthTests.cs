@@ -109,7 +109,7 @@ public class LabyrinthTests : IDisposable
 		CurrentProfile.skillBoosted = true;
 		Assert.Equal(0, CurrentProfile.GetSkillBoosterCount());
 
-		EnterLabyrinth("labyrinth_1", bot);
+		EnterLabyrinth("101", bot);
 		Run(done => profiles.UpdateProfile(done), "/login/user");
 		Assert.Equal(15, profiles.CalculateCurrentStaminaPoint());
 		Assert.Equal(1, PlayerPrefs.GetInt("LoadOnStart"));
@@ -121,7 +121,7 @@ public class LabyrinthTests : IDisposable
 
 		LoadLabyrinthLevel();
 		JSONLabyrinthData labyrinth = LabyrinthManager.GetInstance().GetLabyrinthFromJSON(profiles.mJSONToLoad);
-		Assert.Equal("labyrinth_1", labyrinth.id);
+		Assert.Equal("101", labyrinth.id);
 		Assert.Equal("200001", CurrentProfile.chosenBot.user.id);
 		Assert.True(CurrentProfile.skillBoosted);
 		Assert.Equal(1, PlayerPrefs.GetInt("LoadLevelFromJSON"));
@@ -131,7 +131,7 @@ public class LabyrinthTests : IDisposable
 	public void AStaminaPotionRefillsTheStaminaThatEnteringCost()
 	{
 		mSession.BootToLobby();
-		EnterLabyrinth("labyrinth_1", ChooseBot());
+		EnterLabyrinth("101", ChooseBot());
 		Run(done => ProfileManager.GetInstance().UpdateProfile(done), "/login/user");
 		Assert.Equal(15, ProfileManager.GetInstance().CalculateCurrentStaminaPoint());
 
@@ -147,7 +147,7 @@ public class LabyrinthTests : IDisposable
 	public void TheEnteredLabyrinthIsLoggedAndAnItemOfBattleLuaRunsThroughGambitPlayer()
 	{
 		mSession.BootToLobby();
-		EnterLabyrinth("labyrinth_1", ChooseBot());
+		EnterLabyrinth("101", ChooseBot());
 		LoadLabyrinthLevel();
 		JSONLabyrinthData labyrinth = LabyrinthManager.GetInstance().GetLabyrinthFromJSON(ProfileManager.GetInstance().mJSONToLoad);
 		Assert.Single(labyrinth.stages);
@@ -169,7 +169,7 @@ public class LabyrinthTests : IDisposable
 
 		PlayFirstTurn(labyrinth, "PL0012", 50);
 		LabyrinthActionJSON action = JsonMapper.ToObject<LabyrinthActionJSON>(InGameLogManager.GetInstance().GetLabyrinthActionJSON());
-		Assert.Equal("labyrinth_1", action.labyrinth_id);
+		Assert.Equal("101", action.labyrinth_id);
 		Assert.Equal(1, action.GetTurnCount());
 		Assert.Equal(1, action.GetNumDefeatedEnemies());
 		Assert.Equal("MT0002", action.GetDropList()[0].material);
@@ -191,18 +191,28 @@ public class LabyrinthTests : IDisposable
 	}
 
 	[Fact]
-	public void AClearedRunPaysItsRewardsThroughTheExitChainAndReturnsToTheLobby()
+	public void AContinuedRunPaysItsStoneAndOnceClearedItsRewardsThroughTheExitChainAndReturnsToTheLobby()
 	{
 		mSession.BootToLobby();
 		int materials = CurrentProfile.materials.Count;
-		EnterLabyrinth("labyrinth_1", ChooseBot());
+		EnterLabyrinth("101", ChooseBot());
 		LoadLabyrinthLevel();
 		PlayFirstTurn(LabyrinthManager.GetInstance().GetLabyrinthFromJSON(ProfileManager.GetInstance().mJSONToLoad), "PL0012", 50);
 
-		// Labyrinth.ExitLabyrinthRequest, with the InGameNetworkManager that Labyrinth.Start adds.
+		// A death's continue (ContinueUIController.DidPressContinueButton, then Labyrinth.ContinueLabyrinthRequest), with the InGameNetworkManager that Labyrinth.Start adds.
 		InGameNetworkManager network = new GameObject("Labyrinth").AddComponent<InGameNetworkManager>();
+		int stones = CurrentProfile.premiumCurrency;
+		InGameLogManager.GetInstance().UpdateStageAction(0, false);
+		InGameLogManager.GetInstance().UpdateLabyrinthAction(0, false);
+		int continues = 0;
+		network.ContinueLabyrinth(count => continues = count, () => Assert.Fail("the continue failed"), InGameLogManager.GetInstance().GetLabyrinthActionJSON());
+		GameSession.Await(() => continues > 0, "/labyrinth/continue");
+		Assert.Equal(1, continues);
+		Assert.Equal(stones - ApplicationManager.GetInstance().GetContinuePrice(), CurrentProfile.premiumCurrency);
+
+		// Labyrinth.ExitLabyrinthRequest.
 		InGameLogManager.GetInstance().UpdateStageAction(CurrentProfile.GetHealth(), true);
-		InGameLogManager.GetInstance().UpdateLabyrinthAction(0, true, ExitLabyrinthReason.Cleared);
+		InGameLogManager.GetInstance().UpdateLabyrinthAction(continues, true, ExitLabyrinthReason.Cleared);
 		InGameLogManager.GetInstance().UpdateAccomplishedLabyrinthMissions(new string[0]);
 		LabyrinthResult result = null;
 		network.ExitLabyrinth(r => result = r, true, InGameLogManager.GetInstance().GetLabyrinthActionJSON());
@@ -236,7 +246,7 @@ public class LabyrinthTests : IDisposable
 	public void AnInterruptedRunIsResumedByTheTitle()
 	{
 		mSession.BootToLobby();
-		EnterLabyrinth("labyrinth_1", ChooseBot());
+		EnterLabyrinth("101", ChooseBot());
 		LoadLabyrinthLevel();
 
 		Application.LoadLevel("TitleScreen");
@@ -245,11 +255,11 @@ public class LabyrinthTests : IDisposable
 		Assert.Equal("InGameLabyrinth", Application.loadedLevelName);
 		SerializeObject saved = JsonMapper.ToObject<SerializeObject>(PlayerPrefs.GetString("SaveData"));
 		Assert.True(saved.levelOnly);
-		Assert.Equal("labyrinth_1", LabyrinthManager.GetInstance().GetLabyrinthFromJSON(saved.mLabyrinthJSONFull).id);
+		Assert.Equal("101", LabyrinthManager.GetInstance().GetLabyrinthFromJSON(saved.mLabyrinthJSONFull).id);
 	}
 
 	[Fact]
-	public void ARaidIsEnteredWithBattlePointsAndItsDefeatedBossPaysTheRaidResult()
+	public void ARaidBossLeftAliveLetsFriendsBeAskedForRescueAndItsDefeatPaysTheRaidResult()
 	{
 		mSession.BootToLobby();
 		ProfileManager profiles = ProfileManager.GetInstance();
@@ -262,33 +272,44 @@ public class LabyrinthTests : IDisposable
 		Raid raid = new Raid(region.raids[0]);
 		Assert.Equal(500, raid.GetAdjustedBossMaxLife());
 
-		// DidPressRaidUseTPButton, then PrepareToEnterRaid and EnterRaid.
+		// DidPressRaidUseTPButton, then PrepareToEnterRaid and EnterRaid; Labyrinth.ExitRaidRequest: the boss takes the hits of the run.
 		Assert.Equal(3, profiles.CalculateCurrentBattlePoint());
 		Bot bot = ChooseBot();
 		UpdateMonsterTeam();
-		int bossLife = 0;
-		int turns = 0;
-		string labyrinthData = null;
-		Run(done => RaidManager.GetInstance().EnterRaidRequest(raid.id, bot.user.id, bot.leader_monster.id, CurrentProfile.monsterDeck.number, 1, (data, life, turnCount) => {
-			labyrinthData = data;
-			bossLife = life;
-			turns = turnCount;
-			done();
-		}, null, message => Assert.Fail(message)), "/raid/enter");
-		Assert.Equal(500, bossLife);
-		Assert.Equal(raidEvent.turn_count, turns);
+		Func<int, LabyrinthResult> runRaid = damage => {
+			int bossLife = 0;
+			int turns = 0;
+			string labyrinthData = null;
+			Run(done => RaidManager.GetInstance().EnterRaidRequest(raid.id, bot.user.id, bot.leader_monster.id, CurrentProfile.monsterDeck.number, 1, (data, life, turnCount) => {
+				labyrinthData = data;
+				bossLife = life;
+				turns = turnCount;
+				done();
+			}, null, message => Assert.Fail(message)), "/raid/enter");
+			Assert.Equal(raidEvent.turn_count, turns);
+			JSONLabyrinthData labyrinth = LabyrinthManager.GetInstance().GetLabyrinthFromJSON(labyrinthData);
+			Assert.Equal(raid.id, labyrinth.raid_id);
+			PlayFirstTurn(labyrinth, raid.boss.master_id, Math.Min(damage, bossLife));
+			InGameLogManager.GetInstance().UpdateStageAction(CurrentProfile.GetHealth(), true);
+			InGameLogManager.GetInstance().UpdateLabyrinthAction(0, true, ExitLabyrinthReason.Cleared);
+			LabyrinthResult exited = null;
+			RaidManager.GetInstance().ExitRaidRequest(labyrinth.raid_id, true, InGameLogManager.GetInstance().GetLabyrinthActionJSON(), r => exited = r);
+			GameSession.Await(() => exited != null, "/raid/exit");
+			return exited;
+		};
+
+		// A boss left alive lets the player ask friends for rescue (RaidRescueRequestUIController.Show and DidPressSendButton).
+		LabyrinthResult result = runRaid(100);
+		Assert.False(result.killed);
+		Assert.True(result.canRequestRescue);
 		Run(done => profiles.UpdateProfile(done), "/login/user");
 		Assert.Equal(2, profiles.CalculateCurrentBattlePoint());
+		RaidPlayer[] helpers = null;
+		Run(done => RaidManager.GetInstance().ShowRaidHelpListRequest(h => { helpers = h; done(); }), "/raid/help/list");
+		Assert.Equal("アカネ", Assert.Single(helpers).user.user.nickname);
+		Run(done => RaidManager.GetInstance().RaidHelpRequest(raid.id, new[] { helpers[0].user.user.id }, done, () => Assert.Fail("the rescue request failed")), "/raid/help/request");
 
-		// Labyrinth.ExitRaidRequest: the boss takes the hits of the run.
-		JSONLabyrinthData labyrinth = LabyrinthManager.GetInstance().GetLabyrinthFromJSON(labyrinthData);
-		Assert.Equal(raid.id, labyrinth.raid_id);
-		PlayFirstTurn(labyrinth, raid.boss.master_id, bossLife);
-		InGameLogManager.GetInstance().UpdateStageAction(CurrentProfile.GetHealth(), true);
-		InGameLogManager.GetInstance().UpdateLabyrinthAction(0, true, ExitLabyrinthReason.Cleared);
-		LabyrinthResult result = null;
-		RaidManager.GetInstance().ExitRaidRequest(labyrinth.raid_id, true, InGameLogManager.GetInstance().GetLabyrinthActionJSON(), r => result = r);
-		GameSession.Await(() => result != null, "/raid/exit");
+		result = runRaid(500);
 		Assert.True(result.killed);
 		Assert.False(result.canRequestRescue);
 		string killedMessage = null;

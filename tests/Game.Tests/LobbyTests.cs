@@ -114,7 +114,7 @@ public class LobbyTests : IDisposable
 		Assert.Same(spot, continents.FindSpot("spot_1"));
 		RegionJSON region = ShowRegion(spot.region_ids[0]);
 		Assert.Equal("spot_1", region.spot_id);
-		Assert.Equal("labyrinth_1", region.labyrinths[0].id);
+		Assert.Equal("101", region.labyrinths[0].id);
 		Assert.Equal(5, region.labyrinths[0].stamina_cost);
 	}
 

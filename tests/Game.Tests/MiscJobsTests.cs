@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using static GameSession;
 
-// Jobs 24 (bingo), 27 (labyrinth missions, achievements), 32 (tutorial), 33 (EldaRix links), 34 (deep links, campaigns), 35 (analytics), 36 (debug menu).
+// Jobs 24 (bingo), 27 (labyrinth missions, achievements), 32 (tutorial), 33 (EldaRix links), 34 (deep links, campaigns), 35 (analytics), 36 (debug menu), 37 (ad-tracking test panels).
 public class MiscJobsTests : IDisposable
 {
 	readonly GameSession mSession = new GameSession();
@@ -310,5 +310,43 @@ public class MiscJobsTests : IDisposable
 		GameSession.Await(() => CurrentProfile.name == templateID, "/debug/user/set");
 
 		Assert.Equal(10000, CurrentProfile.premiumCurrency);
+
+		// Its "add monster" button: the login of the answer's updates is loaded.
+		int monsters = CurrentProfile.monsterBox.Count;
+		MethodInfo addMonster = typeof(OnDeviceDebugItem_PLServerAPI).GetMethod("AddMonster", BindingFlags.Instance | BindingFlags.NonPublic);
+		addMonster.Invoke(panel, new object[] { "PL0015" });
+		GameSession.Await(() => CurrentProfile.monsterBox.Count == monsters + 1, "/debug/monster_add");
+	}
+
+	[Fact]
+	public void DebugMenuEntersALabyrinthOfTheServersList()
+	{
+		mSession.BootToLobby();
+		GameObject menu = new GameObject("OnDeviceDebugItem_Menu");
+		OnDeviceDebugItem_Labyrinth panel = new GameObject("Labyrinth").AddComponent<OnDeviceDebugItem_Labyrinth>();
+		panel.transform.parent = menu.transform;
+		FieldInfo listed = typeof(OnDeviceDebugItem_Labyrinth).GetField("mLabyrinthsContainer", BindingFlags.Instance | BindingFlags.NonPublic);
+		GameSession.Await(() => listed.GetValue(panel) != null, "/debug/labyrinth/list");
+
+		GUI.tappedButton = "101 森の入口";
+		GameSession.Await(() => Application.loadedLevelName == "InGameLabyrinth", "/debug/labyrinth/enter");
+		Assert.Equal("101", LabyrinthManager.GetInstance().GetLabyrinthFromJSON(ProfileManager.GetInstance().mJSONToLoad).id);
+		Assert.Equal(1, PlayerPrefs.GetInt("LoadLevelFromJSON"));
+	}
+
+	[Fact]
+	public void AdTrackingTestPanelsSendWhatTheTappedButtonNames()
+	{
+		GameObject panels = new GameObject("touchPanel");
+		panels.AddComponent<touchPanel>();
+		panels.AddComponent<touchPanelAnalytics>();
+		FrameLoop.RunFrame();
+		GUI.tappedButton = "sendLtv";
+		FrameLoop.RunFrame();
+		GUI.tappedButton = "sendEventPurchaseB";
+		FrameLoop.RunFrame();
+
+		Assert.Contains("FoxPlugin: sendLtv 207 ad43721890", Log);
+		Assert.Contains("FoxPlugin: sendEventPurchase eventName, action, label, orderId, sku, itemName, 1.99, 1, JPY", Log);
 	}
 }
