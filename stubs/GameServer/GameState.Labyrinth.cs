@@ -1,4 +1,4 @@
-// Stand-in for the game server's labyrinth and raid answers: stamina and battle points paid and recovered, labyrinth entry (also the debug menu's), continue and exit with the run's rewards, raid entry and exit against the raid boss's life, friends asked for help, and the raid results to receive.
+// Stand-in for the game server's labyrinth and raid answers: stamina and battle points paid and recovered, labyrinth entry (also the debug menu's), continue and exit with the run's rewards and the traversal event's steps, raid entry and exit against the raid boss's life, friends asked for help, and the raid results to receive.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,6 +13,9 @@ namespace GameServer
 		string mEnteredLabyrinthID;
 		readonly Dictionary<string, int> mRaidBossLife = new Dictionary<string, int>();
 		readonly List<JsonObject> mRaidResults = new List<JsonObject>();
+		string mTraversalUiid;
+		readonly Dictionary<string, JsonObject> mTraversalStatus = new Dictionary<string, JsonObject>();
+		readonly List<JsonNode> mTraversalRewards = new List<JsonNode>();
 
 		JsonNode AnswerLabyrinth(ApiRequest request)
 		{
@@ -26,7 +29,13 @@ namespace GameServer
 			case "/labyrinth/enter":
 				return EnterLabyrinth(request.Get("labyrinth_id"));
 			case "/labyrinth/exit":
-				return ExitLabyrinth(request.Get("labyrinth_action"));
+				return ExitLabyrinth(request, request.Get("labyrinth_action"));
+			case "/labyrinth/traverse/status":
+				return ObjectOf("traverse_status", TraversalStatus(request.Get("continent_id")).DeepClone());
+			case "/labyrinth/traverse/reward":
+				JsonArray rewards = new JsonArray(mTraversalRewards.ToArray());
+				mTraversalRewards.Clear();
+				return ObjectOf("traverse_rewards", rewards);
 			case "/raid/enter":
 				return EnterRaid(request.Get("raid_id"), int.Parse(request.Get("bp_point") ?? "0"));
 			case "/raid/exit":
@@ -193,7 +202,51 @@ namespace GameServer
 			return result;
 		}
 
-		JsonNode ExitLabyrinth(string labyrinthAction)
+		// Each continent of the traversal event starts at the status seeded in data/api/labyrinth/traverse/status.json.
+		void LoadTraversal()
+		{
+			if (mTraversalUiid == Uiid)
+			{
+				return;
+			}
+			mTraversalUiid = Uiid;
+			mTraversalStatus.Clear();
+			mTraversalRewards.Clear();
+			foreach (JsonNode id in (JsonArray)ReadData("api/labyrinth/traverse/list.json")["traverse_list"])
+			{
+				mTraversalStatus[(string)id] = (JsonObject)ReadData("api/labyrinth/traverse/status.json")["traverse_status"];
+			}
+		}
+
+		JsonObject TraversalStatus(string continentID)
+		{
+			LoadTraversal();
+			if (continentID == null || !mTraversalStatus.ContainsKey(continentID))
+			{
+				throw new ApiException(404, "No traversal event on the continent " + continentID + ".");
+			}
+			return mTraversalStatus[continentID];
+		}
+
+		// Clearing the labyrinth of a continent's current step pays the step's reward, to be listed once, and moves on to the next step (after the last, the first).
+		void ClearTraversalSteps(ApiRequest request, string labyrinthID)
+		{
+			LoadTraversal();
+			foreach (KeyValuePair<string, JsonObject> continent in mTraversalStatus)
+			{
+				int step = (int)continent.Value["step"];
+				JsonArray steps = (JsonArray)continent.Value["steps"];
+				if ((string)steps[step - 1]["labyrinth_id"] != labyrinthID)
+				{
+					continue;
+				}
+				mTraversalRewards.Add(new JsonObject { ["continent_id"] = continent.Key, ["reward"] = GiveReward(steps[step - 1]["reward"]), ["step"] = step });
+				continent.Value["step"] = step % steps.Count + 1;
+				AddUpdate(request, "/labyrinth/traverse/status.json?continent_id=" + continent.Key, ObjectOf("traverse_status", continent.Value.DeepClone()));
+			}
+		}
+
+		JsonNode ExitLabyrinth(ApiRequest request, string labyrinthAction)
 		{
 			if (mEnteredLabyrinthID == null)
 			{
@@ -202,6 +255,10 @@ namespace GameServer
 			JsonNode labyrinth = ReadData("api/labyrinth/enter/" + mEnteredLabyrinthID + ".json")["labyrinth"];
 			int goldBase, expBase;
 			JsonObject result = RunRewards(labyrinth, labyrinthAction, out goldBase, out expBase);
+			if ((bool?)JsonNode.Parse(labyrinthAction)["cleared"] == true)
+			{
+				ClearTraversalSteps(request, mEnteredLabyrinthID);
+			}
 			result["labyrinth_id"] = mEnteredLabyrinthID;
 			result["missions"] = new JsonArray();
 			mEnteredLabyrinthID = null;

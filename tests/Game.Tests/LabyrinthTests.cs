@@ -191,7 +191,7 @@ public class LabyrinthTests : IDisposable
 	}
 
 	[Fact]
-	public void AContinuedRunPaysItsStoneAndOnceClearedItsRewardsThroughTheExitChainAndReturnsToTheLobby()
+	public void AContinuedRunPaysItsStoneAndOnceClearedItsRewardsAndTraversalStepThroughTheExitChainAndReturnsToTheLobby()
 	{
 		mSession.BootToLobby();
 		int materials = CurrentProfile.materials.Count;
@@ -228,6 +228,12 @@ public class LabyrinthTests : IDisposable
 		Assert.Contains(result.drops[0].materials[0], CurrentProfile.preferences.newReceivedMaterials);
 		Assert.Equal(string.Empty, PlayerPrefs.GetString("ExitLabyrinthResponse"));
 		Assert.Equal(0, PlayerPrefs.GetInt("LoadOnStart"));
+		// The labyrinth was the traversal event's current step: the step's stone is paid and the event moves on.
+		Assert.Equal(stones - ApplicationManager.GetInstance().GetContinuePrice() + 1, CurrentProfile.premiumCurrency);
+		TraversalEventStatusJSON status = null;
+		ContinentManager.GetInstance().GetTraversalEventStatus("continent_1", s => status = s, () => { });
+		GameSession.Await(() => status != null, "/labyrinth/traverse/status");
+		Assert.Equal(2, status.step);
 
 		// InGameUIController.CheckReturnToLobby once the fog of ReturnToLobby has stopped; the fog and content are the prefab's.
 		GameObject uiObject = new GameObject("InGameUIController");
