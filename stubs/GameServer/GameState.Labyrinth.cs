@@ -27,7 +27,7 @@ namespace GameServer
 			case "/login/user/recover_bp":
 				return RecoverPoints("battle_point", "battle_start", "battle_max", "battle_interval");
 			case "/labyrinth/enter":
-				return EnterLabyrinth(request.Get("labyrinth_id"));
+				return EnterLabyrinth(request.Get("labyrinth_id"), true);
 			case "/labyrinth/exit":
 				return ExitLabyrinth(request, request.Get("labyrinth_action"));
 			case "/labyrinth/traverse/status":
@@ -45,7 +45,7 @@ namespace GameServer
 			case "/debug/labyrinth/list":
 				return DebugLabyrinthList(int.Parse(request.Get("start")), int.Parse(request.Get("end")));
 			case "/debug/labyrinth/enter":
-				return DebugEnterLabyrinth(request.Get("labyrinth_id"));
+				return EnterLabyrinth(request.Get("labyrinth_id"), false);
 			case "/labyrinth/continue":
 				return ContinueLabyrinth(request.Get("labyrinth_action"));
 			case "/raid/help/list":
@@ -102,7 +102,8 @@ namespace GameServer
 			return LoginBlock();
 		}
 
-		JsonNode EnterLabyrinth(string labyrinthID)
+		// The debug menu enters without paying the stamina.
+		JsonNode EnterLabyrinth(string labyrinthID, bool paysStamina)
 		{
 			string file = Path.Combine(mDataFolder, "api", "labyrinth", "enter", labyrinthID + ".json");
 			if (!File.Exists(file))
@@ -117,12 +118,15 @@ namespace GameServer
 				JsonNode listed = ((JsonArray)JsonNode.Parse(File.ReadAllText(regionFile))["region"]["labyrinths"]).FirstOrDefault(l => (string)l["id"] == labyrinthID);
 				cost = listed == null ? 0 : (int)listed["stamina_cost"];
 			}
-			PayPoints("stamina_point", "stamina_start", "stamina_max", "stamina_interval", cost);
+			if (paysStamina)
+			{
+				PayPoints("stamina_point", "stamina_start", "stamina_max", "stamina_interval", cost);
+			}
 			mEnteredLabyrinthID = labyrinthID;
 			return entered;
 		}
 
-		// The debug menu lists every labyrinth whose id lies in the range, and enters one without paying its stamina.
+		// The debug menu lists every labyrinth whose id lies in the range.
 		JsonNode DebugLabyrinthList(int start, int end)
 		{
 			JsonArray labyrinths = new JsonArray();
@@ -138,21 +142,9 @@ namespace GameServer
 			return ObjectOf("labyrinths", labyrinths);
 		}
 
-		JsonNode DebugEnterLabyrinth(string labyrinthID)
-		{
-			string file = Path.Combine(mDataFolder, "api", "labyrinth", "enter", labyrinthID + ".json");
-			if (!File.Exists(file))
-			{
-				throw new ApiException(404, "No labyrinth has the id " + labyrinthID + ".");
-			}
-			mEnteredLabyrinthID = labyrinthID;
-			return JsonNode.Parse(File.ReadAllText(file));
-		}
-
 		// The run's log names what the player took: the drops of its stages and the enemies it defeated, whose gold and exp the entered labyrinth lists.
-		JsonObject RunRewards(JsonNode labyrinth, string labyrinthAction, out int goldBase, out int expBase)
+		JsonObject RunRewards(JsonNode labyrinth, JsonNode action, out int goldBase, out int expBase)
 		{
-			JsonNode action = JsonNode.Parse(labyrinthAction);
 			JsonArray enemies = (JsonArray)labyrinth["monsters"];
 			JsonArray drops = new JsonArray();
 			goldBase = 0;
@@ -212,9 +204,10 @@ namespace GameServer
 			mTraversalUiid = Uiid;
 			mTraversalStatus.Clear();
 			mTraversalRewards.Clear();
+			JsonNode seed = ReadData("api/labyrinth/traverse/status.json")["traverse_status"];
 			foreach (JsonNode id in (JsonArray)ReadData("api/labyrinth/traverse/list.json")["traverse_list"])
 			{
-				mTraversalStatus[(string)id] = (JsonObject)ReadData("api/labyrinth/traverse/status.json")["traverse_status"];
+				mTraversalStatus[(string)id] = (JsonObject)seed.DeepClone();
 			}
 		}
 
@@ -254,8 +247,9 @@ namespace GameServer
 			}
 			JsonNode labyrinth = ReadData("api/labyrinth/enter/" + mEnteredLabyrinthID + ".json")["labyrinth"];
 			int goldBase, expBase;
-			JsonObject result = RunRewards(labyrinth, labyrinthAction, out goldBase, out expBase);
-			if ((bool?)JsonNode.Parse(labyrinthAction)["cleared"] == true)
+			JsonNode action = JsonNode.Parse(labyrinthAction);
+			JsonObject result = RunRewards(labyrinth, action, out goldBase, out expBase);
+			if ((bool?)action["cleared"] == true)
 			{
 				ClearTraversalSteps(request, mEnteredLabyrinthID);
 			}
@@ -280,10 +274,11 @@ namespace GameServer
 		JsonNode RaidHelpers()
 		{
 			LoadAccount();
+			int raidLevel = (int)RaidEvent()["raid_level"];
 			JsonArray helpers = new JsonArray();
 			foreach (string id in mFriendIds)
 			{
-				helpers.Add(new JsonObject { ["raid_level"] = (int)RaidEvent()["raid_level"], ["user"] = Bot(Player(id)) });
+				helpers.Add(new JsonObject { ["raid_level"] = raidLevel, ["user"] = Bot(Player(id)) });
 			}
 			return ObjectOf("helpers", helpers);
 		}
@@ -347,7 +342,8 @@ namespace GameServer
 		{
 			JsonNode raid = FindRaid(raidID);
 			int damage = 0;
-			foreach (JsonNode stage in JsonNode.Parse(labyrinthAction)["stages"]?.AsArray() ?? new JsonArray())
+			JsonNode action = JsonNode.Parse(labyrinthAction);
+			foreach (JsonNode stage in action["stages"]?.AsArray() ?? new JsonArray())
 			{
 				foreach (JsonNode battle in stage?["battles"]?.AsArray() ?? new JsonArray())
 				{
@@ -362,7 +358,7 @@ namespace GameServer
 			bool killed = wasAlive && mRaidBossLife[raidID] == 0;
 
 			int goldBase, expBase;
-			JsonObject result = RunRewards(ReadData("api/raid/enter/" + raidID + ".json")["labyrinth"], labyrinthAction, out goldBase, out expBase);
+			JsonObject result = RunRewards(ReadData("api/raid/enter/" + raidID + ".json")["labyrinth"], action, out goldBase, out expBase);
 			result["killed"] = killed;
 			result["can_help_request"] = !killed && mRaidBossLife[raidID] > 0;
 
