@@ -95,6 +95,8 @@ namespace UnityEngine
 			Time.frameCount = 0;
 			Time.timeScale = 1f;
 			GUI.tappedButton = null;
+			GUI.tappedIndex = 0;
+			GUI.typedText = null;
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's GUILayout: immediate-mode controls laid out automatically. Nothing is drawn; each control answers as an untouched one does, but for the button that GUI.tappedButton names.
+// Stand-in for Unity's GUILayout: immediate-mode controls laid out automatically. Nothing is drawn; a control answers as an untouched one does, but for the user's tap that GUI.tappedButton names and the text typed after it.
 namespace UnityEngine
 {
 	public static class GUILayout
@@ -83,26 +83,31 @@ namespace UnityEngine
 
 		public static bool Toggle(bool value, string text, params GUILayoutOption[] options)
 		{
-			return value;
+			return GUI.Tapped(text) != value;
 		}
 
 		public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options)
 		{
-			return value;
+			return GUI.Tapped(text) != value;
 		}
 
 		public static string TextField(string text, params GUILayoutOption[] options)
 		{
-			return text;
+			return GUI.Typed(text, int.MaxValue);
 		}
 
 		public static string TextField(string text, int maxLength, params GUILayoutOption[] options)
 		{
-			return text;
+			return GUI.Typed(text, maxLength);
 		}
 
 		public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options)
 		{
+			for (int i = 0; i < texts.Length; i++) {
+				if (GUI.Tapped(texts[i])) {
+					selected = i;
+				}
+			}
 			return selected;
 		}
 	}

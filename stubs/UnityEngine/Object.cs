@@ -233,15 +233,15 @@ namespace UnityEngine
 					if (type.IsInstanceOfType(c)) result.Add(c);
 				}
 			}
-			return result.ToArray();
+			// An array of the type asked for, as the engine's.
+			Object[] typed = (Object[])Array.CreateInstance(type, result.Count);
+			result.CopyTo(typed);
+			return typed;
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
-			Object[] found = FindObjectsOfType(typeof(T));
-			T[] result = new T[found.Length];
-			for (int i = 0; i < found.Length; i++) result[i] = (T)found[i];
-			return result;
+			return (T[])FindObjectsOfType(typeof(T));
 		}
 	}
 }

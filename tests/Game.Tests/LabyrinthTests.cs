@@ -337,10 +337,28 @@ public class LabyrinthTests : IDisposable
 		Assert.Equal(gold + 150, CurrentProfile.money);
 		Assert.Equal(stones + 1, CurrentProfile.premiumCurrency);
 
-		// SuggestToRestoreBP: a stone fills the battle points.
-		Run(done => profiles.RecoverBPRequest(done, null), "/login/user/recover_bp");
+		// The raid chosen (DidPressRaidListItem) for 3 points with the helper; its entry button (DidPressEnterRaidButton) without the points suggests a stone (SuggestToRestoreBP) and goes on to the entry, which the defeated boss refuses.
+		GameObject bar = new GameObject("SocialBarUIController");
+		bar.SetActive(false);
+		SocialBarUIController socialBar = bar.AddComponent<SocialBarUIController>();
+		foreach (string label in new[] { "rankLabel", "staminaLabel", "staminaRecoveryTimeLabel", "moneyLabel", "premiumCurrencyLabel" }) SetField(socialBar, label, Widget<UILabel>(bar, label));
+		SetField(socialBar, "experienceBar", new GameObject("experienceBar"));
+		SetField(socialBar, "staminaBar", new GameObject("staminaBar"));
+		bar.SetActive(true);
+		LabyrinthTabUIController tab = new GameObject("LabyrinthTabUIController").AddComponent<LabyrinthTabUIController>();
+		SetField(tab, "selectedRaid", raid);
+		SetField(tab, "raidTPAmount", 3);
+		tab.chosenBot = bot;
+		Assert.True(profiles.CalculateCurrentBattlePoint() < 3);
+		tab.DidPressEnterRaidButton();
+		Func<string, QUABERENAlertViewButton> alertButton = title => Array.Find(UnityEngine.Object.FindObjectsOfType<QUABERENAlertViewButton>(), b => b.name == title);
+		alertButton("回復する").gameObject.SendMessage("OnClick");
+		GameSession.Await(() => alertButton("OK") != null, "/login/user/recover_bp");
 		Assert.Equal(3, profiles.CalculateCurrentBattlePoint());
 		Assert.Equal(stones, CurrentProfile.premiumCurrency);
+		alertButton("OK").gameObject.SendMessage("OnClick");
+		GameSession.Await(() => alertButton("close") != null, "/monster/team/update, /raid/enter");
+		Assert.Equal(3, profiles.CalculateCurrentBattlePoint());
 	}
 
 	[Fact]

@@ -295,27 +295,36 @@ public class MiscJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void DebugMenuClonesATemplateUserIntoTheProfile()
+	public void DebugMenuClonesATemplateUserAddsTheChosenMonsterAndLogsInWithATypedToken()
 	{
 		mSession.BootToLobby();
-		OnDeviceDebugItem_PLServerAPI panel = new GameObject("PLServerAPI").AddComponent<OnDeviceDebugItem_PLServerAPI>();
-		FieldInfo templateIDs = typeof(OnDeviceDebugItem_PLServerAPI).GetField("userTemplateIDs", BindingFlags.Instance | BindingFlags.NonPublic);
-		// The panel asks for the template list when it is first drawn.
-		GameSession.Await(() => templateIDs.GetValue(panel) is string[] ids && ids.Length > 0, "/debug/user/template_list");
-		string templateID = ((string[])templateIDs.GetValue(panel))[0];
-
-		// What its "clone user" button starts.
-		MethodInfo debugUser = typeof(OnDeviceDebugItem_PLServerAPI).GetMethod("DebugUser", BindingFlags.Instance | BindingFlags.NonPublic);
-		panel.StartCoroutine((System.Collections.IEnumerator)debugUser.Invoke(panel, new object[] { templateID }));
-		GameSession.Await(() => CurrentProfile.name == templateID, "/debug/user/set");
-
+		new GameObject("PLServerAPI").AddComponent<OnDeviceDebugItem_PLServerAPI>();
+		// The panel asks for the template list when it is first drawn: the user taps the template, then "clone user".
+		GUI.tappedButton = "unittest";
+		GameSession.Await(() => GUI.tappedButton == null, "/debug/user/template_list");
+		GUI.tappedButton = "clone user";
+		GameSession.Await(() => CurrentProfile.name == "unittest", "/debug/user/set");
 		Assert.Equal(10000, CurrentProfile.premiumCurrency);
 
-		// Its "add monster" button: the login of the answer's updates is loaded.
+		// The second monster of its grid, then "add monster": the login of the answer's updates is loaded.
 		int monsters = CurrentProfile.monsterBox.Count;
-		MethodInfo addMonster = typeof(OnDeviceDebugItem_PLServerAPI).GetMethod("AddMonster", BindingFlags.Instance | BindingFlags.NonPublic);
-		addMonster.Invoke(panel, new object[] { "PL0015" });
+		string second = MonsterManager.GetInstance().mMonsterArchetypes.Keys.ElementAt(1);
+		GUI.tappedButton = second;
+		FrameLoop.RunFrame();
+		GUI.tappedButton = "add monster";
 		GameSession.Await(() => CurrentProfile.monsterBox.Count == monsters + 1, "/debug/monster_add");
+		Assert.Equal(second, CurrentProfile.monsterBox.Last().mID);
+
+		// A token typed into its empty field, then "Login user": the login goes out with it.
+		Profile before = CurrentProfile;
+		string token = "0123456789abcdef0123456789abcdef";
+		GUI.tappedButton = string.Empty;
+		GUI.typedText = token;
+		FrameLoop.RunFrame();
+		GUI.tappedButton = "Login user";
+		GameSession.Await(() => CurrentProfile != before, "/login/user");
+		Assert.Equal(token, PLNetworkManager.Instance.accessToken);
+		Assert.Equal(monsters + 1, CurrentProfile.monsterBox.Count);
 	}
 
 	[Fact]
@@ -345,8 +354,14 @@ public class MiscJobsTests : IDisposable
 		FrameLoop.RunFrame();
 		GUI.tappedButton = "sendEventPurchaseB";
 		FrameLoop.RunFrame();
+		// The second of the two "sendLtv parm add" buttons.
+		GUI.tappedButton = "sendLtv parm add";
+		GUI.tappedIndex = 1;
+		FrameLoop.RunFrame();
 
 		Assert.Contains("FoxPlugin: sendLtv 207 ad43721890", Log);
+		Assert.DoesNotContain("FoxPlugin: addParameter parmsample=", Log);
+		Assert.Contains("FoxPlugin: sendLtv 207 5734829", Log);
 		Assert.Contains("FoxPlugin: sendEventPurchase eventName, action, label, orderId, sku, itemName, 1.99, 1, JPY", Log);
 	}
 }
