@@ -90,41 +90,117 @@ public class LabyrinthTests : IDisposable
 		log.UpdateAppearTreasure(chest);
 	}
 
+	// What the lobby scene holds for an entry: the lobby under its UI root with the fog prefab and the top anchor (its Start, which builds the lobby's screens, is not run), the social bar's stamina widgets (its Update, which refreshes the whole bar, is not run), the dialog controller with its dialog, hidden (the dialog's Awake and Start, which build its layers, are not run), and the home tab with its root view, the hidden raid list and the map detail view's enter and booster buttons and booster count (the view's Start, which wires its decks, is not run).
+	static LabyrinthTabUIController PlaceLabyrinthTab()
+	{
+		GameObject uiRoot = new GameObject("UI Root");
+		uiRoot.AddComponent<UIRoot>();
+		new GameObject("TopAnchor").transform.parent = uiRoot.transform;
+		LobbyUIController lobby = Widget<LobbyUIController>(uiRoot, "LobbyUIController");
+		lobby.enabled = false;
+		lobby.mLobbyButtons = new GameObject[0];
+		lobby.mFogTransitionPrefab = new GameObject("FogTransition");
+		lobby.mFogTransitionPrefab.AddComponent<SsSprite>();
+		SocialBarUIController socialBar = Widget<SocialBarUIController>(uiRoot, "SocialBar");
+		socialBar.enabled = false;
+		SetField(socialBar, "staminaLabel", Widget<UILabel>(socialBar.gameObject, "StaminaLabel"));
+		SetField(socialBar, "staminaBar", new GameObject("StaminaBar"));
+
+		GameObject dialogObject = new GameObject("DialogController");
+		dialogObject.SetActive(false);
+		DialogUIController dialogUI = Widget<DialogUIController>(dialogObject, "DialogUI");
+		dialogUI.gameObject.SetActive(false);
+		Camera dialogCamera = Widget<Camera>(dialogUI.gameObject, "DialogCamera");
+		dialogCamera.gameObject.SetActive(false);
+		SetField(dialogUI, "dialogCamera", dialogCamera);
+		SetField(dialogObject.AddComponent<DialogController>(), "dialogUI", dialogUI);
+		dialogObject.SetActive(true);
+
+		LabyrinthTabUIController tab = Widget<LabyrinthTabUIController>(lobby.gameObject, "LabyrinthTab");
+		lobby.mLabyrinthTabGroup = tab;
+		SetField(tab, "rootUI", Widget<GameUIController>(tab.gameObject, "RegionView"));
+		RaidListViewController raidList = Widget<RaidListViewController>(tab.gameObject, "RaidListView");
+		raidList.gameObject.SetActive(false);
+		SetField(tab, "raidListView", raidList);
+		MapDetailViewController view = Widget<MapDetailViewController>(tab.gameObject, "MapDetailView");
+		view.enabled = false;
+		tab.mMapDetailViewGroup = view;
+		Func<string, string, GameUIButton> button = (name, message) => {
+			GameUIButton placed = Widget<GameUIButton>(view.gameObject, name);
+			placed.gameObject.AddComponent<BoxCollider>();
+			placed.SetCallback(tab.gameObject, message);
+			return placed;
+		};
+		SetField(view, "enterLabyrinthButton", button("EnterLabyrinthButton", "OnPressEnterMapButton").gameObject);
+		SetField(view, "useSkillBoosterButton", button("UseSkillBoosterButton", "OnPressEnterMapWithSkillBoosterButton"));
+		SetField(view, "skillBoosterCountLabel", Widget<UILabel>(view.gameObject, "SkillBoosterCount"));
+		return tab;
+	}
+
+	// The entry as the player makes it in the lobby scene: LabyrinthListContainer's button of the region's first labyrinth (with the labels its prefab holds) pressed, ChooseBotListViewController's first helper chosen, the map detail view's button tapped, then the buttons of the alerts it raises, until the level is loaded.
+	static void EnterFromTheLabyrinthTab(string mapDetailButton, params string[] alertButtons)
+	{
+		LabyrinthTabUIController tab = PlaceLabyrinthTab();
+		RegionJSON region = null;
+		Run(done => RegionManager.GetInstance().ShowRegionRequest("region_1", r => { region = r; done(); }), "/region/show");
+		MapButtonUIController button = Widget<MapButtonUIController>(tab.gameObject, "MapButton");
+		SetField(button, "titleLabel", Widget<UISysFontLabel>(button.gameObject, "Title"));
+		SetField(button, "staminaCostLabel", Widget<UISysFontLabel>(button.gameObject, "StaminaCost"));
+		SetField(button, "labyrinthLevelLabel", Widget<UISysFontLabel>(button.gameObject, "Level"));
+		button.labyrinthData = region.labyrinths[0];
+		button.labyrinthID = region.labyrinths[0].id;
+		button.title = region.labyrinths[0].name;
+		button.staminaCost = region.labyrinths[0].stamina_cost;
+		button.labyrinthLevel = region.labyrinths[0].level;
+		tab.OnPressMapButton(button);
+		tab.DidChooseBot(ChooseBot());
+		Tap(tab.mMapDetailViewGroup.transform.Find(mapDetailButton).gameObject);
+		foreach (string title in alertButtons)
+		{
+			TapAlertButton(title);
+		}
+		GameSession.Await(() => Application.loadedLevelName == "InGameLabyrinth", "the level InGameLabyrinth");
+	}
+
+	// A tap as NGUI's camera sends it: a press, then the click, to whichever of them the button has.
+	static void Tap(GameObject button)
+	{
+		button.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		button.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
+	}
+
+	// Taps the button of the alert on top with that title, once it is shown.
+	static void TapAlertButton(string title)
+	{
+		QUABERENAlertViewButton button = null;
+		GameSession.Await(() => (button = Array.Find(UnityEngine.Object.FindObjectsOfType<QUABERENAlertViewButton>(), b => b.name == title)) != null, "an alert with " + title);
+		Tap(button.gameObject);
+	}
+
 	[Fact]
 	public void EnteringALabyrinthWithAHelperAndTheSkillBoosterPaysItsStaminaAndLoadsTheLevel()
 	{
 		mSession.BootToLobby();
 		ProfileManager profiles = ProfileManager.GetInstance();
 		Assert.Equal(20, profiles.CalculateCurrentStaminaPoint());
-		Bot bot = ChooseBot();
-		Assert.Equal("200001", bot.user.id);
-		Assert.Equal("PL0015", bot.leader_monster.master_id);
-
-		// LabyrinthTabUIController.UseSkillBooster
-		InventoryJSON booster = new InventoryJSON();
-		booster.master_id = ApplicationManager.GetInstance().GetSkillBoosterInventoryID();
-		booster.count = ApplicationManager.GetInstance().GetSkillBoosterInventoryRequirement();
 		Assert.Equal(1, CurrentProfile.GetSkillBoosterCount());
-		Run(done => InventoryManager.GetInstance().UseInventoriesRequest(new InventoryJSON[] { booster }, done, null), "/inventory/use");
-		CurrentProfile.skillBoosted = true;
-		Assert.Equal(0, CurrentProfile.GetSkillBoosterCount());
 
-		EnterLabyrinth("101", bot);
+		// The booster button, its confirmation, then the notice that UseSkillBooster shows after /monster/team/update, /login/user and /inventory/use.
+		EnterFromTheLabyrinthTab("UseSkillBoosterButton", "使用する", "OK");
+		Assert.True(CurrentProfile.skillBoosted);
+		Assert.Equal(0, CurrentProfile.GetSkillBoosterCount());
+		Assert.Equal("200001", CurrentProfile.chosenBot.user.id);
+		Assert.Equal("PL0015", CurrentProfile.chosenBot.leader_monster.master_id);
+		Assert.Equal("101", LabyrinthManager.GetInstance().GetLabyrinthFromJSON(profiles.mJSONToLoad).id);
+		Assert.Equal(1, PlayerPrefs.GetInt("LoadOnStart"));
+		Assert.Equal(1, PlayerPrefs.GetInt("LoadLevelFromJSON"));
 		Run(done => profiles.UpdateProfile(done), "/login/user");
 		Assert.Equal(15, profiles.CalculateCurrentStaminaPoint());
-		Assert.Equal(1, PlayerPrefs.GetInt("LoadOnStart"));
 
 		// ConfirmToRestoreStaminaByUsingPhilosophersStones
 		Run(done => profiles.RecoverStaminaRequest(done, null), "/login/user/recover_stamina");
 		Assert.Equal(20, profiles.CalculateCurrentStaminaPoint());
 		Assert.Equal(4, CurrentProfile.premiumCurrency);
-
-		LoadLabyrinthLevel();
-		JSONLabyrinthData labyrinth = LabyrinthManager.GetInstance().GetLabyrinthFromJSON(profiles.mJSONToLoad);
-		Assert.Equal("101", labyrinth.id);
-		Assert.Equal("200001", CurrentProfile.chosenBot.user.id);
-		Assert.True(CurrentProfile.skillBoosted);
-		Assert.Equal(1, PlayerPrefs.GetInt("LoadLevelFromJSON"));
 	}
 
 	[Fact]
@@ -252,13 +328,13 @@ public class LabyrinthTests : IDisposable
 	public void AnInterruptedRunIsResumedByTheTitle()
 	{
 		mSession.BootToLobby();
-		EnterLabyrinth("101", ChooseBot());
-		LoadLabyrinthLevel();
+		EnterFromTheLabyrinthTab("EnterLabyrinthButton");
 
 		Application.LoadLevel("TitleScreen");
 		GameSession.Await(() => Application.loadedLevelName == "TitleScreen", "the title");
 		GameSession.Await(() => Application.loadedLevelName != "TitleScreen", "the boot");
 		Assert.Equal("InGameLabyrinth", Application.loadedLevelName);
+		// What SerializeManager.LoadGame reads there; it runs from the level's Labyrinth, whose scene, Player prefab and tile maps are not here.
 		SerializeObject saved = JsonMapper.ToObject<SerializeObject>(PlayerPrefs.GetString("SaveData"));
 		Assert.True(saved.levelOnly);
 		Assert.Equal("101", LabyrinthManager.GetInstance().GetLabyrinthFromJSON(saved.mLabyrinthJSONFull).id);
