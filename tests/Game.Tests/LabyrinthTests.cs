@@ -23,7 +23,7 @@ public class LabyrinthTests : IDisposable
 	}
 
 	// The helper list of ChooseBotListViewController (BotManager), as LabyrinthTabUIController.DidChooseBot receives it.
-	static Bot ChooseBot()
+	internal static Bot ChooseBot()
 	{
 		Run(done => BotManager.GetInstance().UpdateBotListRequest(done, null), "/bot/list");
 		return BotManager.GetInstance().GetBot(0);
@@ -48,7 +48,7 @@ public class LabyrinthTests : IDisposable
 	}
 
 	// LabyrinthTabUIController.EnterLabyrinth: /labyrinth/enter, then the data to load, the chosen helper and the level-only save (the preferences are saved while the transition fog plays).
-	static void EnterLabyrinth(string labyrinthID, Bot bot)
+	internal static void EnterLabyrinth(string labyrinthID, Bot bot)
 	{
 		UpdateMonsterTeam();
 		NetworkRequest request = PLNetworkManager.Instance.EnterLabyrinth(labyrinthID, bot.user.id, bot.leader_monster.id, CurrentProfile.monsterDeck.number);
@@ -63,7 +63,7 @@ public class LabyrinthTests : IDisposable
 	}
 
 	// The lobby's LobbyUIController (under its UI root, as in the scene) loads the level; its own Start, which builds the lobby's screens, is not run.
-	static void LoadLabyrinthLevel()
+	internal static void LoadLabyrinthLevel()
 	{
 		GameObject uiRoot = new GameObject("UI Root");
 		uiRoot.AddComponent<UIRoot>();

@@ -41,7 +41,7 @@ public class MiscJobsTests : IDisposable
 		return cards;
 	}
 
-	static BingoCardData SelectBingoCard(string id)
+	internal static BingoCardData SelectBingoCard(string id)
 	{
 		BingoCardData chosen = null;
 		bool answered = false;
@@ -100,31 +100,6 @@ public class MiscJobsTests : IDisposable
 
 		Assert.Null(SelectBingoCard("bundle_0:card_1"));
 		Assert.Equal(string.Empty, bingo.activeCardID ?? string.Empty);
-	}
-
-	[Fact]
-	public void BingoCellMissionCountsBrokenFogAcrossRuns()
-	{
-		mSession.BootToLobby();
-		BingoCardData card = SelectBingoCard("bundle_1:card_1");
-		MissionJSON mission = card.GetCellAt(1, 1).mission;
-		Assert.Equal("{\"count\":15}", mission.param_json);
-
-		LabyrinthMissionManager missions = new GameObject("LabyrinthMissionManager").AddComponent<LabyrinthMissionManager>();
-		missions.Init();
-		missions.AddBrokenFogCount(10);
-		Assert.False(LabyrinthMissionManager.IsAccomplished(mission));
-
-		// The run ends: the missions keep its count, the run's values start again.
-		LabyrinthMissionManager.ProgressLabyrinthMissions();
-		Assert.Contains("Flag[\"BreakFog:" + mission.id + "\"] = 10", PlayerPrefs.GetString("advertizemental"));
-
-		missions.Init();
-		missions.AddBrokenFogCount(5);
-		int value;
-		Assert.True(LabyrinthMissionManager.GetLabyrinthMissionProgress(mission, out value));
-		Assert.Equal(15, value);
-		Assert.True(LabyrinthMissionManager.IsAccomplished(mission));
 	}
 
 	[Fact]

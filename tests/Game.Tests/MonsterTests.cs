@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using static GameSession;
 
-// Jobs 9 and 13 to 19: treasure chests, PvP and its box gacha, the monster box, fusion and evolution, sale, the encyclopedia and the gacha, from the lobby against the game server stand-in.
+// Jobs 13 to 19: PvP and its box gacha, the monster box, fusion and evolution, sale, the encyclopedia and the gacha, from the lobby against the game server stand-in.
 public class MonsterTests : IDisposable
 {
 	readonly GameSession mSession = new GameSession();
@@ -39,24 +39,6 @@ public class MonsterTests : IDisposable
 		{
 			return UpdateMonsterTeam(didFinish);
 		}
-	}
-
-	[Fact]
-	public void ForcingALockedChestOpenDrawsFromTheGachaNamedInLua()
-	{
-		mSession.BootToLobby();
-		PLLuaManager.GetInstance().luaContext.DoString("Items = Items or {} Items.LockedChest = { ForceOpenGachaID = 'chest_force', OnActive = function() end }");
-		GambitPlayer player = AddTo<GambitPlayer>("Player");
-		player.InitCommandWithLua("Items.LockedChest.OnActive", "LockedChest");
-
-		ContentJSON content = null;
-		GachaManager.GetInstance().DrawGachaRequest((c, type) => content = c, null, player.GetLuaStringForKey("ForceOpenGachaID", string.Empty, string.Empty), 1);
-		GameSession.Await(() => content != null, "/gacha/draw");
-
-		Assert.False(Content.IsEmpty(content));
-		Assert.Equal(4, CurrentProfile.premiumCurrency);
-		Assert.Equal(1000 + content.gold, CurrentProfile.money);
-		Assert.All(content.materials, uid => Assert.Equal("MT0004", CurrentProfile.GetMaterialDataForUID(uid).mID));
 	}
 
 	[Fact]
@@ -112,7 +94,7 @@ public class MonsterTests : IDisposable
 		Assert.Equal(200, CurrentProfile.preferences.lastReceivedPvpDailyReward.gold);
 	}
 
-	class RunningLabyrinth : Labyrinth
+	internal class RunningLabyrinth : Labyrinth
 	{
 		public static void Set(Labyrinth labyrinth)
 		{

@@ -10,6 +10,18 @@ App = App or {}
 App.currentStateName = "Title"
 App.Levels = App.Levels or {}
 
+-- The PvP rules, read in the lobby and in a PvP battle: skill points are counted in fog, the battle ends after maxTurnCount turns, and monsters of the stadium's element get the bonuses.
+PvP = {
+	fogCostPerSkillPoint = 3,
+	initialPlayerSkillPoint = 2,
+	initialOpponentSkillPoint = 2,
+	maxTurnCount = 30,
+	stadiumBuffElement = "Fire",
+	stadiumElementHPBonusAmount = 0.1,
+	stadiumElementAttackBonusAmount = 0.1,
+	stadiumOtherAttackBonusAmount = 0,
+}
+
 local stateOfEvent = {
 	OnEnterToLobby = "Lobby",
 	OnEnterToLevel = "Labyrinth",
@@ -18,6 +30,10 @@ local stateOfEvent = {
 function callEvent(name, ...)
 	if stateOfEvent[name] ~= nil then
 		App.currentStateName = stateOfEvent[name]
+	end
+	-- A run's end keeps its mission counts (OnProgress) before its values are reset.
+	if name == "OnExitLabyrinth" then
+		ProgressLabyrinthMissions()
 	end
 	return false
 end
