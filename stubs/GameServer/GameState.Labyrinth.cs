@@ -1,4 +1,4 @@
-// Stand-in for the game server's labyrinth and raid answers: stamina and battle points paid and recovered, labyrinth entry (also the debug menu's), continue and exit with the run's rewards and the traversal event's steps, raid entry and exit against the raid boss's life, friends asked for help, and the raid results to receive.
+// Stand-in for the game server's labyrinth and raid answers: stamina and battle points paid and recovered, labyrinth entry (also the debug menu's), continue and exit with the run's rewards, missions and the traversal event's steps, the user's clears on the world map (regions and continents), raid entry and exit against the raid boss's life, friends asked for help, and the raid results to receive.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -16,6 +16,9 @@ namespace GameServer
 		string mTraversalUiid;
 		readonly Dictionary<string, JsonObject> mTraversalStatus = new Dictionary<string, JsonObject>();
 		readonly List<JsonNode> mTraversalRewards = new List<JsonNode>();
+		JsonObject mClearsLogin;
+		readonly Dictionary<string, int> mClearCounts = new Dictionary<string, int>();
+		readonly HashSet<string> mClearedMissions = new HashSet<string>();
 
 		JsonNode AnswerLabyrinth(ApiRequest request)
 		{
@@ -52,6 +55,12 @@ namespace GameServer
 				return RaidHelpers();
 			case "/raid/help/request":
 				return RequestRaidHelp(request.Get("raid_id"), request.Get("helpers"));
+			case "/region/show":
+				return ObjectOf("region", Region(request.Get("region_id")));
+			case "/continent/show":
+				return ObjectOf("continent", Continent(ReadData("api/continent/show/" + request.Get("continent_id") + ".json")["continent"]));
+			case "/continent/list":
+				return ObjectOf("continents", new JsonArray(((JsonArray)ReadData("api/continent/list.json")["continents"]).Select(Continent).ToArray()));
 			default:
 				return ReceiveRaidResult(request.Get("raid_id"));
 			}
@@ -123,6 +132,7 @@ namespace GameServer
 				PayPoints("stamina_point", "stamina_start", "stamina_max", "stamina_interval", cost);
 			}
 			mEnteredLabyrinthID = labyrinthID;
+			entered["labyrinth"]["missions"] = Missions(labyrinthID);
 			return entered;
 		}
 
@@ -143,8 +153,10 @@ namespace GameServer
 		}
 
 		// The run's log names what the player took: the drops of its stages and the enemies it defeated, whose gold and exp the entered labyrinth lists.
+		// A run retired or given up loses its cards and gold, as the pause menu and the continue screen warn; its exp is kept.
 		JsonObject RunRewards(JsonNode labyrinth, JsonNode action, out int goldBase, out int expBase)
 		{
+			bool lost = (string)action["status"] == "retire" || (string)action["status"] == "giveup";
 			JsonArray enemies = (JsonArray)labyrinth["monsters"];
 			JsonArray drops = new JsonArray();
 			goldBase = 0;
@@ -155,7 +167,7 @@ namespace GameServer
 				{
 					continue;
 				}
-				foreach (JsonNode drop in stage["drops"]?.AsArray() ?? new JsonArray())
+				foreach (JsonNode drop in lost ? new JsonArray() : stage["drops"]?.AsArray() ?? new JsonArray())
 				{
 					JsonObject reward = new JsonObject();
 					reward["monsters"] = new JsonArray();
@@ -178,7 +190,7 @@ namespace GameServer
 					JsonNode listed = enemies.FirstOrDefault(m => (string)m["monsterID"] == (string)enemy["master_id"]);
 					if (listed != null && (int)enemy["died_turn"] > -1)
 					{
-						goldBase += (int)listed["gold"];
+						goldBase += lost ? 0 : (int)listed["gold"];
 						expBase += (int)listed["exp"];
 					}
 				}
@@ -249,14 +261,107 @@ namespace GameServer
 			int goldBase, expBase;
 			JsonNode action = JsonNode.Parse(labyrinthAction);
 			JsonObject result = RunRewards(labyrinth, action, out goldBase, out expBase);
+			result["missions"] = RewardMissions(labyrinth, action);
 			if ((bool?)action["cleared"] == true)
 			{
 				ClearTraversalSteps(request, mEnteredLabyrinthID);
+				ClearLabyrinth(request, mEnteredLabyrinthID, (string)labyrinth["region_id"]);
 			}
 			result["labyrinth_id"] = mEnteredLabyrinthID;
-			result["missions"] = new JsonArray();
 			mEnteredLabyrinthID = null;
 			return result;
+		}
+
+		// The clears belong to the user: a new user has cleared no labyrinth and no mission.
+		void LoadClears()
+		{
+			if (mClearsLogin == mLogin)
+			{
+				return;
+			}
+			mClearsLogin = mLogin;
+			mClearCounts.Clear();
+			mClearedMissions.Clear();
+		}
+
+		int ClearCount(string labyrinthID)
+		{
+			LoadClears();
+			int count;
+			return mClearCounts.TryGetValue(labyrinthID, out count) ? count : 0;
+		}
+
+		// A labyrinth's missions come from its data (data/api/labyrinth/enter), each marked cleared once the user has been rewarded for it.
+		JsonArray Missions(string labyrinthID)
+		{
+			LoadClears();
+			string file = Path.Combine(mDataFolder, "api", "labyrinth", "enter", labyrinthID + ".json");
+			JsonArray missions = (JsonArray)(File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file))["labyrinth"]["missions"].DeepClone() : new JsonArray());
+			foreach (JsonNode mission in missions)
+			{
+				mission["cleared"] = mClearedMissions.Contains((string)mission["id"]);
+				FillContent(mission["reward"]);
+			}
+			return missions;
+		}
+
+		// A region as the user sees it: each labyrinth's clears and missions; the region is cleared once each of its labyrinths is.
+		JsonObject Region(string regionID)
+		{
+			string file = Path.Combine(mDataFolder, "api", "region", "show", regionID + ".json");
+			if (!File.Exists(file))
+			{
+				throw new ApiException(404, "No region has the id " + regionID + ".");
+			}
+			JsonObject region = (JsonObject)JsonNode.Parse(File.ReadAllText(file))["region"].DeepClone();
+			JsonArray labyrinths = (JsonArray)region["labyrinths"];
+			foreach (JsonNode labyrinth in labyrinths)
+			{
+				labyrinth["clear_count"] = ClearCount((string)labyrinth["id"]);
+				labyrinth["missions"] = Missions((string)labyrinth["id"]);
+			}
+			region["cleared"] = labyrinths.Count > 0 && labyrinths.All(l => (int)l["clear_count"] > 0);
+			return region;
+		}
+
+		// A continent counts the cleared regions of each spot; it is cleared once all its regions are.
+		JsonNode Continent(JsonNode continent)
+		{
+			int cleared = 0;
+			foreach (JsonNode spot in (JsonArray)continent["spots"])
+			{
+				spot["region_cleared_count"] = ((JsonArray)spot["region_ids"]).Count(id => (bool)Region((string)id)["cleared"]);
+				cleared += (int)spot["region_cleared_count"];
+			}
+			continent["region_cleared_count"] = cleared;
+			continent["cleared"] = cleared >= (int)continent["region_count"];
+			return continent.DeepClone();
+		}
+
+		// A cleared run counts for its labyrinth; the client reads the region's new clears from the update.
+		void ClearLabyrinth(ApiRequest request, string labyrinthID, string regionID)
+		{
+			mClearCounts[labyrinthID] = ClearCount(labyrinthID) + 1;
+			if (File.Exists(Path.Combine(mDataFolder, "api", "region", "show", regionID + ".json")))
+			{
+				AddUpdate(request, "/region/show.json?region_id=" + regionID, ObjectOf("region", Region(regionID)));
+			}
+		}
+
+		// Each mission of the labyrinth that the run reports accomplished pays its reward once.
+		JsonArray RewardMissions(JsonNode labyrinth, JsonNode action)
+		{
+			LoadClears();
+			JsonArray rewards = new JsonArray();
+			foreach (JsonNode reported in action["missions"]?.AsArray() ?? new JsonArray())
+			{
+				JsonNode mission = ((JsonArray)labyrinth["missions"] ?? new JsonArray()).FirstOrDefault(m => (string)m["id"] == (string)reported["id"]);
+				if (mission != null && (bool?)reported["cleared"] == true && mClearedMissions.Add((string)mission["id"]))
+				{
+					rewards.Add(new JsonObject { ["id"] = (string)mission["id"], ["content"] = GiveReward(mission["reward"]) });
+				}
+			}
+			return rewards;
 		}
 
 		// A continue costs the settings' continue price in stones; the answer counts the run's continues.
@@ -329,10 +434,16 @@ namespace GameServer
 				result["killed"] = true;
 				return result;
 			}
+			// The event gives the turns of the battle points paid (the raid list's 1 and 3 BP buttons).
+			JsonNode turns = battlePoints == 1 ? RaidEvent()["bp1_turn"] : battlePoints == 3 ? RaidEvent()["bp3_turn"] : null;
+			if (turns == null)
+			{
+				throw new ApiException(400, "A raid is entered with 1 or 3 battle points.");
+			}
 			PayPoints("battle_point", "battle_start", "battle_max", "battle_interval", battlePoints);
 			result["labyrinth"] = ReadData("api/raid/enter/" + raidID + ".json")["labyrinth"].DeepClone();
 			result["boss_life"] = mRaidBossLife[raidID];
-			result["turn_count"] = (int)raid["turn_count"];
+			result["turn_count"] = (int)turns;
 			result["killed"] = false;
 			return result;
 		}

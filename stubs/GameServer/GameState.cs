@@ -11,8 +11,6 @@ namespace GameServer
 	{
 		readonly string mDataFolder;
 		static readonly Dictionary<string, string> kIdOfPath = new Dictionary<string, string> {
-			{ "/continent/show", "continent_id" },
-			{ "/region/show", "region_id" },
 			{ "/labyrinth/enter", "labyrinth_id" },
 		};
 
@@ -64,7 +62,7 @@ namespace GameServer
 					return AssetList();
 				case "/gacha/draw": case "/monster/library/list": case "/monster/sell": case "/monster/fuse": case "/monster/evolve": case "/pvp/list": case "/pvp/enter": case "/pvp/npc/enter": case "/pvp/exit": case "/pvp/npc/exit": case "/pvp/deck": case "/pvp/lottery/list": case "/pvp/lottery/draw": return AnswerMonster(request);
 				case "/shop/iab/purchase": case "/shop/item/purchase": case "/inventory/use": case "/friend/ids": case "/friend/show": case "/friend/list": case "/friend/request": case "/friend/delete": case "/friend/pending/ids": case "/friend/pending/show": case "/friend/pending/list": case "/friend/pending/answer": case "/bot/search": case "/dorbetor/invite_create": case "/present/ids": case "/present/receive": case "/message/ids": case "/message/show": case "/message/read": case "/message/readall": case "/message/delete": case "/login/user/settings": case "/login/user/edit_settings": case "/login/user/migration": case "/login/user/migration/out": case "/login/user/migration/in": case "/bot/show": return AnswerAccount(request);
-				case "/login/user/recover_stamina": case "/login/user/recover_bp": case "/labyrinth/enter": case "/labyrinth/exit": case "/raid/enter": case "/raid/exit": case "/raid/result/list": case "/raid/result/receive": case "/raid/help/list": case "/raid/help/request": case "/labyrinth/continue": case "/debug/labyrinth/list": case "/debug/labyrinth/enter": case "/labyrinth/traverse/status": case "/labyrinth/traverse/reward": return AnswerLabyrinth(request);
+				case "/login/user/recover_stamina": case "/login/user/recover_bp": case "/labyrinth/enter": case "/labyrinth/exit": case "/raid/enter": case "/raid/exit": case "/raid/result/list": case "/raid/result/receive": case "/raid/help/list": case "/raid/help/request": case "/labyrinth/continue": case "/debug/labyrinth/list": case "/debug/labyrinth/enter": case "/labyrinth/traverse/status": case "/labyrinth/traverse/reward": case "/region/show": case "/continent/show": case "/continent/list": return AnswerLabyrinth(request);
 				case "/bingo/list": case "/bingo/show": case "/bingo/open": case "/dorbetor/register_check": case "/debug/user/set": return AnswerMisc(request);
 				case "/debug/monster_add":
 					AddUpdate(request, "/login/user.json", AddMonster(request.Get("monster_id")));

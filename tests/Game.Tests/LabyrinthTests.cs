@@ -213,7 +213,8 @@ public class LabyrinthTests : IDisposable
 		// Labyrinth.ExitLabyrinthRequest.
 		InGameLogManager.GetInstance().UpdateStageAction(CurrentProfile.GetHealth(), true);
 		InGameLogManager.GetInstance().UpdateLabyrinthAction(continues, true, ExitLabyrinthReason.Cleared);
-		InGameLogManager.GetInstance().UpdateAccomplishedLabyrinthMissions(new string[0]);
+		// The first of the labyrinth's two missions is accomplished.
+		InGameLogManager.GetInstance().UpdateAccomplishedLabyrinthMissions(new string[] { "101_1" });
 		LabyrinthResult result = null;
 		network.ExitLabyrinth(r => result = r, true, InGameLogManager.GetInstance().GetLabyrinthActionJSON());
 		GameSession.Await(() => result != null, "/labyrinth/exit");
@@ -223,7 +224,10 @@ public class LabyrinthTests : IDisposable
 		Assert.Equal(40, result.goldBase);
 		Assert.Equal(5, result.expBase);
 		Assert.Single(result.drops);
-		Assert.Equal(1040, CurrentProfile.money);
+		LabyrinthMissionRewardJSON missionReward = Assert.Single(result.labyrinthMissionRewards);
+		Assert.Equal("101_1", missionReward.id);
+		Assert.Equal(100, missionReward.content.gold);
+		Assert.Equal(1140, CurrentProfile.money);
 		Assert.Equal(materials + 1, CurrentProfile.materials.Count);
 		Assert.Contains(result.drops[0].materials[0], CurrentProfile.preferences.newReceivedMaterials);
 		Assert.Equal(string.Empty, PlayerPrefs.GetString("ExitLabyrinthResponse"));
@@ -234,6 +238,17 @@ public class LabyrinthTests : IDisposable
 		ContinentManager.GetInstance().GetTraversalEventStatus("continent_1", s => status = s, () => { });
 		GameSession.Await(() => status != null, "/labyrinth/traverse/status");
 		Assert.Equal(2, status.step);
+		// The region's first clear (the update read by the exit chain), then the world map: the region, its mission and the continent are cleared.
+		Assert.Equal("region_1", CurrentProfile.lastClearedRegionID);
+		RegionJSON region = null;
+		Run(done => RegionManager.GetInstance().ShowRegionRequest("region_1", r => { region = r; done(); }), "/region/show");
+		Assert.True(region.cleared);
+		Assert.Equal(1, region.labyrinths[0].clear_count);
+		Assert.Equal(new[] { true, false }, Array.ConvertAll(region.labyrinths[0].missions, m => m.cleared));
+		ContinentJSON[] continents = null;
+		Run(done => ContinentManager.GetInstance().GetContinentListRequest(c => { continents = c; done(); }), "/continent/list");
+		Assert.True(continents[0].cleared);
+		Assert.Equal(1, continents[0].spots[0].region_cleared_count);
 
 		// InGameUIController.CheckReturnToLobby once the fog of ReturnToLobby has stopped; the fog and content are the prefab's.
 		GameObject uiObject = new GameObject("InGameUIController");
@@ -292,7 +307,8 @@ public class LabyrinthTests : IDisposable
 				turns = turnCount;
 				done();
 			}, null, message => Assert.Fail(message)), "/raid/enter");
-			Assert.Equal(raidEvent.turn_count, turns);
+			// The turns of the 1 BP paid, as the raid list's button promises (RaidAttendeeListViewController).
+			Assert.Equal(raidEvent.bp1_turn, turns);
 			JSONLabyrinthData labyrinth = LabyrinthManager.GetInstance().GetLabyrinthFromJSON(labyrinthData);
 			Assert.Equal(raid.id, labyrinth.raid_id);
 			PlayFirstTurn(labyrinth, raid.boss.master_id, Math.Min(damage, bossLife));
