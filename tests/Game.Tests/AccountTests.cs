@@ -26,14 +26,6 @@ public class AccountTests : IDisposable
 		return owner.AddComponent<T>();
 	}
 
-	// Presses the button of the alert on top, as the player's tap (NGUI's OnClick) would.
-	static void PressAlertButton(string title)
-	{
-		GameSession.Await(() => QUABERENAlertView.GetCountOfAlertViews() > 0, "an alert with " + title);
-		QUABERENAlertViewButton button = UnityEngine.Object.FindObjectsOfType<QUABERENAlertViewButton>().Last(b => b.name == title);
-		button.gameObject.SendMessage("OnClick");
-	}
-
 	static int InventoryCount(string masterID)
 	{
 		return CurrentProfile.GetInventoryCount(masterID);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -72,6 +73,14 @@ public class GameSession : IDisposable
 		GameObject child = new GameObject(name);
 		child.transform.parent = parent.transform;
 		return child.AddComponent<T>();
+	}
+
+	// Presses the button of the alert on top, as the player's tap (NGUI's OnClick) would.
+	public static void PressAlertButton(string title)
+	{
+		Await(() => QUABERENAlertView.GetCountOfAlertViews() > 0, "an alert with " + title);
+		QUABERENAlertViewButton button = UnityEngine.Object.FindObjectsOfType<QUABERENAlertViewButton>().Last(b => b.name == title);
+		button.gameObject.SendMessage("OnClick");
 	}
 
 	static int FreePort()

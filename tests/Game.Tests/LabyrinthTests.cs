@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using LitJson;
 using UnityEngine;
 using Xunit;
 using static GameSession;
 
-// Jobs 6, 7, 8, 11, 12 and 31: entering a labyrinth, what runs of it without its scene, finishing or resuming a run, raids, and the cloud backup of preferences and Lua flags.
+// Jobs 6, 7, 8, 10, 11, 12 and 31: entering a labyrinth, what runs of it without its scene, the pause menu and in-run shop, finishing or resuming a run, raids, and the cloud backup of preferences and Lua flags.
 public class LabyrinthTests : IDisposable
 {
 	readonly GameSession mSession = new GameSession();
@@ -261,6 +262,108 @@ public class LabyrinthTests : IDisposable
 		SetField(ui, "inGameUIContent", content);
 		ui.CallBackToLobby(null);
 		GameSession.Await(() => Application.loadedLevelName == "Lobby", "the level Lobby");
+	}
+
+	// Job 10, from the menu button's handler (Labyrinth.ShowMenuWindow) and the in-run item shop's (InGameShopUIController.ShowWithItemShopView).
+	[Fact]
+	public void TheInRunShopSellsAndThePauseMenuSavesTheVolumeAndItsRetireEndsTheRunWithoutItsRewards()
+	{
+		mSession.BootToLobby();
+		int materials = CurrentProfile.materials.Count;
+		int stones = CurrentProfile.premiumCurrency;
+		int potions = CurrentProfile.GetInventoryCount("IN0001");
+		EnterLabyrinth("101", ChooseBot());
+		LoadLabyrinthLevel();
+		JSONLabyrinthData data = LabyrinthManager.GetInstance().GetLabyrinthFromJSON(ProfileManager.GetInstance().mJSONToLoad);
+		PlayFirstTurn(data, "PL0012", 50);
+
+		// What the level holds: the board, its player, input and UI, and the pause menu under the board's menu group. The board's Start, which builds the floor, does not run: the data, network object and instance it sets are set here.
+		GameObject uiRoot = new GameObject("UI Root");
+		uiRoot.AddComponent<UIRoot>();
+		GameObject board = new GameObject("Labyrinth");
+		board.SetActive(false);
+		Labyrinth labyrinth = board.AddComponent<Labyrinth>();
+		labyrinth.mJSONLabyrinthData = data;
+		labyrinth.mDyingEffect = new GameObject("DyingEffect");
+		labyrinth.mMenuGroup = Widget<Transform>(uiRoot, "MenuGroup").gameObject;
+		GameObject continueScreen = Widget<Transform>(board, "ContinueScreen").gameObject;
+		continueScreen.SetActive(false);
+		SetField(labyrinth, "mContinueScreen", continueScreen);
+		SetField(labyrinth, "inGameNetworkObject", Widget<InGameNetworkManager>(uiRoot, "InGameNetworkObject").gameObject);
+		typeof(Labyrinth).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, labyrinth);
+		typeof(Player).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Widget<Player>(board, "Player"));
+		SetField(Widget<GameplayUIController>(uiRoot, "GameplayUI"), "editorBackground", Widget<BoxCollider>(uiRoot, "EditorBackground").gameObject);
+		InGameUIController ui = Widget<InGameUIController>(uiRoot, "InGameUIController");
+		SetField(ui, "transitionFog", Widget<SsSprite>(ui.gameObject, "TransitionFog"));
+		SetField(ui, "inGameUIContent", Widget<Transform>(ui.gameObject, "Content").gameObject);
+
+		// The in-run shop as InGameUIController.CreateShopUIIfNeeded makes it: the item view's web page sends its purchase links to PurchaseShopItem.
+		InGameShopUIController shop = Widget<InGameShopUIController>(uiRoot, "InGameShopUI");
+		ItemShopViewController itemShop = Widget<ItemShopViewController>(shop.gameObject, "ItemShopView");
+		itemShop.gameObject.AddComponent<GameUILayout>();
+		ShopWebViewController webView = Widget<ShopWebViewController>(itemShop.gameObject, "ItemShopWebView");
+		UIPanel scrollView = Widget<UIPanel>(itemShop.gameObject, "ScrollView");
+		scrollView.gameObject.AddComponent<UIDraggablePanel>();
+		SetField(itemShop, "navigationUI", shop);
+		SetField(itemShop, "itemShopWebView", webView);
+		SetField(itemShop, "scrollView", scrollView);
+		SetField(itemShop, "contentsGrid", Widget<UIGrid>(scrollView.gameObject, "Grid"));
+		SetField(itemShop, "scrollCollider", Widget<BoxCollider>(scrollView.gameObject, "Collider"));
+		foreach (string part in new[] { "frame", "background", "clipTopLeft", "clipBottomRight", "scrollBottomInset" })
+		{
+			SetField(itemShop, part, Widget<Transform>(itemShop.gameObject, part).gameObject);
+		}
+		SetField(shop, "itemShopView", itemShop);
+		SetField(shop, "premiumCurrencyShopView", Widget<PremiumCurrencyShopViewController>(shop.gameObject, "PremiumCurrencyShopView"));
+		SetField(shop, "overlay", Widget<Transform>(shop.gameObject, "Overlay").gameObject);
+		SetField(shop, "title", Widget<Transform>(shop.gameObject, "Title").gameObject);
+		shop.Init();
+		shop.ShowWithItemShopView(false);
+		GameSession.Await(() => webView.IsVisible() && !webView.IsLoading, "/shop/item/view.html");
+		webView.GetComponent<NativeWebView>().LoadURL(AppInfo.customURLScheme + "://shop/item/purchase?shop_id=stamina_potion_1");
+		PressAlertButton("OK");
+		Assert.Equal(stones - 1, CurrentProfile.premiumCurrency);
+		Assert.Equal(potions + 1, CurrentProfile.GetInventoryCount("IN0001"));
+
+		PauseMenuUIController menu = labyrinth.mMenuGroup.AddComponent<PauseMenuUIController>();
+		PauseMenuMissionListViewController missionList = Widget<PauseMenuMissionListViewController>(menu.gameObject, "MissionList");
+		SetField(missionList, "listItems", new PauseMenuMissionListItem[0]);
+		SetField(menu, "missionListView", missionList);
+		UISlider bgmSlider = Widget<UISlider>(menu.gameObject, "BGMVolumeSlider");
+		SetField(menu, "bgmVolumeSlider", bgmSlider);
+		SetField(menu, "seVolumeSlider", Widget<UISlider>(menu.gameObject, "SEVolumeSlider"));
+		SetField(menu, "skillCutinButtonLabel", Widget<UISysFontLabel>(menu.gameObject, "SkillCutinLabel"));
+		SetField(menu, "storyReplayButtonLabel", Widget<UISysFontLabel>(menu.gameObject, "StoryReplayLabel"));
+		foreach (string part in new[] { "overlay", "window", "windowBackground", "retireButtonGroup", "bingoInfoButtonGroup" })
+		{
+			SetField(menu, part, Widget<Transform>(menu.gameObject, part).gameObject);
+		}
+		FrameLoop.RunFrame();
+		Assert.False(menu.gameObject.activeSelf);
+
+		// The volume, saved when the menu closes.
+		labyrinth.ShowMenuWindow();
+		Assert.True(menu.gameObject.activeSelf);
+		bgmSlider.sliderValue = 0.3f;
+		menu.gameObject.SendMessage("DidBGMVolumeSliderChange");
+		menu.gameObject.SendMessage("DidPressCloseButton");
+		GameSession.Await(() => (int)mSession.server.State.Settings["volume_bgm"] == 3 && !menu.gameObject.activeSelf, "/login/user/edit_settings");
+
+		// Retire, cancelled: the menu hides under the alert, then is back, and the run goes on.
+		labyrinth.ShowMenuWindow();
+		menu.gameObject.SendMessage("DidPressRetireButton");
+		GameSession.Await(() => !menu.gameObject.activeSelf, "the pause menu hidden");
+		PressAlertButton("メニューに戻る");
+		Assert.True(menu.gameObject.activeSelf);
+		Assert.Equal(1, PlayerPrefs.GetInt("LoadOnStart"));
+
+		// Retire, confirmed: the exit chain pays no drop and no gold, and the lobby is loaded.
+		menu.gameObject.SendMessage("DidPressRetireButton");
+		PressAlertButton("リタイアする");
+		GameSession.Await(() => Application.loadedLevelName == "Lobby", "the level Lobby");
+		Assert.Equal(1000, CurrentProfile.money);
+		Assert.Equal(materials, CurrentProfile.materials.Count);
+		Assert.Equal(0, PlayerPrefs.GetInt("LoadOnStart"));
 	}
 
 	[Fact]
