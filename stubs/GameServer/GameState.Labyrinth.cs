@@ -58,7 +58,7 @@ namespace GameServer
 			case "/region/show":
 				return ObjectOf("region", Region(request.Get("region_id")));
 			case "/continent/show":
-				return ObjectOf("continent", Continent(ReadData("api/continent/show/" + request.Get("continent_id") + ".json")["continent"]));
+				return ObjectOf("continent", Continent(ReadApi("continent/show/" + request.Get("continent_id"))["continent"]));
 			case "/continent/list":
 				return ObjectOf("continents", new JsonArray(((JsonArray)ReadData("api/continent/list.json")["continents"]).Select(Continent).ToArray()));
 			default:
@@ -308,12 +308,7 @@ namespace GameServer
 		// A region as the user sees it: each labyrinth's clears and missions; the region is cleared once each of its labyrinths is.
 		JsonObject Region(string regionID)
 		{
-			string file = Path.Combine(mDataFolder, "api", "region", "show", regionID + ".json");
-			if (!File.Exists(file))
-			{
-				throw new ApiException(404, "No region has the id " + regionID + ".");
-			}
-			JsonObject region = (JsonObject)JsonNode.Parse(File.ReadAllText(file))["region"].DeepClone();
+			JsonObject region = (JsonObject)ReadApi("region/show/" + regionID)["region"].DeepClone();
 			JsonArray labyrinths = (JsonArray)region["labyrinths"];
 			foreach (JsonNode labyrinth in labyrinths)
 			{
@@ -322,6 +317,17 @@ namespace GameServer
 			}
 			region["cleared"] = labyrinths.Count > 0 && labyrinths.All(l => (int)l["clear_count"] > 0);
 			return region;
+		}
+
+		// What data/api holds of one region or continent, as the client names it.
+		JsonNode ReadApi(string name)
+		{
+			string file = Path.Combine(mDataFolder, "api", name + ".json");
+			if (!File.Exists(file))
+			{
+				throw new ApiException(404, "No " + name + " is in the data.");
+			}
+			return JsonNode.Parse(File.ReadAllText(file));
 		}
 
 		// A continent counts the cleared regions of each spot; it is cleared once all its regions are.
