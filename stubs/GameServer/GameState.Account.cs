@@ -8,6 +8,30 @@ namespace GameServer
 {
 	public partial class GameState
 	{
+		// The error status of NetworkStatus that a wrong access token gets.
+		const int kInvalidAccessTokenStatus = 401;
+
+		// A request that carries a token is the user's only with the user's current one (a transfer in gives a new one). A server without a user yet takes the caller as its seeded user.
+		public void CheckAccessToken(string accessToken)
+		{
+			lock (mLock)
+			{
+				if (string.IsNullOrEmpty(accessToken))
+				{
+					return;
+				}
+				if (mLogin == null)
+				{
+					CreateUser();
+					AccessToken = accessToken;
+				}
+				if (accessToken != AccessToken)
+				{
+					throw new ApiException(kInvalidAccessTokenStatus, "ユーザー情報を確認できませんでした。\nこの端末のデータは別の端末に移行されたか、無効になっています。");
+				}
+			}
+		}
+
 		// The reply fields of a content ("stone", "monsterbox"...) and the login fields they add to.
 		static readonly Dictionary<string, string> kLoginFieldOfContent = new Dictionary<string, string> {
 			{ "stone", "stone" },

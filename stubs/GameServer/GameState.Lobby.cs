@@ -1,4 +1,4 @@
-// Stand-in for the game server's lobby answers: the daily login bonus (one cell of the card a game day), the rewards earned when other players took the user's leader as their helper, and the event regions that an item unlocks for a while (seeded from data/locked_regions.json).
+// Stand-in for the game server's lobby answers: the daily login bonus (one cell of the card a game day), the rewards earned when other players took the user's leader as their helper, the event regions that an item unlocks for a while (seeded from data/locked_regions.json), and the PvP daily ranking (the day's points of the user and of the rivals in data/api/pvp/dr/list.json, totaled at the next game day; the classes' rewards are data/pvp/daily_rewards.json).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +15,9 @@ namespace GameServer
 		readonly List<JsonObject> mHelperRewards = new List<JsonObject>();
 		JsonArray mLockedRegions;
 		readonly Dictionary<string, DateTime> mUnlockedUntil = new Dictionary<string, DateTime>();
+		JsonArray mPvpRanking;
+		string mPvpTotaledAt;
+		readonly List<JsonObject> mPvpDailyRewards = new List<JsonObject>();
 
 		JsonNode AnswerLobby(ApiRequest request)
 		{
@@ -31,6 +34,10 @@ namespace GameServer
 				return ReceiveHelperRewards(request.Get("reward_ids"));
 			case "/locked/region/list":
 				return LockedRegionList();
+			case "/pvp/dr/list":
+				return PvpDailyRankingList();
+			case "/pvp/dr/receive":
+				return ReceivePvpDailyRewards();
 			default:
 				return UnlockRegion(request.Get("region_id"));
 			}
@@ -93,6 +100,9 @@ namespace GameServer
 			mHelperRewards.Clear();
 			mLockedRegions = (JsonArray)ReadData("locked_regions.json");
 			mUnlockedUntil.Clear();
+			mPvpRanking = null;
+			mPvpTotaledAt = null;
+			mPvpDailyRewards.Clear();
 		}
 
 		DateTime ServerNow()
@@ -108,6 +118,10 @@ namespace GameServer
 			DateTime gameDay = ServerNow().AddHours(-dateline).Date;
 			if (gameDay > mLoginBonusDay)
 			{
+				if (mLoginBonusDay != DateTime.MinValue)
+				{
+					TotalPvpDailyRanking();
+				}
 				mLoginBonusDay = gameDay;
 				mPendingLoginBonusId = LoginBonusCells().Select(cell => (string)cell["loginbonus_id"]).FirstOrDefault(id => !mReceivedLoginBonusIds.Contains(id));
 			}
@@ -150,6 +164,7 @@ namespace GameServer
 			JsonObject loginBonus = new JsonObject();
 			loginBonus["id"] = loginBonusID;
 			loginBonus["content"] = content.DeepClone();
+			FillContent(loginBonus["content"]);
 			loginBonus["created_at"] = Timestamp(DateTime.UtcNow);
 			JsonObject show = new JsonObject();
 			show["loginbonus"] = loginBonus;
@@ -173,15 +188,18 @@ namespace GameServer
 
 		JsonNode LockedRegionList()
 		{
-			DateTime now = ServerNow();
+			DateTime now = DateTime.UtcNow;
 			JsonArray list = new JsonArray();
 			foreach (JsonNode region in mLockedRegions)
 			{
 				DateTime until;
-				if (!mUnlockedUntil.TryGetValue((string)region["region_id"], out until) || until <= now)
+				JsonNode item = region.DeepClone();
+				// An unlocked region stays listed with the time its unlock ends.
+				if (mUnlockedUntil.TryGetValue((string)region["region_id"], out until) && until > now)
 				{
-					list.Add(region.DeepClone());
+					item["duration_dt"] = Timestamp(until);
 				}
+				list.Add(item);
 			}
 			JsonObject locked = new JsonObject();
 			locked["succeed"] = true;
@@ -203,9 +221,84 @@ namespace GameServer
 				return result;
 			}
 			inventory["count"] = (int)inventory["count"] - (int)region["number"];
-			mUnlockedUntil[regionID] = ServerNow().AddMinutes((int)region["duration"]);
+			mUnlockedUntil[regionID] = DateTime.UtcNow.AddMinutes((int)region["duration"]);
 			locked["succeed"] = true;
 			return result;
+		}
+	
+		// The day's totaling: the user (with the day's points) and the rivals are ranked by their points, each rank falls in the first class (data/api/pvp/dr/class.json) that holds it, and the user's class reward waits to be received. The user's points start again.
+		public void TotalPvpDailyRanking()
+		{
+			lock (mLock)
+			{
+				LoginBlock();
+				LoadLobby();
+				JsonObject user = new JsonObject();
+				user["user_id"] = (string)mLogin["user"]["id"];
+				user["npc_id"] = 0;
+				user["npclv_id"] = 0;
+				user["nickname"] = (string)mLogin["user"]["nickname"];
+				user["bio"] = (string)mLogin["user"]["bio"];
+				user["rank"] = (int)mLogin["user"]["rank"];
+				user["pvp"] = mLogin["pvp"].DeepClone();
+				user["reward"] = null;
+				user["monsters"] = mLogin["pvp"]["deck"]["monsters"].DeepClone();
+				List<JsonNode> players = ((JsonArray)ReadData("api/pvp/dr/list.json")["pvp"]["list_dr"]).Select(player => player.DeepClone()).ToList();
+				if ((int)user["pvp"]["dailyranking"]["score"] > 0)
+				{
+					players.Add(user);
+				}
+				players = players.OrderByDescending(player => (int)player["pvp"]["dailyranking"]["score"]).ToList();
+				List<JsonNode> classes = ((JsonArray)ReadData("api/pvp/dr/class.json")).OrderBy(c => (int)c["sortorder"]).ToList();
+				for (int i = 0; i < players.Count; ++i)
+				{
+					int rank = i + 1;
+					JsonNode rankClass = classes.FirstOrDefault(c => (int)c["basepos"] == 0 && rank <= ((bool)c["is_percent"] ? Math.Ceiling(players.Count * (double)c["number"] / 100) : (double)c["number"])) ?? classes.Last();
+					players[i]["pvp"]["dailyranking"]["rank"] = rank;
+					players[i]["pvp"]["dailyranking"]["rank_name"] = (string)rankClass["name"];
+				}
+				mPvpRanking = new JsonArray(players.ToArray());
+				mPvpTotaledAt = Timestamp(DateTime.UtcNow);
+				JsonObject ranking = (JsonObject)mLogin["pvp"]["dailyranking"];
+				if (players.Contains(user))
+				{
+					JsonObject reward = new JsonObject();
+					reward["rank_old"] = (int)ranking["rank"];
+					reward["rank_old_name"] = (string)ranking["rank_name"];
+					reward["rank"] = (int)user["pvp"]["dailyranking"]["rank"];
+					reward["rank_name"] = (string)user["pvp"]["dailyranking"]["rank_name"];
+					reward["totaled_at"] = mPvpTotaledAt;
+					reward["content"] = ReadData("pvp/daily_rewards.json")[(string)reward["rank_name"]].DeepClone();
+					FillContent(reward["content"]);
+					mPvpDailyRewards.Add(reward);
+					ranking["rank"] = (int)reward["rank"];
+					ranking["rank_name"] = (string)reward["rank_name"];
+				}
+				ranking["score"] = 0;
+			}
+		}
+
+		// The last totaling's ranking; before any, the rivals' as seeded.
+		JsonNode PvpDailyRankingList()
+		{
+			JsonNode seeded = ReadData("api/pvp/dr/list.json");
+			JsonObject pvp = new JsonObject();
+			pvp["list_dr_dt"] = mPvpTotaledAt ?? (string)seeded["pvp"]["list_dr_dt"];
+			pvp["list_dr"] = mPvpRanking == null ? seeded["pvp"]["list_dr"].DeepClone() : mPvpRanking.DeepClone();
+			return ObjectOf("pvp", pvp);
+		}
+
+		// Each waiting class reward is paid once.
+		JsonNode ReceivePvpDailyRewards()
+		{
+			JsonArray received = new JsonArray();
+			foreach (JsonObject reward in mPvpDailyRewards)
+			{
+				AddContent(reward["content"]);
+				received.Add(reward);
+			}
+			mPvpDailyRewards.Clear();
+			return ObjectOf("pvp", ObjectOf("dr_receive", received));
 		}
 	}
 }

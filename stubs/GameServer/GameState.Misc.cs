@@ -163,7 +163,7 @@ namespace GameServer
 			return ObjectOf("bingo", bingo);
 		}
 
-		// Opens the cells and answers the progress before, with the line rewards of the lines that this opening completed.
+		// Opens the cells and answers the progress before, with the line rewards (paid here) of the lines that this opening completed.
 		JsonNode BingoOpen(string bundleID, string cardID, string coords)
 		{
 			LoginBlock();
@@ -190,6 +190,7 @@ namespace GameServer
 					JsonNode reward = lineRewards.FirstOrDefault(r => (int)r["line"] == line);
 					if (reward != null)
 					{
+						AddContent(reward["content"]);
 						rewards.Add(reward.DeepClone());
 					}
 				}

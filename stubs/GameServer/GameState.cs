@@ -49,7 +49,7 @@ namespace GameServer
 					return CreateUser();
 				case "/login/session/start":
 					return StartSession(request.Get("uiid"));
-				case "/login/user": case "/loginbonus/ids": case "/loginbonus/receive": case "/bot/reward/receive": case "/locked/region/list": case "/locked/region/unlock": return AnswerLobby(request);
+				case "/login/user": case "/loginbonus/ids": case "/loginbonus/receive": case "/bot/reward/receive": case "/locked/region/list": case "/locked/region/unlock": case "/pvp/dr/list": case "/pvp/dr/receive": return AnswerLobby(request);
 				case "/login/user/update":
 					return UpdateUser(request.Get("nickname"), request.Get("bio"));
 				case "/login/user/monster_add":

@@ -114,6 +114,7 @@ namespace GameServer
 			JsonNode result;
 			try
 			{
+				mState.CheckAccessToken(request.accessToken);
 				result = mState.Answer(request);
 			}
 			catch (ApiException e)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -324,6 +325,7 @@ public class AccountTests : IDisposable
 		PressAlertButton("設定する");
 		PressAlertButton("OK");
 		string oldUiid = PLNetworkManager.Instance.uiid;
+		string oldToken = PLNetworkManager.Instance.accessToken;
 
 		// The title's migration screen on the other device.
 		InMigrationUIController inMigration = SceneController<InMigrationUIController>();
@@ -346,5 +348,23 @@ public class AccountTests : IDisposable
 		Application.LoadLevel("TitleScreen");
 		Assert.True(FrameLoop.RunUntil(() => Application.loadedLevelName == "Lobby", 120f), "still on " + Application.loadedLevelName);
 		Assert.Equal("100001", CurrentProfile.profileID);
+
+		// The old device still holds its uiid and token: its title's login is refused, and the error alert shows the server's message.
+		PLNetworkManager.Instance.uiid = oldUiid;
+		PLNetworkManager.Instance.accessToken = oldToken;
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(TextWriter.Synchronized(log));
+		try
+		{
+			Application.LoadLevel("TitleScreen");
+			PressAlertButton("OK");
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		Assert.Contains("AlertView:  / ユーザー情報を確認できませんでした。", log.ToString());
+		Assert.Equal("TitleScreen", Application.loadedLevelName);
 	}
 }

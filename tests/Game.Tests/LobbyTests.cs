@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using LitJson;
 using UnityEngine;
 using Xunit;
@@ -122,17 +124,29 @@ public class LobbyTests : IDisposable
 	public void UnlockingAnEventRegionPaysItsKeyOnceAndTraversalEventsShowTheirSteps()
 	{
 		mSession.BootToLobby();
-		LockedRegionJSON locked = Assert.Single(LockedRegions());
-		RegionJSON region = ShowRegion(locked.region_id);
-		int keys = CurrentProfile.GetInventoryCount(locked.key);
-		Assert.Equal(locked.number, keys);
+		bool loaded = false;
+		PlaceLobbyController().GetContinents(() => loaded = true, () => { });
+		GameSession.Await(() => loaded, "/labyrinth/traverse/list, /continent/list");
+		// The event list (EventListViewController.Show builds its items): the traversal event's region, then the locked region with its key.
+		EventListViewController events = PlaceEventList();
+		bool listed = false;
+		events.CreateListItems(() => listed = true, () => { });
+		GameSession.Await(() => listed, "/region/show, /locked/region/list");
+		EventListItem item = events.GetComponentsInChildren<EventListItem>(true).Single(i => i.GetLockedRegionData() != null);
+		LockedRegionJSON locked = item.GetLockedRegionData();
+		RegionJSON region = item.GetRegionData();
+		Assert.Equal(locked.number, CurrentProfile.GetInventoryCount(locked.key));
+		Assert.True(item.transform.Find("lockedContents").gameObject.activeSelf);
 
-		bool unlocked = false;
-		RegionManager.GetInstance().UnlockLockedRegion(region.id, () => unlocked = true, () => { });
-		GameSession.Await(() => unlocked, "/locked/region/unlock");
-		UpdateProfile();
+		// Its unlock button, then the alert's アンロック: the key is paid and the item shows the time the unlock lasts.
+		item.SendMessage("DidPressUnlockButton");
+		OnlyAlert().DidPressButton(0);
+		UISysFontLabel remaining = item.transform.Find("remainingTimeLabel").GetComponent<UISysFontLabel>();
+		GameSession.Await(() => !string.IsNullOrEmpty(remaining.Text), "/locked/region/unlock, /login/user, /locked/region/list");
+		Assert.Equal("あと 2時間59分", remaining.Text);
+		Assert.False(item.transform.Find("lockedContents").gameObject.activeSelf);
 		Assert.Equal(0, CurrentProfile.GetInventoryCount(locked.key));
-		Assert.Empty(LockedRegions());
+		bool unlocked = true;
 
 		// Without a key the server refuses: its message is shown, and OK cancels.
 		bool cancelled = false;
@@ -154,6 +168,35 @@ public class LobbyTests : IDisposable
 		TraversalEventRewardJSON[] rewards = null;
 		continents.GetTraversalEventRewards(result => rewards = result, () => { });
 		GameSession.Await(() => rewards != null, "/labyrinth/traverse/reward");
+	}
+
+	// The event list of the labyrinth tab, with its scroll view and the prefab of its items.
+	static EventListViewController PlaceEventList()
+	{
+		GameObject list = new GameObject("EventListView");
+		list.AddComponent<EventListViewController>();
+		Part<UIPanel>(list, "scrollView").gameObject.AddComponent<UIDraggablePanel>();
+		Part<BoxCollider>(list, "scrollCollider");
+		Part<UISprite>(list, "scrollBottomInset");
+		Part<UISprite>(list, "frame");
+		Part<UISprite>(list, "background");
+		Part<UIGrid>(list, "contentsGrid");
+		GameObject item = Prefab("EventListItem");
+		item.AddComponent<EventListItem>();
+		Part<GameUIButton>(item, "button");
+		foreach (string label in new[] { "nameLabel", "remainingTimeLabel", "unlockButtonLabel" })
+		{
+			Part<UISysFontLabel>(item, label);
+		}
+		foreach (string part in new[] { "remainingTimeIndicator", "content", "lockedContents" })
+		{
+			Part<UISprite>(item, part);
+		}
+		Part<UITextureWithURL>(item, "texture");
+		Part<CommonIcon>(item, "unlockInventoryIcon");
+		Part<UILabel>(item, "unlockInventoryLabel");
+		SetField(list.GetComponent<EventListViewController>(), "listItemPrefab", Asset(item));
+		return list.GetComponent<EventListViewController>();
 	}
 
 	[Fact]
@@ -197,29 +240,209 @@ public class LobbyTests : IDisposable
 		Assert.Null(rewards);
 	}
 
+	// A prefab's root: kept inactive while its widgets are added, then made an asset (out of the scene, stored active) as the engine stand-in's loader makes one.
+	static GameObject Prefab(string name)
+	{
+		GameObject root = new GameObject(name);
+		root.SetActive(false);
+		return root;
+	}
+
+	static GameObject Asset(GameObject root)
+	{
+		Func<string, Type, UnityEngine.Object> loader = FrameLoop.loadResource;
+		FrameLoop.loadResource = (path, type) => root;
+		try
+		{
+			return (GameObject)Resources.Load("prefab " + Guid.NewGuid());
+		}
+		finally
+		{
+			FrameLoop.loadResource = loader;
+		}
+	}
+
+	// A widget under its owner, set to the owner's serialized field of its name (its GameObject for a GameObject field).
+	static T Part<T>(GameObject owner, string field) where T : Component
+	{
+		T widget = Widget<T>(owner, field);
+		MonoBehaviour target = owner.GetComponents<MonoBehaviour>().Last();
+		Serialize(target, field, FieldOf(target, field).FieldType == typeof(GameObject) ? (object)widget.gameObject : widget);
+		return widget;
+	}
+
+	// The serialized field, its class's own or a base class's.
+	static FieldInfo FieldOf(object target, string field)
+	{
+		FieldInfo info = null;
+		for (Type type = target.GetType(); info == null; type = type.BaseType)
+		{
+			info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		}
+		return info;
+	}
+
+	static void Serialize(object target, string field, object value)
+	{
+		FieldOf(target, field).SetValue(target, value);
+	}
+
+	static GameObject IconPrefab()
+	{
+		return Asset(Prefab("Icon").AddComponent<CommonIcon>().gameObject);
+	}
+
+	// A dialog's prefab with its overlay and content.
+	static T Dialog<T>() where T : MonoBehaviour
+	{
+		T dialog = Prefab(typeof(T).Name).AddComponent<T>();
+		Part<UISprite>(dialog.gameObject, "overlay");
+		Part<UISprite>(dialog.gameObject, "content");
+		return dialog;
+	}
+
+	// The chests of the login bonus card, and the reward dialog that opening one shows (the Resources prefab RewardDialogUIRoot).
+	static LoginBonusUIController LoginBonusPrefab()
+	{
+		LoginBonusUIController ui = Dialog<LoginBonusUIController>();
+		GameObject root = ui.gameObject;
+		Part<SysFontText>(root, "periodLabel");
+		GameUIButton close = Part<GameUIButton>(root, "closeButton");
+		close.gameObject.AddComponent<BoxCollider>();
+		close.SetCallback(root, "DidPressCloseButton");
+		SetField(ui, "slotPivots", Enumerable.Range(1, 7).Select(day => Widget<UISprite>(root, "Day" + day).gameObject).ToArray());
+		GameObject slot = Prefab("LoginBonusSlot");
+		slot.AddComponent<LoginBonusSlot>();
+		foreach (string part in new[] { "content", "unopenedChest", "unopenedChestSprite", "openingChest", "openingChestFrontSprite", "openingChestBackSprite", "openingChestIconPivot", "openedChest", "openedChestIconPivot", "openedChestSprite", "openChestEffect", "nextLoginBonusBalloon" })
+		{
+			Part<UISprite>(slot, part);
+		}
+		Part<UISysFontLabel>(slot, "dayLabel");
+		Serialize(slot.GetComponent<LoginBonusSlot>(), "iconPrefab", IconPrefab());
+		SetField(ui, "slotPrefab", Asset(slot));
+
+		Func<string, Type, UnityEngine.Object> title = FrameLoop.loadResource;
+		FrameLoop.loadResource = (path, type) => path != "RewardDialogUIRoot" ? title(path, type) : RewardDialogPrefab();
+		return Asset(root).GetComponent<LoginBonusUIController>();
+	}
+
+	static GameObject RewardDialogPrefab()
+	{
+		GameObject root = Prefab("RewardDialogUIRoot");
+		RewardDialogController dialog = root.AddComponent<RewardDialogController>();
+		Part<UISprite>(root, "overlay");
+		SetField(dialog, "balloons", new[] { Widget<UISprite>(root, "Balloon").gameObject });
+		SetField(dialog, "titleLabels", new[] { Widget<UISysFontLabel>(root, "Title") });
+		SetField(dialog, "messageLabels", new[] { Widget<UISysFontLabel>(root, "Message") });
+		SetField(dialog, "rewardContainers", new RewardContainer[0]);
+		return root;
+	}
+
+	static PvpStartupRankingRewardDialogController PvpRankingRewardPrefab()
+	{
+		GameObject root = Dialog<PvpStartupRankingRewardDialogController>().gameObject;
+		Part<UISysFontLabel>(root, "rankingClassLabel");
+		Part<UILabel>(root, "rankingLabel");
+		Part<UISysFontLabel>(root, "rewardLabel");
+		Part<UISysFontLabel>(root, "messageLabel");
+		RewardContainer icon = Part<RewardContainer>(root, "rewardIcon");
+		Part<UIGrid>(icon.gameObject, "contentsGrid");
+		SetField(icon, "iconPrefab", IconPrefab());
+		return Asset(root).GetComponent<PvpStartupRankingRewardDialogController>();
+	}
+
+	// What the Lobby scene holds for its start-up sequence: the social bar, and under the anchor the lobby with its tab buttons, badges, web view and dialog prefabs.
+	static LobbyUIController PlaceLobbyScene()
+	{
+		GameObject bar = new GameObject("SocialBar");
+		bar.AddComponent<SocialBarUIController>();
+		foreach (string label in new[] { "rankLabel", "staminaLabel", "staminaRecoveryTimeLabel", "moneyLabel", "premiumCurrencyLabel" })
+		{
+			Part<UILabel>(bar, label);
+		}
+		Part<UISprite>(bar, "experienceBar");
+		Part<UISprite>(bar, "staminaBar");
+
+		GameObject anchor = new GameObject("Anchor");
+		anchor.AddComponent<UIAnchor>();
+		GameObject lobbyObject = new GameObject("LobbyUIController");
+		lobbyObject.transform.parent = anchor.transform;
+		LobbyUIController lobby = lobbyObject.AddComponent<LobbyUIController>();
+		Part<LobbyWebViewController>(lobbyObject, "webView");
+		GameObject[] tabs = new GameObject[6];
+		for (int i = 0; i < tabs.Length; ++i)
+		{
+			LobbyTabButton tab = Widget<LobbyTabButton>(lobbyObject, "Tab" + i);
+			Part<UISprite>(tab.gameObject, "activeSprite");
+			Part<UISprite>(tab.gameObject, "inactiveSprite");
+			tab.gameObject.AddComponent<BoxCollider>();
+			tabs[i] = tab.gameObject;
+		}
+		lobby.mLobbyButtons = tabs;
+		foreach (string badge in new[] { "friendGachaBadgeUI", "friendRequestBadgeUI" })
+		{
+			Part<UISysFontLabel>(Part<BadgeUIController>(lobbyObject, badge).gameObject, "badgeLabel");
+		}
+		SetField(lobby, "loginBonusUIPrefab", LoginBonusPrefab());
+		SetField(lobby, "pvpStartupRankingRewardDialogPrefab", PvpRankingRewardPrefab());
+		return lobby;
+	}
+
 	[Fact]
-	public void LoginBonusGivesTheNextCellOnceAGameDay()
+	public void TheLobbyOfANewGameDayShowsItsLoginBonusThenThePvpDailyRankingRewardOnce()
 	{
 		mSession.BootToLobby();
+		// Yesterday's won match (PvpManager's list, enter and exit), then the dateline's totaling.
+		PvpManager pvp = PvpManager.GetInstance();
+		PvpOpponentJSON[] opponents = null;
+		pvp.GetOpponentList(false, false, list => opponents = list, null);
+		GameSession.Await(() => opponents != null, "/pvp/list");
+		string entered = null;
+		pvp.EnterLabyrinth(opponents[0].user_id, false, id => entered = id, null);
+		GameSession.Await(() => entered != null, "/pvp/enter");
+		bool exited = false;
+		PLNetworkManager.Instance.PvpExitRequest(entered, (int)PvpResultType.Won, 1200).Send(response => exited = true, response => Assert.Fail(response.text));
+		GameSession.Await(() => exited, "/pvp/exit");
+		mSession.server.State.TotalPvpDailyRanking();
+		UpdateProfile();
 		int money = CurrentProfile.money;
+
+		// A player past the gacha tutorial who has seen the day's announcement enters the lobby.
+		PLLuaManager.GetInstance().luaContext["Flag.isGachaTutorialEnded"] = true;
+		PlayerPrefs.SetString("SeenAnnouncementURLs", "[\"http://www.publisher.example/announcements/1\"]");
+		LobbyUIController lobby = PlaceLobbyScene();
+		LoginBonusUIController bonusUI = null;
+		GameSession.Await(() => (bonusUI = UnityEngine.Object.FindObjectOfType<LoginBonusUIController>()) != null && bonusUI.GetReceivedLoginBonusDay() == 1, "the login bonus dialog");
+		Assert.Equal(money + 100, CurrentProfile.money);
+		Assert.Equal(new[] { "lb_1" }, mSession.server.State.ReceivedLoginBonusIds);
+		// The opened chest's reward dialog, then the card's close button.
+		RewardDialogController rewardDialog = null;
+		GameSession.Await(() => (rewardDialog = UnityEngine.Object.FindObjectOfType<RewardDialogController>()) != null && rewardDialog.gameObject.activeSelf, "the reward dialog");
+		Assert.Equal("ゴールド 100ゴールド を獲得！", rewardDialog.transform.Find("Message").GetComponent<UISysFontLabel>().Text);
+		GameSession.Await(() => { rewardDialog.SendMessage("DidPressOverlay"); return !rewardDialog.gameObject.activeSelf; }, "the reward dialog closed");
+		GameUIButton close = bonusUI.GetComponentsInChildren<GameUIButton>().Single(button => button.name == "closeButton");
+		GameSession.Await(() => close.IsEnabled(), "the card's close button");
+		close.SendMessage("OnPress", true);
+		close.SendMessage("OnClick");
+
+		// The sequence goes on to yesterday's ranking: the class reward, paid once.
+		PvpStartupRankingRewardDialogController rankingDialog = null;
+		GameSession.Await(() => (rankingDialog = UnityEngine.Object.FindObjectOfType<PvpStartupRankingRewardDialogController>()) != null && rankingDialog.gameObject.activeSelf, "the PvP daily ranking reward");
+		Assert.Equal("その他入賞", rankingDialog.transform.Find("rankingClassLabel").GetComponent<UISysFontLabel>().Text);
+		Assert.Equal(money + 100 + 300, CurrentProfile.money);
+		List<PvpDailyRankingRewardJSON> rewards = null;
+		pvp.GetDailyRankingRewards(list => rewards = list, () => { });
+		GameSession.Await(() => rewards != null, "/pvp/dr/receive");
+		Assert.Empty(rewards);
+		PvpDailyRankingListJSON ranking = null;
+		pvp.GetDailyRankingList(false, list => ranking = list, () => { });
+		GameSession.Await(() => ranking != null, "/pvp/dr/list");
+		Assert.Equal(4, ranking.list_dr.Single(player => player.user_id == CurrentProfile.profileID).pvp.dailyranking.rank);
+
 		LoginBonusManager manager = LoginBonusManager.GetInstance();
 		LoginBonusCard card = null;
-		manager.UpdateLoginBonusCardRequest((current, next) => card = current, () => { });
-		GameSession.Await(() => card != null, "/loginbonus/card, /loginbonus/ids");
-		Assert.Equal(7, card.cells.Length);
-		Assert.DoesNotContain(card.cells, cell => cell.is_get_bonus);
-
 		LoginBonus bonus = null;
 		bool answered = false;
-		bool expired = true;
-		manager.ReceiveLoginBonusRequest((received, isExpired) => { bonus = received; expired = isExpired; answered = true; }, () => { });
-		GameSession.Await(() => answered, "/login/user, /loginbonus/receive");
-		Assert.False(expired);
-		Assert.Equal("lb_1", bonus.id);
-		Assert.Equal(money + bonus.content.gold, CurrentProfile.money);
-		Assert.Equal(new[] { "lb_1" }, mSession.server.State.ReceivedLoginBonusIds);
-
-		card = null;
 		manager.UpdateLoginBonusCardRequest((current, next) => card = current, () => { });
 		GameSession.Await(() => card != null, "/loginbonus/card, /loginbonus/ids");
 		Assert.Equal(new[] { true, false }, card.cells.Take(2).Select(cell => cell.is_get_bonus));

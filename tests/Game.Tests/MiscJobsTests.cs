@@ -68,6 +68,7 @@ public class MiscJobsTests : IDisposable
 		Assert.Equal(25, chosen.cells.Length);
 
 		// A run cleared the missions of the top row.
+		int stones = CurrentProfile.premiumCurrency;
 		BingoCellCoordinate[] row = Enumerable.Range(1, 5).Select(x => new BingoCellCoordinate(x, 1)).ToArray();
 		BingoCardData before = null;
 		BingoCardData after = null;
@@ -80,6 +81,11 @@ public class MiscJobsTests : IDisposable
 		BingoLineRewardJSON reward = Assert.Single(rewards);
 		Assert.Equal(1, reward.line);
 		Assert.Equal(1, reward.content.stone);
+		// The line's reward is credited: the next login shows it.
+		bool updated = false;
+		ProfileManager.GetInstance().UpdateProfile(() => updated = true);
+		GameSession.Await(() => updated, "/login/user");
+		Assert.Equal(stones + 1, CurrentProfile.premiumCurrency);
 		Assert.Single(after.GetLinesIncludeCellAt(1, 1), line => line.isBingo);
 
 		// The next list shows the card from its progress.
