@@ -149,15 +149,16 @@ public class GambitPlayer : MonoBehaviour
 		}
 	}
 
+	//文字列はLuaのUTF-8をデコードして返す(呼び出し側はそのまま表示する)
 	public string GetLuaString(string inFullPath)
 	{
-		return PLLuaManager.GetInstance().GetStringValue(inFullPath, string.Empty);
+		return QUABERENLuaManager.LuaToCSharpStringConverter(PLLuaManager.GetInstance().GetStringValue(inFullPath, string.Empty));
 	}
 
 	//inPathが空ならこのスクリプトのテーブル("Items.xxx"など)のキーを読む
 	public string GetLuaStringForKey(string inKey, string inPath, string inDefaultValue = "")
 	{
-		return PLLuaManager.GetInstance().GetStringValue(GetLuaKeyPath(inKey, inPath), inDefaultValue);
+		return QUABERENLuaManager.LuaToCSharpStringConverter(PLLuaManager.GetInstance().GetStringValue(GetLuaKeyPath(inKey, inPath), inDefaultValue));
 	}
 
 	public int GetLuaIntForKey(string inKey, string inPath, int inDefaultValue)

@@ -163,14 +163,14 @@ public class LabyrinthTests : IDisposable
 	}
 
 	// A tap as NGUI's camera sends it: a press, then the click, to whichever of them the button has.
-	static void Tap(GameObject button)
+	internal static void Tap(GameObject button)
 	{
 		button.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 		button.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
 	}
 
 	// Taps the button of the alert on top with that title, once it is shown.
-	static void TapAlertButton(string title)
+	internal static void TapAlertButton(string title)
 	{
 		QUABERENAlertViewButton button = null;
 		GameSession.Await(() => (button = Array.Find(UnityEngine.Object.FindObjectsOfType<QUABERENAlertViewButton>(), b => b.name == title)) != null, "an alert with " + title);
@@ -256,7 +256,7 @@ public class LabyrinthTests : IDisposable
 		GambitPlayer gambit = new GameObject("Item").AddComponent<GambitPlayer>();
 		gambit.InitCommandWithLua("Items.IT0001.OnActive", "IT0001");
 		Assert.Equal(new string[] { "GBPlaySE", "GBWaitTime", "GBRunLuaScript" }, Array.ConvertAll(gambit.commands, c => c.GetType().Name));
-		Assert.Equal("回復薬", QUABERENLuaManager.LuaToCSharpStringConverter(gambit.GetLuaString("Items.IT0001.Label")));
+		Assert.Equal("回復薬", gambit.GetLuaString("Items.IT0001.Label"));
 		gambit.StartGambitSequence();
 		gambit.gambitEndActionDelegate = () => { PLLuaManager.GetInstance().CallFunction("Items.IT0001.OnFinish"); };
 		FrameLoop.RunFrame();

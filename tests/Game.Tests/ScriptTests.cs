@@ -55,14 +55,6 @@ public class ScriptTests : IDisposable
 		return key == null ? 0 : key.count;
 	}
 
-	static ContentJSON Draw(string gachaID)
-	{
-		ContentJSON content = null;
-		GachaManager.GetInstance().DrawGachaRequest((c, type) => content = c, () => Assert.Fail("/gacha/draw of " + gachaID), gachaID, 1);
-		GameSession.Await(() => content != null, "/gacha/draw");
-		return content;
-	}
-
 	[Fact]
 	public void TheLeadersActiveSkillWaitsForItsTargetAndTheLabyrinthsEnemyTakesItsSkillsAttack()
 	{
@@ -101,7 +93,7 @@ public class ScriptTests : IDisposable
 	{
 		EnterLabyrinth101();
 		GambitPlayer bomb = Commands("Items", "IT0002");
-		Assert.Equal(ItemManager.GetInstance().GetItemMasterWithID("IT0002").name, QUABERENLuaManager.LuaToCSharpStringConverter(bomb.GetLuaString("Items.IT0002.Label")));
+		Assert.Equal(ItemManager.GetInstance().GetItemMasterWithID("IT0002").name, bomb.GetLuaString("Items.IT0002.Label"));
 		Assert.Equal(new[] { "GBSelectEnemy", "GBElementAttackMultiStatic" }, NamesOf(bomb));
 		GBElementAttackMultiStatic blast = (GBElementAttackMultiStatic)bomb.commands[1];
 		Assert.Equal(30, blast.damage);
@@ -118,26 +110,112 @@ public class ScriptTests : IDisposable
 		Assert.True(bomb.Running);
 	}
 
+	// What the InGameLabyrinth scene holds for a locked chest: InGameUIController with its LockedTreasureChestUIController (labels, key icon, RewardChest, overlay, content and the two buttons), and the Resources prefab RewardDialogUIRoot whose overlay closes it.
+	static LockedTreasureChestUIController PlaceLockedChestUI()
+	{
+		GameObject root = new GameObject("InGameUIController");
+		root.SetActive(false);
+		LockedTreasureChestUIController ui = Widget<LockedTreasureChestUIController>(root, "LockedTreasureChestUI");
+		SetField(root.AddComponent<InGameUIController>(), "lockedTreasureChestUI", ui);
+		foreach (string label in new[] { "titleLabel", "messageLabel", "keyCountLabel" })
+		{
+			SetField(ui, label, Widget<UISysFontLabel>(ui.gameObject, label));
+		}
+		SetField(ui, "keyIcon", Widget<CommonIcon>(ui.gameObject, "KeyIcon"));
+		SetField(ui, "overlay", Widget<UISprite>(ui.gameObject, "Overlay").gameObject);
+		SetField(ui, "content", Widget<UIPanel>(ui.gameObject, "Content").gameObject);
+		SetField(ui, "openWithKeyButton", Button(ui.gameObject, "OpenWithKeyButton", "DidPressOpenWithKeyButton"));
+		SetField(ui, "forceOpenButton", Button(ui.gameObject, "ForceOpenButton", "DidPressForceOpenButton"));
+		RewardChest chest = Widget<RewardChest>(ui.gameObject, "RewardChest");
+		SetField(ui, "chest", chest);
+		foreach (string part in new[] { "content", "unopenedChest", "openingChest", "openingChestIconPivot", "openedChest", "openedChestIconPivot", "openChestEffect" })
+		{
+			SetField(chest, part, Widget<UIPanel>(chest.gameObject, part).gameObject);
+		}
+		foreach (string sprite in new[] { "unopenedChestSprite", "openingChestFrontSprite", "openingChestBackSprite", "openedChestSprite" })
+		{
+			SetField(chest, sprite, Widget<UISprite>(chest.gameObject, sprite));
+		}
+		root.SetActive(true);
+
+		GameObject dialog = new GameObject("RewardDialogUIRoot");
+		dialog.SetActive(false);
+		GameObject balloon = Widget<UISprite>(dialog, "Balloon").gameObject;
+		GameObject overlay = Button(dialog, "Overlay", "DidPressOverlay");
+		RewardDialogController controller = dialog.AddComponent<RewardDialogController>();
+		SetField(controller, "overlay", overlay);
+		SetField(controller, "balloons", new[] { balloon });
+		SetField(controller, "titleLabels", new[] { Widget<UISysFontLabel>(balloon, "Title") });
+		SetField(controller, "messageLabels", new[] { Widget<UISysFontLabel>(balloon, "Message") });
+		SetField(controller, "rewardContainers", new RewardContainer[0]);
+		Func<string, Type, UnityEngine.Object> boot = FrameLoop.loadResource;
+		FrameLoop.loadResource = (path, type) => path == dialog.name ? dialog : boot(path, type);
+		FrameLoop.RunFrame();
+		return ui;
+	}
+
+	// A GameUIButton with its collider, sending its message to the parent.
+	static GameObject Button(GameObject parent, string name, string message)
+	{
+		GameUIButton button = Widget<GameUIButton>(parent, name);
+		button.gameObject.AddComponent<BoxCollider>();
+		button.SetCallback(parent, message);
+		return button.gameObject;
+	}
+
+	// Taps a shown button as a player does until the tap is taken: GameUIButton takes none for a second after the last, nor does a dialog still opening.
+	static void TapUntil(Transform button, Func<bool> taken, string what)
+	{
+		GameSession.Await(() => {
+			if (button.gameObject.activeInHierarchy) LabyrinthTests.Tap(button.gameObject);
+			return taken();
+		}, what);
+	}
+
+	// The chest's button pressed, then the reward dialog closed by its overlay; returns the dialog's title and message.
+	static string OpenChest(GambitPlayer chest, LockedTreasureChestUIController ui, string button)
+	{
+		TapUntil(ui.transform.Find(button), () => !ui.transform.Find(button).GetComponent<BoxCollider>().enabled, button);
+		RewardDialogController dialog = null;
+		GameSession.Await(() => (dialog = UnityEngine.Object.FindObjectOfType<RewardDialogController>()) != null, "/gacha/draw and the reward dialog");
+		string shown = Text(dialog.transform, "Balloon/Title") + " " + Text(dialog.transform, "Balloon/Message");
+		TapUntil(dialog.transform.Find("Overlay"), () => !chest.Running && !ui.gameObject.activeSelf, "the chest's dialog hidden and the next command played");
+		return shown;
+	}
+
+	static string Text(Transform parent, string path)
+	{
+		return parent.Find(path).GetComponent<UISysFontLabel>().Text;
+	}
+
 	[Fact]
 	public void TheLockedChestOfLabyrinth101OpensWithItsKeyAndByForce()
 	{
 		JSONLabyrinthData labyrinth = EnterLabyrinth101();
 		string itemID = labyrinth.stages[0].tiles.SelectMany(row => row).Single(tile => !string.IsNullOrEmpty(tile.dI)).dI;
+		LockedTreasureChestUIController ui = PlaceLockedChestUI();
 
-		// TileItem.OnCreate: the chest's command, and its key marks it locked.
+		// TileItem.OnClick plays the chest's command: its dialog, with the one key held.
 		GambitPlayer chest = Commands("Items", itemID);
-		Assert.Equal(new[] { "GBOpenLockedTreasureChest" }, NamesOf(chest));
-		string keyID = chest.GetLuaString("Items." + itemID + ".KeyInventoryID");
-		Assert.NotNull(InventoryManager.GetInstance().GetInventoryMasterWithID(keyID));
-		Assert.Equal(1, KeyCount(keyID));
+		chest.StartGambitSequence();
+		FrameLoop.RunFrame();
+		Assert.Equal("鍵のかかった宝箱", Text(ui.transform, "titleLabel"));
+		Assert.Equal("*1* 個所持", Text(ui.transform, "keyCountLabel"));
+		int materials = CurrentProfile.materials.Count(m => m.mID == "MT0005");
+		string shown = OpenChest(chest, ui, "OpenWithKeyButton");
+		Assert.Equal("*宝箱の鍵* を使って宝箱を開けた！ " + MonsterManager.GetInstance().GetMaterialArchetypeFromID("MT0005").mName + " を獲得！", shown);
+		Assert.Equal(0, KeyCount("IN0031"));
+		Assert.Equal(materials + 1, CurrentProfile.materials.Count(m => m.mID == "MT0005"));
 
-		// GBOpenLockedTreasureChest.DidPressOpenWithKeyButton, then DidPressForceOpenButton: each draws from the gacha the chest names.
-		ContentJSON byKey = Draw(chest.GetLuaStringForKey("OpenWithKeyGachaID", string.Empty, string.Empty));
-		Assert.Equal(0, KeyCount(keyID));
-		Assert.Equal("MT0005", CurrentProfile.GetMaterialDataForUID(Assert.Single(byKey.materials)).mID);
+		// Played again without a key: the shop is offered and its cancel reopens the dialog, whose force button pays a stone.
+		chest.StartGambitSequence();
+		FrameLoop.RunFrame();
+		Assert.Equal("*0* 個所持", Text(ui.transform, "keyCountLabel"));
+		TapUntil(ui.transform.Find("OpenWithKeyButton"), () => QUABERENAlertView.GetCountOfAlertViews() > 0, "the alert of no key");
+		LabyrinthTests.TapAlertButton("キャンセル");
+		Assert.True(ui.transform.Find("ForceOpenButton").GetComponent<BoxCollider>().enabled);
 		int stones = CurrentProfile.premiumCurrency;
-		ContentJSON byForce = Draw(chest.GetLuaStringForKey("ForceOpenGachaID", string.Empty, string.Empty));
-		Assert.False(Content.IsEmpty(byForce));
+		Assert.StartsWith("力づくで宝箱を開けた！ ", OpenChest(chest, ui, "ForceOpenButton"));
 		Assert.Equal(stones - 1, CurrentProfile.premiumCurrency);
 	}
 
