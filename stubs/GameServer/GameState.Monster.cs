@@ -1,4 +1,4 @@
-// Stand-in for the game server's monster, gacha and PvP answers: draws, the monster library, sale, fusion, evolution, the PvP opponent lists, matches and their rewards, and the PvP box gacha, kept on the one user's state.
+// Stand-in for the game server's monster, gacha and PvP answers: draws, the monster library, sale and fusion (with their sell points), evolution, the PvP opponent lists, matches and their rewards, and the PvP box gacha, kept on the one user's state.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -265,7 +265,6 @@ namespace GameServer
 
 		JsonNode SellMonsters(string[] monsterUIDs, string[] materialUIDs)
 		{
-			string pointInventoryID = (string)ReadData("api/application/settings.json")["settings"]["monster_sell_point_inventory"];
 			int gold = 0;
 			int points = 0;
 			foreach (string uid in monsterUIDs)
@@ -284,14 +283,20 @@ namespace GameServer
 			RemoveFromBox("monster_box", monsterUIDs);
 			RemoveFromBox("material_box", materialUIDs);
 			AddToWalletOf("gold", gold);
-			AddToWalletOf(pointInventoryID, points);
-
-			JsonObject sellPoint = new JsonObject();
-			sellPoint["inventory"] = new JsonObject { ["master_id"] = pointInventoryID, ["count"] = points };
 			JsonObject result = new JsonObject();
 			result["gold"] = gold;
-			result["sell_points"] = new JsonArray(sellPoint);
+			result["sell_points"] = GiveSellPoints(points);
 			return result;
+		}
+
+		// Credits sell points and answers them as the SellPointJSON list that the sale and the fusion read.
+		JsonArray GiveSellPoints(int points)
+		{
+			string pointInventoryID = (string)ReadData("api/application/settings.json")["settings"]["monster_sell_point_inventory"];
+			AddToWalletOf(pointInventoryID, points);
+			JsonObject sellPoint = new JsonObject();
+			sellPoint["inventory"] = new JsonObject { ["master_id"] = pointInventoryID, ["count"] = points };
+			return new JsonArray(sellPoint);
 		}
 
 		double SameElementBonus(string key, JsonObject a, JsonObject b)
@@ -308,11 +313,13 @@ namespace GameServer
 				throw new ApiException(400, "Nothing to fuse.");
 			}
 			int exp = 0;
+			int points = 0;
 			foreach (string uid in fuseeUIDs)
 			{
 				JsonObject fusee = OwnedItem("monster_box", uid);
 				JsonObject master = MasterRow("monster", (string)fusee["master_id"]);
 				exp += (int)Math.Ceiling((int)master["fusion_exp_base"] * (int)fusee["level"] * SameElementBonus("fuse_monster_bonus_same_element", master, baseMaster));
+				points += (int)master["fuse_point"];
 			}
 			PayFrom("gold", 100 * (int)baseMonster["level"] * fuseeUIDs.Length);
 			RemoveFromBox("monster_box", fuseeUIDs);
@@ -329,6 +336,7 @@ namespace GameServer
 			JsonObject result = new JsonObject();
 			result["succeed"] = "Normal";
 			result["exp"] = exp;
+			result["fuse_points"] = GiveSellPoints(points);
 			return result;
 		}
 

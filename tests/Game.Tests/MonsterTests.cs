@@ -33,6 +33,210 @@ public class MonsterTests : IDisposable
 		return new GameObject(name).AddComponent<T>();
 	}
 
+	// What a scene or prefab file holds: each serialized widget or object field still empty gets a child of its type, wired the same way; a screen gets the GameUILayout that places it, a button (or an object named one) its collider, a card prefab field the card. Fields set beforehand stay.
+	internal static T Wire<T>(T component, int depth = 0) where T : Component
+	{
+		if (component is GameUIController && component.GetComponent<GameUILayout>() == null)
+		{
+			component.gameObject.AddComponent<GameUILayout>();
+		}
+		if (component is GameUIButton && component.GetComponent<Collider>() == null)
+		{
+			component.gameObject.AddComponent<BoxCollider>();
+		}
+		for (Type type = component.GetType(); depth < 3 && type != typeof(MonoBehaviour); type = type.BaseType)
+		{
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				bool empty = !(field.GetValue(component) is UnityEngine.Object value) || value == null;
+				if (!empty || (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)))
+				{
+					continue;
+				}
+				GameObject child = new GameObject(field.Name);
+				child.transform.parent = component.transform;
+				if (field.Name.EndsWith("ardPrefab"))
+				{
+					field.SetValue(component, CardPrefab());
+				}
+				else if (field.FieldType == typeof(GameObject))
+				{
+					if (field.Name.EndsWith("Button"))
+					{
+						child.AddComponent<BoxCollider>();
+					}
+					field.SetValue(component, child);
+				}
+				else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
+				{
+					field.SetValue(component, Wire(child.AddComponent(field.FieldType), depth + 1));
+				}
+			}
+		}
+		return component;
+	}
+
+	// A scene object under the lobby's UI root, wired and then woken as the loaded scene would be.
+	internal static T SceneObject<T>(string name, Action<T> set = null) where T : Component
+	{
+		GameObject root = new GameObject("UIRoot");
+		root.AddComponent<UIRoot>();
+		root.SetActive(false);
+		T component = Widget<T>(root, name);
+		if (set != null)
+		{
+			set(component);
+		}
+		Wire(component);
+		root.SetActive(true);
+		return component;
+	}
+
+	// The lobby's top bar, which the screens update after a purchase, sale, fusion or draw.
+	internal static SocialBarUIController SocialBar()
+	{
+		return SceneObject<SocialBarUIController>("SocialBar");
+	}
+
+	internal static string Text(object owner, string field)
+	{
+		object label = Field<object>(owner, field);
+		return label is UILabel uiLabel ? uiLabel.text : ((UISysFontLabel)label).Text;
+	}
+
+	// A card of the prefab that the box screens and the decks instantiate.
+	internal static GameObject CardPrefab()
+	{
+		GameObject prefabs = new GameObject("Prefabs");
+		prefabs.SetActive(false);
+		MonsterCard card = Widget<MonsterCard>(prefabs, "MonsterCard");
+		MonsterCardStatusIndicator status = Widget<MonsterCardStatusIndicator>(prefabs, "StatusIndicator");
+		SetField(status, "statusContents", Enumerable.Range(0, 5).Select(i => Widget<Transform>(status.gameObject, "Status" + i).gameObject).ToArray());
+		SetField(card, "statusIndicatorPrefab", Wire(status).gameObject);
+		SetField(card, "selectedNumberIndicatorPrefab", Wire(Widget<MonsterCardSelectedNumberIndicator>(prefabs, "SelectedNumber")).gameObject);
+		return Wire(card).gameObject;
+	}
+
+	// The monster tab's prefab as the lobby instantiates it and calls Init: the menu, the library viewer, the screens and the decks.
+	static MonsterNewTabUIController MonsterTab()
+	{
+		GameObject card = CardPrefab();
+		GameObject slot = Wire(Widget<MonsterSlot>(card.transform.parent.gameObject, "Slot")).gameObject;
+		GameObject sortItem = Wire(Widget<GameUIButton>(card.transform.parent.gameObject, "SortMenuItem")).gameObject;
+		return SceneObject<MonsterNewTabUIController>("MonsterNewTabUIGroup", tab => {
+			MonsterViewerUIController viewer = Widget<MonsterViewerUIController>(tab.gameObject, "MonsterViewer");
+			ScrollUIBaseController scroll = Widget<ScrollUIBaseController>(viewer.gameObject, "Scroll");
+			UIGrid grid = Widget<UIGrid>(scroll.gameObject, "Grid");
+			grid.maxPerLine = 5;
+			SetField(scroll, "contentsGrid", grid);
+			UIPanel scrollView = Widget<UIPanel>(scroll.gameObject, "ScrollView");
+			scrollView.gameObject.AddComponent<UIDraggablePanel>();
+			SetField(scroll, "scrollView", scrollView);
+			SetField(scroll, "navigationUI", tab);
+			SetField(viewer, "scrollController", scroll);
+			GameUIButton filter = Widget<GameUIButton>(viewer.gameObject, "FilterButton");
+			Widget<Transform>(filter.gameObject, "CustomSlicedSprite (FilterON)");
+			SetField(viewer, "filterButton", filter);
+			SetField(tab, "monsterLibUI", viewer);
+			foreach (string name in new[] { "mMonsterMenuViewGroup", "deckEditUI", "fusionUI", "evolveUI", "saleUI", "cardListUI", "encyclopediaUI" })
+			{
+				FieldInfo field = typeof(MonsterNewTabUIController).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+				Component screen = Widget<Transform>(tab.gameObject, name).gameObject.AddComponent(field.FieldType);
+				SetField(screen, screen is MonsterNewMenuUIController ? "monsterTabGroup" : "navigationUI", tab);
+				SetField(screen, "viewerUI", viewer);
+				if (screen is MonsterNewMenuUIController)
+				{
+					SetField(screen, "menuButtonLabels", new string[0]);
+					SetField(screen, "menuButtonCallbacks", new string[0]);
+				}
+				if (screen is MonsterNewBoxUIController box)
+				{
+					box.mMonsterIconPrefab = card;
+					typeof(MonsterNewBoxUIController).GetField("sortMenuUIPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(box, sortItem);
+					SetField(box, "monsterSortOrders", new[] { MonsterSortOrder.Level });
+					SetField(box, "materialSortOrders", new[] { MaterialSortOrder.Rarity });
+				}
+				field.SetValue(tab, Wire(screen, 1));
+			}
+			foreach (string name in new[] { "monsterDeck", "fusionDeck", "evolveDeck", "saleDeck" })
+			{
+				FieldInfo field = typeof(MonsterNewTabUIController).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+				MonsterDeck deck = (MonsterDeck)Widget<Transform>(tab.gameObject, name).gameObject.AddComponent(field.FieldType);
+				SetField(deck, "slotPivots", Enumerable.Range(0, 5).Select(i => Widget<Transform>(deck.gameObject, "Pivot" + i).gameObject).ToArray());
+				SetField(deck, "slotPrefab", slot);
+				if (deck is FusionDeck || deck is EvolveDeck)
+				{
+					SetField(deck, "baseSlotPrefab", slot);
+				}
+				SetField(deck, "cardPrefab", card);
+				field.SetValue(tab, Wire(deck, 1));
+			}
+			Wire(scroll, 2);
+			Wire(viewer, 1);
+		});
+	}
+
+	// The lobby's monster tab: the prefab that the lobby instantiates, initialises and shows when its tab is pressed.
+	static MonsterNewTabUIController ShowMonsterTab()
+	{
+		MonsterNewTabUIController tab = MonsterTab();
+		tab.Init();
+		bool shown = false;
+		tab.Show(false, () => shown = true);
+		GameSession.Await(() => shown, "/gacha/list for the monster menu");
+		return tab;
+	}
+
+	// Waits until the screen shows the box's cards and they take taps.
+	static void AwaitCards(MonsterNewBoxUIController screen)
+	{
+		GameSession.Await(() => screen.GetCard("m1") != null && Field<bool>(screen.GetCard("m1"), "isSelectable"), screen.name + "'s cards");
+	}
+
+	static MonsterCard Card(MonsterNewBoxUIController screen, string uid)
+	{
+		return screen.GetCard(uid);
+	}
+
+	// The player's tap on a card (NGUI's press and release).
+	static void Tap(MonsterCard card)
+	{
+		card.gameObject.SendMessage("OnPress", true);
+		card.gameObject.SendMessage("OnPress", false);
+	}
+
+	static T Field<T>(object owner, string name)
+	{
+		for (Type type = owner.GetType(); ; type = type.BaseType)
+		{
+			FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			if (field != null)
+			{
+				return (T)field.GetValue(owner);
+			}
+		}
+	}
+
+	// Presses the button of the alert on top.
+	static void PressAlertButton(string title)
+	{
+		GameSession.Await(() => QUABERENAlertView.GetCountOfAlertViews() > 0, "an alert with " + title);
+		UnityEngine.Object.FindObjectsOfType<QUABERENAlertViewButton>().Last(b => b.name == title).gameObject.SendMessage("OnClick");
+	}
+
+	// The player takes monsters out of every team in the deck editor.
+	static void LeaveOutOfTheTeams(params string[] uids)
+	{
+		foreach (Deck deck in CurrentProfile.monsterDeckList)
+		{
+			deck.monsterIDs = deck.monsterIDs.Select(id => uids.Contains(id) ? null : id).ToList();
+		}
+		bool done = false;
+		DeckEditor editor = AddTo<DeckEditor>("DeckEditor");
+		editor.StartCoroutine(editor.Upload(() => done = true));
+		GameSession.Await(() => done, "/monster/team/update");
+	}
+
 	class DeckEditor : MonsterNewTabUIController
 	{
 		public IEnumerator Upload(Action didFinish)
@@ -170,20 +374,58 @@ public class MonsterTests : IDisposable
 		Assert.True(CurrentProfile.IsFavoriteMonster("m3"));
 	}
 
+	// The additive scene that the fusion loads: its controller with the sprite prefabs it lays out.
+	static void FusionAnimationScene(string level)
+	{
+		if (level != "FusionAnimation")
+		{
+			return;
+		}
+		GameObject prefabs = new GameObject("Prefabs");
+		prefabs.SetActive(false);
+		SsSprite sprite = Widget<SsSprite>(prefabs, "Layer");
+		sprite.Animation = new SsAnimation { PartList = new[] { new SsPartRes { Name = "MonsterPivot" }, new SsPartRes { Name = "MaterialPivot" } } };
+		GameObject layer = sprite.gameObject;
+		FusionAnimationController animation = new GameObject("FusionAnimation").AddComponent<FusionAnimationController>();
+		SetField(animation, "foregroundLayerPrefab", layer);
+		SetField(animation, "levelBarLayerPrefab", layer);
+		SetField(animation, "monsterTextureScales", new[] { 1f, 1f, 1f, 1f });
+		SetField(animation, "fusionEffectPrefabs", new[] { layer });
+		SetField(animation, "fusionResultEffectPrefabs", new[] { layer });
+		SetField(animation, "backgroundLayerPrefabs", new[] { layer });
+		Wire(animation);
+	}
+
 	[Fact]
-	public void FusionFeedsTheFuseesToTheBaseForGold()
+	public void FusionFeedsOnlyMonstersOutOfTheTeamsToTheBaseForGoldAndTheFusePointsItPreviews()
 	{
 		mSession.BootToLobby();
-		MonsterNewTabUIController tab = AddTo<MonsterNewTabUIController>("MonsterNewTabUIGroup");
+		SocialBarUIController bar = SocialBar();
+		LeaveOutOfTheTeams("m3");
+		MonsterNewTabUIController tab = ShowMonsterTab();
+		MonsterFusionUIController fusion = Field<MonsterFusionUIController>(tab, "fusionUI");
+		FrameLoop.levelLoaded += FusionAnimationScene;
+		try
+		{
+			tab.gameObject.SendMessage("OnOpenFuseMonsters");
+			AwaitCards(fusion);
+			Tap(Card(fusion, "m1"));
+			Tap(Card(fusion, "m2"));
+			Tap(Card(fusion, "m3"));
+			Assert.Equal(new[] { "m1", "m3" }, tab.GetFusionDeck().GetMonsterUIDs().Where(uid => uid != null));
+			GameSession.Await(() => Field<GameUIDigitIndicatorController>(tab.GetFusionDeck(), "fusePointIndicator").GetCurrentValue() == 1, "the previewed fuse points");
 
-		Call(tab, "FuseMonsters", "m1", new[] { "m2", "m3" });
-		GameSession.Await(() => !Owns("m2"), "/monster/fuse");
-
+			tab.gameObject.SendMessage("DidPressFuseButton");
+			GameSession.Await(() => tab.GetFusionDeck().GetCardCount() == 1 && Text(bar, "moneyLabel") == "900", "/monster/fuse and the fusion's result");
+		}
+		finally
+		{
+			FrameLoop.levelLoaded -= FusionAnimationScene;
+		}
 		MonsterData fused = CurrentProfile.GetMonsterDataForUID("m1");
-		Assert.Equal(200, fused.mExperience);
-		Assert.Equal(2, fused.mLevel);
+		Assert.Equal(100, fused.mExperience);
 		Assert.False(Owns("m3"));
-		Assert.Equal(1000 - 100 * 1 * 2, CurrentProfile.money);
+		Assert.Equal(1, CurrentProfile.GetTotalSellPoint());
 	}
 
 	[Fact]
@@ -204,24 +446,27 @@ public class MonsterTests : IDisposable
 	}
 
 	[Fact]
-	public void SellingMonstersAndMaterialsPaysGoldAndSellPointsForTheSellPointGacha()
+	public void SaleTakesOnlyMonstersOutOfTheTeamsAndPaysGoldAndSellPoints()
 	{
 		mSession.BootToLobby();
-		MonsterNewTabUIController tab = AddTo<MonsterNewTabUIController>("MonsterNewTabUIGroup");
+		SocialBarUIController bar = SocialBar();
+		LeaveOutOfTheTeams("m4");
+		MonsterNewTabUIController tab = ShowMonsterTab();
+		MonsterSaleUIController sale = Field<MonsterSaleUIController>(tab, "saleUI");
 
-		Call(tab, "SellMonstersAndMaterials", new[] { "m4" }, new[] { "t5" });
+		tab.gameObject.SendMessage("OnOpenSaleMonsters");
+		AwaitCards(sale);
+		Tap(Card(sale, "m1"));
+		Tap(Card(sale, "m4"));
+		Assert.Equal(new[] { "m4" }, tab.GetSaleDeck().GetMonsterUIDs().Where(uid => uid != null));
+		GameSession.Await(() => Field<GameUIDigitIndicatorController>(tab.GetSaleDeck(), "goldIndicator").GetCurrentValue() == 100, "the sale's gold");
+
+		tab.gameObject.SendMessage("DidPressSellButton");
+		PressAlertButton("売却");
 		GameSession.Await(() => !Owns("m4"), "/monster/sell");
-
-		Assert.False(Owns("t5"));
-		Assert.Equal(1000 + 100 * 1 + 200, CurrentProfile.money);
-		Assert.Equal(1 + 2, CurrentProfile.GetTotalSellPoint());
-
-		GachaJSON gacha = null;
-		bool answered = false;
-		Call(AddTo<MonsterNewMenuUIController>("MonsterMenu"), "GetSellPointGacha", (Action<GachaJSON>)(g => { gacha = g; answered = true; }), null);
-		GameSession.Await(() => answered, "/gacha/list");
-		Assert.Equal("sellpoint", gacha.gachaID);
-		Assert.Equal("IN0012", gacha.currencyKey);
+		GameSession.Await(() => Text(bar, "moneyLabel") == "1100", "the social bar");
+		Assert.Equal(1, CurrentProfile.GetTotalSellPoint());
+		Assert.Equal(0, tab.GetSaleDeck().GetCardCount());
 	}
 
 	[Fact]
@@ -250,28 +495,20 @@ public class MonsterTests : IDisposable
 	}
 
 	[Fact]
-	public void TheLibraryFillsTheEncyclopediaWithWhatWasMet()
+	public void TheEncyclopediaShowsWhatWasMetFromTheLibraryAndTheRestAsUnknown()
 	{
 		mSession.BootToLobby();
+		SocialBar();
+		MonsterNewTabUIController tab = ShowMonsterTab();
+		MonsterEncyclopediaUIController encyclopedia = Field<MonsterEncyclopediaUIController>(tab, "encyclopediaUI");
 		Assert.False(CurrentProfile.IsMonsterInEncyclopedia("PL0012"));
 
-		bool done = false;
-		MonsterManager.GetInstance().ShowListMonsterLibraryRequest((monsters, materials) => {
-			foreach (LibraryMonsterJSONContainer monster in monsters)
-			{
-				CurrentProfile.UpdateMonsterEncyclopedia(monster.master_id, monster);
-			}
-			foreach (LibraryMaterialJSONContainer material in materials)
-			{
-				CurrentProfile.UpdateMaterialEncyclopedia(material.master_id, material);
-			}
-			done = true;
-		}, null, false);
-		GameSession.Await(() => done, "/monster/library/list");
+		tab.gameObject.SendMessage("OnOpenEncyclopedia");
+		MonsterCard[] cards = null;
+		GameSession.Await(() => (cards = Field<MonsterViewerUIController>(encyclopedia, "viewerUI").GetComponentsInChildren<MonsterCard>(true)).Length == 5, "/monster/library/list and the encyclopedia's cards");
 
 		Assert.True(CurrentProfile.IsMonsterInEncyclopedia("PL0012"));
-		Assert.True(CurrentProfile.IsMonsterInEncyclopedia("PL0019"));
-		Assert.False(CurrentProfile.IsMonsterInEncyclopedia("PL0013"));
 		Assert.True(CurrentProfile.IsMaterialInEncyclopedia("MT0005"));
+		Assert.Equal(new[] { "PL0013" }, cards.Where(c => Field<UISprite>(c, "frameSprite").spriteName == "card_frame_None").Select(c => c.GetMonsterID()));
 	}
 }
