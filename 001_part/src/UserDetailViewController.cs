@@ -327,8 +327,13 @@ public class UserDetailViewController : MonoBehaviour
 					})
 				})
 			});
-			// didFinishDelegate runs once the whole set has finished.
-			showingAnimation.Play(didFinishDelegate);
+			// didFinishDelegate runs once the whole set has finished; from then on Hide may run.
+			showingAnimation.Play(delegate() {
+				showingAnimation = null;
+				if (didFinishDelegate != null) {
+					didFinishDelegate();
+				}
+			});
 		}
 		else {
 			GameUIUtility.SetAlphaRecursively(overlay, 1);

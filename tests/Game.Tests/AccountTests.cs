@@ -280,27 +280,33 @@ public class AccountTests : IDisposable
 	}
 
 	[Fact]
-	public void ProfileEditRefusesAnNGWordAndSavesAnAcceptedName()
+	public void ProfileEditRefusesAnNGWordAndSavesTheTrimmedNameCutTo20Characters()
 	{
 		mSession.BootToLobby();
-		UserDetailViewController detail = SceneController<UserDetailViewController>();
-		UISysFontLabelInput nameField = Widget<UISysFontLabelInput>(detail.gameObject, "NameField");
-		SetField(detail, "nameField", nameField);
+		// The lobby scene's top bar and profile view, and its controller kept from its Start.
+		SocialBarUIController bar = MonsterTests.SocialBar();
+		UserDetailViewController detail = MonsterTests.SceneObject<UserDetailViewController>("UserDetailView");
+		LobbyUIController lobby = new GameObject("LobbyUIController").AddComponent<LobbyUIController>();
+		lobby.enabled = false;
+		SetField(lobby, "userDetailView", detail);
+		FrameLoop.RunFrame();
 
+		bar.gameObject.SendMessage("DidPressProfileButton");
+		// The player reads the view that fades in.
+		FrameLoop.RunUntil(() => false, 0.5f);
+		UISysFontLabelInput nameField = (UISysFontLabelInput)typeof(UserDetailViewController).GetField("nameField", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(detail);
+		Assert.Equal(CurrentProfile.name, nameField.text);
 		nameField.text = " 運営 ";
 		detail.gameObject.SendMessage("DidPressDoneEditingButton");
 		PressAlertButton("OK");
 		Assert.True(nameField.selected);
 
-		// The view's first frame hides it (Start); shown again, it saves an accepted name through SaveProfileChanges.
-		detail.gameObject.SetActive(true);
-		FrameLoop.RunFrame();
-		detail.gameObject.SetActive(true);
-		bool saved = false;
-		MethodInfo save = typeof(UserDetailViewController).GetMethod("SaveProfileChanges", BindingFlags.Instance | BindingFlags.NonPublic);
-		detail.StartCoroutine((IEnumerator)save.Invoke(detail, new object[] { "ミナト", "", null, (Action)(() => saved = true), (Action)(() => { }) }));
-		GameSession.Await(() => saved, "/login/user/update");
-		Assert.Equal("ミナト", CurrentProfile.name);
+		nameField.text = "  ミナトノアタラシイナマエハニジュウモジヲコエル ";
+		detail.gameObject.SendMessage("DidPressDoneEditingButton");
+		GameSession.Await(() => detail.IsHidden(), "/login/user/update and the view's hiding");
+		Assert.Equal("ミナトノアタラシイナマエハニジュウモジヲ", CurrentProfile.name);
+		Assert.Equal(CurrentProfile.name, MonsterTests.Text(detail, "nameLabel"));
+		GameSession.Await(() => MonsterTests.Text(bar, "moneyLabel") == "1000", "the social bar's count");
 	}
 
 	[Fact]

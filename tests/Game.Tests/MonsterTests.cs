@@ -44,7 +44,7 @@ public class MonsterTests : IDisposable
 		{
 			component.gameObject.AddComponent<BoxCollider>();
 		}
-		for (Type type = component.GetType(); depth < 3 && type != typeof(MonoBehaviour); type = type.BaseType)
+		for (Type type = component.GetType(); depth < 3 && type != null && type != typeof(MonoBehaviour); type = type.BaseType)
 		{
 			foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
@@ -55,7 +55,7 @@ public class MonsterTests : IDisposable
 				}
 				GameObject child = new GameObject(field.Name);
 				child.transform.parent = component.transform;
-				if (field.Name.EndsWith("ardPrefab"))
+				if (field.Name.EndsWith("ardPrefab") && field.FieldType == typeof(GameObject))
 				{
 					field.SetValue(component, CardPrefab());
 				}
@@ -191,11 +191,6 @@ public class MonsterTests : IDisposable
 	static void AwaitCards(MonsterNewBoxUIController screen)
 	{
 		GameSession.Await(() => screen.GetCard("m1") != null && Field<bool>(screen.GetCard("m1"), "isSelectable"), screen.name + "'s cards");
-	}
-
-	static MonsterCard Card(MonsterNewBoxUIController screen, string uid)
-	{
-		return screen.GetCard(uid);
 	}
 
 	// The player's tap on a card (NGUI's press and release).
@@ -409,9 +404,9 @@ public class MonsterTests : IDisposable
 		{
 			tab.gameObject.SendMessage("OnOpenFuseMonsters");
 			AwaitCards(fusion);
-			Tap(Card(fusion, "m1"));
-			Tap(Card(fusion, "m2"));
-			Tap(Card(fusion, "m3"));
+			Tap(fusion.GetCard("m1"));
+			Tap(fusion.GetCard("m2"));
+			Tap(fusion.GetCard("m3"));
 			Assert.Equal(new[] { "m1", "m3" }, tab.GetFusionDeck().GetMonsterUIDs().Where(uid => uid != null));
 			GameSession.Await(() => Field<GameUIDigitIndicatorController>(tab.GetFusionDeck(), "fusePointIndicator").GetCurrentValue() == 1, "the previewed fuse points");
 
@@ -456,8 +451,8 @@ public class MonsterTests : IDisposable
 
 		tab.gameObject.SendMessage("OnOpenSaleMonsters");
 		AwaitCards(sale);
-		Tap(Card(sale, "m1"));
-		Tap(Card(sale, "m4"));
+		Tap(sale.GetCard("m1"));
+		Tap(sale.GetCard("m4"));
 		Assert.Equal(new[] { "m4" }, tab.GetSaleDeck().GetMonsterUIDs().Where(uid => uid != null));
 		GameSession.Await(() => Field<GameUIDigitIndicatorController>(tab.GetSaleDeck(), "goldIndicator").GetCurrentValue() == 100, "the sale's gold");
 
@@ -469,12 +464,49 @@ public class MonsterTests : IDisposable
 		Assert.Equal(0, tab.GetSaleDeck().GetCardCount());
 	}
 
+	// The additive scene that the draw's result loads: its controller with the sprite prefabs (every part it names) and the tables it indexes by rarity.
+	static void GachaAnimationScene(string level)
+	{
+		if (level != "GachaAnimation")
+		{
+			return;
+		}
+		GameObject prefabs = new GameObject("Prefabs");
+		prefabs.SetActive(false);
+		SsSprite sprite = Widget<SsSprite>(prefabs, "Layer");
+		sprite.Animation = new SsAnimation { PartList = new[] { "MonsterPivot_After", "GachaItemPivot", "GachaItemPivot_Rare", "GachaItemPivot_Normal", "GachaItemPivot_Sink", "TypeSign" }.Select(name => new SsPartRes { Name = name }).ToArray() };
+		Widget<UISysFontLabel>(sprite.gameObject, "Label");
+		GachaAnimationController animation = new GameObject("GachaAnimation").AddComponent<GachaAnimationController>();
+		foreach (FieldInfo field in typeof(GachaAnimationController).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+		{
+			if (field.FieldType == typeof(GameObject) && field.Name.EndsWith("Prefab"))
+			{
+				field.SetValue(animation, sprite.gameObject);
+			}
+			else if (field.FieldType.IsArray)
+			{
+				Array table = Array.CreateInstance(field.FieldType.GetElementType(), 8);
+				object entry = field.FieldType == typeof(GameObject[]) ? sprite.gameObject : field.FieldType == typeof(string[]) ? string.Empty : field.FieldType == typeof(float[]) ? 1f : Color.white;
+				for (int i = 0; i < table.Length; i++)
+				{
+					table.SetValue(entry, i);
+				}
+				field.SetValue(animation, table);
+			}
+		}
+		Wire(animation);
+	}
+
 	[Fact]
-	public void TheGachaPageLoadsFromTheServerAndItsDrawLinkDrawsIntoTheMonsterBox()
+	public void TheGachaPageLoadsFromTheServerAndItsDrawLinkDrawsIntoTheMonsterBoxAndShowsTheResult()
 	{
 		mSession.BootToLobby();
 		PLLuaManager.GetInstance().luaContext.DoString("Flag.isGachaTutorialEnded = true");
-		// The tab prefab: the tab with its web view below it.
+		// The lobby scene's top bar and controller (kept from its Start) with the gacha tab's badge, and the tab prefab: the tab with its web view below it.
+		SocialBarUIController bar = SocialBar();
+		LobbyUIController lobby = AddTo<LobbyUIController>("LobbyUIController");
+		lobby.enabled = false;
+		SetField(lobby, "friendGachaBadgeUI", SceneObject<BadgeUIController>("FriendGachaBadge"));
 		GachaTabUIController tab = AddTo<GachaTabUIController>("GachaTabGroup");
 		GachaWebViewController webView = AddTo<GachaWebViewController>("GachaWebView");
 		webView.transform.parent = tab.transform;
@@ -486,12 +518,24 @@ public class MonsterTests : IDisposable
 		GameSession.Await(() => !tab.IsWebViewLoading(), "/gacha/view.html");
 		Assert.True(tab.IsWebViewVisible());
 
-		webView.GetComponent<NativeWebView>().LoadURL("pocketlabyrinth://gacha/draw?gacha_id=premium&count=1&currency_key=stone");
-		GameSession.Await(() => CurrentProfile.monsterBox.Count == 5, "/gacha/draw");
-
+		FrameLoop.levelLoaded += GachaAnimationScene;
+		try
+		{
+			webView.GetComponent<NativeWebView>().LoadURL("pocketlabyrinth://gacha/draw?gacha_id=premium&count=1&currency_key=stone");
+			GameSession.Await(() => lobby.GetGachaAnimation() != null && lobby.GetGachaAnimation().gameObject.activeSelf, "/gacha/draw and its result");
+		}
+		finally
+		{
+			FrameLoop.levelLoaded -= GachaAnimationScene;
+		}
+		Assert.Equal(5, CurrentProfile.monsterBox.Count);
 		Assert.Equal(0, CurrentProfile.premiumCurrency);
-		Assert.Contains(CurrentProfile.monsterBox.Last().mID, new[] { "PL0012", "PL0015", "PL0017", "PL0019" });
+		string drawn = CurrentProfile.monsterBox.Last().mID;
+		Assert.Contains(drawn, new[] { "PL0012", "PL0015", "PL0017", "PL0019" });
+		// The result shows the drawn monster's rarity.
+		Assert.Equal(MonsterManager.GetLongStringFromRarityType(MonsterManager.GetInstance().GetMonsterArchetypeFromID(drawn).mRarity), Field<UISysFontLabel>(lobby.GetGachaAnimation(), "rarityLabel").Text);
 		Assert.False(tab.IsWebViewVisible());
+		GameSession.Await(() => Text(bar, "premiumCurrencyLabel") == "0", "the social bar's count");
 	}
 
 	[Fact]
