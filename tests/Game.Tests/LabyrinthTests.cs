@@ -77,7 +77,7 @@ public class LabyrinthTests : IDisposable
 	}
 
 	// What Labyrinth.Initialize starts the run's log with, then a turn: a tile opened, an enemy met, hit and defeated (BattleLog of Player/Enemy), and a chest with its drop.
-	static void PlayFirstTurn(JSONLabyrinthData labyrinth, string enemyID, int damage)
+	internal static void PlayFirstTurn(JSONLabyrinthData labyrinth, string enemyID, int damage)
 	{
 		Profile profile = CurrentProfile;
 		InGameLogManager log = InGameLogManager.GetInstance();

@@ -67,31 +67,36 @@ public class MiscJobsTests : IDisposable
 		Assert.Same(chosen, bingo.activeCardData);
 		Assert.Equal(25, chosen.cells.Length);
 
-		// A run cleared the missions of the top row.
+		// A run of labyrinth 101 breaks five fogs (Tile.OpenTile counts them in the level's LabyrinthMissionManager): the cells of five fogs are accomplished, among them the whole rising diagonal.
 		int stones = CurrentProfile.premiumCurrency;
-		BingoCellCoordinate[] row = Enumerable.Range(1, 5).Select(x => new BingoCellCoordinate(x, 1)).ToArray();
-		BingoCardData before = null;
-		BingoCardData after = null;
-		BingoLineRewardJSON[] rewards = null;
-		bingo.OpenBingoCells(offered.id, row, (b, a, r) => { before = b; after = a; rewards = r; }, () => { });
-		GameSession.Await(() => after != null, "/bingo/open");
-		BingoCellData[] opened = after.CompareCellsTo(before);
-		Assert.Equal(5, opened.Length);
-		Assert.All(opened, cell => { Assert.Equal(1, cell.y); Assert.Equal(BingoCellStatus.Cleared, cell.status); });
-		BingoLineRewardJSON reward = Assert.Single(rewards);
-		Assert.Equal(1, reward.line);
+		LabyrinthTests.EnterLabyrinth("101", LabyrinthTests.ChooseBot());
+		LabyrinthTests.LoadLabyrinthLevel();
+		LabyrinthTests.PlayFirstTurn(LabyrinthManager.GetInstance().GetLabyrinthFromJSON(ProfileManager.GetInstance().mJSONToLoad), "PL0012", 50);
+		LabyrinthMissionManager missions = new GameObject("LabyrinthMissionManager").AddComponent<LabyrinthMissionManager>();
+		missions.Init();
+		missions.AddBrokenFogCount(5);
+
+		// Labyrinth.ExitLabyrinthRequest of the cleared run: InGameNetworkManager's exit chain opens the accomplished cells, then logs in again.
+		InGameLogManager.GetInstance().UpdateStageAction(CurrentProfile.GetHealth(), true);
+		InGameLogManager.GetInstance().UpdateLabyrinthAction(0, true, ExitLabyrinthReason.Cleared);
+		LabyrinthResult result = null;
+		new GameObject("Labyrinth").AddComponent<InGameNetworkManager>().ExitLabyrinth(r => result = r, true, InGameLogManager.GetInstance().GetLabyrinthActionJSON());
+		GameSession.Await(() => result != null, "/labyrinth/exit, /bingo/open, /login/user");
+		BingoCardData after = result.newBingoCardData;
+		BingoCellData[] opened = after.CompareCellsTo(result.prevBingoCardData);
+		Assert.Equal(9, opened.Length);
+		Assert.All(opened, cell => { Assert.Equal("{\"count\":5}", cell.mission.param_json); Assert.Equal(BingoCellStatus.Cleared, cell.status); });
+		BingoLineRewardJSON reward = Assert.Single(result.receivedBingoRewards);
+		Assert.Equal(12, reward.line);
 		Assert.Equal(1, reward.content.stone);
-		// The line's reward is credited: the next login shows it.
-		bool updated = false;
-		ProfileManager.GetInstance().UpdateProfile(() => updated = true);
-		GameSession.Await(() => updated, "/login/user");
-		Assert.Equal(stones + 1, CurrentProfile.premiumCurrency);
-		Assert.Single(after.GetLinesIncludeCellAt(1, 1), line => line.isBingo);
+		// The line's reward is credited: the chain's login shows it, with the stone of the traversal event's step that labyrinth 101 is.
+		Assert.Equal(stones + 2, CurrentProfile.premiumCurrency);
+		Assert.Single(after.GetLinesIncludeCellAt(5, 1), line => line.isBingo);
 
 		// The next list shows the card from its progress.
 		BingoCardData listed = Assert.Single(ListBingoCards());
 		Assert.True(listed.isStarted);
-		Assert.Equal(5, listed.cells.Count(cell => cell.status == BingoCellStatus.Cleared));
+		Assert.Equal(9, listed.cells.Count(cell => cell.status == BingoCellStatus.Cleared));
 	}
 
 	[Fact]
