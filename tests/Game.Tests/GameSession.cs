@@ -25,10 +25,12 @@ public class GameSession : IDisposable
 		Environment.SetEnvironmentVariable("GAME_SERVER_ROOT", server.RootUrl);
 		FrameLoop.Reset();
 		TitleScene.Install();
-		// What a new process would start with: no credentials, no Lua state.
+		// What a new process would start with: no credentials, no Lua state, no button blocked by the last tap, no reward dialog prefab loaded.
 		PLNetworkManager.Instance.uiid = string.Empty;
 		PLNetworkManager.Instance.accessToken = string.Empty;
 		LuaState.Forget();
+		GameUIButton.UnblockAllButtons();
+		typeof(RewardDialogController).GetField("prefab", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 	}
 
 	public void Dispose()
