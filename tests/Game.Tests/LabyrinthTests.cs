@@ -448,14 +448,22 @@ public class LabyrinthTests : IDisposable
 		mSession.BootToLobby();
 		EnterFromTheLabyrinthTab("EnterLabyrinthButton");
 
+		// A new process holds no labyrinth to load but the save: SerializeManager.LoadGame has to read it.
+		ProfileManager.GetInstance().mJSONToLoad = null;
 		Application.LoadLevel("TitleScreen");
 		GameSession.Await(() => Application.loadedLevelName == "TitleScreen", "the title");
 		GameSession.Await(() => Application.loadedLevelName != "TitleScreen", "the boot");
 		Assert.Equal("InGameLabyrinth", Application.loadedLevelName);
-		// What SerializeManager.LoadGame reads there; it runs from the level's Labyrinth, whose scene, Player prefab and tile maps are not here.
-		SerializeObject saved = JsonMapper.ToObject<SerializeObject>(PlayerPrefs.GetString("SaveData"));
-		Assert.True(saved.levelOnly);
-		Assert.Equal("101", LabyrinthManager.GetInstance().GetLabyrinthFromJSON(saved.mLabyrinthJSONFull).id);
+
+		// Labyrinth.Start: the player, then the level-only save's run on its first floor, the player placed on an open tile.
+		Labyrinth labyrinth = InGameScene.Place();
+		FrameLoop.RunUntil(() => false, 2f);
+		Assert.Equal("101", labyrinth.labyrinthID);
+		Assert.Equal(0, PlayerPrefs.GetInt("LoadLevelFromJSON"));
+		Assert.Equal(0, QUABERENAlertView.GetCountOfAlertViews());
+		Assert.Equal("InGameLabyrinth", Application.loadedLevelName);
+		Assert.Equal(1, Player.GetInstance().floorNumber);
+		Assert.True(Player.GetInstance().GetCurrentTile().open);
 	}
 
 	[Fact]

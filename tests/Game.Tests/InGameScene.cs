@@ -1,0 +1,113 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+using static GameSession;
+
+// What the unwritten "InGameLabyrinth" scene holds for a run to be set up (Labyrinth.Start, Initialize and its first floor): the board's Labyrinth with the serialized fields and prefabs that the set-up reaches, the player's widgets that Player.Reset finds, and the Resources that it loads (the Player prefab and the theme's tile-map master). Art is blank: no tileset texture is handed in, so TileMapManager builds no layer meshes.
+public static class InGameScene
+{
+	// The tile-map master of the "Forest" theme, as small as TileMapManager.LoadMasterXML reads it: the map's size, one tileset with its image and tile-based edges.
+	const string kForestMaster = "<map width=\"5\" height=\"6\" tilewidth=\"116\" tileheight=\"116\"><tileset name=\"Forest\" firstgid=\"1\" tilewidth=\"116\" tileheight=\"116\"><image source=\"Forest.png\" width=\"116\" height=\"116\"/><properties><property name=\"TileBasedEdges\" value=\"true\"/></properties></tileset></map>";
+
+	public static Labyrinth Place()
+	{
+		Func<string, Type, UnityEngine.Object> loadResource = FrameLoop.loadResource;
+		FrameLoop.loadResource = (path, type) => {
+			// The Player is left disabled: its Start builds the team's cards in the cages (each cage's card prefab and pivots, the monsters' textures and attack animations) and its Update follows the gameplay camera, which the set-up of a run does not reach.
+			if (path == "Player") return Prefab("Player", player => player.AddComponent<Player>().enabled = false);
+			if (path == "ForestMaster") return new TextAsset(kForestMaster);
+			return loadResource != null ? loadResource(path, type) : null;
+		};
+
+		// The player's widgets, found by name or type by Player.Reset and UpdateBuffIcons.
+		new GameObject("PlayerGroup");
+		new GameObject("PlayerSprite");
+		HealthBar(new GameObject("PlayerHealthIndicator").AddComponent<HealthIndicator>());
+		GameObject buffIndicator = new GameObject("PlayerBuffIndicator");
+		buffIndicator.SetActive(false);
+		HealthBar(Widget<EnemyHealthIndicator>(buffIndicator, "PlayerHealthGroup"));
+		SetField(buffIndicator.AddComponent<PlayerBuffIndicator>(), "poisonEffectGroup", new GameObject("PoisonEffect"));
+		buffIndicator.SetActive(true);
+		MonsterCageController cage = new GameObject("MonsterCage").AddComponent<MonsterCageController>();
+		SetField(cage, "bgs", new CageBGController[0]);
+		SetField(cage, "buffIndicatorGrid", Widget<UIGrid>(cage.gameObject, "BuffIndicatorGrid"));
+		InGameUIController ui = new GameObject("InGameUI").AddComponent<InGameUIController>();
+		SetField(ui, "playerStatus", new GameObject("PlayerStatus"));
+		SetField(ui, "enemyStatus", new GameObject("EnemyStatus"));
+		SetField(ui, "goldIndicator", Widget<GameUIDigitIndicatorController>(ui.gameObject, "Gold"));
+		SetField(ui, "receivedMonstersCountLabel", Widget<UILabel>(ui.gameObject, "ReceivedMonsters"));
+		SetField(ui, "receivedMaterialsCountLabel", Widget<UILabel>(ui.gameObject, "ReceivedMaterials"));
+
+		new GameObject("LabyrinthMissionManager").AddComponent<LabyrinthMissionManager>();
+		new GameObject("TileObjectFactory").AddComponent<TileObjectFactory>();
+		new GameObject("OnDeviceDebugGenerator").AddComponent<OnDeviceDebugGenerator>();
+		new GameObject("FogColorController").AddComponent<FogColorController>();
+
+		Labyrinth labyrinth = new GameObject("Labyrinth").AddComponent<Labyrinth>();
+		labyrinth.mLabyrinthGroupPrefab = Prefab("LabyrinthGroup", group => new GameObject("BackgroundObjects").transform.parent = group.transform);
+		labyrinth.mTilePrefab = Prefab("Tile", tile => {
+			new GameObject("Fog").transform.parent = tile.transform;
+			tile.AddComponent<Tile>();
+		});
+		labyrinth.mFogController = FogController(labyrinth.gameObject);
+		labyrinth.mBossUIGroup = Widget<BossUIController>(labyrinth.gameObject, "BossUI").gameObject;
+		labyrinth.mTransitionFogGroup = Widget<SsSprite>(labyrinth.gameObject, "TransitionFog").gameObject;
+		// The stage title that PlayStageAnimation plays: a copy of the hidden info label, its two parts holding the labyrinth's name and the stage's.
+		GameObject stageInfo = Widget<SsSprite>(labyrinth.gameObject, "StageInfo").gameObject;
+		stageInfo.SetActive(false);
+		SsAnimation stageInfoAnimation = new SsAnimation();
+		stageInfoAnimation.PartList = new[] { new SsPartRes { Name = "LabyrinthTitle" }, new SsPartRes { Name = "StageTitle" } };
+		stageInfo.GetComponent<SsSprite>().Animation = stageInfoAnimation;
+		SetField(labyrinth, "mStageInfoLabel", stageInfo);
+		SetField(labyrinth, "mStageTitleLabel", Prefab("StageTitleLabel", label => Widget<SysFontText>(label, "Text")));
+		SetField(labyrinth, "mStageLabel", Prefab("StageLabel", label => Widget<SysFontText>(label, "Text")));
+		labyrinth.mMenuGroup = new GameObject("MenuGroup");
+		labyrinth.mMenuGroup.SetActive(false);
+		SetField(labyrinth, "stageIndicatorLabel", Widget<UILabel>(labyrinth.gameObject, "StageIndicator"));
+		return labyrinth;
+	}
+
+	// A prefab: built with its root inactive, so that no Awake runs on it, and taken out of the scene as Resources takes what it loads.
+	static GameObject Prefab(string name, Action<GameObject> build)
+	{
+		Func<string, Type, UnityEngine.Object> loadResource = FrameLoop.loadResource;
+		FrameLoop.loadResource = (path, type) => {
+			GameObject built = new GameObject(name);
+			built.SetActive(false);
+			build(built);
+			return built;
+		};
+		GameObject prefab = (GameObject)Resources.Load("InGameScene/" + name);
+		FrameLoop.loadResource = loadResource;
+		return prefab;
+	}
+
+	// A health bar with no bar sprites (fields of HealthIndicator's own, which SetField does not reach from a subclass).
+	static void HealthBar(HealthIndicator indicator)
+	{
+		foreach (string bars in new[] { "bars", "damageBars" })
+		{
+			typeof(HealthIndicator).GetField(bars, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(indicator, new UISprite[0]);
+		}
+	}
+
+	// The fog over the board: its Awake lays a fog tile (a side edge and a deep mist, each a sprite) on every cell under it.
+	static FogController FogController(GameObject parent)
+	{
+		GameObject fogObject = new GameObject("FogGroup");
+		fogObject.SetActive(false);
+		fogObject.transform.parent = parent.transform;
+		FogController fog = fogObject.AddComponent<FogController>();
+		SetField(fog, "fogObject", Prefab("FogTile", tile => {
+			Widget<SsSprite>(tile, "Edge");
+			Widget<SsSprite>(tile, "effect_001_mist_deep_ssa");
+		}));
+		SetField(fog, "manaMistAnchorObject", new GameObject("ManaMistAnchor"));
+		// The mana fog that a closed cell of each floor holds: its mist, a light per charge and the charge count.
+		SetField(fog, "manaFogMistPrefab", Prefab("ManaFogMist", mist => { }));
+		SetField(fog, "manaFogLightPrefab", Prefab("ManaFogLight", light => { }));
+		SetField(fog, "skillChargeIndicatorPrefab", Prefab("SkillChargeIndicator", indicator => SetField(indicator.AddComponent<SkillChargeIndicator>(), "countLabel", Widget<UILabel>(indicator, "Count"))));
+		fogObject.SetActive(true);
+		return fog;
+	}
+}
