@@ -13,14 +13,18 @@ public static class InGameScene
 	{
 		Func<string, Type, UnityEngine.Object> loadResource = FrameLoop.loadResource;
 		FrameLoop.loadResource = (path, type) => {
-			// The Player is left disabled: its Start builds the team's cards in the cages (each cage's card prefab and pivots, the monsters' textures and attack animations) and its Update follows the gameplay camera, which the set-up of a run does not reach.
-			if (path == "Player") return Prefab("Player", player => player.AddComponent<Player>().enabled = false);
+			// The Player with its attack calculator, whose combo ratios start at 1.
+			if (path == "Player") return Prefab("Player", player => {
+				player.AddComponent<Player>();
+				SetField(player.AddComponent<PlayerAttackCalculator>(), "attackRatioTemplate", new[] { 1f });
+			});
 			if (path == "ForestMaster") return new TextAsset(kForestMaster);
 			return loadResource != null ? loadResource(path, type) : null;
 		};
 
 		// The player's widgets, found by name or type by Player.Reset and UpdateBuffIcons.
-		new GameObject("PlayerGroup");
+		// The player's collider, whose combo particles PlayerAttackCalculator switches.
+		MonsterTests.Wire(Widget<PlayerSprite>(new GameObject("PlayerGroup"), "PlayerCollider"));
 		new GameObject("PlayerSprite");
 		HealthBar(new GameObject("PlayerHealthIndicator").AddComponent<HealthIndicator>());
 		GameObject buffIndicator = new GameObject("PlayerBuffIndicator");
@@ -31,6 +35,26 @@ public static class InGameScene
 		MonsterCageController cage = new GameObject("MonsterCage").AddComponent<MonsterCageController>();
 		SetField(cage, "bgs", new CageBGController[0]);
 		SetField(cage, "buffIndicatorGrid", Widget<UIGrid>(cage.gameObject, "BuffIndicatorGrid"));
+		// Player.Start builds the team's cards in the cages: one cage here, for the deck's first monster, with the prefabs of its card, skill lamp and indicators, and the ready and deck pivots and the deck's widgets that the cards move with.
+		GameObject cageObject = new GameObject("Cage");
+		cageObject.SetActive(false);
+		cageObject.transform.parent = cage.transform;
+		new GameObject("CardPivot").transform.parent = cageObject.transform;
+		MonsterCage monsterCage = cageObject.AddComponent<MonsterCage>();
+		monsterCage.monsterCardPrefab = MonsterTests.CardPrefab().GetComponent<MonsterCard>();
+		monsterCage.skillStar = Prefab("SkillStar", star => star.AddComponent<ParticleSystem>());
+		monsterCage.boostIndicatorPrefab = Prefab("BoostIndicator", indicator => Widget<UIFilledSprite>(MonsterTests.Wire(indicator.AddComponent<MonsterSlotBoostIndicator>()).transform.Find("skillGauge").gameObject, "Bar"));
+		SetField(monsterCage, "additionalAttackIndicatorPrefab", Prefab("AdditionalAttackIndicator", indicator => MonsterTests.Wire(indicator.AddComponent<AdditionalAttackIndicator>())));
+		SetField(monsterCage, "popupContainerPrefab", Prefab("PopupContainer", container => MonsterTests.Wire(container.AddComponent<MonsterSlotPopupContainer>())));
+		cageObject.SetActive(true);
+		SetField(cage, "cages", new[] { monsterCage });
+		SetField(cage, "readyPivot", new[] { Widget<Transform>(cage.gameObject, "ReadyPivot") });
+		SetField(cage, "deckPivot", new[] { Widget<Transform>(cage.gameObject, "DeckPivot") });
+		MonsterTests.Wire(cage);
+		// What Player.Update and Start find: the anchor that follows the gameplay camera, and the raid's turn counter.
+		new GameObject("GameplayAnchor").AddComponent<UIAnchor>();
+		new GameObject("GameplayCamera").AddComponent<Camera>();
+		new GameObject("RemainingTurns").AddComponent<RemainingTurnsController>();
 		InGameUIController ui = new GameObject("InGameUI").AddComponent<InGameUIController>();
 		SetField(ui, "playerStatus", new GameObject("PlayerStatus"));
 		SetField(ui, "enemyStatus", new GameObject("EnemyStatus"));
