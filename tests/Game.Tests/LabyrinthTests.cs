@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using LitJson;
 using UnityEngine;
 using Xunit;
@@ -350,30 +349,24 @@ public class LabyrinthTests : IDisposable
 		int potions = CurrentProfile.GetInventoryCount("IN0001");
 		EnterLabyrinth("101", ChooseBot());
 		LoadLabyrinthLevel();
-		JSONLabyrinthData data = LabyrinthManager.GetInstance().GetLabyrinthFromJSON(ProfileManager.GetInstance().mJSONToLoad);
-		PlayFirstTurn(data, "PL0012", 50);
 
-		// What the level holds: the board, its player, input and UI, and the pause menu under the board's menu group. The board's Start, which builds the floor, does not run: the data, network object and instance it sets are set here.
-		GameObject uiRoot = new GameObject("UI Root");
-		uiRoot.AddComponent<UIRoot>();
-		GameObject board = new GameObject("Labyrinth");
-		board.SetActive(false);
-		Labyrinth labyrinth = board.AddComponent<Labyrinth>();
-		labyrinth.mJSONLabyrinthData = data;
+		// What the level holds (InGameScene.Place), with the gameplay input's background, the dying effect, the hidden continue screen and the in-game UI's fog and content; Labyrinth.Start builds the run's first floor, then a turn is played.
+		Labyrinth labyrinth = InGameScene.Place();
+		GameObject gameplayUI = new GameObject("GameplayUI");
+		SetField(gameplayUI.AddComponent<GameplayUIController>(), "editorBackground", Widget<BoxCollider>(gameplayUI, "EditorBackground").gameObject);
 		labyrinth.mDyingEffect = new GameObject("DyingEffect");
-		labyrinth.mMenuGroup = Widget<Transform>(uiRoot, "MenuGroup").gameObject;
-		GameObject continueScreen = Widget<Transform>(board, "ContinueScreen").gameObject;
+		GameObject continueScreen = Widget<Transform>(labyrinth.gameObject, "ContinueScreen").gameObject;
 		continueScreen.SetActive(false);
 		SetField(labyrinth, "mContinueScreen", continueScreen);
-		SetField(labyrinth, "inGameNetworkObject", Widget<InGameNetworkManager>(uiRoot, "InGameNetworkObject").gameObject);
-		typeof(Labyrinth).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, labyrinth);
-		typeof(Player).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Widget<Player>(board, "Player"));
-		SetField(Widget<GameplayUIController>(uiRoot, "GameplayUI"), "editorBackground", Widget<BoxCollider>(uiRoot, "EditorBackground").gameObject);
-		InGameUIController ui = Widget<InGameUIController>(uiRoot, "InGameUIController");
+		InGameUIController ui = InGameUIController.GetInstance();
 		SetField(ui, "transitionFog", Widget<SsSprite>(ui.gameObject, "TransitionFog"));
 		SetField(ui, "inGameUIContent", Widget<Transform>(ui.gameObject, "Content").gameObject);
+		GameSession.Await(() => Labyrinth.GetInstance() == labyrinth, "Labyrinth.Start");
+		PlayFirstTurn(labyrinth.mJSONLabyrinthData, "PL0012", 50);
 
-		// The in-run shop as InGameUIController.CreateShopUIIfNeeded makes it: the item view's web page sends its purchase links to PurchaseShopItem.
+		// The in-run shop as InGameUIController.CreateShopUIIfNeeded makes it under the UI root: the item view's web page sends its purchase links to PurchaseShopItem.
+		GameObject uiRoot = new GameObject("UI Root");
+		uiRoot.AddComponent<UIRoot>();
 		InGameShopUIController shop = Widget<InGameShopUIController>(uiRoot, "InGameShopUI");
 		ItemShopViewController itemShop = Widget<ItemShopViewController>(shop.gameObject, "ItemShopView");
 		itemShop.gameObject.AddComponent<GameUILayout>();
@@ -414,6 +407,7 @@ public class LabyrinthTests : IDisposable
 		{
 			SetField(menu, part, Widget<Transform>(menu.gameObject, part).gameObject);
 		}
+		menu.gameObject.SetActive(true);
 		FrameLoop.RunFrame();
 		Assert.False(menu.gameObject.activeSelf);
 
