@@ -25,7 +25,8 @@ public static class InGameScene
 		// The player's widgets, found by name or type by Player.Reset and UpdateBuffIcons.
 		// The player's collider, whose combo particles PlayerAttackCalculator switches.
 		MonsterTests.Wire(Widget<PlayerSprite>(new GameObject("PlayerGroup"), "PlayerCollider"));
-		new GameObject("PlayerSprite");
+		// The player's sprite, whose animation a hit changes.
+		new GameObject("PlayerSprite").AddComponent<SsSprite>();
 		HealthBar(new GameObject("PlayerHealthIndicator").AddComponent<HealthIndicator>());
 		GameObject buffIndicator = new GameObject("PlayerBuffIndicator");
 		buffIndicator.SetActive(false);
@@ -63,7 +64,15 @@ public static class InGameScene
 		SetField(ui, "receivedMaterialsCountLabel", Widget<UILabel>(ui.gameObject, "ReceivedMaterials"));
 
 		new GameObject("LabyrinthMissionManager").AddComponent<LabyrinthMissionManager>();
-		new GameObject("TileObjectFactory").AddComponent<TileObjectFactory>();
+		new GameObject("TileObjectFactory").AddComponent<TileObjectFactory>().mEnemyPrefab = EnemyPrefab();
+		// What an opened enemy's tile and a hit reach: the parent of the enemies' stats, the popup of its appearance, and the effects over the board (the fog's explosion, the damage label with its digit sprite).
+		new GameObject("EnemyStatsGroup");
+		SetField(ui, "popupUI", MonsterTests.Wire(Widget<PopupUIController>(ui.gameObject, "PopupUI")));
+		TopUIEffectController effects = new GameObject("TopUIEffect").AddComponent<TopUIEffectController>();
+		effects.damageLabelEffect = Prefab("DamageLabel", label => MonsterTests.Wire(label.AddComponent<DamageLabelController>()));
+		MonsterTests.Wire(effects);
+		// The label that the text over an enemy woken by a broken fog next to it is copied from.
+		Widget<UISysFontLabel>(new GameObject("EffectLabels"), "DamageLabel");
 		new GameObject("OnDeviceDebugGenerator").AddComponent<OnDeviceDebugGenerator>();
 		new GameObject("FogColorController").AddComponent<FogColorController>();
 
@@ -106,6 +115,35 @@ public static class InGameScene
 		return prefab;
 	}
 
+	// The enemy that TileObjectFactory spawns on its tile: its texture under its body, shadow and bubble (no bubble of an element), and the prefab of its stats (the health bar with its damage marks and element icon, the buff indicator, and the wait pivot's label groups) that Enemy.InitializeEnemy and UpdateLabels find by name.
+	static GameObject EnemyPrefab()
+	{
+		return Prefab("Enemy", enemyObject => {
+			Enemy enemy = enemyObject.AddComponent<Enemy>();
+			SetField(enemy, "monsterTexture", Widget<UITextureWithURL>(Widget<Transform>(enemyObject, "Body").gameObject, "MonsterTexture"));
+			SetField(enemy, "monsterShadow", Widget<UISprite>(enemyObject, "Shadow").gameObject);
+			SetField(enemy, "enemyBubble", Widget<Transform>(enemyObject, "Bubble").gameObject);
+			SetField(enemy, "enemyBubblePrefabs", new GameObject[0]);
+			enemy.mEnemyStatsPrefab = Prefab("EnemyStats", stats => {
+				EnemyHealthIndicator health = Widget<EnemyHealthIndicator>(stats, "EnemyHealthGroup");
+				HealthBar(health);
+				GameObject marks = Widget<Transform>(health.gameObject, "DmageUpDown_Parent").gameObject;
+				Widget<UISprite>(marks, "DamageUp");
+				Widget<UISprite>(marks, "DamageDown");
+				Widget<UISprite>(Widget<Transform>(health.gameObject, "AttributeIcon_Parent").gameObject, "AttributeIcon");
+				MonsterTests.Wire(Widget<BuffIndicator>(stats, "BuffIndicator"));
+				GameObject pivot = Widget<TweenRotation>(stats, "WaitPivot").gameObject;
+				Widget<UISprite>(Widget<Transform>(pivot, "WaitLabelGroup").gameObject, "StatusBalloon");
+				Widget<UISprite>(Widget<Transform>(pivot, "WakeUpLabelGroup").gameObject, "WakeUpLabelBadge");
+				Widget<UISprite>(Widget<Transform>(pivot, "CautionLabelGroup").gameObject, "WakeUpLabelBadge");
+				GameObject active = Widget<Transform>(pivot, "ActiveLabelGroup").gameObject;
+				Widget<UILabel>(active, "ActiveLabel");
+				Widget<UISprite>(active, "ActiveLabelBadge");
+				Widget<UISprite>(active, "NextTap");
+			});
+		});
+	}
+
 	// A health bar with no bar sprites (fields of HealthIndicator's own, which SetField does not reach from a subclass).
 	static void HealthBar(HealthIndicator indicator)
 	{
@@ -127,6 +165,8 @@ public static class InGameScene
 			Widget<SsSprite>(tile, "effect_001_mist_deep_ssa");
 		}));
 		SetField(fog, "manaMistAnchorObject", new GameObject("ManaMistAnchor"));
+		// The break that an opened fog plays.
+		SetField(fog, "fogBreakObject", Prefab("FogBreak", effect => { }));
 		// The mana fog that a closed cell of each floor holds: its mist, a light per charge and the charge count.
 		SetField(fog, "manaFogMistPrefab", Prefab("ManaFogMist", mist => { }));
 		SetField(fog, "manaFogLightPrefab", Prefab("ManaFogLight", light => { }));

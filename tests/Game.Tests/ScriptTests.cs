@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static GameSession;
@@ -26,14 +25,18 @@ public class ScriptTests : IDisposable
 		return LabyrinthManager.GetInstance().GetLabyrinthFromJSON(ProfileManager.GetInstance().mJSONToLoad);
 	}
 
-	// The scene's Labyrinth, which a skill's or an item's choice of target goes through; its Start is not run.
-	static Labyrinth HeldLabyrinth()
+	// Labyrinth 101's floor as Labyrinth.Start builds it on what the InGameLabyrinth scene holds, with the fog over its enemies of those rows (2 and 3) of column 3 broken by Tile.OpenTile; returns the enemies spawned there.
+	Enemy[] EnterTheFloorAndOpenItsEnemies(params int[] rows)
 	{
-		GameObject scene = new GameObject("Labyrinth");
-		scene.SetActive(false);
-		Labyrinth labyrinth = scene.AddComponent<Labyrinth>();
-		MonsterTests.RunningLabyrinth.Set(labyrinth);
-		return labyrinth;
+		EnterLabyrinth101();
+		Labyrinth labyrinth = InGameScene.Place();
+		FrameLoop.RunUntil(() => false, 2f);
+		return rows.Select(row => {
+			Tile tile = labyrinth.mTiles[row, 3].GetComponent<Tile>();
+			tile.OpenTile(false, true);
+			FrameLoop.RunUntil(() => false, 1f);
+			return tile.GetObjectsOfType(TileObjectType.Enemy)[0].GetComponent<Enemy>();
+		}).ToArray();
 	}
 
 	// What TileItem.OnCreate and Monster.CreateActiveSkill build: a GambitPlayer of the Lua entry's OnActive.
@@ -44,11 +47,6 @@ public class ScriptTests : IDisposable
 		return gambit;
 	}
 
-	static string[] NamesOf(GambitPlayer gambit)
-	{
-		return Array.ConvertAll(gambit.commands, c => c.GetType().Name);
-	}
-
 	static int KeyCount(string inventoryID)
 	{
 		InventoryJSON key = CurrentProfile.inventories.Find(i => i.master_id == inventoryID);
@@ -56,58 +54,55 @@ public class ScriptTests : IDisposable
 	}
 
 	[Fact]
-	public void TheLeadersActiveSkillWaitsForItsTargetAndTheLabyrinthsEnemyTakesItsSkillsAttack()
+	public void TheActiveSkillHitsTheEnemyItIsAimedAtAndTheEnemysSkillHitsThePlayerOnItsTurn()
 	{
-		JSONLabyrinthData labyrinth = EnterLabyrinth101();
+		Enemy enemy = EnterTheFloorAndOpenItsEnemies(2)[0];
+		Labyrinth labyrinth = Labyrinth.GetInstance();
+		Player player = Player.GetInstance();
+		Monster monster = player.monsters[0].GetComponent<Monster>();
 
-		// The deck leader's skill, tapped: it waits for the enemy it hits until the skill window is closed.
-		string skillID = MonsterManager.GetInstance().GetMonsterArchetypeFromID(CurrentProfile.GetMonsterDataForUID(CurrentProfile.monsterDeck.leaderMonster).mID).mActiveSkillID;
-		GambitPlayer skill = Commands("ActiveSkills", skillID);
-		Assert.Equal(new[] { "GBSelectEnemy", "GBElementAttackSingle" }, NamesOf(skill));
-		GBElementAttackSingle attack = (GBElementAttackSingle)skill.commands[1];
-		Assert.Equal(Element.Fire, attack.element);
-		Assert.Equal(1.5f, attack.modifier);
-		Labyrinth scene = HeldLabyrinth();
-		skill.StartGambitSequence();
+		// The first monster's skill used (PLLuaManager.CallActiveSkill): it waits for an enemy, then the one tapped (the enemy's own click handler) takes its hit.
+		Assert.True(PLLuaManager.GetInstance().CallActiveSkill(monster.monsterArchetype.mActiveSkillID, "OnActive"));
 		FrameLoop.RunFrame();
-		Assert.Same(skill.commands[0], scene.selectedGambit);
-		Assert.Equal(SelectTarget.Enemy, scene.mSelectTarget);
-		Assert.True(skill.Running);
-		scene.selectedGambit = null;
-		Assert.False(skill.Running);
+		Assert.IsType<GBSelectEnemy>(labyrinth.selectedGambit);
+		GBElementAttackSingle attack = labyrinth.selectedGambit.GetComponent<GBElementAttackSingle>();
+		enemy.OnClick();
+		FrameLoop.RunUntil(() => false, 2f);
+		// GBElementAttackSingle: the monster's attack times the skill's modifier; Enemy.AddHealth: Fire on a Fire enemy is neither strong nor weak, less its armour.
+		Assert.Equal(new[] { Element.Fire, Element.Fire }, new[] { attack.element, enemy.mElement });
+		Assert.Equal(enemy.maxHealth - ((int)(monster.attack * attack.modifier) - enemy.defense), enemy.health);
 
-		// Enemy.CreateGambitPlayerForAction("OnTurn") for the labyrinth's enemy: its skill's attack at the master's power, given the enemy's own Lua table.
-		GameObject enemyObject = new GameObject("Enemy");
-		enemyObject.SetActive(false);
-		Enemy enemy = enemyObject.AddComponent<Enemy>();
-		enemy.mEnemyData = labyrinth.monsters[0];
-		typeof(Enemy).GetMethod("CreateGambitPlayerForAction", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(enemy, new object[] { "OnTurn" });
-		Assert.Equal("ES0001", enemy.gambitPlayer.SkillID);
-		Assert.Equal(new[] { "GBEnemyAttack" }, NamesOf(enemy.gambitPlayer));
-		Assert.Equal(float.Parse(SkillManager.GetInstance().GetEnemySkillForID("ES0001").parameter1), ((GBEnemyAttack)enemy.gambitPlayer.commands[0]).power);
-		Assert.NotNull(PLLuaManager.GetInstance().luaContext.GetTable(enemy.enemyLuaTableName));
+		// The hit woke it: once the turns passed (Labyrinth.PassTurn, as a broken fog passes one) have run its counter down, its OnTurn plays ES0001, an attack at its master's power, and hands the turn back.
+		int health = player.health;
+		for (int turns = enemy.waitTime; turns > 0; turns--)
+		{
+			labyrinth.PassTurn();
+			FrameLoop.RunUntil(() => false, 1f);
+		}
+		GBEnemyAttack skill = enemy.GetComponent<GBEnemyAttack>();
+		Assert.Equal(float.Parse(SkillManager.GetInstance().GetEnemySkillForID("ES0001").parameter1), skill.power);
+		Assert.Equal(health - (int)(enemy.mEnemyData.damage * skill.power), player.health);
+		Assert.Equal(GameState.PlayerWait, labyrinth.gameState);
 	}
 
 	[Fact]
-	public void TheBombHitsTheEnemiesAroundTheOneItIsThrownAt()
+	public void TheBombHitsTheEnemyItIsThrownAtAndThoseAroundIt()
 	{
-		EnterLabyrinth101();
-		GambitPlayer bomb = Commands("Items", "IT0002");
-		Assert.Equal(ItemManager.GetInstance().GetItemMasterWithID("IT0002").name, bomb.GetLuaString("Items.IT0002.Label"));
-		Assert.Equal(new[] { "GBSelectEnemy", "GBElementAttackMultiStatic" }, NamesOf(bomb));
-		GBElementAttackMultiStatic blast = (GBElementAttackMultiStatic)bomb.commands[1];
-		Assert.Equal(30, blast.damage);
-		Assert.Equal(new[] { 1, 1 }, new[] { blast.extendX, blast.extendY });
+		Enemy[] enemies = EnterTheFloorAndOpenItsEnemies(2, 3);
+		Labyrinth labyrinth = Labyrinth.GetInstance();
 
-		// TileItem.OnClick: the bomb waits for an enemy; a tap on anything else is not taken.
-		Labyrinth scene = HeldLabyrinth();
-		bomb.StartGambitSequence();
+		// The bomb used (PLLuaManager.CallItem) waits for an enemy: a tap on anything else is not taken, the enemy tapped is.
+		Assert.True(PLLuaManager.GetInstance().CallItem("IT0002", "OnActive"));
 		FrameLoop.RunFrame();
-		Assert.Same(bomb.commands[0], scene.selectedGambit);
-		scene.selectedObject = new GameObject("Coin");
-		Assert.Null(scene.selectedObject);
-		FrameLoop.RunFrame();
-		Assert.True(bomb.Running);
+		Assert.IsType<GBSelectEnemy>(labyrinth.selectedGambit);
+		GBElementAttackMultiStatic blast = labyrinth.selectedGambit.GetComponent<GBElementAttackMultiStatic>();
+		labyrinth.selectedObject = new GameObject("Coin");
+		Assert.Null(labyrinth.selectedObject);
+		enemies[0].OnClick();
+		FrameLoop.RunUntil(() => false, 2f);
+		// Its 30 without element on the enemy and the one next to it, less their armour.
+		Assert.Equal(30, blast.damage);
+		Assert.Equal(enemies.Select(e => e.maxHealth - (blast.damage - e.defense)), enemies.Select(e => e.health));
 	}
 
 	// What the InGameLabyrinth scene holds for a locked chest: InGameUIController with its LockedTreasureChestUIController (labels, key icon, RewardChest, overlay, content and the two buttons), and the Resources prefab RewardDialogUIRoot whose overlay closes it.

@@ -54,10 +54,12 @@ PassiveSkills.PS0001 = {
 	PvPDescription = "チームの攻撃力が1.1倍になる",
 }
 
+-- An enemy's turn ends with GBWaitTurn, which hands the turn back (Enemy.FinishAnimation).
 EnemySkills.ES0001 = {
 	OnTurn = function()
 		StartRegisterSkill("ES0001")
 		AddSkillSeed("GBEnemyAttack", "1.0", "")
+		AddSkillSeed("GBWaitTurn", "", "")
 		RegisterSkill()
 	end,
 }
