@@ -15,15 +15,21 @@ end
 -- A skill's or an item's OnActive registers the commands (GambitCommand classes and their parameters) that GambitPlayer plays when it is used; OnFinish runs after the last one.
 -- A skill's PvP table is what the skill does in a PvP battle.
 
+-- The function that registers the commands of id: each seed is a GambitCommand class and its parameters.
+local function Commands(id, seeds)
+	return function()
+		StartRegisterSkill(id)
+		for _, seed in ipairs(seeds) do
+			AddSkillSeed(seed[1], seed[2], "")
+		end
+		RegisterSkill()
+	end
+end
+
 -- An attack of the element on one chosen enemy.
 local function SingleAttack(id, element, description)
 	return {
-		OnActive = function()
-			StartRegisterSkill(id)
-			AddSkillSeed("GBSelectEnemy", "", "")
-			AddSkillSeed("GBElementAttackSingle", element .. ",1.5", "")
-			RegisterSkill()
-		end,
+		OnActive = Commands(id, { { "GBSelectEnemy", "" }, { "GBElementAttackSingle", element .. ",1.5" } }),
 		PvP = { Type = "Attack", Element = element, ParamType = "Modifier", Param = 1.5, RequiredSkillPoints = 3, Description = description },
 	}
 end
@@ -31,23 +37,14 @@ end
 ActiveSkills.AS0001 = SingleAttack("AS0001", "Fire", "敵1体に火属性の攻撃")
 
 ActiveSkills.AS0002 = {
-	OnActive = function()
-		StartRegisterSkill("AS0002")
-		AddSkillSeed("GBRestoreLife", "0.3,true", "")
-		RegisterSkill()
-	end,
+	OnActive = Commands("AS0002", { { "GBRestoreLife", "0.3,true" } }),
 	PvP = { Type = "Health", ParamType = "Modifier", Param = 0.3, RequiredSkillPoints = 4, Description = "味方1体のHPを回復する" },
 }
 
 ActiveSkills.AS0003 = SingleAttack("AS0003", "Green", "敵1体に木属性の攻撃")
 
 ActiveSkills.AS0004 = {
-	OnActive = function()
-		StartRegisterSkill("AS0004")
-		AddSkillSeed("GBSelectFog", "", "")
-		AddSkillSeed("GBRemovePointedFog", "", "")
-		RegisterSkill()
-	end,
+	OnActive = Commands("AS0004", { { "GBSelectFog", "" }, { "GBRemovePointedFog", "" } }),
 }
 
 PassiveSkills.PS0001 = {
@@ -56,23 +53,12 @@ PassiveSkills.PS0001 = {
 
 -- An enemy's turn ends with GBWaitTurn, which hands the turn back (Enemy.FinishAnimation).
 EnemySkills.ES0001 = {
-	OnTurn = function()
-		StartRegisterSkill("ES0001")
-		AddSkillSeed("GBEnemyAttack", "1.0", "")
-		AddSkillSeed("GBWaitTurn", "", "")
-		RegisterSkill()
-	end,
+	OnTurn = Commands("ES0001", { { "GBEnemyAttack", "1.0" }, { "GBWaitTurn", "" } }),
 }
 
 Items.IT0001 = {
 	Label = "回復薬",
-	OnActive = function()
-		StartRegisterSkill("IT0001")
-		AddSkillSeed("GBPlaySE", "GetItem", "")
-		AddSkillSeed("GBWaitTime", "0.5", "")
-		AddSkillSeed("GBRunLuaScript", "Flag.usedPotionCount = (Flag.usedPotionCount or 0) + 1", "")
-		RegisterSkill()
-	end,
+	OnActive = Commands("IT0001", { { "GBPlaySE", "GetItem" }, { "GBWaitTime", "0.5" }, { "GBRunLuaScript", "Flag.usedPotionCount = (Flag.usedPotionCount or 0) + 1" } }),
 	OnFinish = function()
 		Flag.lastUsedItem = "IT0001"
 	end,
@@ -81,12 +67,7 @@ Items.IT0001 = {
 -- The bomb hits the chosen enemy and those around it.
 Items.IT0002 = {
 	Label = "爆弾",
-	OnActive = function()
-		StartRegisterSkill("IT0002")
-		AddSkillSeed("GBSelectEnemy", "", "")
-		AddSkillSeed("GBElementAttackMultiStatic", "None,30", "")
-		RegisterSkill()
-	end,
+	OnActive = Commands("IT0002", { { "GBSelectEnemy", "" }, { "GBElementAttackMultiStatic", "None,30" } }),
 }
 
 -- A locked chest opens with its key (a draw of OpenWithKeyGachaID, paid with the key) or by force (a draw of ForceOpenGachaID).
@@ -96,9 +77,5 @@ Items.IT0003 = {
 	KeyInventoryID = "IN0031",
 	OpenWithKeyGachaID = "chest_key",
 	ForceOpenGachaID = "chest_force",
-	OnActive = function()
-		StartRegisterSkill("IT0003")
-		AddSkillSeed("GBOpenLockedTreasureChest", "", "")
-		RegisterSkill()
-	end,
+	OnActive = Commands("IT0003", { { "GBOpenLockedTreasureChest", "" } }),
 }
