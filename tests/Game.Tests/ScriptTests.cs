@@ -236,6 +236,7 @@ public class ScriptTests : IDisposable
 		Assert.Equal(150f, skill.CalcSkillAttack(100f));
 	}
 
+	// Jobs 24 and 27: two runs of labyrinth 101 from the lobby, each on the floor that Labyrinth.Start builds, breaking fog with Tile.OpenTile (which counts each in the level's LabyrinthMissionManager) and ended by Labyrinth.ExitLabyrinthRequest, as the retire ends it, back to the lobby.
 	[Fact]
 	public void ABingoCellCountsTheFogBrokenOverTwoRuns()
 	{
@@ -243,22 +244,29 @@ public class ScriptTests : IDisposable
 		MissionJSON mission = MiscJobsTests.SelectBingoCard("bundle_1:card_1").GetCellAt(1, 1).mission;
 		Assert.Equal("{\"count\":15}", mission.param_json);
 
-		// Each run's level holds its LabyrinthMissionManager, and Tile.OpenTile counts each broken fog; Labyrinth.ExitLabyrinthRequest raises OnExitLabyrinth once the exit is answered.
-		Func<int, LabyrinthMissionManager> run = brokenFog => {
-			LabyrinthMissionManager missions = new GameObject("LabyrinthMissionManager").AddComponent<LabyrinthMissionManager>();
-			missions.Init();
-			missions.AddBrokenFogCount(brokenFog);
-			return missions;
+		// A run that breaks that many fogs with nothing under them; the in-game UI's fog and content are what ReturnToLobby plays.
+		Func<int, int> run = brokenFog => {
+			LabyrinthTests.EnterLabyrinth("101", LabyrinthTests.ChooseBot());
+			LabyrinthTests.LoadLabyrinthLevel();
+			Labyrinth labyrinth = InGameScene.Place();
+			InGameUIController ui = InGameUIController.GetInstance();
+			SetField(ui, "transitionFog", Widget<SsSprite>(ui.gameObject, "TransitionFog"));
+			SetField(ui, "inGameUIContent", Widget<Transform>(ui.gameObject, "Content").gameObject);
+			FrameLoop.RunUntil(() => false, 2f);
+			foreach (Tile tile in labyrinth.mTiles.Cast<GameObject>().Select(t => t.GetComponent<Tile>()).Where(t => !t.open && t.createTileObjectType == TileObjectType.None).Take(brokenFog))
+			{
+				tile.OpenTile(false, true);
+			}
+			labyrinth.ExitLabyrinthRequest(result => ui.ReturnToLobby(), false, ExitLabyrinthReason.Retired);
+			GameSession.Await(() => Application.loadedLevelName == "Lobby", "the level Lobby");
+			int value;
+			Assert.True(LabyrinthMissionManager.GetLabyrinthMissionProgress(mission, out value));
+			return value;
 		};
-		LabyrinthMissionManager first = run(10);
+		// OnExitLabyrinth kept the first run's count: 8 is not yet the cell's 15, with the second run's 7 it is.
+		Assert.Equal(8, run(8));
 		Assert.False(LabyrinthMissionManager.IsAccomplished(mission));
-		PLLuaManager.GetInstance().RaiseEvent("OnExitLabyrinth", true);
-		UnityEngine.Object.DestroyImmediate(first.gameObject);
-
-		run(5);
-		int value;
-		Assert.True(LabyrinthMissionManager.GetLabyrinthMissionProgress(mission, out value));
-		Assert.Equal(15, value);
+		Assert.Equal(15, run(7));
 		Assert.True(LabyrinthMissionManager.IsAccomplished(mission));
 	}
 }
