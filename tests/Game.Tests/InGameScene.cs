@@ -64,7 +64,16 @@ public static class InGameScene
 		SetField(ui, "receivedMaterialsCountLabel", Widget<UILabel>(ui.gameObject, "ReceivedMaterials"));
 
 		new GameObject("LabyrinthMissionManager").AddComponent<LabyrinthMissionManager>();
-		new GameObject("TileObjectFactory").AddComponent<TileObjectFactory>().mEnemyPrefab = EnemyPrefab();
+		TileObjectFactory factory = new GameObject("TileObjectFactory").AddComponent<TileObjectFactory>();
+		factory.mEnemyPrefab = EnemyPrefab();
+		// The item that an opened tile of an item spawns: its icon, label and shadow, and the pick-up effect that a tap plays.
+		factory.mItemPrefab = Prefab("Item", item => {
+			TileItem tileItem = item.AddComponent<TileItem>();
+			SetField(tileItem, "icon", Widget<CommonIcon>(item, "Icon"));
+			SetField(tileItem, "label", Widget<UISysFontLabel>(item, "Label"));
+			SetField(tileItem, "shadow", Widget<UISprite>(item, "Shadow").gameObject);
+			tileItem.mItemPickupPrefab = Prefab("ItemPickup", effect => effect.AddComponent<SsSprite>());
+		});
 		// What an opened enemy's tile and a hit reach: the parent of the enemies' stats, the popup of its appearance, and the effects over the board (the fog's explosion, the damage label with its digit sprite).
 		new GameObject("EnemyStatsGroup");
 		SetField(ui, "popupUI", MonsterTests.Wire(Widget<PopupUIController>(ui.gameObject, "PopupUI")));

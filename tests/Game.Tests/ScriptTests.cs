@@ -86,23 +86,25 @@ public class ScriptTests : IDisposable
 	}
 
 	[Fact]
-	public void TheBombHitsTheEnemyItIsThrownAtAndThoseAroundIt()
+	public void TheBombTappedOnItsTileHitsEveryEnemyOfTheFloor()
 	{
 		Enemy[] enemies = EnterTheFloorAndOpenItsEnemies(2, 3);
 		Labyrinth labyrinth = Labyrinth.GetInstance();
+		// The player starts on a random tile of the floor's edge (Labyrinth.OnLabyrinthEntrance: labyrinth 101 names no entrance) and walks only over open tiles: the fog of the other empty tiles and of the bomb's (column 4, row 2) is broken, so the tap's walk has its path (without the combo of fog broken in a row, which the scene has no effect for).
+		Tile bomb = labyrinth.mTiles[2, 4].GetComponent<Tile>();
+		foreach (Tile tile in labyrinth.mTiles.Cast<GameObject>().Select(t => t.GetComponent<Tile>()).Where(t => t == bomb || t.createTileObjectType == TileObjectType.None))
+		{
+			tile.OpenTile(false, true, inbSkipCombo: true);
+		}
+		FrameLoop.RunUntil(() => false, 1f);
+		Assert.Equal("IT0002", bomb.GetObjectsOfType(TileObjectType.Item)[0].GetComponent<TileItem>().gambitPlayer.scriptName);
 
-		// The bomb used (PLLuaManager.CallItem) waits for an enemy: a tap on anything else is not taken, the enemy tapped is.
-		Assert.True(PLLuaManager.GetInstance().CallItem("IT0002", "OnActive"));
-		FrameLoop.RunFrame();
-		Assert.IsType<GBSelectEnemy>(labyrinth.selectedGambit);
-		GBElementAttackMultiStatic blast = labyrinth.selectedGambit.GetComponent<GBElementAttackMultiStatic>();
-		labyrinth.selectedObject = new GameObject("Coin");
-		Assert.Null(labyrinth.selectedObject);
-		enemies[0].OnClick();
-		FrameLoop.RunUntil(() => false, 2f);
-		// Its 30 without element on the enemy and the one next to it, less their armour.
-		Assert.Equal(30, blast.damage);
-		Assert.Equal(enemies.Select(e => e.maxHealth - (blast.damage - e.defense)), enemies.Select(e => e.health));
+		// The tile tapped (Labyrinth.ClickTile's Tile.ClickTile): TileItem.OnClick walks the player next to it and plays the bomb, which waits for no target.
+		bomb.ClickTile();
+		FrameLoop.RunUntil(() => false, 3f);
+		Assert.Empty(bomb.GetObjectsOfType(TileObjectType.Item));
+		// GBElementAttackAllStatic: its 30 without element on each enemy of the floor, less their armour.
+		Assert.Equal(enemies.Select(e => e.maxHealth - (30 - e.defense)), enemies.Select(e => e.health));
 	}
 
 	// What the InGameLabyrinth scene holds for a locked chest: InGameUIController with its LockedTreasureChestUIController (labels, key icon, RewardChest, overlay, content and the two buttons), and the Resources prefab RewardDialogUIRoot whose overlay closes it.
@@ -187,7 +189,9 @@ public class ScriptTests : IDisposable
 	public void TheLockedChestOfLabyrinth101OpensWithItsKeyAndByForce()
 	{
 		JSONLabyrinthData labyrinth = EnterLabyrinth101();
-		string itemID = labyrinth.stages[0].tiles.SelectMany(row => row).Single(tile => !string.IsNullOrEmpty(tile.dI)).dI;
+		// The labyrinth drops the chest on one tile.
+		string itemID = "IT0003";
+		Assert.Single(labyrinth.stages[0].tiles.SelectMany(column => column), tile => tile.dI == itemID);
 		LockedTreasureChestUIController ui = PlaceLockedChestUI();
 
 		// TileItem.OnClick plays the chest's command: its dialog, with the one key held.

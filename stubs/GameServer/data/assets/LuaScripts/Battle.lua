@@ -64,10 +64,10 @@ Items.IT0001 = {
 	end,
 }
 
--- The bomb hits the chosen enemy and those around it.
+-- The bomb hits every enemy of the floor: used from its tile, it has no target to wait for.
 Items.IT0002 = {
 	Label = "爆弾",
-	OnActive = Commands("IT0002", { { "GBSelectEnemy", "" }, { "GBElementAttackMultiStatic", "None,30" } }),
+	OnActive = Commands("IT0002", { { "GBElementAttackAllStatic", "None,30" } }),
 }
 
 -- A locked chest opens with its key (a draw of OpenWithKeyGachaID, paid with the key) or by force (a draw of ForceOpenGachaID).
