@@ -77,12 +77,19 @@ public class GameSession : IDisposable
 		return child.AddComponent<T>();
 	}
 
-	// Presses the button of the alert on top, as the player's tap (NGUI's OnClick) would.
+	// A tap as NGUI's camera sends it: a press, then the click, to whichever of them the button has.
+	public static void Tap(GameObject button)
+	{
+		button.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		button.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
+	}
+
+	// Taps the button with that title of the alert on top, once it is shown.
 	public static void PressAlertButton(string title)
 	{
-		Await(() => QUABERENAlertView.GetCountOfAlertViews() > 0, "an alert with " + title);
-		QUABERENAlertViewButton button = UnityEngine.Object.FindObjectsOfType<QUABERENAlertViewButton>().Last(b => b.name == title);
-		button.gameObject.SendMessage("OnClick");
+		QUABERENAlertViewButton button = null;
+		Await(() => (button = UnityEngine.Object.FindObjectsOfType<QUABERENAlertViewButton>().LastOrDefault(b => b.name == title)) != null, "an alert with " + title);
+		Tap(button.gameObject);
 	}
 
 	static int FreePort()

@@ -90,7 +90,7 @@ public class LabyrinthTests : IDisposable
 		log.UpdateAppearTreasure(chest);
 	}
 
-	// What the lobby scene holds for an entry: the lobby under its UI root with the fog prefab and the top anchor (its Start, which builds the lobby's screens, is not run), the social bar's stamina widgets (its Update, which refreshes the whole bar, is not run), the dialog controller with its dialog, hidden (the dialog's Awake and Start, which build its layers, are not run), and the home tab with its root view, the hidden raid list and the map detail view's enter and booster buttons and booster count (the view's Start, which wires its decks, is not run).
+	// What the lobby scene holds for an entry: the lobby under its UI root with the fog prefab and the top anchor (its Start, which builds the lobby's screens, is not run), the social bar, the dialog controller with its dialog, hidden (the dialog's Awake and Start, which build its layers, are not run), and the home tab with its root view, the hidden raid list and the map detail view's enter and booster buttons and booster count (the view's Start, which wires its decks, is not run).
 	static LabyrinthTabUIController PlaceLabyrinthTab()
 	{
 		GameObject uiRoot = new GameObject("UI Root");
@@ -101,10 +101,7 @@ public class LabyrinthTests : IDisposable
 		lobby.mLobbyButtons = new GameObject[0];
 		lobby.mFogTransitionPrefab = new GameObject("FogTransition");
 		lobby.mFogTransitionPrefab.AddComponent<SsSprite>();
-		SocialBarUIController socialBar = Widget<SocialBarUIController>(uiRoot, "SocialBar");
-		socialBar.enabled = false;
-		SetField(socialBar, "staminaLabel", Widget<UILabel>(socialBar.gameObject, "StaminaLabel"));
-		SetField(socialBar, "staminaBar", new GameObject("StaminaBar"));
+		MonsterTests.SocialBar();
 
 		GameObject dialogObject = new GameObject("DialogController");
 		dialogObject.SetActive(false);
@@ -157,24 +154,9 @@ public class LabyrinthTests : IDisposable
 		Tap(tab.mMapDetailViewGroup.transform.Find(mapDetailButton).gameObject);
 		foreach (string title in alertButtons)
 		{
-			TapAlertButton(title);
+			PressAlertButton(title);
 		}
 		GameSession.Await(() => Application.loadedLevelName == "InGameLabyrinth", "the level InGameLabyrinth");
-	}
-
-	// A tap as NGUI's camera sends it: a press, then the click, to whichever of them the button has.
-	internal static void Tap(GameObject button)
-	{
-		button.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
-		button.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
-	}
-
-	// Taps the button of the alert on top with that title, once it is shown.
-	internal static void TapAlertButton(string title)
-	{
-		QUABERENAlertViewButton button = null;
-		GameSession.Await(() => (button = Array.Find(UnityEngine.Object.FindObjectsOfType<QUABERENAlertViewButton>(), b => b.name == title)) != null, "an alert with " + title);
-		Tap(button.gameObject);
 	}
 
 	[Fact]
@@ -535,13 +517,7 @@ public class LabyrinthTests : IDisposable
 		Assert.Equal(stones + 1, CurrentProfile.premiumCurrency);
 
 		// The raid chosen (DidPressRaidListItem) for 3 points with the helper; its entry button (DidPressEnterRaidButton) without the points suggests a stone (SuggestToRestoreBP) and goes on to the entry, which the defeated boss refuses.
-		GameObject bar = new GameObject("SocialBarUIController");
-		bar.SetActive(false);
-		SocialBarUIController socialBar = bar.AddComponent<SocialBarUIController>();
-		foreach (string label in new[] { "rankLabel", "staminaLabel", "staminaRecoveryTimeLabel", "moneyLabel", "premiumCurrencyLabel" }) SetField(socialBar, label, Widget<UILabel>(bar, label));
-		SetField(socialBar, "experienceBar", new GameObject("experienceBar"));
-		SetField(socialBar, "staminaBar", new GameObject("staminaBar"));
-		bar.SetActive(true);
+		MonsterTests.SocialBar();
 		LabyrinthTabUIController tab = new GameObject("LabyrinthTabUIController").AddComponent<LabyrinthTabUIController>();
 		SetField(tab, "selectedRaid", raid);
 		SetField(tab, "raidTPAmount", 3);

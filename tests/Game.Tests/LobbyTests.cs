@@ -354,14 +354,7 @@ public class LobbyTests : IDisposable
 	// What the Lobby scene holds for its start-up sequence: the social bar, and under the anchor the lobby with its tab buttons, badges, web view and dialog prefabs.
 	static LobbyUIController PlaceLobbyScene()
 	{
-		GameObject bar = new GameObject("SocialBar");
-		bar.AddComponent<SocialBarUIController>();
-		foreach (string label in new[] { "rankLabel", "staminaLabel", "staminaRecoveryTimeLabel", "moneyLabel", "premiumCurrencyLabel" })
-		{
-			Part<UILabel>(bar, label);
-		}
-		Part<UISprite>(bar, "experienceBar");
-		Part<UISprite>(bar, "staminaBar");
+		MonsterTests.SocialBar();
 
 		GameObject anchor = new GameObject("Anchor");
 		anchor.AddComponent<UIAnchor>();
@@ -422,8 +415,7 @@ public class LobbyTests : IDisposable
 		GameSession.Await(() => { rewardDialog.SendMessage("DidPressOverlay"); return !rewardDialog.gameObject.activeSelf; }, "the reward dialog closed");
 		GameUIButton close = bonusUI.GetComponentsInChildren<GameUIButton>().Single(button => button.name == "closeButton");
 		GameSession.Await(() => close.IsEnabled(), "the card's close button");
-		close.SendMessage("OnPress", true);
-		close.SendMessage("OnClick");
+		Tap(close.gameObject);
 
 		// The sequence goes on to yesterday's ranking: the class reward, paid once.
 		PvpStartupRankingRewardDialogController rankingDialog = null;

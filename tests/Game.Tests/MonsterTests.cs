@@ -212,13 +212,6 @@ public class MonsterTests : IDisposable
 		}
 	}
 
-	// Presses the button of the alert on top.
-	static void PressAlertButton(string title)
-	{
-		GameSession.Await(() => QUABERENAlertView.GetCountOfAlertViews() > 0, "an alert with " + title);
-		UnityEngine.Object.FindObjectsOfType<QUABERENAlertViewButton>().Last(b => b.name == title).gameObject.SendMessage("OnClick");
-	}
-
 	// The player takes monsters out of every team in the deck editor.
 	static void LeaveOutOfTheTeams(params string[] uids)
 	{

@@ -164,7 +164,7 @@ public class ScriptTests : IDisposable
 	static void TapUntil(Transform button, Func<bool> taken, string what)
 	{
 		GameSession.Await(() => {
-			if (button.gameObject.activeInHierarchy) LabyrinthTests.Tap(button.gameObject);
+			if (button.gameObject.activeInHierarchy) Tap(button.gameObject);
 			return taken();
 		}, what);
 	}
@@ -211,7 +211,7 @@ public class ScriptTests : IDisposable
 		FrameLoop.RunFrame();
 		Assert.Equal("*0* 個所持", Text(ui.transform, "keyCountLabel"));
 		TapUntil(ui.transform.Find("OpenWithKeyButton"), () => QUABERENAlertView.GetCountOfAlertViews() > 0, "the alert of no key");
-		LabyrinthTests.TapAlertButton("キャンセル");
+		PressAlertButton("キャンセル");
 		Assert.True(ui.transform.Find("ForceOpenButton").GetComponent<BoxCollider>().enabled);
 		int stones = CurrentProfile.premiumCurrency;
 		Assert.StartsWith("力づくで宝箱を開けた！ ", OpenChest(chest, ui, "ForceOpenButton"));
