@@ -77,6 +77,30 @@ public class GameSession : IDisposable
 		return child.AddComponent<T>();
 	}
 
+	// A GameUIButton with its collider, sending its message to the parent.
+	public static GameObject Button(GameObject parent, string name, string message)
+	{
+		GameUIButton button = Widget<GameUIButton>(parent, name);
+		button.gameObject.AddComponent<BoxCollider>();
+		button.SetCallback(parent, message);
+		return button.gameObject;
+	}
+
+	// The Resources prefab RewardDialogUIRoot: the balloon with its title and message, and the overlay whose tap closes the dialog.
+	public static GameObject RewardDialogPrefab()
+	{
+		GameObject dialog = new GameObject("RewardDialogUIRoot");
+		dialog.SetActive(false);
+		GameObject balloon = Widget<UISprite>(dialog, "Balloon").gameObject;
+		RewardDialogController controller = dialog.AddComponent<RewardDialogController>();
+		SetField(controller, "overlay", Button(dialog, "Overlay", "DidPressOverlay"));
+		SetField(controller, "balloons", new[] { balloon });
+		SetField(controller, "titleLabels", new[] { Widget<UISysFontLabel>(balloon, "Title") });
+		SetField(controller, "messageLabels", new[] { Widget<UISysFontLabel>(balloon, "Message") });
+		SetField(controller, "rewardContainers", new RewardContainer[0]);
+		return dialog;
+	}
+
 	// A tap as NGUI's camera sends it: a press, then the click, to whichever of them the button has.
 	public static void Tap(GameObject button)
 	{

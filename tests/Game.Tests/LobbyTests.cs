@@ -326,18 +326,6 @@ public class LobbyTests : IDisposable
 		return Asset(root).GetComponent<LoginBonusUIController>();
 	}
 
-	static GameObject RewardDialogPrefab()
-	{
-		GameObject root = Prefab("RewardDialogUIRoot");
-		RewardDialogController dialog = root.AddComponent<RewardDialogController>();
-		Part<UISprite>(root, "overlay");
-		SetField(dialog, "balloons", new[] { Widget<UISprite>(root, "Balloon").gameObject });
-		SetField(dialog, "titleLabels", new[] { Widget<UISysFontLabel>(root, "Title") });
-		SetField(dialog, "messageLabels", new[] { Widget<UISysFontLabel>(root, "Message") });
-		SetField(dialog, "rewardContainers", new RewardContainer[0]);
-		return root;
-	}
-
 	static PvpStartupRankingRewardDialogController PvpRankingRewardPrefab()
 	{
 		GameObject root = Dialog<PvpStartupRankingRewardDialogController>().gameObject;
@@ -411,7 +399,7 @@ public class LobbyTests : IDisposable
 		// The opened chest's reward dialog, then the card's close button.
 		RewardDialogController rewardDialog = null;
 		GameSession.Await(() => (rewardDialog = UnityEngine.Object.FindObjectOfType<RewardDialogController>()) != null && rewardDialog.gameObject.activeSelf, "the reward dialog");
-		Assert.Equal("ゴールド 100ゴールド を獲得！", rewardDialog.transform.Find("Message").GetComponent<UISysFontLabel>().Text);
+		Assert.Equal("ゴールド 100ゴールド を獲得！", rewardDialog.transform.Find("Balloon/Message").GetComponent<UISysFontLabel>().Text);
 		GameSession.Await(() => { rewardDialog.SendMessage("DidPressOverlay"); return !rewardDialog.gameObject.activeSelf; }, "the reward dialog closed");
 		GameUIButton close = bonusUI.GetComponentsInChildren<GameUIButton>().Single(button => button.name == "closeButton");
 		GameSession.Await(() => close.IsEnabled(), "the card's close button");

@@ -135,29 +135,11 @@ public class ScriptTests : IDisposable
 		}
 		root.SetActive(true);
 
-		GameObject dialog = new GameObject("RewardDialogUIRoot");
-		dialog.SetActive(false);
-		GameObject balloon = Widget<UISprite>(dialog, "Balloon").gameObject;
-		GameObject overlay = Button(dialog, "Overlay", "DidPressOverlay");
-		RewardDialogController controller = dialog.AddComponent<RewardDialogController>();
-		SetField(controller, "overlay", overlay);
-		SetField(controller, "balloons", new[] { balloon });
-		SetField(controller, "titleLabels", new[] { Widget<UISysFontLabel>(balloon, "Title") });
-		SetField(controller, "messageLabels", new[] { Widget<UISysFontLabel>(balloon, "Message") });
-		SetField(controller, "rewardContainers", new RewardContainer[0]);
+		GameObject dialog = RewardDialogPrefab();
 		Func<string, Type, UnityEngine.Object> boot = FrameLoop.loadResource;
 		FrameLoop.loadResource = (path, type) => path == dialog.name ? dialog : boot(path, type);
 		FrameLoop.RunFrame();
 		return ui;
-	}
-
-	// A GameUIButton with its collider, sending its message to the parent.
-	static GameObject Button(GameObject parent, string name, string message)
-	{
-		GameUIButton button = Widget<GameUIButton>(parent, name);
-		button.gameObject.AddComponent<BoxCollider>();
-		button.SetCallback(parent, message);
-		return button.gameObject;
 	}
 
 	// Taps a shown button as a player does until the tap is taken: GameUIButton takes none for a second after the last, nor does a dialog still opening.
