@@ -58,7 +58,7 @@ namespace GameServer
 			case "/region/show":
 				return ObjectOf("region", Region(request.Get("region_id")));
 			case "/continent/show":
-				return ObjectOf("continent", Continent(ReadApi("continent/show/" + request.Get("continent_id"))["continent"]));
+				return ObjectOf("continent", Continent(ReadApi("continent/show/" + request.Get("continent_id"), "No continent/show/" + request.Get("continent_id") + " is in the data.")["continent"]));
 			case "/continent/list":
 				return ObjectOf("continents", new JsonArray(((JsonArray)ReadData("api/continent/list.json")["continents"]).Select(Continent).ToArray()));
 			default:
@@ -114,17 +114,12 @@ namespace GameServer
 		// The debug menu enters without paying the stamina.
 		JsonNode EnterLabyrinth(string labyrinthID, bool paysStamina)
 		{
-			string file = Path.Combine(mDataFolder, "api", "labyrinth", "enter", labyrinthID + ".json");
-			if (!File.Exists(file))
-			{
-				throw new ApiException(404, "No labyrinth has the id " + labyrinthID + ".");
-			}
-			JsonNode entered = JsonNode.Parse(File.ReadAllText(file));
-			string regionFile = Path.Combine(mDataFolder, "api", "region", "show", (string)entered["labyrinth"]["region_id"] + ".json");
+			JsonNode entered = ReadApi("labyrinth/enter/" + labyrinthID, "No labyrinth has the id " + labyrinthID + ".");
+			JsonNode region = FindApi("region/show/" + (string)entered["labyrinth"]["region_id"]);
 			int cost = 0;
-			if (File.Exists(regionFile))
+			if (region != null)
 			{
-				JsonNode listed = ((JsonArray)JsonNode.Parse(File.ReadAllText(regionFile))["region"]["labyrinths"]).FirstOrDefault(l => (string)l["id"] == labyrinthID);
+				JsonNode listed = ((JsonArray)region["region"]["labyrinths"]).FirstOrDefault(l => (string)l["id"] == labyrinthID);
 				cost = listed == null ? 0 : (int)listed["stamina_cost"];
 			}
 			if (paysStamina)
@@ -132,7 +127,7 @@ namespace GameServer
 				PayPoints("stamina_point", "stamina_start", "stamina_max", "stamina_interval", cost);
 			}
 			mEnteredLabyrinthID = labyrinthID;
-			entered["labyrinth"]["missions"] = Missions(labyrinthID);
+			entered["labyrinth"]["missions"] = Missions(entered);
 			return entered;
 		}
 
@@ -292,11 +287,10 @@ namespace GameServer
 		}
 
 		// A labyrinth's missions come from its data (data/api/labyrinth/enter), each marked cleared once the user has been rewarded for it.
-		JsonArray Missions(string labyrinthID)
+		JsonArray Missions(JsonNode entered)
 		{
 			LoadClears();
-			string file = Path.Combine(mDataFolder, "api", "labyrinth", "enter", labyrinthID + ".json");
-			JsonArray missions = (JsonArray)(File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file))["labyrinth"]["missions"].DeepClone() : new JsonArray());
+			JsonArray missions = (JsonArray)(entered != null ? entered["labyrinth"]["missions"].DeepClone() : new JsonArray());
 			foreach (JsonNode mission in missions)
 			{
 				mission["cleared"] = mClearedMissions.Contains((string)mission["id"]);
@@ -308,26 +302,15 @@ namespace GameServer
 		// A region as the user sees it: each labyrinth's clears and missions; the region is cleared once each of its labyrinths is.
 		JsonObject Region(string regionID)
 		{
-			JsonObject region = (JsonObject)ReadApi("region/show/" + regionID)["region"].DeepClone();
+			JsonObject region = (JsonObject)ReadApi("region/show/" + regionID, "No region/show/" + regionID + " is in the data.")["region"].DeepClone();
 			JsonArray labyrinths = (JsonArray)region["labyrinths"];
 			foreach (JsonNode labyrinth in labyrinths)
 			{
 				labyrinth["clear_count"] = ClearCount((string)labyrinth["id"]);
-				labyrinth["missions"] = Missions((string)labyrinth["id"]);
+				labyrinth["missions"] = Missions(FindApi("labyrinth/enter/" + (string)labyrinth["id"]));
 			}
 			region["cleared"] = labyrinths.Count > 0 && labyrinths.All(l => (int)l["clear_count"] > 0);
 			return region;
-		}
-
-		// What data/api holds of one region or continent, as the client names it.
-		JsonNode ReadApi(string name)
-		{
-			string file = Path.Combine(mDataFolder, "api", name + ".json");
-			if (!File.Exists(file))
-			{
-				throw new ApiException(404, "No " + name + " is in the data.");
-			}
-			return JsonNode.Parse(File.ReadAllText(file));
 		}
 
 		// A continent counts the cleared regions of each spot; it is cleared once all its regions are.

@@ -73,12 +73,7 @@ namespace GameServer
 				{
 					name += "/" + request.Get(kIdOfPath[request.path]);
 				}
-				string file = Path.Combine(mDataFolder, "api", name + ".json");
-				if (!File.Exists(file))
-				{
-					throw new ApiException(404, "API " + request.path + " is not offered by this server.");
-				}
-				return JsonNode.Parse(File.ReadAllText(file));
+				return ReadApi(name, "API " + request.path + " is not offered by this server.");
 			}
 		}
 
@@ -214,6 +209,24 @@ namespace GameServer
 		JsonNode ReadData(string relative)
 		{
 			return JsonNode.Parse(File.ReadAllText(Path.Combine(mDataFolder, relative)));
+		}
+
+		// The answer that data/api holds under the name, or null.
+		JsonNode FindApi(string name)
+		{
+			string file = Path.Combine(mDataFolder, "api", name + ".json");
+			return File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)) : null;
+		}
+
+		// The answer that data/api holds under the name; without one, the request is answered 404 with the message.
+		JsonNode ReadApi(string name, string missing)
+		{
+			JsonNode answer = FindApi(name);
+			if (answer == null)
+			{
+				throw new ApiException(404, missing);
+			}
+			return answer;
 		}
 	}
 }
