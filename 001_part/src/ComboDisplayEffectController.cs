@@ -15,14 +15,6 @@ public class ComboDisplayEffectController : MonoBehaviour
 
 	QUABERENAction showingAnimation;
 
-	void Start()
-	{
-	}
-
-	void Update()
-	{
-	}
-
 	void OnDestroy()
 	{
 		if (showingAnimation != null) {
