@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static GameSession;
@@ -287,7 +286,7 @@ public class AccountTests : IDisposable
 		bar.gameObject.SendMessage("DidPressProfileButton");
 		// The player reads the view that fades in.
 		FrameLoop.RunUntil(() => false, 0.5f);
-		UISysFontLabelInput nameField = (UISysFontLabelInput)typeof(UserDetailViewController).GetField("nameField", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(detail);
+		UISysFontLabelInput nameField = (UISysFontLabelInput)FieldOf(detail, "nameField").GetValue(detail);
 		Assert.Equal(CurrentProfile.name, nameField.text);
 		nameField.text = " 運営 ";
 		detail.gameObject.SendMessage("DidPressDoneEditingButton");

@@ -66,7 +66,18 @@ public class GameSession : IDisposable
 	// Sets a field that a test cannot reach, or a serialized one as the prefab would.
 	public static void SetField(object target, string name, object value)
 	{
-		target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+		FieldOf(target, name).SetValue(target, value);
+	}
+
+	// The field, its class's own or a base class's.
+	public static FieldInfo FieldOf(object target, string name)
+	{
+		FieldInfo info = null;
+		for (Type type = target.GetType(); info == null; type = type.BaseType)
+		{
+			info = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		}
+		return info;
 	}
 
 	// A widget under its parent, as the prefab would hold it.

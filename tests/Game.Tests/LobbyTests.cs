@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using LitJson;
 using UnityEngine;
 using Xunit;
@@ -267,24 +266,8 @@ public class LobbyTests : IDisposable
 	{
 		T widget = Widget<T>(owner, field);
 		MonoBehaviour target = owner.GetComponents<MonoBehaviour>().Last();
-		Serialize(target, field, FieldOf(target, field).FieldType == typeof(GameObject) ? (object)widget.gameObject : widget);
+		SetField(target, field, FieldOf(target, field).FieldType == typeof(GameObject) ? (object)widget.gameObject : widget);
 		return widget;
-	}
-
-	// The serialized field, its class's own or a base class's.
-	static FieldInfo FieldOf(object target, string field)
-	{
-		FieldInfo info = null;
-		for (Type type = target.GetType(); info == null; type = type.BaseType)
-		{
-			info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-		}
-		return info;
-	}
-
-	static void Serialize(object target, string field, object value)
-	{
-		FieldOf(target, field).SetValue(target, value);
 	}
 
 	static GameObject IconPrefab()
@@ -318,7 +301,7 @@ public class LobbyTests : IDisposable
 			Part<UISprite>(slot, part);
 		}
 		Part<UISysFontLabel>(slot, "dayLabel");
-		Serialize(slot.GetComponent<LoginBonusSlot>(), "iconPrefab", IconPrefab());
+		SetField(slot.GetComponent<LoginBonusSlot>(), "iconPrefab", IconPrefab());
 		SetField(ui, "slotPrefab", Asset(slot));
 
 		Func<string, Type, UnityEngine.Object> title = FrameLoop.loadResource;

@@ -140,7 +140,7 @@ public class MonsterTests : IDisposable
 			SetField(tab, "monsterLibUI", viewer);
 			foreach (string name in new[] { "mMonsterMenuViewGroup", "deckEditUI", "fusionUI", "evolveUI", "saleUI", "cardListUI", "encyclopediaUI" })
 			{
-				FieldInfo field = typeof(MonsterNewTabUIController).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+				FieldInfo field = FieldOf(tab, name);
 				Component screen = Widget<Transform>(tab.gameObject, name).gameObject.AddComponent(field.FieldType);
 				SetField(screen, screen is MonsterNewMenuUIController ? "monsterTabGroup" : "navigationUI", tab);
 				SetField(screen, "viewerUI", viewer);
@@ -152,7 +152,7 @@ public class MonsterTests : IDisposable
 				if (screen is MonsterNewBoxUIController box)
 				{
 					box.mMonsterIconPrefab = card;
-					typeof(MonsterNewBoxUIController).GetField("sortMenuUIPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(box, sortItem);
+					SetField(box, "sortMenuUIPrefab", sortItem);
 					SetField(box, "monsterSortOrders", new[] { MonsterSortOrder.Level });
 					SetField(box, "materialSortOrders", new[] { MaterialSortOrder.Rarity });
 				}
@@ -160,7 +160,7 @@ public class MonsterTests : IDisposable
 			}
 			foreach (string name in new[] { "monsterDeck", "fusionDeck", "evolveDeck", "saleDeck" })
 			{
-				FieldInfo field = typeof(MonsterNewTabUIController).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+				FieldInfo field = FieldOf(tab, name);
 				MonsterDeck deck = (MonsterDeck)Widget<Transform>(tab.gameObject, name).gameObject.AddComponent(field.FieldType);
 				SetField(deck, "slotPivots", Enumerable.Range(0, 5).Select(i => Widget<Transform>(deck.gameObject, "Pivot" + i).gameObject).ToArray());
 				SetField(deck, "slotPrefab", slot);
@@ -202,14 +202,7 @@ public class MonsterTests : IDisposable
 
 	static T Field<T>(object owner, string name)
 	{
-		for (Type type = owner.GetType(); ; type = type.BaseType)
-		{
-			FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (field != null)
-			{
-				return (T)field.GetValue(owner);
-			}
-		}
+		return (T)FieldOf(owner, name).GetValue(owner);
 	}
 
 	// The player takes monsters out of every team in the deck editor.
@@ -403,7 +396,7 @@ public class MonsterTests : IDisposable
 	{
 		mSession.BootToLobby();
 		MonsterNewTabUIController tab = AddTo<MonsterNewTabUIController>("MonsterNewTabUIGroup");
-		typeof(MonsterNewTabUIController).GetField("fusionBaseMonsterData", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(tab, CurrentProfile.GetMonsterDataForUID("m1"));
+		SetField(tab, "fusionBaseMonsterData", CurrentProfile.GetMonsterDataForUID("m1"));
 
 		Call(tab, "EvolveMonsters", "m1", new[] { "t1", "t2", "t4", "t5" });
 		GameSession.Await(() => CurrentProfile.IsMonsterInEncyclopedia("PL0013"), "/monster/evolve");
@@ -485,7 +478,7 @@ public class MonsterTests : IDisposable
 		GachaTabUIController tab = AddTo<GachaTabUIController>("GachaTabGroup");
 		GachaWebViewController webView = AddTo<GachaWebViewController>("GachaWebView");
 		webView.transform.parent = tab.transform;
-		typeof(GachaTabUIController).GetField("gachaWebView", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(tab, webView);
+		SetField(tab, "gachaWebView", webView);
 		FrameLoop.RunFrame();
 
 		tab.ShowGachaWebView();
