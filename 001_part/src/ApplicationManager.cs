@@ -193,7 +193,7 @@ public class ApplicationManager {
 
 		try {
 			var timeZone = TimeZoneInfo.FindSystemTimeZoneById(server_timezone);
-			utc_offset = (timeZone.BaseUtcOffset > TimeSpan.Zero ? "+" : string.Empty) + string.Format("{0:00}:{1:00}", timeZone.BaseUtcOffset.Hours, timeZone.BaseUtcOffset.Minutes);
+			utc_offset = (timeZone.BaseUtcOffset >= TimeSpan.Zero ? "+" : string.Empty) + string.Format("{0:00}:{1:00}", timeZone.BaseUtcOffset.Hours, timeZone.BaseUtcOffset.Minutes);
 		}
 		catch (TimeZoneNotFoundException) {
 			UnityEngine.Debug.Log ("GetUtcOffset: Time zone '" + server_timezone + "' not found.");
