@@ -208,7 +208,7 @@ public class AssetManager {
 		
 		if (AppInfo.tutorialProgress == 0 && Application.loadedLevelName.Equals ("TitleScreen")) {
 			// 始めたばかりで，初回起動の最初の画面では、チュートリアルのアセットのみDL
-			if(!asset.url.Contains("lua"))
+			if(string.IsNullOrEmpty(asset.url) || !asset.url.Contains("lua"))
 				isUpdate = false;
 		}
 		
@@ -253,7 +253,7 @@ public class AssetManager {
 		int total = 0;
 		foreach (AssetJSON asset in mAssetList) {
 			if (AppInfo.tutorialProgress == 0 && Application.loadedLevelName.Equals ("TitleScreen")) {
-				if (asset.url.Contains ("lua")) {
+				if (!string.IsNullOrEmpty (asset.url) && asset.url.Contains ("lua")) {
 					total += asset.size;
 				}
 			} else if (!string.IsNullOrEmpty (asset.url) && IsAssetUpdated (asset)) {
