@@ -28,6 +28,7 @@ public class BPCountController : MonoBehaviour {
 			if (ProfileManager.GetInstance().CalculateCurrentBattlePoint() == 3) {
 				remainTimeLabel.enabled = false;
 				remainTimeTitle.enabled = false;
+				UpdateCount();
 				break;
 			} else {
 				int seconds =  ProfileManager.GetInstance().CalculateRecoveryBattleInterval();
