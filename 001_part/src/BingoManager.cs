@@ -282,7 +282,7 @@ public class BingoCardData
 			(item1, item2) =>
 			{
 				if (item1.x == item2.x && item1.y == item2.y) {	return 0;	}
-				if (item1.x < item2.x || item1.y < item2.y) {	return -1; }
+				if (item1.y < item2.y || (item1.y == item2.y && item1.x < item2.x)) {	return -1; }
 				return 1;
 			}
 		);
