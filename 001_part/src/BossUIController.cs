@@ -28,6 +28,7 @@ public class BossUIController : MonoBehaviour
 	public GameObject                   mBossTransitionFog;                         //Animation reference
 	public GameObject                   mBossEntryBackground;                       //Animation reference
 	public GameObject                   mBossEntryForeground;                       //Animation reference
+	GameObject                          mBossEntryForegroundSource;                 //prefab used for mBossEntryForeground
 
 	public GameObject                   mBossNameKanaPrefab;                        //Dynamic 
 	public GameObject                   mBossNamePrefab;                            //Dynamic
@@ -200,8 +201,8 @@ public class BossUIController : MonoBehaviour
         this.gameObject.SetActive(true);
 		mbFinished = false;
 		
-		// These instances are created once and then kept. The raid state and boss count at first
-		// creation decide which prefabs are used.
+		// These instances are created once and then kept. The raid state at first creation decides
+		// the background prefab; the foreground is created again when its prefab changes.
 		if(mBossEntryBackground == null)
 		{
 			//create at pivot
@@ -217,13 +218,21 @@ public class BossUIController : MonoBehaviour
 			mBossEntryBackground.GetComponent<SsSprite>().PlayCount = 1;
 		}
 
+		// Indexed by boss count minus one, so 2 bosses use element 1. monsterIDs must hold at
+		// least one ID.
+		var foreground = Labyrinth.GetInstance().IsRaid() ? raidForegroundAnimationPrefab : normalForegroundAnimationPrefabs[monsterIDs.Count - 1];
+		if(mBossEntryForeground != null && mBossEntryForegroundSource != foreground)
+		{
+			Destroy(mBossEntryForeground);
+			mBossEntryForeground = null;
+			partTransforms.Clear();
+		}
+
 		if(mBossEntryForeground == null)
 		{
-		    // Indexed by boss count minus one, so 2 bosses use element 1. monsterIDs must hold at
-		    // least one ID.
-		    var foreground = Labyrinth.GetInstance().IsRaid() ? raidForegroundAnimationPrefab : normalForegroundAnimationPrefabs[monsterIDs.Count - 1];
 			GameObject animObj = Instantiate(foreground) as GameObject;
 			mBossEntryForeground = animObj;
+			mBossEntryForegroundSource = foreground;
 			
 			mBossEntryForeground.transform.parent = foregroundAnimationPivot.transform;
 			mBossEntryForeground.transform.localScale = foreground.transform.localScale;
