@@ -131,9 +131,21 @@ public class BotManager
             },
             (NetworkResponse response) =>
             {
-                // A failed list fetch re-sends at once with no alert; cancel is only passed along
-                // and is not called on this path.
-                RetryUpdateBotListRequest(success, cancel);
+                // A failed list fetch shows an alert; the user can re-send it or cancel.
+                PLNetworkManager.ShowNetworkErrorAlertView(
+                    "通信に失敗しました",
+                    response.error,
+                    () => 
+                    {
+                        RetryUpdateBotListRequest(success, cancel);
+                    },
+                    () => 
+                    {
+                        if (cancel != null)
+                        {
+                            cancel();
+                        }
+                    });
             });
     }
     
@@ -201,7 +213,20 @@ public class BotManager
             },
             (NetworkResponse response) => 
             {
-                RetryShowBotRequest(user_id, success, cancel);
+                PLNetworkManager.ShowNetworkErrorAlertView(
+                    "通信に失敗しました",
+                    response.error,
+                    () => 
+                    {
+                        RetryShowBotRequest(user_id, success, cancel);
+                    },
+                    () => 
+                    {
+                        if (cancel != null)
+                        {
+                            cancel();
+                        }
+                    });
             });
     }
 
