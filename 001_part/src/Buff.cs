@@ -83,6 +83,8 @@ public class Buff
         mHealthAdd = float.Parse( inBuffSerialize.mHealthAdd );
         mbPercentage = inBuffSerialize.mbPercentage;
         mItemID = inBuffSerialize.mItemID;
+        mEffectPrefabName = inBuffSerialize.mEffectPrefabName;
+        mbIsPassiveBonus = inBuffSerialize.mbIsPassiveBonus;
         mbInvisible = inBuffSerialize.mbInvisible;
         mIsHideStateIconLabel = inBuffSerialize.mIsHideStateIconLabel;
         mbIsKey = inBuffSerialize.mbIsKey;
