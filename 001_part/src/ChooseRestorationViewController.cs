@@ -93,9 +93,10 @@ public class ChooseRestorationViewController : GameUIController
 			GameUIUtility.SetAlphaRecursively(this.overlay, 1f);
 			GameUIUtility.SetAlphaRecursively(this.content, 1f);
 			this.content.transform.localScale = Vector3.one;
+			if(didFinishDelegate != null)	didFinishDelegate();
 		}
 		
-		// In the non-animated path didFinishDelegate is never called.
+		// In the non-animated path didFinishDelegate is called at once.
 		base.Show(animated);
 	}
 	
@@ -123,6 +124,7 @@ public class ChooseRestorationViewController : GameUIController
 			});
 		}else{
 			gameObject.SetActive(false);
+			if(didFinishDelegate != null)	didFinishDelegate();
 		}
 		
 		base.Hide(animated);
