@@ -76,6 +76,7 @@ public class CommonIcon: MonoBehaviour {
 				Destroy(child.gameObject);
 			}
 		}
+		texture = null; sprite = null; card = null;
 	}
 	
 	/// <summary>
