@@ -137,6 +137,8 @@ public class ConfirmViewController : GameUIController {
 
 			gameObject.SetActive(false);
 
+			GameUIButton.UnblockAllButtons();
+
 			if (didFinishDelegate != null) {
 				didFinishDelegate();
 			}
