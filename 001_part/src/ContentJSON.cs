@@ -129,9 +129,10 @@ public class Content
 		}
 
 		List<string> stringList = new List<string>();
+		string requestedFormat = format;
 
 		if (content.inventories != null) {
-			format = string.IsNullOrEmpty(format) ? "{name}×{amount}" : format;
+			format = string.IsNullOrEmpty(requestedFormat) ? "{name}×{amount}" : requestedFormat;
 			foreach (InventoryJSON inventory in content.inventories) {
 				// Every master_id is expected to resolve to a master record, since its name is
 				// read straight from the result.
@@ -168,7 +169,7 @@ public class Content
 					typesOfMonsterCounts.Add(monsterID, 1);
 				}
 			}
-			format = string.IsNullOrEmpty(format) ? "{name}×{amount}" : format;
+			format = string.IsNullOrEmpty(requestedFormat) ? "{name}×{amount}" : requestedFormat;
 			foreach (string typesOfMonster in typesOfMonsters) {
 				MonsterArchetype monsterArchetype = MonsterManager.GetInstance().GetMonsterArchetypeFromID(typesOfMonster);
 				// A kind given once shows the bare name. Two or more use the format with the
@@ -207,7 +208,7 @@ public class Content
 					typesOfMaterialCounts.Add(materialID, 1);
 				}
 			}
-			format = string.IsNullOrEmpty(format) ? "{name}×{amount}" : format;
+			format = string.IsNullOrEmpty(requestedFormat) ? "{name}×{amount}" : requestedFormat;
 			foreach (string typesOfMaterial in typesOfMaterials) {
 				MaterialArchetype materialArchetype = MonsterManager.GetInstance().GetMaterialArchetypeFromID(typesOfMaterial);
 				if (typesOfMaterialCounts[typesOfMaterial] >= 2) {
@@ -223,7 +224,7 @@ public class Content
 
 		// Scalar rewards appear only when positive.
 		if (content.stone > 0) {
-			format = string.IsNullOrEmpty(format) ? "{name} {amount}個" : format;
+			format = string.IsNullOrEmpty(requestedFormat) ? "{name} {amount}個" : requestedFormat;
 			stringList.Add(TextFormatter.Format(format, new object[] {
 				"name", "賢者の石",
 				"amount", string.Format("{0:#,0}", content.stone)
@@ -231,7 +232,7 @@ public class Content
 		}
 
 		if (content.friend_point > 0) {
-			format = string.IsNullOrEmpty(format) ? "{name} {amount}枚" : format;
+			format = string.IsNullOrEmpty(requestedFormat) ? "{name} {amount}枚" : requestedFormat;
 			stringList.Add(TextFormatter.Format(format, new object[] {
 				"name", "錬成コイン",
 				"amount", string.Format("{0:#,0}", content.friend_point)
@@ -239,7 +240,7 @@ public class Content
 		}
 
 		if (content.exp > 0) {
-			format = string.IsNullOrEmpty(format) ? "{name} {amount}ポイント" : format;
+			format = string.IsNullOrEmpty(requestedFormat) ? "{name} {amount}ポイント" : requestedFormat;
 			stringList.Add(TextFormatter.Format(format, new object[] {
 				"name", "EXP",
 				"amount", string.Format("{0:#,0}", content.exp)
@@ -247,7 +248,7 @@ public class Content
 		}
 
 		if (content.gold > 0) {
-			format = string.IsNullOrEmpty(format) ? "{name} {amount}ゴールド" : format;
+			format = string.IsNullOrEmpty(requestedFormat) ? "{name} {amount}ゴールド" : requestedFormat;
 			stringList.Add(TextFormatter.Format(format, new object[] {
 				"name", "ゴールド",
 				"amount", string.Format("{0:#,0}", content.gold)
@@ -255,7 +256,7 @@ public class Content
 		}
 
 		if (content.stamina > 0) {
-			format = string.IsNullOrEmpty(format) ? "{name} {amount}ポイント" : format;
+			format = string.IsNullOrEmpty(requestedFormat) ? "{name} {amount}ポイント" : requestedFormat;
 			stringList.Add(TextFormatter.Format(format, new object[] {
 				"name", "スタミナ",
 				"amount", string.Format("{0:#,0}", content.stamina)
@@ -263,7 +264,7 @@ public class Content
 		}
 
 		if (content.monsterbox > 0) {
-			format = string.IsNullOrEmpty(format) ? "{name} {amount}体" : format;
+			format = string.IsNullOrEmpty(requestedFormat) ? "{name} {amount}体" : requestedFormat;
 			stringList.Add(TextFormatter.Format(format, new object[] {
 				"name", "モンスターの所持上限",
 				"amount", string.Format("{0:#,0}", content.monsterbox)
@@ -271,7 +272,7 @@ public class Content
 		}
 
 		if (content.materialbox > 0) {
-			format = string.IsNullOrEmpty(format) ? "{name} {amount}個" : format;
+			format = string.IsNullOrEmpty(requestedFormat) ? "{name} {amount}個" : requestedFormat;
 			stringList.Add(TextFormatter.Format(format, new object[] {
 				"name", "進化素材の所持上限",
 				"amount", string.Format("{0:#,0}", content.materialbox)
