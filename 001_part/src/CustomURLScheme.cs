@@ -186,11 +186,13 @@ public class CustomURLScheme
                 	// お知らせ画面を開く
                     return Type.ShowNews;
 
-                // Both "present" and "gacha" map to ReceivePresent.
+                // "present" maps to ReceivePresent and "gacha" maps to DrawGacha.
                 case "present":
-                case "gacha":
                     // 受け取り
                     return Type.ReceivePresent;
+
+                case "gacha":
+                    return Type.DrawGacha;
 
                 case "shop":
                     // 購入
