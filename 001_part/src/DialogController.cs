@@ -211,7 +211,7 @@ public class DialogController : MonoBehaviour
 	{
 		// Group 1 is the text before a tag, group 2 is the tag name and group 4 is its optional
 		// argument.
-		Regex re = new Regex("(.*?){(T|/?Color|Speed|Clear|Shout|W|Face)(=([^}]+))?}");
+		Regex re = new Regex("(.*?){(T|/?Color|Speed|Clear|Shout|W|Face)(=([^}]+))?}", RegexOptions.Singleline);
 		int pos = 0;
 		// The pos == 0 condition lets an empty message still enqueue one step with the original
 		// action.
