@@ -724,7 +724,7 @@ public class DialogUIController : MonoBehaviour {
             anchor = match.Groups[1].Value;
         }
         for(var i = 0; i < messageAnchorIndices.Count; i++) {
-            messageAnchorIndices[i] -= index + anchor.Length;
+            messageAnchorIndices[i] -= index - anchor.Length;
         }
         return anchor + text.Substring(index);
     }
@@ -810,8 +810,8 @@ public class DialogUIController : MonoBehaviour {
                     index = messageAnchorIndices[0];
                     if(index >= 0 && index <= messageLabel.Text.Length - 1) {
                         messageLabel.Text = CutDecoratedTextBeforeIndex(messageLabel.Text, index);
-                        messageAnchorIndices.RemoveAt(0);
                     }
+                    messageAnchorIndices.RemoveAt(0);
                 }
             }
             prevMessageLabelHeight = messageLabel.transform.localScale.y;
@@ -1538,15 +1538,17 @@ public class DialogUIController : MonoBehaviour {
         // 差分キャラを表示する
         var otherCharacterLayer = GetOtherCharacterLayer(arguments, true, true);
 
-        var animated = !BoolFromArgument(arguments, "immediate");
+        if(otherCharacterLayer != null) {
+            var animated = !BoolFromArgument(arguments, "immediate");
 
-        SetCharacterOffset(otherCharacterLayer.anchor.gameObject, arguments, animated);
-        SetCharacterScale(otherCharacterLayer.pivot, arguments, animated);
-        // The image loads in the background, and the step does not wait for it.
-        SetCharacterTexture(otherCharacterLayer.texture, arguments,
-                            delegate {
-                            });
-        SetCharacterColor(otherCharacterLayer.anchor.gameObject, arguments, animated);
+            SetCharacterOffset(otherCharacterLayer.anchor.gameObject, arguments, animated);
+            SetCharacterScale(otherCharacterLayer.pivot, arguments, animated);
+            // The image loads in the background, and the step does not wait for it.
+            SetCharacterTexture(otherCharacterLayer.texture, arguments,
+                                delegate {
+                                });
+            SetCharacterColor(otherCharacterLayer.anchor.gameObject, arguments, animated);
+        }
         FinishActionIfNecessary(arguments);
     }
 
