@@ -46,6 +46,7 @@ public class Enemy : TileObject
 	public bool mbAttacking;
 
 	private List<Buff> mBuffs = new List<Buff>();
+	private bool mbUpdatingWaitTime;
 
 	protected int mAppearMonsterID = -1;
 
@@ -916,6 +917,7 @@ public class Enemy : TileObject
 		
 		// The loop runs backward so that RemoveAt does not skip the next buff. AddHealth here can
 		// wake the enemy.
+		mbUpdatingWaitTime = true;
 		for( int i= mBuffs.Count - 1; i >= 0; i-- ) 
 		{
 			if( mBuffs[i].mHealthAdd > 0f || mBuffs[i].mHealthAdd < 0f )
@@ -977,6 +979,7 @@ public class Enemy : TileObject
 			}
 		}
 
+		mbUpdatingWaitTime = false;
 		mBuffs.TrimExcess();
 		UpdateBuffIcons();
 		UpdateLabels();
@@ -2045,7 +2048,7 @@ public class Enemy : TileObject
 		{
         	isWake = WakeEnemy();
 
-            if (isWake)
+            if (isWake && !mbUpdatingWaitTime)
             {
                 mCurrentWaitTime += 1;
             }
@@ -2412,7 +2415,7 @@ public class Enemy : TileObject
         // This runs one full turn tick (countdown and buffs) for an enemy that this call woke.
         if (this.mHealth > 0)
         {
-            if (isWake)
+            if (isWake && !mbUpdatingWaitTime)
             {
                 UpdateWaitTime();
             }
