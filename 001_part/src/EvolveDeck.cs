@@ -457,6 +457,9 @@ public class EvolveDeck : MonsterDeck
       GameUIUtility.SetAlphaRecursively( removeButton, 1.0f );
       GameUIUtility.SetAlphaRecursively( fuseeMaterialMessage, 1.0f );
       fuseeMaterialMessage.SetActive(true);
+      if( didFinishDelegate != null ) {
+        didFinishDelegate();
+      }
     }
   }
 
@@ -497,6 +500,9 @@ public class EvolveDeck : MonsterDeck
       removeButton.SetActive(false);
       GameUIUtility.SetAlphaRecursively( baseMonsterMessage, 1.0f );
       GameUIUtility.SetAlphaRecursively( fuseeMaterialMessage, 0.001f );
+      if( didFinishDelegate != null ) {
+        didFinishDelegate();
+      }
     }
   }
 
@@ -523,9 +529,15 @@ public class EvolveDeck : MonsterDeck
         ( delegate
           {
             fuseeMaterialMessage.SetActive(false);
+            if( didFinishDelegate != null ) {
+              didFinishDelegate();
+            }
           });
     }else {
       fuseeMaterialMessage.SetActive(false);
+      if( didFinishDelegate != null ) {
+        didFinishDelegate();
+      }
     }
   }
 
@@ -554,11 +566,17 @@ public class EvolveDeck : MonsterDeck
             fuseeSlots.gameObject.SetActive(false);
             if (!isShowBaseMonsterIndicator)
                 fuseeMaterialMessage.SetActive(false);
+            if( didFinishDelegate != null ) {
+              didFinishDelegate();
+            }
           });
     } else {
       fuseeSlots.gameObject.SetActive(false);
       GameUIUtility.SetAlphaRecursively( fuseeMaterialMessage, toAlpha );
       fuseeMaterialMessage.SetActive(isShowBaseMonsterIndicator);
+      if( didFinishDelegate != null ) {
+        didFinishDelegate();
+      }
     }
   }
 
