@@ -77,9 +77,9 @@ public class FogParticleUnit : MonoBehaviour {
         // the gathering point uses 50–100% of collapseRange around the player.
         this.expandTarget += (new Vector3(Random.Range(-100f,100f), Random.Range(-100f,100f),0)).normalized * expandRange * Random.Range(0.1f,1f);
         this.collapseTarget += (new Vector3(Random.Range(-100f,100f), Random.Range(-100f,100f),0)).normalized * collapseRange * Random.Range(0.5f,1f);
-        // Destroys the parent emitter, with all its particles, once this particle's full run plus
-        // 0.5 s has passed.
-        Destroy(transform.parent.gameObject, expandTime + floatingTime + collapseTime + initialRandomDeflection + 0.5f);
+        // Destroys the parent emitter, with all its particles, once the longest possible particle run
+        // (full wait, float time at its +20% jitter) plus 0.5 s has passed.
+        Destroy(transform.parent.gameObject, expandTime + Mathf.Max(0f, floatingTime) * 1.2f + collapseTime + randomDeflection + 0.5f);
         transform.localScale = Vector3.one * initialScale;
     }
     
