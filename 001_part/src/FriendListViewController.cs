@@ -132,6 +132,9 @@ public class FriendListViewController : GameUIController
 				}
 			},
 			() => {
+				if (didFailDelegate != null) {
+					didFailDelegate();
+				}
 			}
 		);
 	}
