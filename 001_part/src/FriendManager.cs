@@ -278,7 +278,11 @@ public class FriendManager
         {
             LitJson.JsonData json = LitJson.JsonMapper.ToObject(response.result);
 				if (!json.Keys.Contains("friendships"))
+				{
+				if (success != null)
+					success(new Friendship[0]);
 				return;
+				}
 			
 			FriendshipJSONContainer[] containers = LitJson.JsonMapper.ToObject<FriendshipJSONContainer[]>(json["friendships"].ToJson());
 			foreach (FriendshipJSONContainer container in containers)
@@ -332,7 +336,7 @@ public class FriendManager
             if (enabled)
             {
                 LitJson.JsonData json = LitJson.JsonMapper.ToObject(response.result);
-                if (json["succeed"] != null)
+                if (json.Keys.Contains("succeed") && json["succeed"] != null)
                     enabled = (bool)json["succeed"];
             }
 
@@ -491,7 +495,7 @@ public class FriendManager
             if (enabled)
             {
                 LitJson.JsonData json = LitJson.JsonMapper.ToObject(response.result);
-                if (json["succeed"] != null)
+                if (json.Keys.Contains("succeed") && json["succeed"] != null)
                     enabled = (bool)json["succeed"];
             }
             
@@ -563,7 +567,7 @@ public class FriendManager
     private void SetPendingIds(NetworkResponse response)
     {
         LitJson.JsonData json = LitJson.JsonMapper.ToObject(response.result);
-        if (json["ids"] == null)
+        if (!json.Keys.Contains("ids") || json["ids"] == null)
             return;
         for (int i = 0; i < json["ids"].Count; i ++)
         {
@@ -623,7 +627,10 @@ public class FriendManager
             SetPending(request.response);
             // Looked up by the requested pendingID while SetPending stores under pending.user.id,
             // so the two must be equal.
-            success(mPendings[pendingID]);
+            if (mPendings.ContainsKey(pendingID))
+                success(mPendings[pendingID]);
+            else if (cancel != null)
+                cancel();
 
         }, (response) =>
         {
@@ -753,7 +760,11 @@ public class FriendManager
         {
             LitJson.JsonData json = LitJson.JsonMapper.ToObject(response.result);
             if (!json.Keys.Contains("pendings"))
+            {
+                if (success != null)
+                    success(new Pending[0]);
                 return;
+            }
 
             PendingJSONContainer[] containers = LitJson.JsonMapper.ToObject<PendingJSONContainer[]>(json["pendings"].ToJson());
             foreach (PendingJSONContainer container in containers)
