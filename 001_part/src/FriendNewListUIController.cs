@@ -163,7 +163,12 @@ public class FriendNewListUIController : GameUIController
 				didSucceedDelegate(new List<object>(friends));
 			}},
 			() =>
-			{}
+			{
+				if(didFailDelegate != null)
+				{
+					didFailDelegate();
+				}
+			}
 		);
 	}
 
