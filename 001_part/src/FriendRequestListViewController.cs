@@ -26,9 +26,9 @@ public class FriendRequestListViewController : FriendListViewController
 		this.GetFriendList(delegate (List<object> friendList) {
 			// The page turns before the null check, so it turns even when there are no requests.
 			this.bookUI.TurnToNextPage(1, 0.1f, delegate {
-				// A null list only shows the alert and finishes. This view is never activated and
+				// A null or empty list only shows the alert and finishes. This view is never activated and
 				// SetUp is never called.
-				if (friendList == null) {
+				if (friendList == null || friendList.Count == 0) {
 					QUABERENAlertView.Show(
 						string.Empty, 
 						"フレンドリクエストがありません。", 
