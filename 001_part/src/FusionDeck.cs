@@ -490,9 +490,13 @@ public class FusionDeck : MonsterDeck {
 			float duration = 0.3f;
 			showingFuseeSlotsAnimation = QUABERENActionSet.Action(new QUABERENAction[] {
 				QUABERENActionNGUITweenColorAlphaRecursive.ActionTo(fuseeMonsterMessage, duration, .001f)
-			}).Play(delegate() { fuseeMonsterMessage.SetActive(false); });
+			}).Play(delegate() {
+				fuseeMonsterMessage.SetActive(false);
+				if (didFinishDelegate != null) { didFinishDelegate(); }
+			});
 		} else {
 			fuseeMonsterMessage.SetActive(false);
+			if (didFinishDelegate != null) { didFinishDelegate(); }
 		}
 	}
 
@@ -516,10 +520,12 @@ public class FusionDeck : MonsterDeck {
 			showingFuseeSlotsAnimation.Play(delegate() {
 				fuseeSlots.gameObject.SetActive(false);
 				if (!isShowBaseMonsterIndicator) { fuseeMonsterMessage.SetActive(false); }
+				if (didFinishDelegate != null) { didFinishDelegate(); }
 			});
 		} else {
 			fuseeSlots.gameObject.SetActive(false);
 			GameUIUtility.SetAlphaRecursively(fuseeMonsterMessage, alpha);
+			if (didFinishDelegate != null) { didFinishDelegate(); }
 		}
 	}
 	
