@@ -19,7 +19,7 @@ public class GBBuffDefense : GBBuff
 		
         // An existing buff from the same skill is removed and its remaining turns carried over, so
         // recasting extends it rather than stacking. Example: 2 left plus 3 new gives 5.
-        for (int i = 0; i < e.buffs.Count; ++i)
+        for (int i = 0; e != null && i < e.buffs.Count; ++i)
             {
                 Buff b = e.buffs[i];
                 if (b.mSkillID == GetSkillID())
