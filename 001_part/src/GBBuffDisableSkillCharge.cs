@@ -18,6 +18,7 @@ public class GBBuffDisableSkillCharge : GBBuff
 			selectTarget  = (SelectTarget)(int)System.Enum.Parse(typeof(SelectTarget), split[0]);
 			split = split[1].Split(',');
 		} catch {
+			selectTarget = SelectTarget.None;
 			split = paramJson.Split(',');
 		}
 		turns = int.Parse(split[0]);
