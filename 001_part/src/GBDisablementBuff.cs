@@ -21,6 +21,9 @@ public class GBDisablementBuff : GBBuff
 		selectTarget = SelectTarget.None;
 		try
 		{
+			int leadingNumber;
+			if (int.TryParse(pPars[0], out leadingNumber))
+				throw new FormatException();
 			selectTarget = (SelectTarget)(int)Enum.Parse(typeof(SelectTarget), pPars[0]);
 			pPars = pPars[1].Split(new char[]{','});
 		}
