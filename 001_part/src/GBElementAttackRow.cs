@@ -54,23 +54,31 @@ public class GBElementAttackRow : GBElementAttackAll{
 			}
 			thisTile = labyrinth.selectedObject.GetComponent<Enemy>().parentTile;
 		}else if( labyrinth.mSelectTarget == SelectTarget.Tile ){
+			if( labyrinth.selectedObject == null ){
+				PlayNextCommand();
+				return;
+			}
 			thisTile = labyrinth.selectedObject.GetComponent<Tile>();
 		}else{
 			thisTile = Player.GetInstance().GetCurrentTile();
 		}
 
 
+		List<Enemy> targetEnemies = new List<Enemy>();
+		
 		//all enemies in the column
 		for( int i = 0; i < 5; i ++ ){
 			// Tiles are read directly, without referenceTile, and all five rows are covered
 			// whatever numRows is.
 			Tile t = labyrinth.mTiles[ i, thisTile.col ].GetComponent<Tile>();
 			if( t.GetObjectsOfType( TileObjectType.Enemy ).Count > 0 ){
-				t.GetObjectsOfType( TileObjectType.Enemy )[ 0 ].GetComponent<Enemy>().AddHealth( -attackDamage, true, element, true, 0, GetSkillID() );
+				Enemy columnEnemy = t.GetObjectsOfType( TileObjectType.Enemy )[ 0 ].GetComponent<Enemy>();
+				if( targetEnemies.Contains( columnEnemy ) == false ){
+					targetEnemies.Add( columnEnemy );
+				}
 			}
 		}
 		
-		List<Enemy> targetEnemies = new List<Enemy>();
 		List<Tile> targetTiles			= new List<Tile>();
 		
 		int currentCol = thisTile.col;
