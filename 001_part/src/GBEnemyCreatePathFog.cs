@@ -46,7 +46,7 @@ public class GBEnemyCreatePathFog : GambitCommand
 
         // Every tile on the closest path is fogged except the enemy's anchor and the start tile.
         List<GameObject> surroundingTiles = Labyrinth.GetInstance().GetClosestPath(playerTile, Player.GetInstance().GetCurrentTile().gameObject);
-        Debug.LogWarning("surroundingTiles count = " + surroundingTiles.Count);
+        Debug.LogWarning("surroundingTiles count = " + (surroundingTiles != null ? surroundingTiles.Count : 0));
 
         if (surroundingTiles != null)
         {
