@@ -51,7 +51,7 @@ public class GBMoveTargetToRandom : GambitCommand {
 				Enemy enemy = Labyrinth.GetInstance().selectedObject.GetComponent<Enemy>();
 				// Only 1x1 enemies are moved. A larger one gets a popup and the chain continues
 				// with nothing moved.
-				if (enemy.GetArchetype().mWidth > 1 || enemy.GetArchetype().mHeight > 1) {
+				if (enemy != null && (enemy.GetArchetype().mWidth > 1 || enemy.GetArchetype().mHeight > 1)) {
 					
 					InGameUIController.GetInstance().ShowPopup(string.Empty, "敵モンスターが大きすぎて動かせない！");
 					
@@ -90,14 +90,13 @@ public class GBMoveTargetToRandom : GambitCommand {
 					tile.mTileData.ct = cloneTile.mTileData.ct;
 					
 					
-					// These resets must follow the copy above, or the new tile would get the empty
-					// values.
-					cloneTile.mbHasKey = false;
-					cloneTile.mTileData.dI = string.Empty;
-					cloneTile.mTileData.dS = string.Empty;
-					cloneTile.mTileData.dM = string.Empty;
-					cloneTile.mTileData.dG = 0;
-					cloneTile.mTileData.ct = "normal";
+					// These resets clear the old tile once its values are handed to the new tile.
+					targetTile.mbHasKey = false;
+					targetTile.mTileData.dI = string.Empty;
+					targetTile.mTileData.dS = string.Empty;
+					targetTile.mTileData.dM = string.Empty;
+					targetTile.mTileData.dG = 0;
+					targetTile.mTileData.ct = "normal";
 					
 					
 					emptyTileList[randomIndex].GetComponent<Tile>().objectStack.Add(enemy.gameObject);
