@@ -18,6 +18,7 @@ public class GBMoveToRandomOpen : GambitCommand {
 	
 	public override void PlayAction() {
 		bStarted = false;
+		tweenTime = 0.0f;
 	}
 	
 	private void Move() {
@@ -79,12 +80,12 @@ public class GBMoveToRandomOpen : GambitCommand {
 					
 					// These resets must follow the copy above, or the new tile would get the empty
 					// values.
-					cloneTile.mbHasKey = false;
-					cloneTile.mTileData.dI = string.Empty;
-					cloneTile.mTileData.dS = string.Empty;
-					cloneTile.mTileData.dM = string.Empty;
-					cloneTile.mTileData.dG = 0;
-					cloneTile.mTileData.ct = "normal";
+					currentTile.mbHasKey = false;
+					currentTile.mTileData.dI = string.Empty;
+					currentTile.mTileData.dS = string.Empty;
+					currentTile.mTileData.dM = string.Empty;
+					currentTile.mTileData.dG = 0;
+					currentTile.mTileData.ct = "normal";
 					
 					
 					emptyTileList[randomIndex].GetComponent<Tile>().objectStack.Add(gameObject);
