@@ -16,7 +16,7 @@ public class GBPlayerHealthAttack : GBBuff {
 		int monsterHealth = 0;
 		
 		if (gameObject.GetComponent<Monster>()) {
-			monsterHealth = gameObject.GetComponent<Player>().health;
+			monsterHealth = Player.GetInstance().health;
 		} else if (gameObject.GetComponent<Enemy>()) {
 			monsterHealth = gameObject.GetComponent<Enemy>().health;
 		}
