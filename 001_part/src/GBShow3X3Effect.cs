@@ -31,9 +31,9 @@ public class GBShow3X3Effect : GambitCommand {
 			isRequredSound = false;
 		}
 		base.InitParams( paramJson );
-		// The whole string is parsed, so "3,true" fails the int parse and "3" is looked up as an
+		// The first sub-parameter is parsed as an index; otherwise it is looked up as an
 		// ID.
-		if (int.TryParse (paramJson, out index)) {
+		if (int.TryParse (subParams [0], out index)) {
 						resource = GambitEffectManager.GetInstance ().GetEntryByIndex (index).effectObject;
 				} else {
 						resource = GambitEffectManager.GetInstance ().GetEntryByID (subParams [0]).effectObject;
