@@ -11,7 +11,7 @@ public class GBShowAllEnemyEffect : GambitCommand {
 	public GBShowAllEnemyEffect () {}
 	
 	/// <summary>
-	/// Params are "effect index or ID, sound flag". "3,true" is looked up as ID "3", and only
+	/// Params are "effect index or ID, sound flag". "3,true" is looked up as index 3, and only
 	/// lowercase "true" enables sound.
 	/// </summary>
 	public override void InitParams(string paramJson){
@@ -31,7 +31,7 @@ public class GBShowAllEnemyEffect : GambitCommand {
 			isRequredSound = false;
 		}
 		base.InitParams( paramJson );
-		if (int.TryParse (paramJson, out index)) {
+		if (int.TryParse (subParams [0], out index)) {
 						resource = GambitEffectManager.GetInstance ().GetEntryByIndex (index).effectObject;
 				} else {
 						resource = GambitEffectManager.GetInstance ().GetEntryByID (subParams [0]).effectObject;
