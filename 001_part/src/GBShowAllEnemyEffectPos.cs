@@ -104,8 +104,8 @@ public class GBShowAllEnemyEffectPos : GambitCommand
 		{
 			Tile component2 = list[i].GetComponent<Tile>();
 			Vector3 a = Vector3.zero;
-			Enemy component3 = component2.GetComponent<Enemy>();
-			if (component3 == null)
+			Enemy component3 = list[i].GetComponent<Enemy>();
+			if (component3 == null && component2 != null)
 			{
 				// A tile without its own Enemy uses its first enemy object; this throws if there
 				// is none.
@@ -117,7 +117,7 @@ public class GBShowAllEnemyEffectPos : GambitCommand
 			}
 			else
 			{
-				a = component2.transform.localPosition;
+				a = list[i].transform.localPosition;
 			}
 			a.z = 0f;
 			a.x += this.posAddX;
