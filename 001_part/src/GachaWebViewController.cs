@@ -19,7 +19,7 @@ public class GachaWebViewController : WebViewController
 	void Update()
 	{
 		// ESCキーが押された場合：最初のガチャ後か否か
-		if( Input.GetKey( KeyCode.Escape ) &&
+		if( Input.GetKeyDown( KeyCode.Escape ) &&
 			// 最初のガチャは実行しないと進めない
 			PLLuaManager.GetInstance() != null && PLLuaManager.GetInstance().GetBoolValue( "Flag.isGachaTutorialEnded", false ) &&
 			// 現在ガチャ表示中

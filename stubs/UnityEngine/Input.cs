@@ -25,6 +25,11 @@ namespace UnityEngine
 			return false;
 		}
 
+		public static bool GetKeyDown(KeyCode key)
+		{
+			return false;
+		}
+
 		public static bool GetMouseButton(int button)
 		{
 			return false;
