@@ -1,6 +1,14 @@
 public class GameUIController : UnityEngine.MonoBehaviour {
     private GameUILayout layout;
     private QUABERENAction enablingAnimation;
+    private bool hideOffsetFlipped;
+
+    private void RestoreHideOffset() {
+        if (hideOffsetFlipped) {
+            layout.hideOffset = -layout.hideOffset;
+            hideOffsetFlipped = false;
+        }
+    }
     [UnityEngine.SerializeField] private UnityEngine.Color enabledColor = UnityEngine.Color.white;
     [UnityEngine.SerializeField] private UnityEngine.Color disabledColor = UnityEngine.Color.gray;
     
@@ -36,6 +44,7 @@ public class GameUIController : UnityEngine.MonoBehaviour {
                 return;
             }
         }
+        RestoreHideOffset();
         // An animated show blocks all buttons until the layout reports it is done.
         if (animated) {
             GameUIButton.BlockAllButtons();
@@ -59,6 +68,7 @@ public class GameUIController : UnityEngine.MonoBehaviour {
         if (animated) {
             GameUIButton.BlockAllButtons();
         }
+        RestoreHideOffset();
         layout.Hide(animated, () => {
             if (animated) {
                 GameUIButton.UnblockAllButtons();
@@ -78,10 +88,12 @@ public class GameUIController : UnityEngine.MonoBehaviour {
         if (animated) {
             GameUIButton.BlockAllButtons();
         }
-        // Flips hideOffset just for this hide. It is flipped back only in the completion callback.
+        // Flips hideOffset just for this hide. It is flipped back in the completion callback or before the next Show or Hide.
+        RestoreHideOffset();
         layout.hideOffset = -layout.hideOffset;
+        hideOffsetFlipped = true;
         layout.Hide(animated, () => {
-            layout.hideOffset = -layout.hideOffset;
+            RestoreHideOffset();
             if (animated) {
                 GameUIButton.UnblockAllButtons();
             }
