@@ -72,10 +72,10 @@ public class GameUIHorizontalScrollViewController : GameUIController {
 	public void ScrollTo(float x) {
 		DisableScrolling();
 		scrollView.transform.localPosition = new Vector3(x, scrollView.transform.localPosition.y, scrollView.transform.localPosition.z);
-		// The clip center is set to the negated panel position, while width and height are kept.
+		// The clip center is set to the marker midpoint relative to the panel, while width and height are kept.
 		scrollView.clipRange = new Vector4(
-			-scrollView.transform.localPosition.x,
-			-scrollView.transform.localPosition.y,
+			(clipTopLeft.transform.localPosition.x + clipBottomRight.transform.localPosition.x) / 2 - scrollView.transform.localPosition.x,
+			(clipTopLeft.transform.localPosition.y + clipBottomRight.transform.localPosition.y) / 2 - scrollView.transform.localPosition.y,
 			scrollView.clipRange.z,
 			scrollView.clipRange.w);
 		EnableScrolling();
