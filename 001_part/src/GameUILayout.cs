@@ -231,7 +231,7 @@ public class GameUILayout : MonoBehaviour {
 		transform.localScale = new Vector3(width, height, transform.localScale.z);
 		BoxCollider collider = GetComponent<BoxCollider>();
 		if(collider != null && resizeCollider) {
-			collider.size = new Vector3(colliderWidth, colliderHeight, collider.size.z);
+			collider.size = new Vector3((fitWidth || scaleWidth) ? colliderWidth : collider.size.x, (fitHeight || scaleHeight) ? colliderHeight : collider.size.y, collider.size.z);
 		}
 
 		// Uses the current isHidden, so a hidden object stays at its hidden position after a
