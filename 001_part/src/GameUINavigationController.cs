@@ -78,6 +78,12 @@ public class GameUINavigationController : GameUIController {
 			return prevUI;
 		}
 		else {
+			if(lastUI != null) {
+				contentUIs.Remove(lastUI);
+				if(contentUIs.Count < 1 && hidesBackButtonIfNecessary) {
+					HideBackButton(animated);
+				}
+			}
 			popDelegate();
 			return prevUI;
 		}
