@@ -77,6 +77,7 @@ public class GameUITableViewController : GameUIScrollViewController {
 		foreach (GameObject go in goToDestroy) {
 			GameObject.DestroyImmediate( go ) ;
 		}
+		visibleCells.Clear();
 	}
 	
 	private float CellPositionAtIndex(int index) {
@@ -176,6 +177,7 @@ public class GameUITableViewController : GameUIScrollViewController {
 				// New cells continue on from the current first index, so the pool stays a run of
 				// consecutive indices.
 				cell.index = currentVisibleCellIndex + i;
+				UpdateCell(cell);
 				visibleCells.Add(cell);
 			}
 		} else if(visibleCells.Count > visibleCellCount) {
