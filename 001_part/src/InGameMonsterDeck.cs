@@ -398,7 +398,7 @@ public class InGameMonsterDeck : MonsterDeck
             {
                 int slotIndex = (newIndex + i + slots.Count) % slots.Count;
                 MonsterSlot slot = slots[slotIndex];
-                GameObject slotPivot = slotPivots[slotIndex];
+                GameObject slotPivot = slotPivots[i];
 
                 // スロット自体
                 slot.transform.localPosition = slotPivot.transform.localPosition;
