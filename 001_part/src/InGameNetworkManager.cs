@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using LitJson;
 using FiveRocksUnity;
 
@@ -445,7 +446,7 @@ public class InGameNetworkManager : MonoBehaviour
             {
                 // The number is read through its JSON text, so both integer and decimal JSON
                 // values parse.
-                goldAbilityBonusPercent = float.Parse(json["percent_gold_bonus"].ToJson());
+                goldAbilityBonusPercent = float.Parse(json["percent_gold_bonus"].ToJson(), CultureInfo.InvariantCulture);
             }
             else
             {
@@ -454,7 +455,7 @@ public class InGameNetworkManager : MonoBehaviour
 
             if (json.Keys.Contains("percent_exp_bonus"))
             {
-                expAbilityBonusPercent = float.Parse(json["percent_exp_bonus"].ToJson());
+                expAbilityBonusPercent = float.Parse(json["percent_exp_bonus"].ToJson(), CultureInfo.InvariantCulture);
             }
             else
             {
