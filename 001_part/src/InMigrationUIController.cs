@@ -33,6 +33,7 @@ public class InMigrationUIController : GameUIScrollViewController {
 		// Stop animation
 		if (showingAnimation != null) {
 			showingAnimation.Stop();
+			showingAnimation = null;
 		}
 		
 		// Both fields are emptied each time the screen opens, so earlier input is never shown
@@ -55,6 +56,7 @@ public class InMigrationUIController : GameUIScrollViewController {
 			float duration = 0.3f;
 			showingAnimation = QUABERENActionNGUITweenColorAlpha.Action(overlay, duration, 0.001f, 1.00f)
 				.Play(delegate {
+					showingAnimation = null;
 					migrationIDField.selected = true;
 					GameUIButton.UnblockAllButtons();
 					
@@ -80,6 +82,7 @@ public class InMigrationUIController : GameUIScrollViewController {
 		// Stop animation
 		if (showingAnimation != null) {
 			showingAnimation.Stop();
+			showingAnimation = null;
 		}
 		
 		// Layout
@@ -94,6 +97,7 @@ public class InMigrationUIController : GameUIScrollViewController {
 			float duration = 0.3f;
 			showingAnimation = QUABERENActionNGUITweenColorAlpha.ActionTo(overlay, duration, 0.001f)
 				.Play(delegate {
+					showingAnimation = null;
 					gameObject.SetActive(false);
 					GameUIButton.UnblockAllButtons();
 					
