@@ -2298,7 +2298,7 @@ public class Labyrinth : StateMachine {
 					for (int object_i = 0; object_i < tile.objectStack.Count; object_i++) {
 						if (tile.objectStack[object_i].GetComponent<TileObject>().tileObjectType != TileObjectType.StairsDown) {
 							Destroy(tile.objectStack[object_i]);
-						} else if (tile.objectStack[object_i].GetComponent<TileObject>().tileObjectType != TileObjectType.Chest) {
+						} else if (tile.objectStack[object_i].GetComponent<TileObject>().tileObjectType == TileObjectType.Chest) {
 							tile.objectStack[object_i].GetComponent<UISprite>().spriteName = "tilechestopen01";
 						} else {
 							// Open not only key status but also generate object.
@@ -2399,7 +2399,7 @@ public class Labyrinth : StateMachine {
 		Enemy.ClearBossChestList();
 		int floorIndex = inFloor - 1;
 		if (inMonsterHouseIndex != -1) {
-			floorIndex = 1;
+			floorIndex = 0;
 		}
 		if (floorIndex < 0) {
 			floorIndex = player.floorNumber - 1;
