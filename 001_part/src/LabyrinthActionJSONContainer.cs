@@ -104,7 +104,7 @@ public class LabyrinthActionJSON
 			{
 				if(stages[i] != null && stages[i].battles != null) 
 				{
-					for(int j=0; j<stages[i].battles.Length; ++j) 
+					if(stages[i].battles.Length > 0) 
 					{
 						numDrops += stages[i].drops == null ? 0 : stages[i].drops.Length;
 					}
