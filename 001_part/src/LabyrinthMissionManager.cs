@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using LitJson;
 using LuaInterface;
@@ -203,9 +204,10 @@ public class LabyrinthMissionManager : MonoBehaviour
 			// Numbers are detected by round-tripping ToString through double.TryParse, so a 3
 			// prints as 3. Any value whose text does not parse falls through to field reflection.
 			double number = 0;
-			if (double.TryParse(obj.ToString(), out number))
+			string text = (obj is System.IFormattable) ? ((System.IFormattable)obj).ToString(null, CultureInfo.InvariantCulture) : obj.ToString();
+			if (double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
 			{
-				serializedString += obj.ToString();
+				serializedString += text;
 			}
 			else
 			{
