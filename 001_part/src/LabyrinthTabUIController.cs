@@ -1829,6 +1829,7 @@ public class LabyrinthTabUIController : GameUINavigationController {
 
 		} else {
 			RecordLastEnterLabyrinthResponse(enterLabyrinthRequest);
+			mbWaitingForLabyrinth = false;
 			ShowEnterErrorPopup(enterLabyrinthRequest.response);
 
 			PlayerPrefs.SetInt("LoadLevelFromJSON", 0);
@@ -1841,6 +1842,7 @@ public class LabyrinthTabUIController : GameUINavigationController {
 		// skill booster are not repeated, and this popup is also shown when UpdateMonsterTeam
 		// fails.
 		PLNetworkManager.ShowNetworkErrorAlertView("通信に失敗しました:005", response.error, () => {
+			mbWaitingForLabyrinth = true;
 			StartCoroutine(EnterLabyrinth());// retry 
 		}, null);
 	}
