@@ -578,7 +578,7 @@ public class LoadingIndicator : MonoBehaviour
         }
         else if (fadeTips)
         {
-            QUABERENActionSequential.Action(new QUABERENAction[]
+            this.showingAnimation = QUABERENActionSequential.Action(new QUABERENAction[]
             {
                 QUABERENActionDelay.Action(delay),
                 QUABERENActionNGUITweenColorAlphaRecursive.ActionTo(this.loadingTips, this.showingAnimationDuration, 0.001f)
@@ -592,7 +592,7 @@ public class LoadingIndicator : MonoBehaviour
         }
         else
         {
-            QUABERENActionDelay.Action(delay).Play(delegate
+            this.showingAnimation = QUABERENActionDelay.Action(delay).Play(delegate
             {
                 this.overlayIndicatorContainer.SetActive(false);
                 this.simpleIndicatorContainer.SetActive(false);
