@@ -358,7 +358,10 @@ public class LobbyUIController : GameUIController, FiveRocksActionRequestHandler
 		} else if (CustomURLScheme.type == CustomURLScheme.Type.ShowEvent) {
 			didHandle = true;
 			if (CustomURLScheme.parameters != null && CustomURLScheme.parameters.ContainsKey("region_id")) {
-				mLabyrinthTabGroup.ShowEventDetailView(CustomURLScheme.parameters["region_id"]);
+				string regionID = CustomURLScheme.parameters["region_id"];
+				InitTabGroupByIndex(LobbySelectionState.Home, () => {
+					mLabyrinthTabGroup.ShowEventDetailView(regionID);
+				});
 			}
 		} else if (CustomURLScheme.type == CustomURLScheme.Type.OpenURL) {
 			didHandle = true;
@@ -1528,8 +1531,8 @@ public class LobbyUIController : GameUIController, FiveRocksActionRequestHandler
 		else if(card.IsMaterial()) 
 		{
 			MaterialData material = card.GetMaterialData();
-			monsterInfoUI.didCloseDelegate = didCloseDelegate;
-			monsterInfoUI.didPressFavoriteButtonDelegate = didPressFavoriteButtonDelegate;
+			materialInfoUI.didCloseDelegate = didCloseDelegate;
+			materialInfoUI.didPressFavoriteButtonDelegate = didPressFavoriteButtonDelegate;
 			materialInfoUI.Show(material);
 		}
 	}
