@@ -52,9 +52,14 @@ public class LoginBonusManager
 
 				}, (response) => {
 
-						// A failed card request is resent at once, with no alert and no limit.
-						// This step never calls cancel.
-						this.RetryShowLoginBonusCardRequest (success, cancel);
+						// A failed card request shows an alert offering to retry or cancel.
+						PLNetworkManager.ShowNetworkErrorAlertView ("通信に失敗しました", response.error, () => {
+								this.RetryShowLoginBonusCardRequest (success, cancel);
+						}, () => {
+								if (cancel != null) {
+										cancel ();
+								}
+						});
 				});
 		}
 
@@ -269,10 +274,10 @@ public class LoginBonusManager
 				DateTime lastDate = DateTime.Parse (this.updateLoginBonusDate);
 				DateTime now = DateTime.Now;
 				int dateline = ApplicationManager.GetInstance ().GetDateline ();
-				// A new game day needs both a later calendar date and the hour past the dateline.
+				// A new game day starts at the dateline hour.
 				// With dateline 4 and last date the 10th 23:00: now the 11th 03:00 gives false,
 				// and the 11th 05:00 gives true.
-				if (now.Hour >= dateline && now.Date > lastDate.Date) {
+				if (now.AddHours (-dateline).Date > lastDate.AddHours (-dateline).Date) {
 						return true;
 				}
 				return false;
