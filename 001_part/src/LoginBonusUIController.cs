@@ -238,6 +238,8 @@ public class LoginBonusUIController : GameUIController {
 	public void ShowContent(string loginBonusID, float delay = 0.0f, Action didFinishDelegate = null) {
 		if (!string.IsNullOrEmpty(loginBonusID) && slotDict.ContainsKey(loginBonusID)) {
 			slotDict[loginBonusID].Open(true, delay, didFinishDelegate);
+		} else if (didFinishDelegate != null) {
+			didFinishDelegate();
 		}
 	}
 	
@@ -275,7 +277,12 @@ public class LoginBonusUIController : GameUIController {
 					
 					ShowNextContentPartly(loginBonusID);
 				});
+				return;
 			}
+		}
+		
+		if (didFinishDelegate != null) {
+			didFinishDelegate();
 		}
 	}
 	
