@@ -18,7 +18,7 @@ public class ManaFogSkillUpController : MonoBehaviour {
 	private ABGAction m_MoveAniamtion;
 	private ABGAction m_FadeAniamtion;
 	// Use this for initialization
-	void Start () {
+	void Awake () {
 		m_MoveAniamtion = null;
 		m_FadeAniamtion = null;
 	}
