@@ -95,6 +95,7 @@ public class MessageDetailViewController : MonoBehaviour
 		if (showingAnimation != null)
 		{
 			showingAnimation.Stop();
+			showingAnimation = null;
 		}
 		gameObject.SetActive(true);
 		if (animated)
@@ -110,6 +111,7 @@ public class MessageDetailViewController : MonoBehaviour
 			// All buttons are unblocked only when the opening animation completes.
 			showingAnimation.Play(delegate
 			{
+				showingAnimation = null;
 				GameUIButton.UnblockAllButtons();
 			});
 		}
@@ -139,6 +141,7 @@ public class MessageDetailViewController : MonoBehaviour
 			showingAnimation = ABGActionSet.Action(ABGActionNGUITweenColorAlpha.ActionTo(overlay, num, 0.001f), ABGActionNGUITweenColorAlphaRecursive.ActionTo(content, num, 0.001f), ABGActioniTween.Action(content, "ScaleTo", "time", num, "scale", Vector3.one * 0.5f, "islocal", true, "easetype", iTween.EaseType.easeInQuint));
 			showingAnimation.Play(delegate
 			{
+				showingAnimation = null;
 				DidHide();
 				if (didFinishDelegate != null)
 				{
