@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Collections.Generic;
 
 public class MissionResultDialogController : MonoBehaviour
 {
@@ -41,6 +42,12 @@ public class MissionResultDialogController : MonoBehaviour
     /// Action overlay animation token. Retained to stop animation in case of accccidental double call.
     /// </summary>
     private QUABERENAction showingAnimation;
+
+    /// <summary>
+    /// Widgets faded on close and their alpha before the fade, put back on the next show.
+    /// </summary>
+    private UIWidget[] fadeWidgets;
+    private float[] fadeAlphas;
     private enum eClearType
     {
         None,
@@ -123,6 +130,7 @@ public class MissionResultDialogController : MonoBehaviour
         // runs at once so the caller is not left waiting.
         if (null != labyrinthMissionRewards && labyrinthMissionRewards.Length > 0 && m_eClearType != eClearType.None)
         {
+            RestoreFadeAlpha();
 		    gameObject.SetActive(true);
 
             if (AudioManager.GetInstance() != null)
@@ -427,6 +435,7 @@ public class MissionResultDialogController : MonoBehaviour
 			    AudioManager.GetInstance ().PlaySE ("MenuConfirm");
 		    }
 
+            SaveFadeAlpha();
             float fAnimationTime = fREWORD_WINDOW_WAIT_TIME;
             // The fade goes to 0.001 rather than 0, and the whole dialog is turned off only after
             // the fade ends, through CallDidCloseDelegate.
@@ -441,6 +450,40 @@ public class MissionResultDialogController : MonoBehaviour
                 CallDidCloseDelegate();
             });
         }
+    }
+
+    private void SaveFadeAlpha()
+    {
+        List<UIWidget> widgets = new List<UIWidget>();
+        foreach (GameObject obj in new GameObject[] { objOverlay, objAccomplished, objMission_1, objMission_2 })
+        {
+            widgets.AddRange(obj.GetComponentsInChildren<UIWidget>(true));
+        }
+        fadeWidgets = widgets.ToArray();
+        fadeAlphas = new float[fadeWidgets.Length];
+        for (int i = 0; i < fadeWidgets.Length; i++)
+        {
+            fadeAlphas[i] = fadeWidgets[i].color.a;
+        }
+    }
+
+    private void RestoreFadeAlpha()
+    {
+        if (null == fadeWidgets)
+        {
+            return;
+        }
+        for (int i = 0; i < fadeWidgets.Length; i++)
+        {
+            if (null != fadeWidgets[i])
+            {
+                Color c = fadeWidgets[i].color;
+                c.a = fadeAlphas[i];
+                fadeWidgets[i].color = c;
+            }
+        }
+        fadeWidgets = null;
+        fadeAlphas = null;
     }
 
 	/// <summary>
