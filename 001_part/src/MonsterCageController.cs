@@ -394,10 +394,12 @@ public class MonsterCageController : MonoBehaviour
 		if (deckArray.Count >= 1 && inReadyArray.Count >= 1)
 		{
 			// Make sure we have it in the correct place
-			while(deckArray[0].GetMonsterCard().name != inReadyArray[0])
+			int rotations = 0;
+			while(rotations < deckArray.Count && deckArray[0].GetMonsterCard().name != inReadyArray[0])
 			{
 				ReadyNextCard(false);
 				ReturnFirstCard();
+				rotations++;
 			}
 		}
 		
