@@ -100,7 +100,7 @@ public class MonsterDeck : GameUIController
 		slot.transform.parent = this.slotPivots[index].transform;
 		slot.transform.localScale = Vector3.one;
 		slot.transform.localPosition = Vector3.zero;
-		slot.transform.localEulerAngles = this.slotPivots[index].transform.localEulerAngles;
+		slot.transform.localEulerAngles = Vector3.zero;
 		MonsterSlot slotComponent = slot.GetComponent<MonsterSlot>();
 		slotComponent.SetIndex(index);
 		this.slots.Add(slotComponent);
@@ -962,7 +962,16 @@ public class MonsterDeck : GameUIController
 		// 左右どちらかが undefined だった場合はアニメーションせずに処理を返す
 		if(this.leftContent == null || this.rightContent == null)
 		{
+			this.SetDeckIndex(nextDeckIndex, deckCount);
 			this.UpdateMonsterCards(monsterUIDs, didCreateCardDelegate);
+			if(willSwitchDelegate != null)
+			{
+				willSwitchDelegate();
+			}
+			if(didFinishDelegate != null)
+			{
+				didFinishDelegate();
+			}
 
 			return;
 		}
