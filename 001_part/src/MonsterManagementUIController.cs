@@ -328,14 +328,15 @@ public class MonsterManagementUIController : GameUINavigationController
         else
         {
             // others
-            if (didFinishDelegate != null)
-            {
-                didFinishDelegate();
-            }
-            else
-            {
+            PLNetworkManager.ShowNetworkErrorAlertView("通信に失敗しました", request.response.error, () => {
                 this.RetryUpdateMonsterTeam(didFinishDelegate);
-            }
+            }, () => {
+                this.isMonsterDeckUpdated = true;
+                if (didFinishDelegate != null)
+                {
+                    didFinishDelegate();
+                }
+            });
         }
     }
 
@@ -2186,7 +2187,7 @@ public class MonsterManagementUIController : GameUINavigationController
         MonsterSlot targetSlot = targetCard.GetSlot();
         if (targetSlot != null)
         {
-            MonsterCard monsterBoxCard = this.fusionUI.GetCard(targetCard.GetUID());
+            MonsterCard monsterBoxCard = this.saleUI.GetCard(targetCard.GetUID());
             if (monsterBoxCard != null)
             {
                 monsterBoxCard.Deselect(true);
@@ -2195,7 +2196,7 @@ public class MonsterManagementUIController : GameUINavigationController
             }
             targetSlot.Clear();
             // Find cards which indexes are not zero
-            for (var i = targetSlot.GetIndex() + 1; i < this.fusionDeck.GetSlotCount(); i++)
+            for (var i = targetSlot.GetIndex() + 1; i < this.saleDeck.GetSlotCount(); i++)
             {
                 MonsterCard card = this.saleDeck.GetCardAtIndex(i);
                 if (card != null)
