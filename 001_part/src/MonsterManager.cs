@@ -544,7 +544,7 @@ public class MonsterManager {
 			break;
 
 		case "Normal":
-			multiplyRatio = MathExtensions.NORMDIST(normalizedLevel, 50.0f, 20.0f, true);
+			multiplyRatio = MathExtensions.NORMDIST(100 * normalizedLevel, 50.0f, 20.0f, true);
 			break;
 		
 		case "Log":
