@@ -331,6 +331,8 @@ public class MonsterNewTabUIController : GameUINavigationController
         int status = request.response.meta.status;
 
         if (status != 0) {
+            // The deck is still unsent, so the tab stays dirty until a later upload succeeds.
+            isMonsterDeckUpdated = true;
         } else {
             // The delegate is called inside LoginUser's callback, so callers continue only once
             // the profile has been reloaded.
@@ -342,15 +344,18 @@ public class MonsterNewTabUIController : GameUINavigationController
                 }
             }));
 
-            // Stops here so the completion delegate is not called a second time below.
+            // Stops here so the error handling below is skipped.
             yield break;
         }
 
-        if (didFinishDelegate != null) {
-            didFinishDelegate();
-        } else {
+        PLNetworkManager.ShowNetworkErrorAlertView("通信に失敗しました", request.response.error, () => {
             RetryUpdateMonsterTeam(didFinishDelegate);
-        }
+        }, () => {
+            // The tab stays dirty, so the caller goes on and a later leave uploads the deck again.
+            if (didFinishDelegate != null) {
+                didFinishDelegate();
+            }
+        });
     }
 
     protected void RetryUpdateMonsterTeam(Action didFinishDelegate = null)
@@ -1702,7 +1707,7 @@ public class MonsterNewTabUIController : GameUINavigationController
             card = fusionDeck.CreateMonsterCardAtIndex(monsterData, newSlotIndex);
         } else {
             MaterialData materialData = profile.GetMaterialDataForUID(newCard.GetMaterialUID());
-            card = evolveDeck.CreateMaterialCardAtIndex(materialData, newSlotIndex);
+            card = fusionDeck.CreateMaterialCardAtIndex(materialData, newSlotIndex);
         }
 
         card.SetHighlightable();
@@ -2981,7 +2986,7 @@ public class MonsterNewTabUIController : GameUINavigationController
                 if (card != null && card.GetMonsterUID() == monsterUID) {
                     card.SetIsFavorite(isFavorite);
                     if (isFavorite && i > 0) {
-                        RemoveCardFromFusionDeck(card);
+                        RemoveCardFromEvolveDeck(card);
                     }
                 }
             }
