@@ -165,12 +165,12 @@ public class MonsterSlot : MonoBehaviour
 	public void DetachLeaderMonsterMarker()
 	{
 		// Remove existing markers
-		foreach(Transform t in leaderMonsterMarkerPivot.transform)
+		for(int i = leaderMonsterMarkerPivot.transform.childCount - 1; i >= 0; i--)
 		{	
 			// This destroys every child of the pivot, including the placeholder, which is parented
 			// here too. Unity's null check then reports the placeholder field as null, so
 			// ShowLeaderMonsterMarkerPlaceholder creates it again.
-			GameObject.DestroyImmediate(t.gameObject);
+			GameObject.DestroyImmediate(leaderMonsterMarkerPivot.transform.GetChild(i).gameObject);
 		}
 		
 		leaderMonsterMarker = null;
