@@ -161,14 +161,14 @@ public class NetworkRequest
 		mRequestSequence ();
 		this.mSucceedHandler = inSucceedHandler;
 		this.mFailedHandler = inFailedHandler;
-		Hashtable headers = GenerateHeaders(this.accessToken, GenerateChecksum(mParameter.data), sId, this.timestamp, this.version, (string)mParameter.headers["Content-Type"]);
+		Hashtable headers = mIsGetMethod ? null : GenerateHeaders(this.accessToken, GenerateChecksum(mParameter.data), sId, this.timestamp, this.version, (string)mParameter.headers["Content-Type"]);
 		if (mIsGetMethod) {
 			headers = null;
 		}
 
 		DebugLogForHttpie (this.url, this.mParameter, headers);
 
-		SendWWW.Instance.Send (this.url, this.mParameter.data, headers, response => {
+		SendWWW.Instance.Send (this.url, this.mParameter != null ? this.mParameter.data : null, headers, response => {
 			this.CommonResponse (response);
 		});
 	}
@@ -178,14 +178,14 @@ public class NetworkRequest
 		string sId = !String.IsNullOrEmpty (customSequenceID) ? customSequenceID : seqId;
 
 		mRequestSequence ();
-		Hashtable headers = GenerateHeaders(this.accessToken, GenerateChecksum(mParameter.data), sId, this.timestamp, this.version, (string)mParameter.headers["Content-Type"]);
+		Hashtable headers = mIsGetMethod ? null : GenerateHeaders(this.accessToken, GenerateChecksum(mParameter.data), sId, this.timestamp, this.version, (string)mParameter.headers["Content-Type"]);
 		if (mIsGetMethod) {
 			headers = null;
 		}
 		
 		DebugLogForHttpie (this.url, this.mParameter, headers);
 		
-		IEnumerator retVal = SendWWW.Instance.SendCoroutine (this.url, this.mParameter.data, headers, response => {
+		IEnumerator retVal = SendWWW.Instance.SendCoroutine (this.url, this.mParameter != null ? this.mParameter.data : null, headers, response => {
 			this.CommonResponse (response);
 		}); 
 
