@@ -153,15 +153,15 @@ public class NetworkResponse {
 			update.uri = ((string)current["uri"]).Replace(ServerInfo.AlternateAPIServerHost, ServerInfo.APIServerHost);
 			update.content = current["content"].ToJson();
 
-			if (current["created_at"] != null)
+			if (current.Keys.Contains("created_at") && current["created_at"] != null)
 			{
 				update.created_at = (string)current["created_at"];
 			}
-			if (current["updated_at"] != null)
+			if (current.Keys.Contains("updated_at") && current["updated_at"] != null)
 			{
 				update.updated_at = (string)current["updated_at"];
 			}
-			if (current["expire_at"] != null)
+			if (current.Keys.Contains("expire_at") && current["expire_at"] != null)
 			{
 				update.expire_at = (string)current["expire_at"];
 			}
