@@ -220,7 +220,7 @@ public class NewsListViewController : GameUIHorizontalScrollViewController
 
         float targetX = Mathf.Round(scrollView.transform.localPosition.x / contentsGrid.cellWidth) * contentsGrid.cellWidth;
         float delta = draggingDecelerateDirection * draggingDecelerateSpeed;
-        if ((int)Mathf.Sign(targetX - scrollView.transform.localPosition.x + delta) != draggingDecelerateDirection)
+        if ((int)Mathf.Sign(targetX - scrollView.transform.localPosition.x - delta) != draggingDecelerateDirection)
         {
             // The last step lands exactly on the target, and momentum is cleared so the panel does
             // not drift past it.
