@@ -277,5 +277,11 @@ public class OnDeviceDebugItem_Monsters : OnDeviceDebugItem
       {
          targetData.mLevel = level;
       }
+      int maxLevel;
+      if(int.TryParse(mMaxLevel.Replace(" ", string.Empty), out maxLevel))
+      {
+         target.monsterArchetype.mMaxLevel = maxLevel;
+      }
+      target.mElement = mCurrentElementIndex;
    }
 }
