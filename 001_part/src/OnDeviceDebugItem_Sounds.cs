@@ -31,7 +31,7 @@ public class OnDeviceDebugItem_Sounds : OnDeviceDebugItem
 
     void Start()
     {
-		// Builds the lists and styles only once. GUIMain draws nothing until initGUI is set at the
+		// Builds the lists only once. GUIMain draws nothing until initGUI is set at the
 		// end of this block.
 		if(!initGUI)
 		{
@@ -61,7 +61,21 @@ public class OnDeviceDebugItem_Sounds : OnDeviceDebugItem
 			}
 			bgmList = audioManager.GetBGMList();
 			ambienceList = audioManager.GetAmbienceList();
-			
+
+			GUIStart();
+			initGUI = true;
+		}
+    }
+
+	public override void GUIMain()
+	{
+		if(!initGUI)
+		{
+			return;
+		}
+		
+		if(styleButton == null)
+		{
 			// Styles are copied from the skin, so changing their font size leaves the shared skin
 			// buttons and labels as they were.
 			styleButton = new GUIStyle( GUI.skin.button );
@@ -77,17 +91,6 @@ public class OnDeviceDebugItem_Sounds : OnDeviceDebugItem
 		    styleTextArea = new GUIStyle( GUI.skin.textArea );
 		    styleTextArea.wordWrap = false;
 		    styleTextArea.fontSize = 14;
-
-			GUIStart();
-			initGUI = true;
-		}
-    }
-
-	public override void GUIMain()
-	{
-		if(!initGUI)
-		{
-			return;
 		}
 		
 		// Keeps a 44-pixel margin on every side, which is why 88 (2 × 44) comes off the width and
