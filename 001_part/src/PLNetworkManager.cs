@@ -1806,8 +1806,9 @@ public class PLNetworkManager
 
 	/// <summary>
 	/// Runs the requests strictly one after another and shows a single shared indicator. The
-	/// per-request indicator is switched off for the duration and restored only when the last
-	/// request succeeds. The list must not be empty, because SendRequest reads the first element.
+	/// per-request indicator is switched off for the duration and restored when the last request
+	/// succeeds or a failure is cancelled. The list must not be empty, because SendRequest reads
+	/// the first element.
 	/// </summary>
 	public void SendNetworkRequestQueue(List<NetworkRequest> requests, Action<NetworkResponse> success, Action successAll, Action cancel)
 	{
@@ -1850,7 +1851,11 @@ public class PLNetworkManager
 								() =>
 								{
 									RetryRequest(success, successAll, cancel, currentIndicatorStatus);
-								}, cancel);
+								}, cancel != null ? (Action)(() =>
+								{
+									SetIsShowLoadingIndicator(currentIndicatorStatus);
+									cancel();
+								}) : null);
 			             });
 		}
 	}
