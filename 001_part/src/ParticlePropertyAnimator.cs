@@ -34,7 +34,7 @@ public class ParticlePropertyAnimator : MonoBehaviour {
 	private void Update() {
 	}
 	
-	private void DidUpdateValue(double value) {
+	private void DidUpdateValue(float value) {
 		if (target != null && propertyInfo != null) {
 			// Only int, float and double properties are written. An int target truncates, so 2.7
 			// becomes 2.
