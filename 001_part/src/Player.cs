@@ -2025,11 +2025,11 @@ public class Player : MonoBehaviour {
 						int aoeRow = this.mAttackEnemy.parentTile.row;
 						int aoeCol = this.mAttackEnemy.parentTile.col;
 						
-						for (int row = aoeRow; row < aoeRow + 3; row ++) {
-							for (int col = aoeCol; col < aoeCol + 3; col ++)
+						for (int row = aoeRow - 1; row <= aoeRow + 1; row ++) {
+							for (int col = aoeCol - 1; col <= aoeCol + 1; col ++)
 							{
 								GameObject tileObject = labyrinth.GetTileForCoordinates(row, col);
-								if (tileObject != null && tileObject.GetComponent<Tile>().GetObjectsOfType(TileObjectType.Enemy).Count > 0 && (row != aoeRow && col != aoeCol))
+								if (tileObject != null && tileObject.GetComponent<Tile>().GetObjectsOfType(TileObjectType.Enemy).Count > 0 && (row != aoeRow || col != aoeCol))
 								{
 									targetObjects.Add(tileObject.GetComponent<Tile>().GetObjectsOfType(TileObjectType.Enemy)[0]);
 								}
