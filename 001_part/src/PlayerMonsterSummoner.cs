@@ -20,6 +20,9 @@ public class PlayerMonsterSummoner : MonoBehaviour
 
     private UITextureWithURL currentTexture;
 
+	// The sprite made for the current attack, reused on a double attack's second hit.
+	private GameObject currentSprite;
+
 	///
 	/// 召喚演出完了を通知するイベントの送信先
 	/// 
@@ -79,8 +82,8 @@ public class PlayerMonsterSummoner : MonoBehaviour
 		if (Player.GetInstance().doubleAttack && Player.GetInstance().mCurrentAttack >= 1)
 		{
 			// On a double attack's second hit, no ring or new sprite is made. The receiver and
-			// callBack keep their earlier values.
-			DidEndFadeInAnimation(null);
+			// callBack keep their earlier values, and the first hit's sprite is reused.
+			DidEndFadeInAnimation(currentSprite);
 		}
 		else
 		{
@@ -106,6 +109,7 @@ public class PlayerMonsterSummoner : MonoBehaviour
 			this.callBack = callBack;
 
 			GameObject spriteObject = Instantiate(summonedSprite) as GameObject;
+			currentSprite = spriteObject;
 			spriteObject.transform.parent = transform;
 			// Starts at scale zero, so nothing shows until the ScaleTo below.
 			spriteObject.transform.localScale = Vector3.zero;
