@@ -182,7 +182,7 @@ public class PopupUIController : MonoBehaviour
 
 	public void ShowWithIcon(object iconData, PopupUIIconPosition iconPosition, string title, string message, bool animated = true, float delay = 0, float showingDuration = -1, bool forcesToShow = false, bool autoHide = true)
 	{
-		ShowWithIconAt(iconData, iconPosition, PopupUIWindowPosition.Center, title, message, animated, delay, showingDuration, didCloseDelegate, forcesToShow, autoHide);
+		ShowWithIconAt(iconData, iconPosition, PopupUIWindowPosition.Center, title, message, animated, delay, showingDuration, null, forcesToShow, autoHide);
 	}
 
 	public void ShowWithIconAt(object iconData, PopupUIIconPosition iconPosition, PopupUIWindowPosition windowPosition, string title, string message, bool animated = true, float delay = 0, float showingDuration = -1, System.Action didCloseDelegate = null, bool forcesToShow = false, bool autoHide = true)
@@ -238,6 +238,7 @@ public class PopupUIController : MonoBehaviour
 		}
 
 		currentPopupUI = inPopupUI;
+		RemoveIcon();
 
 		if (inPopupUI.windowPosition == PopupUIWindowPosition.PlayerRelative)
 		{
@@ -361,16 +362,16 @@ public class PopupUIController : MonoBehaviour
 			didCloseDelegate ();			
 		}
 
-		if (popupUIQueue.Count > 0)
+		currentPopupUI   = null;
+		while (currentPopupUI == null && popupUIQueue.Count > 0)
 		{
 			PopupUI flag = popupUIQueue[0];
 			popupUIQueue.RemoveAt(0);
 			popupUIQueue.TrimExcess();
 			Show(flag);
 		}
-		else
+		if (currentPopupUI == null)
 		{
-			currentPopupUI   = null;
 			gameObject.SetActive(false);
 		}
 	}
