@@ -118,9 +118,13 @@ public class ProfileManager : MonoBehaviour
 	public Profile currentProfile { get { return mCurrentProfile; } }
 
 	/// <summary>
-	/// Loads the stored profile at construction, so currentProfile is set before first use.
+	/// Loads the stored profile when the component wakes, so currentProfile is set before first use.
 	/// </summary>
 	public ProfileManager ()
+	{
+	}
+
+	void Awake()
 	{
 		Load();
 	}
