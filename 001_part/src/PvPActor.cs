@@ -178,7 +178,7 @@ public class PvPActor : Enemy
 			// health/mMaxHealth feeds the low-health bonus, (1/(50*rate) - 0.02)*10, capped to
 			// [0,10]. Example: at 50% health it is (0.04-0.02)*10 = 0.2; at 10% it is 1.8. It is
 			// zero from 100% health down to 50% is false; it reaches zero only at full health.
-			float hp_rate = health/mMaxHealth;
+			float hp_rate = (float)health/mMaxHealth;
 			float hp_cb_value = Mathf.Max(0.0f, 1.0f/(50.0f*hp_rate) - 0.02f) * 10.0f;
 			if(10.0f < hp_cb_value){
 				hp_cb_value = 10.0f;
@@ -315,8 +315,8 @@ public class PvPActor : Enemy
 		string teamName = (myTeam.teamId == PvPTeamId.PlayerTeamId ? "Player" : "Opponent");
 		this.gameObject.name = "PvPEnemy_" + teamName + numberInTeam.ToString();
 
-		// This reparents the team object under this actor, not the actor under the team.
-		teamObject.transform.parent = this.gameObject.transform;
+		// This places this actor under the team object.
+		this.gameObject.transform.parent = teamObject.transform;
 		
 		this.gambitPlayer = null;
 
@@ -1114,12 +1114,10 @@ public class PvPActor : Enemy
 		
 		if(IsDead())
 		{
-			// A death runs animEndDelegate twice, once from the delayed call and once when the
-			// health bar finishes.
+			// A death runs animEndDelegate once, from the delayed call. The health bar then starts
+			// the dead animation when it finishes.
 			indicator.SetHealthIndicator(0, true, delegate(){
 
-				animEndDelegate(vsController);
-				
 				DeadAnimation(vsController, null);
                 
 			});
