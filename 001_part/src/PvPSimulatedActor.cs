@@ -173,7 +173,7 @@ public class PvPSimulatedActor {
 				tempResult.score = 100f;
 				if (bestResult.target == null) {
 					bestResult.Copy(tempResult);
-				} else if (bestResult.damage > tempResult.damage) {
+				} else if (bestResult.remainHealth > 0 || bestResult.damage > tempResult.damage) {
 					bestResult.Copy(tempResult);
 				} else {
 					bestResult.score = tempResult.score;
