@@ -317,19 +317,20 @@ public class PvPTurnExecuteState : StateMachine
 	/// </summary>
 	private void EvSelectSkillTarget( EventContext context )
 	{
-		// When the current target is dead, the actor is swapped for a living teammate and that
-		// teammate's skillTarget is used.
+		// When the current target is dead, the target is swapped for a living member of the
+		// target's team.
 		PvPActor actor = context.sender.GetComponent<PvPActor>();
-		if ( actor.skillTarget != null && actor.skillTarget.IsDead() )
+		PvPActor target = actor.skillTarget;
+		if ( target != null && target.IsDead() )
 		{
 			// 倒されているなら生きているチームメンバーに切り替える
-			actor = actor.GetLiveTeamMember();
+			target = target.GetLiveTeamMember();
 		}
 
 		// ターゲットがいれば選択する
-		if ( actor != null && actor.skillTarget != null )
+		if ( target != null )
 		{
-			Labyrinth.GetInstance().selectedObject = actor.skillTarget.gameObject;
+			Labyrinth.GetInstance().selectedObject = target.gameObject;
 		}
 		else
 		{
