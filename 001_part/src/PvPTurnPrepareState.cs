@@ -9,11 +9,12 @@ public class PvPTurnPrepareState : StateMachine
 	{
 		PvPLabyrinth	labyrinth = PvPLabyrinth.GetInstance();
 
-		// There is no return after NextTurn, so an aborted match still runs setup and the
-		// auto-select coroutine after the state change.
+		// An aborted match goes straight to the next turn, skipping setup and the
+		// auto-select coroutine.
 		if ( labyrinth.IsAbort() )
 		{
 			NextTurn();
+			return;
 		}
 			
 		labyrinth.SetTurnMessage(GetType().ToString());
