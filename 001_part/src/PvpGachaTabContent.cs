@@ -42,7 +42,7 @@ public class PvpGachaTabContent : GameUIController
         }
 
         // Separators are tracked separately because they are parented to the scroll view, not the
-        // grid, so ClearContents does not remove them.
+        // grid, so ClearContents removes them through this list.
         separators.Clear();
         prizeTotalNum = 0;
     }
@@ -160,6 +160,10 @@ public class PvpGachaTabContent : GameUIController
         foreach (GameObject child in childList) {
             GameObject.DestroyImmediate(child);
         }
+        foreach (GameObject separator in separators) {
+            GameObject.Destroy(separator);
+        }
+        separators.Clear();
     }
 
     private void ResetScroll()
