@@ -17,6 +17,7 @@ public class PvpInGameUIController : InGameUIController
 	[SerializeField]
 	private GameObject				doneButton;
 	private ABGAction				showingDoneButtonAnimation;
+	private bool					isHidingDoneButton;
 
 	[SerializeField]
 	private GameObject				actionSelectorPivot;
@@ -171,9 +172,8 @@ public class PvpInGameUIController : InGameUIController
 	/// </summary>
 	public void ShowDoneButton( bool animated )
 	{
-		// An already visible button returns early, so a running hide animation is not interrupted
-		// here.
-		if ( doneButton.activeSelf )
+		// An already visible button returns early unless a hide animation is still running.
+		if ( doneButton.activeSelf && !isHidingDoneButton )
 		{
 			return;
 		}
@@ -183,6 +183,7 @@ public class PvpInGameUIController : InGameUIController
 		{
 			showingDoneButtonAnimation.Stop();
 		}
+		isHidingDoneButton = false;
 		doneButton.SetActive( true );
 		var normalScale = Vector3.one;
 		if ( animated )
@@ -217,6 +218,7 @@ public class PvpInGameUIController : InGameUIController
 		{
 			showingDoneButtonAnimation.Stop();
 		}
+		isHidingDoneButton = animated;
 		var	smallScale = new Vector3( 0.5f, 0.5f, 1 );
 		if ( animated )
 		{
@@ -230,6 +232,7 @@ public class PvpInGameUIController : InGameUIController
 				} )
 			).Play( () =>
 			{
+				isHidingDoneButton = false;
 				doneButton.SetActive( false );
 			} );
 		}
