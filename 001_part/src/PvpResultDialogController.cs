@@ -831,7 +831,7 @@ public class PvpResultDialogController : MonoBehaviour
             ABGActionNGUITweenColorAlphaRecursive.Action(winTapToNext, animationParams.winTapToNextAppear.duration, 0.001f, 1f)
         );
          
-        showingWinAnimation.Play();
+        showingWinAnimation.Play(() => { showingWinAnimation = null; });
 	}
 	
 	void SkipShowingWinAnimation()
@@ -895,7 +895,7 @@ public class PvpResultDialogController : MonoBehaviour
     		);
     	}
           
-        showingLoseAnimation.Play();
+        showingLoseAnimation.Play(() => { showingLoseAnimation = null; });
 	}
 	
 	void SkipShowingLoseAnimation()
@@ -995,6 +995,7 @@ public class PvpResultDialogController : MonoBehaviour
 	        {
 	           showingWinAnimation.Stop();
 	           SkipShowingWinAnimation();
+	           showingWinAnimation = null;
 	           return;
 	        }
 	        else if (!winRankingContainer.IsHidden())
@@ -1012,6 +1013,7 @@ public class PvpResultDialogController : MonoBehaviour
 	        {
 	            showingLoseAnimation.Stop();
 	            SkipShowingLoseAnimation();
+	            showingLoseAnimation = null;
 	        }
 	        else
 	            HideDialog(true);
