@@ -56,12 +56,12 @@ public class PvpRewardDialogController : GameUIController
 		PvpRewardsJSON Rewards = parentUI.pvpRewards;
 		npcReward = parentUI.npcReward;
 
-		// The fields of Rewards are read even when only npcReward is set, so Rewards has to be
-		// non-null whenever this branch runs.
+		// This branch also runs when only npcReward is set, so the fields of Rewards are read
+		// only when Rewards is non-null.
 		if (Rewards != null || npcReward != null) {
-			rewardRankUp = Rewards.rankup;
-			rewardWin = Rewards.won;
-			rewardSanka1 = Rewards.appearance;
+			rewardRankUp = Rewards != null ? Rewards.rankup : null;
+			rewardWin = Rewards != null ? Rewards.won : null;
+			rewardSanka1 = Rewards != null ? Rewards.appearance : null;
 
 			if (rewardRankUp != null) {
 				rewardRankUpLabel.Text = Content.GetContentName (rewardRankUp);
