@@ -90,6 +90,7 @@ public class PvpStatusUIController : GameUIController
 		}
 
 		// リーダーモンスター表示を更新.
+		if ( profile.pvp != null )
 		foreach ( MonsterJSON json in profile.pvp.deck.monsters )
 		{
 			if ( json == null )
