@@ -7,7 +7,7 @@ public class QUABERENLuaTriggerer : MonoBehaviour
 		PLLuaManager.GetInstance().RaiseEvent("ObObjectEnabled", "\"" + gameObject.name + "\"");
 	}
 	
-	void OnClick()
+	void OnDisable()
 	{
 		PLLuaManager.GetInstance().RaiseEvent("ObObjectDisabled", "\"" + gameObject.name + "\"");
 	}
