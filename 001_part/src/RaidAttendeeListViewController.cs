@@ -49,6 +49,7 @@ public class RaidAttendeeListViewController : GameUIScrollViewController
 
 	List<RaidAttendeeListItem> listItems = new List<RaidAttendeeListItem>();
 	int currentPageIndex;
+	MonsterCard bossCard;
 
 	QUABERENAction showingAnimation;
 
@@ -127,7 +128,12 @@ public class RaidAttendeeListViewController : GameUIScrollViewController
 		MonsterArchetype archetype = MonsterManager.GetInstance().GetMonsterArchetypeFromID(raid.boss.master_id);
 
 		//マップボードのボスカード
+		if (bossCard != null)
+		{
+			Destroy(bossCard.gameObject);
+		}
 		MonsterCard card = Instantiate(monsterCardPrefab) as MonsterCard;
+		bossCard = card;
         card.transform.parent = monsterCardPivot.transform;
 		card.transform.localScale = monsterCardPrefab.transform.localScale;
         card.transform.localPosition = Vector3.zero;
