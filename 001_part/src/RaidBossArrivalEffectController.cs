@@ -123,9 +123,8 @@ public class RaidBossArrivalEffectController : GameUIController {
 		this.gameObject.SetActive(false);
 
 		if (this.spriteAnimation != null) {
-			// Only the SsSprite component is destroyed here; the objects created under it by SetUp
-			// are left in place.
-			GameObject.Destroy(this.spriteAnimation);
+			// The sprite object is destroyed here, together with the objects created under it by SetUp.
+			GameObject.Destroy(this.spriteAnimation.gameObject);
 		}
 		
 		// With the configuration cleared, Update stops touching the card until the next SetUp.
