@@ -123,6 +123,12 @@ public class RaidBotListController : MonoBehaviour {
 				botListContents[2].gameObject.SetActive(false);
 				break;
 			case 0:
+				if (bots.Length == 0) {
+					for (int i = 0; i < botListContents.Length; i++) {
+						botListContents[i].gameObject.SetActive(false);
+					}
+					break;
+				}
 				botListContents[0].Initialize (bots[currentPageIndex * botListContents.Length], raid);
 				botListContents[1].Initialize (bots[currentPageIndex * botListContents.Length + 1], raid);
 				botListContents[2].Initialize (bots[currentPageIndex * botListContents.Length + 2], raid);
