@@ -151,6 +151,7 @@ public class RaidDetailCellController : MonoBehaviour {
 		// Only inventory entries whose master_id is a key in InventoryManager.bpRestoration are
 		// counted.
 		foreach (InventoryJSON inventory in profile.inventories) {
+			if (isEnoughStamina) { break; }
 			if (InventoryManager.bpRestoration.ContainsKey(inventory.master_id)) {
 				InventoryJSON consumingInventory = new InventoryJSON();
 				consumingInventory.master_id = inventory.master_id;
