@@ -95,11 +95,11 @@ public class RaidRescueRequestController : MonoBehaviour
 		if (content != null && playerList != null) {
 			
 			for (int i = 0; i < playerList.Count; i++) {
-				ChooseBotListItem item = Instantiate (content) as ChooseBotListItem;
+				RaidRescueFriendContent item = Instantiate (content) as RaidRescueFriendContent;
 				item.transform.parent = pivot.transform;
 				item.transform.localPosition = Vector3.zero;
 				item.transform.localScale = Vector3.one;
-				item.SetFriendData (0, playerList [i].user);
+				item.InitializeBot (playerList [i]);
 			}
 		}
 		
