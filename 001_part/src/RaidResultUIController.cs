@@ -214,7 +214,7 @@ public class RaidResultUIController : GameUIScrollViewController
 
 		// The ID may be null. When no master is found, both name labels are left empty.
 		string inventoryID = FindInventoryIDInReceivedRaidResultRewards(receivedRaidResult.rewards);
-		InventoryMasterJSON inventory = InventoryManager.GetInstance().GetInventoryMasterWithID(inventoryID);
+		InventoryMasterJSON inventory = inventoryID != null ? InventoryManager.GetInstance().GetInventoryMasterWithID(inventoryID) : null;
 		if (inventory != null) {
 			rewardNameLabel.Text = string.Format("【{0}】", inventory.name);
 			rewardIconNameLabel.Text = inventory.name;
@@ -230,7 +230,9 @@ public class RaidResultUIController : GameUIScrollViewController
 		rewardIcon.transform.parent = rewardIconPivot.transform;
 		rewardIcon.transform.localScale = rewardIconPrefab.transform.localScale;
 		rewardIcon.transform.localPosition = rewardIconPrefab.transform.localPosition;
-		rewardIcon.SetUp(inventory.icon, RewardContainer.IconType.Normal);
+		if (inventory != null) {
+			rewardIcon.SetUp(inventory.icon, RewardContainer.IconType.Normal);
+		}
 
 		killedRewardCount = CountInventoriesInContent(inventoryID, receivedRaidResult.rewards.killed);
 		killedRewardCountIndicator.SetValue(0f, (float)killedRewardCount);
@@ -268,6 +270,7 @@ public class RaidResultUIController : GameUIScrollViewController
 			acceptButton.transform.localPosition = acceptButtonPivots[0].transform.localPosition;
 			acceptButtonLabel.Text = "受け取る";
 		} else {
+			clearRewardContent = null;
 			clearRewardContainer.SetActive(false);
 
 			acceptButton.transform.localPosition = acceptButtonPivots[1].transform.localPosition;
