@@ -199,7 +199,7 @@ public class RaidViewController : MonoBehaviour
 		{
 			"islocal",
 			true,
-			"positon",
+			"position",
 			this.labelUpperPivot.transform.localPosition,
 			"time",
 			this.animationDuration
