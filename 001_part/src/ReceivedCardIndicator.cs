@@ -56,6 +56,8 @@ public class ReceivedCardIndicator : MonoBehaviour
         {
             DestroyImmediate(transform.GetChild(i).gameObject);
         }
+
+        isShortMode = false;
     }
 
     public void AddCard(GameObject srcObj = null, bool animated = false, string inSpriteName = "")
