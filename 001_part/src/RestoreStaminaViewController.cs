@@ -151,6 +151,7 @@ public class RestoreStaminaViewController : GameUIController {
 
 		// Layout must follow the new rows, because it counts the grid's children.
 		Layout();
+		staminaDelta = 0;
 		UpdateStamina();
 	}
 
