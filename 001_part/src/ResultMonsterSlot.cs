@@ -164,6 +164,7 @@ public class ResultMonsterSlot : MonoBehaviour
         if (currentLevel < _newMonsterData.mLevel)
         {
             currentLevel = _newMonsterData.mLevel;
+            levelLabel.Text = string.Format("LV {0}", currentLevel < maxLevel ? currentLevel.ToString() : "MAX");
             ShowLevelUp();
         }
     }
