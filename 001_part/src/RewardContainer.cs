@@ -36,6 +36,7 @@ public class RewardContainer : MonoBehaviour
 	[SerializeField] private UIGrid contentsGrid;
 	
 	private RewardChest	chest;
+	private Vector3 appliedGridOffset = Vector3.zero;
 	
 	
 	//
@@ -309,9 +310,10 @@ public class RewardContainer : MonoBehaviour
 		
 		// Only x is recomputed, to centre the row on the container. With cellWidth 100 and 3
 		// children, x = -100 × 2 / 2 = -100. The y and z values carry over from the previous call
-		// before the offset is added.
-		contentsGrid.transform.localPosition = new Vector3(-contentsGrid.cellWidth * (contentsGrid.transform.childCount - 1) / 2f, contentsGrid.transform.localPosition.y, contentsGrid.transform.localPosition.z);
+		// less the offset it applied, before the offset is added.
+		contentsGrid.transform.localPosition = new Vector3(-contentsGrid.cellWidth * (contentsGrid.transform.childCount - 1) / 2f, contentsGrid.transform.localPosition.y - appliedGridOffset.y, contentsGrid.transform.localPosition.z - appliedGridOffset.z);
 		contentsGrid.transform.localPosition += iconOffset;
+		appliedGridOffset = iconOffset;
 		contentsGrid.repositionNow = true;
 	}
 	
@@ -329,8 +331,9 @@ public class RewardContainer : MonoBehaviour
 		chest = obj.GetComponent<RewardChest>();
 		chest.SetUp(content, RewardChest.Status.Unopened, withCountLabel);
 		
-		contentsGrid.transform.localPosition = new Vector3(-contentsGrid.cellWidth * (contentsGrid.transform.childCount - 1) / 2f, contentsGrid.transform.localPosition.y, contentsGrid.transform.localPosition.z);
+		contentsGrid.transform.localPosition = new Vector3(-contentsGrid.cellWidth * (contentsGrid.transform.childCount - 1) / 2f, contentsGrid.transform.localPosition.y - appliedGridOffset.y, contentsGrid.transform.localPosition.z - appliedGridOffset.z);
 		contentsGrid.transform.localPosition += chestOffset;
+		appliedGridOffset = chestOffset;
 		contentsGrid.repositionNow = true;
 	}
 	
