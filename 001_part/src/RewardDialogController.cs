@@ -243,11 +243,12 @@ public class RewardDialogController : MonoBehaviour
 		if (showingAnimation != null)
 		{
 			showingAnimation.Stop();
+			showingAnimation = null;
+			gameObject.SetActive(false);
 		}
 		
-		// An already visible dialog is left as it is, and the new delegates are ignored. A hide
-		// animation stopped above leaves the object active, so a Show during fade-out also ends
-		// here.
+		// An already visible dialog is left as it is, and the new delegates are ignored. A show or
+		// hide animation stopped above deactivates the object, so the dialog is shown again from the start.
 		if (gameObject.activeSelf)
 		{
 			return;
@@ -277,6 +278,7 @@ public class RewardDialogController : MonoBehaviour
 				ABGActionSet.Action(ABGActionDelay.Action(delay), ABGActionNGUITweenColorAlpha.Action(overlay, t / 2, 0.001f, 1)),											// カバーは暗く
 				ABGActionSet.Action(ABGActionNGUITweenColorAlphaRecursive.Action(balloon, t / 2, 0.001f, 1), ABGActioniTween.Action(balloon, "ScaleTo", "time", t / 2, "scale", Vector3.one, "islocal", true, "easetype", iTween.EaseType.easeOutQuint)));	// 吹き出しはポップに表示
 			showingAnimation.Play(() => {
+				showingAnimation = null;
 				DidShow(animated);
 				if (didFinishDelegate != null) didFinishDelegate();
 			} );
@@ -325,6 +327,7 @@ public class RewardDialogController : MonoBehaviour
 		if (showingAnimation != null)
 		{
 			showingAnimation.Stop();
+			showingAnimation = null;
 		}
 		
 		if (!gameObject.activeSelf)
@@ -340,7 +343,7 @@ public class RewardDialogController : MonoBehaviour
 			showingAnimation = ABGActionSet.Action(
 				ABGActionNGUITweenColorAlpha.ActionTo(overlay, t, 0.001f),
 				ABGActionNGUITweenColorAlphaRecursive.ActionTo(balloon, t, 0.001f));
-			showingAnimation.Play(() => { gameObject.SetActive(false); if (didCloseDelegate != null) didCloseDelegate(); });
+			showingAnimation.Play(() => { showingAnimation = null; gameObject.SetActive(false); if (didCloseDelegate != null) didCloseDelegate(); });
 		}
 		else
 		{
