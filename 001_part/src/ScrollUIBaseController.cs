@@ -117,6 +117,10 @@ public class ScrollUIBaseController : GameUIScrollNewController
 			if (!navigationUI.IsHidden())
 			{
 			}
+			if (didFinishDelegate != null)
+			{
+				didFinishDelegate();
+			}
 		});
 	}
 
