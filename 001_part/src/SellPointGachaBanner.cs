@@ -21,7 +21,10 @@ public class SellPointGachaBanner : MonsterMenuButton {
 
 	void Start()
 	{
-		Hide(false);
+		if (sellPointGacha == null)
+			Hide(false);
+		else
+			GameUIUtility.SetAlphaRecursively(gameObject, 0.001f);
 	}
 
 	void Update()
