@@ -205,7 +205,7 @@ public class SerializeManager
 								{
 									t.objectStack[k].GetComponent<StairsDown>().EnableStairs(true);
 								}
-								else if (t.objectStack[k].GetComponent<TileObject>().tileObjectType != TileObjectType.Chest && t.objectStack[k].GetComponent<UISprite>() != null)
+								else if (t.objectStack[k].GetComponent<TileObject>().tileObjectType == TileObjectType.Chest && t.objectStack[k].GetComponent<UISprite>() != null)
 								{
 									t.objectStack[k].GetComponent<UISprite>().spriteName = "tilechestopen01";
 								}
