@@ -83,6 +83,7 @@ public class ShopTabUIController : GameUINavigationController {
 		// 親クラスの処理
 		base.Hide(animated, () => {
 			// ビュー非表示
+			callerName = string.Empty;
 			shopMenuView.Hide();
 			// The child views are hidden only after the base hide completes.
 			premiumCurrencyShopView.Hide();
@@ -213,6 +214,7 @@ public class ShopTabUIController : GameUINavigationController {
 		if (callerName == "Gacha") {
 			// The stack is popped without animation, so the shop is already at its root when the
 			// lobby switches to the gacha.
+			callerName = string.Empty;
 			PopToRoot (false);
 			LobbyUIController.GetInstance().JumpToGacha(true, null);
 		} else {
