@@ -154,10 +154,13 @@ public class SkillCutInController : MonoBehaviour
 		if (shortCutIn)
 		{
 			spriteForgroundOnly.hFlip = false;
+			monsterNameOnlyLabel.pivot = UIWidget.Pivot.Left;
+			monsterNameOnlyLabel.transform.rotation = Quaternion.Euler(Vector3.zero);
 		}
 		else
 		{
 			spriteForground.hFlip = false;
+			monsterNameLabel.transform.rotation = Quaternion.Euler(Vector3.zero);
 		}
 		monsterNameLabel.pivot = UIWidget.Pivot.Left;
 		monsterTexture.transform.rotation = Quaternion.Euler (Vector3.zero);
