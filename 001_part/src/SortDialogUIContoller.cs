@@ -173,9 +173,12 @@ public class SortDialogUIContoller : GameUIController
 				// index確定処理
 				if(this.saveIndex != num)
 				{
-					// didEnterDelegate is not checked for null, so a changed selection needs a
-					// delegate passed to SetupSortMenu.
-					didEnterDelegate (num);
+					// didEnterDelegate is optional; a changed selection is applied whether or not
+					// a delegate was passed to SetupSortMenu.
+					if(didEnterDelegate != null)
+					{
+						didEnterDelegate (num);
+					}
 					this.selectedIndex=num;
 					SelectEnableButton(num);
 				}
