@@ -379,6 +379,10 @@ public class SpotButtonController : GameUIButton
 			fogPivot.transform.localScale = Vector3.zero;
 			showingAnimation = ABGActioniTween.Action(fogPivot, "ScaleTo", "time", duration, "scale", fogScale, "islocal", true, "easetype", iTween.EaseType.easeOutBounce).Play();
 		}
+		else
+		{
+			fogPivot.transform.localScale = fogScale;
+		}
 	}
 	public void HideFog(bool animated)
 	{
