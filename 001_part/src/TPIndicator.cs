@@ -76,6 +76,7 @@ public class TPIndicator : MonoBehaviour
    }
    else
    {
+    UpdateTPIndicator();
     StopUpdatingTP();
    }
   }
