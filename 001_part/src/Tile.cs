@@ -1121,7 +1121,7 @@ public class Tile : MonoBehaviour
 
             for (int i=0; i < mChildTiles.Count; i++) {
                 List<GameObject> path = Labyrinth.GetInstance().GetClosestPath(tileObject, mChildTiles[i]);
-                if(path.Count > 0) {
+                if(path != null && path.Count > 0) {
                     if (closestPath == null || path.Count < closestPath.Count) {
                         closestPath = path;
                         closestPathIndex = i;
