@@ -819,8 +819,23 @@ public class TileBlocked : TileObject
 			GenerateOrnamentTile(rightGID);
 			GenerateOrnamentTile(leftGID);
 			
-			GenerateSpriteStudioPrefab(rightGID);
-			GenerateSpriteStudioPrefab(leftGID);
+			for(int i=0; i<mSpriteStudioPrefabs.Count;i++)
+			{
+				Destroy(mSpriteStudioPrefabs[i]);
+			}
+			
+			mSpriteStudioPrefabs.Clear();
+			
+			GameObject rightSpriteStudioGO = GenerateSpriteStudioPrefab(rightGID);
+			if(rightSpriteStudioGO!=null)
+			{
+				mSpriteStudioPrefabs.Add(rightSpriteStudioGO);
+			}
+			GameObject leftSpriteStudioGO = GenerateSpriteStudioPrefab(leftGID);
+			if(leftSpriteStudioGO!=null)
+			{
+				mSpriteStudioPrefabs.Add(leftSpriteStudioGO);
+			}
 			
 			int tilesPerRow2 = TileMapManager.GetInstance().tilesets[0].tilesPerRow;
 			
