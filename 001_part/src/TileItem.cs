@@ -165,7 +165,7 @@ public class TileItem : TileObject
 				}
 				lPlayer.selecting = false;
 				icon.gameObject.SetActive(false);
-				label.gameObject.SetActive(false);
+				if( label != null ) label.gameObject.SetActive(false);
 				transform.Find("Shadow").gameObject.SetActive(false);
 
 				// Overlay items popped from a chest skip the pickup effect, animation and turn
@@ -273,12 +273,13 @@ public class TileItem : TileObject
 			if( mReactivateTurns <= 0 )
 			{
 				mbClicked = false;
+				mbIsOverlay = false;
 				foreach( UISprite sprite_block in GetComponentsInChildren<UISprite>() )
 				{
 					sprite_block.enabled = true;
 				}
 				icon.gameObject.SetActive(true);
-				label.gameObject.SetActive(true);
+				if( label != null ) label.gameObject.SetActive(true);
 				Tile parent = mParentTile.GetComponent<Tile>();
 				if( parent.objectStack.Contains( gameObject ) == false ) {
 					parent.objectStack.Add( this.gameObject );
