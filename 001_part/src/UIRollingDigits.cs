@@ -20,7 +20,7 @@ public class UIRollingDigits : MonoBehaviour
 	{
 		GameObject digitSprite = mDigitPrefab.transform.Find("DigitSprite").gameObject;
 		mDigitWidth = (int)digitSprite.transform.localScale.x;
-		mDigitHeight = (int)digitSprite.transform.localScale.x;
+		mDigitHeight = (int)digitSprite.transform.localScale.y;
 		
 		string name = "0";
 		float xPos = (mNumDigits - 1) * mDigitWidth;
