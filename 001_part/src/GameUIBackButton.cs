@@ -9,9 +9,7 @@ public class GameUIBackButton : GameUIButton {
     }
 
     void Update() {
-        // GetKey is true on every frame the key is held, so repeats depend on CanPress and on the
-        // button block set by OnClick.
-        if (UnityEngine.Input.GetKey(UnityEngine.KeyCode.Escape) && CanPress()) {
+        if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.Escape) && CanPress()) {
             Press();
         }
     }

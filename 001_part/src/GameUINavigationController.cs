@@ -179,9 +179,7 @@ public class GameUINavigationController : GameUIController {
 	}
 
 	public virtual void CheckIfBackButtonIsPressed() {
-		// GetKey stays true for every frame the key is held, so this fires on each of those frames
-		// unless CanPressBackButton returns false.
-		if(Input.GetKey(KeyCode.Escape) && LobbyUIController.GetInstance() != null) {
+		if(Input.GetKeyDown(KeyCode.Escape) && LobbyUIController.GetInstance() != null) {
 			if(IsRootUI()
 			   && IsHidden() == false
 			   && LobbyUIController.GetInstance().CanPressBackButton()) {

@@ -2822,7 +2822,7 @@ public class Labyrinth : StateMachine {
 	///
 	private void Update () {
 		if (Application.platform == RuntimePlatform.Android && 
-			Input.GetKey(KeyCode.Escape)) {
+			Input.GetKeyDown(KeyCode.Escape)) {
 				ShowMenuWindow();
 		}
 

@@ -17,9 +17,8 @@ public class LobbyWebViewController: WebViewController {
 	}
 	
 	void Update () {
-		// GetKey is true on every frame the key is held, so the page's back handler can be invoked
-		// repeatedly. What "back" does is left to the page.
-		if (Input.GetKey(KeyCode.Escape) && IsVisible()) {
+		// What "back" does is left to the page.
+		if (Input.GetKeyDown(KeyCode.Escape) && IsVisible()) {
 			EvaluateJS("window.controller.didPressBackButton();");
 		}
 	}

@@ -70,7 +70,7 @@ public class QUABERENAlertView : MonoBehaviour
 
 	void Update()
 	{
-		if(mbCancelable && Input.GetKey(KeyCode.Escape) && alertViews.Count > 0 && alertViews[alertViews.Count - 1] == this)
+		if(mbCancelable && Input.GetKeyDown(KeyCode.Escape) && alertViews.Count > 0 && alertViews[alertViews.Count - 1] == this)
 		{
 			Close(mCancelButtonIndex);
 		}

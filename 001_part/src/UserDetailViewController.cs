@@ -55,9 +55,8 @@ public class UserDetailViewController : MonoBehaviour
 
 	void Update()
 	{
-		// GetKey is true on every frame the key is held. This fires only while no show or hide
-		// animation exists.
-		if (Input.GetKey(KeyCode.Escape) && showingAnimation == null) {
+		// This fires only while no show or hide animation exists.
+		if (Input.GetKeyDown(KeyCode.Escape) && showingAnimation == null) {
 			DidPressCloseButton();
 		}
 	}

@@ -20,11 +20,6 @@ namespace UnityEngine
 			throw new ArgumentException("Index out of bounds.");
 		}
 
-		public static bool GetKey(KeyCode key)
-		{
-			return false;
-		}
-
 		public static bool GetKeyDown(KeyCode key)
 		{
 			return false;
