@@ -23,7 +23,7 @@ public class RaidManager
 
     /// <summary>
     /// Passes the parsed event to success, or null when the response has no "event". A failure
-    /// re-sends the request at once, with no alert and no retry limit.
+    /// shows an alert; the user can re-send the request or cancel.
     /// </summary>
     public void ShowRaidEventRequest(Action<RaidEvent> success, Action cancel)
     {
@@ -35,7 +35,20 @@ public class RaidManager
             },
             response =>
             {
-                RetryShowRaidEventRequest(success, cancel);
+                PLNetworkManager.ShowNetworkErrorAlertView(
+                    "通信に失敗しました",
+                    response.error,
+                    () =>
+                    {
+                        RetryShowRaidEventRequest(success, cancel);
+                    },
+                    () =>
+                    {
+                        if (cancel != null)
+                        {
+                            cancel();
+                        }
+                    });
             });
     }
 
