@@ -124,6 +124,7 @@ public class ChooseRestorationViewController : GameUIController
 			});
 		}else{
 			gameObject.SetActive(false);
+			GameUIButton.UnblockAllButtons();
 			if(didFinishDelegate != null)	didFinishDelegate();
 		}
 		

@@ -123,6 +123,7 @@ public class InGameShopUIController : GameUINavigationController
 			GameUIUtility.SetAlphaRecursively(overlay, 0.001f);
 			GameUIUtility.SetAlphaRecursively(title, 0.001f);
 			this.gameObject.SetActive(false);
+			GameUIButton.UnblockAllButtons();
 			if (didFinishDelegate != null) {
 				didFinishDelegate();
 			}

@@ -108,6 +108,7 @@ public class InMigrationUIController : GameUIScrollViewController {
 			// Overlay
 			GameUIUtility.SetAlphaRecursively(overlay, 0.001f);	
 			gameObject.SetActive(false);
+			GameUIButton.UnblockAllButtons();
 		}
 	}
 	

@@ -226,6 +226,7 @@ public class LoginBonusUIController : GameUIController {
 			});
 		} else {
 			DidHide();
+			GameUIButton.UnblockAllButtons();
 		}
 		
 		base.Hide(animated);

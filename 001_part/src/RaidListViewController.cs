@@ -186,6 +186,8 @@ public class RaidListViewController : EventDetailViewController {
         {
             gameObject.SetActive(false);
 
+            GameUIButton.UnblockAllButtons();
+
             if (didFinishDelegate != null)
             {
                 didFinishDelegate();
