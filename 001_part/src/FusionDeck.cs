@@ -436,6 +436,7 @@ public class FusionDeck : MonsterDeck {
 			GameUIUtility.SetAlphaRecursively(removeButton, 1.0f);
 			GameUIUtility.SetAlphaRecursively(fuseeMonsterMessage, 1.0f);
 			fuseeMonsterMessage.SetActive(true);
+			if (didFinishDelegate != null) { didFinishDelegate(); }
 		}
 	}
 	
@@ -467,6 +468,7 @@ public class FusionDeck : MonsterDeck {
 			removeButton.SetActive(false);
 			GameUIUtility.SetAlphaRecursively(baseMonsterMessage, 1.0f);
 			GameUIUtility.SetAlphaRecursively(fuseeMonsterMessage, .001f);
+			if (didFinishDelegate != null) { didFinishDelegate(); }
 		}
 	}
 	

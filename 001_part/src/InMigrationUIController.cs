@@ -75,9 +75,6 @@ public class InMigrationUIController : GameUIScrollViewController {
 		}
 	}
 	
-	/// <summary>
-	/// The non-animated path deactivates the screen without invoking didFinishDelegate.
-	/// </summary>
 	public override void Hide(bool animated, Action didFinishDelegate = null) {
 		// Stop animation
 		if (showingAnimation != null) {
@@ -109,6 +106,7 @@ public class InMigrationUIController : GameUIScrollViewController {
 			GameUIUtility.SetAlphaRecursively(overlay, 0.001f);	
 			gameObject.SetActive(false);
 			GameUIButton.UnblockAllButtons();
+			if (didFinishDelegate != null) { didFinishDelegate(); }
 		}
 	}
 	

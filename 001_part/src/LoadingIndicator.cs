@@ -388,7 +388,6 @@ public class LoadingIndicator : MonoBehaviour
         base.gameObject.SetActive(true);
         if (animated)
         {
-            // didFinishDelegate is called only on this animated path.
             this.showingAnimation = QUABERENActionSequential.Action(new QUABERENAction[]
                 {
                     QUABERENActionDelay.Action(delay),
@@ -412,6 +411,10 @@ public class LoadingIndicator : MonoBehaviour
                 this.overlayIndicatorContainer.SetActive(true);
                 this.simpleIndicatorContainer.SetActive(false);
                 this.progressBar.transform.parent.gameObject.SetActive(isProgressEnabled);
+                if (didFinishDelegate != null)
+                {
+                    didFinishDelegate();
+                }
             });
         }
     }

@@ -189,11 +189,11 @@ public class LoginBonusUIController : GameUIController {
 				});
 			});
 		} else {
-			// The non-animated path opens no slot, shows no reward and never calls
-			// didFinishDelegate.
+			// The non-animated path opens no slot and shows no reward.
 			GameUIUtility.SetAlphaRecursively(overlay, 1.00f);
 			GameUIUtility.SetAlphaRecursively(content, 1.00f);
 			content.transform.localScale = Vector3.one;
+			if (didFinishDelegate != null) { didFinishDelegate(); }
 		}
 		// Runs immediately, before the animated chain has finished.
 		base.Show(animated);
@@ -205,7 +205,6 @@ public class LoginBonusUIController : GameUIController {
 			showingAnimation.Stop();
 		}
 	
-		// The non-animated path deactivates the view without invoking didFinishDelegate.
 		if (animated) {
 			GameUIButton.BlockAllButtons();
 			float duration = animationDuration;
@@ -227,6 +226,7 @@ public class LoginBonusUIController : GameUIController {
 		} else {
 			DidHide();
 			GameUIButton.UnblockAllButtons();
+			if (didFinishDelegate != null) { didFinishDelegate(); }
 		}
 		
 		base.Hide(animated);

@@ -133,8 +133,7 @@ public class MessageDetailViewController : MonoBehaviour
 		{
 			showingAnimation.Stop();
 		}
-		// This mirrors Show: a 0.3s fade to 0.001 and a shrink back to 0.5. didFinishDelegate is
-		// only called on this animated path; a non-animated hide ignores it.
+		// This mirrors Show: a 0.3s fade to 0.001 and a shrink back to 0.5.
 		if (animated)
 		{
 			float num = 0.3f;
@@ -152,6 +151,10 @@ public class MessageDetailViewController : MonoBehaviour
 		else
 		{
 			DidHide();
+			if (didFinishDelegate != null)
+			{
+				didFinishDelegate();
+			}
 		}
 	}
 

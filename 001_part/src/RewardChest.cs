@@ -188,13 +188,15 @@ public class RewardChest : MonoBehaviour {
 				}
 			});
 		}else {
-			// didFinishDelegate is only called on the animated path.
 			unopenedChest.SetActive(false);
 			openingChest.SetActive(false);
 			openedChest.SetActive(true);
 			openChestEffect.SetActive(false);
 			content.transform.localScale = Vector3.one;
 			GameUIUtility.SetAlphaRecursively(openedChest, 1);
+			if(didFinishDelegate != null) {
+				didFinishDelegate();
+			}
 		}
 	}
 
@@ -233,6 +235,9 @@ public class RewardChest : MonoBehaviour {
 			openedChest.SetActive(false);
 			content.transform.localScale = Vector3.one;
 			GameUIUtility.SetAlphaRecursively(openingChest, 1);
+			if(didFinishDelegate != null) {
+				didFinishDelegate();
+			}
 		}
 	}
 

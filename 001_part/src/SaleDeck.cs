@@ -27,8 +27,7 @@ public class SaleDeck : MonsterDeck
 	}
 	
 	/// <summary>
-	/// Slots are revealed by fading out and deactivating saleTextMessage. didFinishDelegate runs
-	/// only after the animated fade.
+	/// Slots are revealed by fading out and deactivating saleTextMessage.
 	/// </summary>
 	public void ShowSaleSlots(bool animated, System.Action didFinishDelegate = null)
 	{
@@ -51,6 +50,10 @@ public class SaleDeck : MonsterDeck
 		else
 		{
 			saleTextMessage.SetActive(false);
+			if (didFinishDelegate != null)
+			{
+				didFinishDelegate();
+			}
 		}
 	}
 	
@@ -76,6 +79,10 @@ public class SaleDeck : MonsterDeck
 		else
 		{
 			GameUIUtility.SetAlphaRecursively(saleTextMessage, 1.0f);
+			if (didFinishDelegate != null)
+			{
+				didFinishDelegate();
+			}
 		}
 	}
 	

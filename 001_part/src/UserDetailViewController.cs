@@ -379,6 +379,9 @@ public class UserDetailViewController : MonoBehaviour
 		}
 		else {
 			DidHide();
+			if (didFinishDelegate != null) {
+				didFinishDelegate();
+			}
 		}
 	}
 
