@@ -156,7 +156,7 @@ public class BotManager
     public void SetBots(NetworkResponse response)
     {
         JsonData json = JsonMapper.ToObject(response.result);
-        if (json["bots"] == null)
+        if (!json.Keys.Contains("bots") || json["bots"] == null)
         {
             return;
         }
@@ -283,7 +283,7 @@ public class BotManager
     {
         JsonData json = JsonMapper.ToObject(response.result);
         // If bots is null, success is not invoked, so the caller gets neither success nor cancel.
-        if (json["bots"] == null)
+        if (!json.Keys.Contains("bots") || json["bots"] == null)
         {
             return;
         }

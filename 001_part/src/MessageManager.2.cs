@@ -74,7 +74,7 @@ public class MessageManager
 
         // An ids value of JSON null leaves the list empty. Ids are appended in response order,
         // which fixes the meaning of every index.
-        if (json["ids"] != null)
+        if (json.Keys.Contains("ids") && json["ids"] != null)
         {
             string[] ids = JsonMapper.ToObject<string[]>(json["ids"].ToJson());
             foreach (string id in ids)
@@ -83,7 +83,7 @@ public class MessageManager
             }
         }
 
-        if (json["unread_ids"] != null)
+        if (json.Keys.Contains("unread_ids") && json["unread_ids"] != null)
         {
             // Despite the variable name, these are the unread ids.
             string[] readIds = JsonMapper.ToObject<string[]>(json["unread_ids"].ToJson());
@@ -372,7 +372,7 @@ public class MessageManager
             ContentJSON contentJSON;
             List<int> updateIndexList = new List<int>();
 
-            if (json["content"] != null)
+            if (json.Keys.Contains("content") && json["content"] != null)
             {
                 contentJSON = JsonMapper.ToObject<ContentJSON>(json["content"].ToJson());
             }
@@ -450,7 +450,7 @@ public class MessageManager
             List<int> updateIndexList = new List<int>();
 
             // contentsJSON stays null when the result or its "contents" field is missing.
-            if (json != null && json["contents"] != null)
+            if (json != null && json.Keys.Contains("contents") && json["contents"] != null)
             {
                 contentsJSON = JsonMapper.ToObject<ContentJSON[]>(json["contents"].ToJson());
             }

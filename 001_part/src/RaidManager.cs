@@ -317,7 +317,7 @@ public class RaidManager
             {
                 LitJson.JsonData data = LitJson.JsonMapper.ToObject(request.response.result);
 
-                if (data["helpers"] != null && data["helpers"].Count > 0)
+                if (data.Keys.Contains("helpers") && data["helpers"] != null && data["helpers"].Count > 0)
                 {
                     RaidPlayerJSONContainer[] containers = LitJson.JsonMapper.ToObject<RaidPlayerJSONContainer[]>(data["helpers"].ToJson());
 
