@@ -49,7 +49,7 @@ public class FriendListViewController : GameUIController
 
 		GetFriendList((List<System.Object> friendList) => {
 			bookUI.TurnToNextPage(1, 0.1f, () => {
-				if (friendList == null) {
+				if (friendList == null || friendList.Count == 0) {
 					string alertTitle = string.Empty;
 					string alertMessage = "フレンドがいません。";
 					ABGAlertView.Show(alertTitle, alertMessage, "OK", () => {
