@@ -44,11 +44,21 @@ public class FriendNewRequestUIController : FriendNewListUIController
 				SetUp(friendList);
 
 				PLLuaManager.GetInstance().RaiseEvent("OnEnterFriendRequest");
+				
+				if(didFinishDelegate != null)
+				{
+					didFinishDelegate();
+				}
 			},
 			() =>
 			{
 				// The view is still shown after a failed load, so the screen does not stay blank.
 				viewUI.ShowContents(true, null);
+				
+				if(didFinishDelegate != null)
+				{
+					didFinishDelegate();
+				}
 			}
 		);
 	}
