@@ -46,6 +46,11 @@ public class GBAddEnemyTurn3X3 : GambitCommand
 		}
 		else if( lab.mSelectTarget == SelectTarget.Tile)
 		{
+			if(lab.selectedObject == null)
+			{
+				PlayNextCommand();
+				return ;
+			}
 			myTile = lab.selectedObject.GetComponent<Tile>();
 		}
 		else

@@ -36,8 +36,16 @@ public class GBElementAttack3X3 : GBElementAttackAll{
 		Tile thisTile = null;
 		
 		if( labyrinth.mSelectTarget == SelectTarget.Enemy ){
+			if( labyrinth.selectedObject == null ){
+				PlayNextCommand();
+				return;
+			}
 			thisTile = labyrinth.selectedObject.GetComponent<Enemy>().parentTile;
 		}else if( labyrinth.mSelectTarget == SelectTarget.Tile ){
+			if( labyrinth.selectedObject == null ){
+				PlayNextCommand();
+				return;
+			}
 			thisTile = labyrinth.selectedObject.GetComponent<Tile>();
 		}else{
 			thisTile = Player.GetInstance().GetCurrentTile();

@@ -52,6 +52,10 @@ public class GBElementAttackCol : GBElementAttackAll{
 			}
 			thisTile = labyrinth.selectedObject.GetComponent<Enemy>().parentTile;
 		}else if( labyrinth.mSelectTarget == SelectTarget.Tile ){
+			if( labyrinth.selectedObject == null ){
+				PlayNextCommand();
+				return;
+			}
 			thisTile = labyrinth.selectedObject.GetComponent<Tile>();
 		}else{
 			thisTile = Player.GetInstance().GetCurrentTile();

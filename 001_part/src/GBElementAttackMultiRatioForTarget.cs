@@ -71,6 +71,10 @@ public class GBElementAttackMultiRatioForTarget : GBElementAttackAll{
 			}
 			thisTile = labyrinth.selectedObject.GetComponent<Enemy>().parentTile;
 		}else if( labyrinth.mSelectTarget == SelectTarget.Tile || labyrinth.mSelectTarget == SelectTarget.Fog ){
+			if( labyrinth.selectedObject == null ){
+				PlayNextCommand();
+				return;
+			}
 			thisTile = labyrinth.selectedObject.GetComponent<Tile>();
 		}else{
 			thisTile = Player.GetInstance().GetCurrentTile();

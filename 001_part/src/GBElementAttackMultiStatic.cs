@@ -62,6 +62,10 @@ public class GBElementAttackMultiStatic : GambitCommand{
 				}
 				thisTile = labyrinth.selectedObject.GetComponent<Enemy>().parentTile;
 			}else if( labyrinth.mSelectTarget == SelectTarget.Tile || labyrinth.mSelectTarget == SelectTarget.Fog ){
+				if( labyrinth.selectedObject == null ){
+					PlayNextCommand();
+					return;
+				}
 				thisTile = labyrinth.selectedObject.GetComponent<Tile>();
 			}else{
 				thisTile = Player.GetInstance().GetCurrentTile();

@@ -31,6 +31,10 @@ public class GBPlayerRemove3x3Fog : GambitCommand {
 			}
 			tile = labyrinth.selectedObject.GetComponent<Enemy>().parentTile;
 		} else if (labyrinth.mSelectTarget == SelectTarget.Tile) {
+			if (labyrinth.selectedObject == null) {
+				PlayNextCommand();
+				return;
+			}
 			tile = labyrinth.selectedObject.GetComponent<Tile>();
 		} else {
 			tile = Player.GetInstance().GetCurrentTile();

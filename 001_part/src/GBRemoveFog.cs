@@ -33,6 +33,10 @@ public class GBRemoveFog : GambitCommand
 			}
 			tile = labyrinth.selectedObject.GetComponent<Enemy> ().parentTile;
 		} else if (labyrinth.mSelectTarget == SelectTarget.Tile) {
+			if (labyrinth.selectedObject == null) {
+				PlayNextCommand ();
+				return;
+			}
 			tile = labyrinth.selectedObject.GetComponent<Tile> ();
 		} else {
 			tile = Player.GetInstance ().GetCurrentTile ();

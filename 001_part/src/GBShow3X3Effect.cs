@@ -70,6 +70,10 @@ public class GBShow3X3Effect : GambitCommand {
 				}
 				center = labyrinth.selectedObject.GetComponent<Enemy> ().parentTile;
 			} else if (labyrinth.mSelectTarget == SelectTarget.Tile || labyrinth.mSelectTarget == SelectTarget.Fog) {
+				if (labyrinth.selectedObject == null) {
+					PlayNextCommand ();
+					return;
+				}
 				center = labyrinth.selectedObject.GetComponent<Tile> ();
 			} else {
 				center = Player.GetInstance ().GetCurrentTile ();

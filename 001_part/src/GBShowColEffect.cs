@@ -96,6 +96,11 @@ public class GBShowColEffect : GambitCommand {
 		}
 		else if (lab.mSelectTarget == SelectTarget.Tile || lab.mSelectTarget == SelectTarget.Fog)
 		{
+			if(lab.selectedObject == null)
+			{
+				this.PlayNextCommand();
+				return;
+			}
 			// Tile and Fog targets both take the Tile component of the selection.
 			baseTile = lab.selectedObject.GetComponent<Tile>();
 		}

@@ -97,7 +97,10 @@ public class GBShowColEffectPos : GambitCommand
 				tile = lb.selectedObject.GetComponent<Enemy> ().parentTile;
 			}
 		} else if ( lb.mSelectTarget == SelectTarget.Tile || lb.mSelectTarget == SelectTarget.Fog){
-			// Unlike the Enemy branch, a null selectedObject is not checked here.
+			if (lb.selectedObject == null) {
+				PlayNextCommand();
+				return;
+			}
 			tile = lb.selectedObject.GetComponent<Tile> ();
 		} else {
 			tile = Player.GetInstance ().GetCurrentTile ();

@@ -77,6 +77,11 @@ public class GBShowEnemySkillCutInForTarget : GambitCommand
 		}
 		else if(lab.mSelectTarget == SelectTarget.Tile)
 		{
+			if(lab.selectedObject == null)
+			{
+				this.PlayNextCommand();
+				return false;
+			}
 			baseTile = lab.selectedObject.GetComponent<Tile>();
 		}
 		else

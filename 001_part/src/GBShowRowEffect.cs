@@ -78,6 +78,11 @@ public class GBShowRowEffect : GambitCommand {
 		}
 		else if(lb.mSelectTarget == SelectTarget.Tile || lb.mSelectTarget == SelectTarget.Fog)
 		{
+			if(lb.selectedObject == null) 
+			{
+				PlayNextCommand();
+				return;
+			}
 			targetTile = lb.selectedObject.GetComponent<Tile>();
 		}
 		else

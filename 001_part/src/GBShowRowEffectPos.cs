@@ -102,6 +102,11 @@ public class GBShowRowEffectPos : GambitCommand
         }
         else if (labyrinth.mSelectTarget == SelectTarget.Tile || labyrinth.mSelectTarget == SelectTarget.Fog)
         {
+            if (labyrinth.selectedObject == null)
+            {
+                PlayNextCommand();
+                return;
+            }
             centerTile = labyrinth.selectedObject.GetComponent<Tile>();
 
         }

@@ -119,6 +119,11 @@ public class GBShowSkillWindowForTarget : GambitCommand {
 		}
 		else if(lb.mSelectTarget == SelectTarget.Tile)
 		{
+			if(lb.selectedObject == null) 
+			{
+				PlayNextCommand();
+				return false;
+			}
 			centerTile = lb.selectedObject.GetComponent<Tile>();
 			dx = centerTile.col;
 			dy = centerTile.row;
