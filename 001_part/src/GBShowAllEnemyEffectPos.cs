@@ -69,8 +69,8 @@ public class GBShowAllEnemyEffectPos : GambitCommand
 			this.scaleY = float.Parse(array[5]);
 		}
 		base.InitParams(paramJson);
-		// A purely numeric whole string is taken as an index; otherwise field 0 is used as an ID.
-		if (int.TryParse(paramJson, out this.index))
+		// A numeric field 0 is taken as an index; otherwise it is used as an ID.
+		if (int.TryParse(array[0], out this.index))
 		{
 			this.resource = GambitEffectManager.GetInstance().GetEntryByIndex(this.index).effectObject;
 		}

@@ -16,9 +16,8 @@ public class GBShowEnemyEffect : GambitCommand {
 	}
 
 	/// <summary>
-	/// Parameters are "effect,sound". The whole string is parsed as the index, so an index only
-	/// works with no sound field. Otherwise the first field is looked up as an ID and index stays
-	/// 0.
+	/// Parameters are "effect,sound". A numeric first field is an index; otherwise the first
+	/// field is looked up as an ID and index stays 0.
 	/// </summary>
 	public override void InitParams(string paramJson)
 	{
@@ -41,7 +40,7 @@ public class GBShowEnemyEffect : GambitCommand {
 		}
 
 		base.InitParams(paramJson);
-		if(int.TryParse(paramJson,out index))
+		if(int.TryParse(splitted[0],out index))
 		{
 			resource = GambitEffectManager.GetInstance().GetEntryByIndex(index).effectObject;
 		}

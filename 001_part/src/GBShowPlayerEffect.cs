@@ -17,8 +17,7 @@ public class GBShowPlayerEffect : GambitCommand {
 	}
 	
 	/// <summary>
-	/// Same parameter rules as GBShowEnemyEffect: an index is only parsed when there is no sound
-	/// field.
+	/// Same parameter rules as GBShowEnemyEffect.
 	/// </summary>
 	public override void InitParams(string paramJson)
 	{
@@ -42,7 +41,7 @@ public class GBShowPlayerEffect : GambitCommand {
 
 		base.InitParams(paramJson);
 		
-		if(int.TryParse(paramJson,out index))
+		if(int.TryParse(splitted[0],out index))
 		{
 			resource = GambitEffectManager.GetInstance().GetEntryByIndex(index).effectObject;
 		}

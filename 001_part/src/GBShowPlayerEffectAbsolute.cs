@@ -39,7 +39,7 @@ public class GBShowPlayerEffectAbsolute : GambitCommand {
 
 		base.InitParams(paramJson);
 		
-		if(int.TryParse(paramJson,out index))
+		if(int.TryParse(splitted[0],out index))
 		{
 			resource = GambitEffectManager.GetInstance().GetEntryByIndex(index).effectObject;
 		}

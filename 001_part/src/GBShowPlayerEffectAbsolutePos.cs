@@ -63,10 +63,8 @@ public class GBShowPlayerEffectAbsolutePos : GambitCommand
         }
 
         base.InitParams(paramJson);
-        // This parses the whole parameter string, not just the first field, so an index is used
-        // only when no other fields are given. For example "3" selects index 3, but "3,true" is
-        // looked up by ID "3".
-        if (int.TryParse(paramJson, out index))
+        // A numeric first field is an index; otherwise it is looked up as an ID.
+        if (int.TryParse(array[0], out index))
         {
             resource = GambitEffectManager.GetInstance().GetEntryByIndex(index).effectObject;
 

@@ -19,8 +19,8 @@ public class GBShowPlayerEffectPos : GambitCommand
     }
 
     /// <summary>
-    /// Uses the same "effect,sound,posAddX,posAddY,scaleX,scaleY" layout. An index is used only
-    /// when the whole string is a bare integer; otherwise the first field is treated as an ID.
+    /// Uses the same "effect,sound,posAddX,posAddY,scaleX,scaleY" layout. An index is used when
+    /// the first field is an integer; otherwise it is treated as an ID.
     /// </summary>
     public override void InitParams(string paramJson)
     {
@@ -60,7 +60,7 @@ public class GBShowPlayerEffectPos : GambitCommand
             scaleY = float.Parse(array[5]);
         }
         base.InitParams(paramJson);
-        if (int.TryParse(paramJson, out index))
+        if (int.TryParse(array[0], out index))
         {
             resource = GambitEffectManager.GetInstance().GetEntryByIndex(index).effectObject;
 
