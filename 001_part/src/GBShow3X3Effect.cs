@@ -34,9 +34,11 @@ public class GBShow3X3Effect : GambitCommand {
 		// The first sub-parameter is parsed as an index; otherwise it is looked up as an
 		// ID.
 		if (int.TryParse (subParams [0], out index)) {
-						resource = GambitEffectManager.GetInstance ().GetEntryByIndex (index).effectObject;
+						var entry = GambitEffectManager.GetInstance ().GetEntryByIndex (index);
+						resource = entry != null ? entry.effectObject : null;
 				} else {
-						resource = GambitEffectManager.GetInstance ().GetEntryByID (subParams [0]).effectObject;
+						var entry = GambitEffectManager.GetInstance ().GetEntryByID (subParams [0]);
+						resource = entry != null ? entry.effectObject : null;
 				}
 		// Falls back to entry 0 when the chosen entry has no effect object.
 		if(resource == null)

@@ -32,9 +32,11 @@ public class GBShowAllEnemyEffect : GambitCommand {
 		}
 		base.InitParams( paramJson );
 		if (int.TryParse (subParams [0], out index)) {
-						resource = GambitEffectManager.GetInstance ().GetEntryByIndex (index).effectObject;
+						var entry = GambitEffectManager.GetInstance ().GetEntryByIndex (index);
+						resource = entry != null ? entry.effectObject : null;
 				} else {
-						resource = GambitEffectManager.GetInstance ().GetEntryByID (subParams [0]).effectObject;
+						var entry = GambitEffectManager.GetInstance ().GetEntryByID (subParams [0]);
+						resource = entry != null ? entry.effectObject : null;
 				}
 		if(resource == null)
 		{

@@ -72,11 +72,13 @@ public class GBShowAllEnemyEffectPos : GambitCommand
 		// A numeric field 0 is taken as an index; otherwise it is used as an ID.
 		if (int.TryParse(array[0], out this.index))
 		{
-			this.resource = GambitEffectManager.GetInstance().GetEntryByIndex(this.index).effectObject;
+			var entry = GambitEffectManager.GetInstance().GetEntryByIndex(this.index);
+			this.resource = entry != null ? entry.effectObject : null;
 		}
 		else
 		{
-			this.resource = GambitEffectManager.GetInstance().GetEntryByID(array[0]).effectObject;
+			var entry = GambitEffectManager.GetInstance().GetEntryByID(array[0]);
+			this.resource = entry != null ? entry.effectObject : null;
 		}
 		// Falls back to entry 0 when the chosen entry has no effect object.
 		if (this.resource == null)

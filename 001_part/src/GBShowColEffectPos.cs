@@ -34,11 +34,13 @@ public class GBShowColEffectPos : GambitCommand
 		if (int.TryParse(data[0], out index))
 		{
 			// A numeric first field is taken as an index; anything else is looked up as an id.
-			resource = GambitEffectManager.GetInstance ().GetEntryByIndex (index).effectObject;
+			var entry = GambitEffectManager.GetInstance ().GetEntryByIndex (index);
+			resource = entry != null ? entry.effectObject : null;
 		}
 		else
 		{
-			resource = GambitEffectManager.GetInstance ().GetEntryByID (data [0]).effectObject;
+			var entry = GambitEffectManager.GetInstance ().GetEntryByID (data [0]);
+			resource = entry != null ? entry.effectObject : null;
 		}
 		if (resource == null) {
 			// Falls back to entry 0 when the chosen entry has no effect object.

@@ -57,11 +57,13 @@ public class GBShowEnemyEffectPos : GambitCommand
 		base.InitParams(paramJson);
 		if (int.TryParse(data[0], out index))
 		{
-			resource = GambitEffectManager.GetInstance().GetEntryByIndex(index).effectObject;
+			var entry = GambitEffectManager.GetInstance().GetEntryByIndex(index);
+			resource = entry != null ? entry.effectObject : null;
 		}
 		else
 		{
-			resource = GambitEffectManager.GetInstance ().GetEntryByID (data [0]).effectObject;
+			var entry = GambitEffectManager.GetInstance ().GetEntryByID (data [0]);
+			resource = entry != null ? entry.effectObject : null;
 		}
 		if (resource == null) {
 			resource = GambitEffectManager.GetInstance ().GetEntryByIndex (0).effectObject;

@@ -43,11 +43,13 @@ public class GBShowPlayerEffect : GambitCommand {
 		
 		if(int.TryParse(splitted[0],out index))
 		{
-			resource = GambitEffectManager.GetInstance().GetEntryByIndex(index).effectObject;
+			var entry = GambitEffectManager.GetInstance().GetEntryByIndex(index);
+			resource = entry != null ? entry.effectObject : null;
 		}
 		else
 		{
-			resource = GambitEffectManager.GetInstance().GetEntryByID(splitted[0]).effectObject;
+			var entry = GambitEffectManager.GetInstance().GetEntryByID(splitted[0]);
+			resource = entry != null ? entry.effectObject : null;
 		}
 		
 		if (resource == null)

@@ -66,12 +66,14 @@ public class GBShowPlayerEffectAbsolutePos : GambitCommand
         // A numeric first field is an index; otherwise it is looked up as an ID.
         if (int.TryParse(array[0], out index))
         {
-            resource = GambitEffectManager.GetInstance().GetEntryByIndex(index).effectObject;
+            var entry = GambitEffectManager.GetInstance().GetEntryByIndex(index);
+            resource = entry != null ? entry.effectObject : null;
 
         }
         else
         {
-            resource = GambitEffectManager.GetInstance().GetEntryByID(array[0]).effectObject;
+            var entry = GambitEffectManager.GetInstance().GetEntryByID(array[0]);
+            resource = entry != null ? entry.effectObject : null;
         }
 
         // Entry 0 is the fallback whenever the chosen entry has no effect object.

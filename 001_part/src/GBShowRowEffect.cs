@@ -23,11 +23,13 @@ public class GBShowRowEffect : GambitCommand {
 
 		if(int.TryParse(paramArray[0], out index))
 		{
-			resource = GambitEffectManager.GetInstance().GetEntryByIndex(index).effectObject;
+			var entry = GambitEffectManager.GetInstance().GetEntryByIndex(index);
+			resource = entry != null ? entry.effectObject : null;
 		}
 		else
 		{
-			resource = GambitEffectManager.GetInstance().GetEntryByID(paramArray[0]).effectObject;
+			var entry = GambitEffectManager.GetInstance().GetEntryByID(paramArray[0]);
+			resource = entry != null ? entry.effectObject : null;
 		}
 
 		if( resource == null)

@@ -32,11 +32,13 @@ public class GBShowRowEffectPos : GambitCommand
         string[] array = paramJson.Split(new char[]{','} );
         if (int.TryParse(array[0], out index))
         {
-            resource = GambitEffectManager.GetInstance().GetEntryByIndex(index).effectObject;
+            var entry = GambitEffectManager.GetInstance().GetEntryByIndex(index);
+            resource = entry != null ? entry.effectObject : null;
         }
         else
         {
-            resource = GambitEffectManager.GetInstance().GetEntryByID(array[0]).effectObject;
+            var entry = GambitEffectManager.GetInstance().GetEntryByID(array[0]);
+            resource = entry != null ? entry.effectObject : null;
         }
         if (resource == null) resource = GambitEffectManager.GetInstance().GetEntryByIndex(0).effectObject;
 

@@ -16,11 +16,13 @@ public class GBShowTriggerActorEffect : GambitCommand {
 
 		if(int.TryParse(paramJson, out index))
 		{
-			resource = GambitEffectManager.GetInstance().GetEntryByIndex(index).effectObject;
+			var entry = GambitEffectManager.GetInstance().GetEntryByIndex(index);
+			resource = entry != null ? entry.effectObject : null;
 		}
 		else
 		{
-			resource = GambitEffectManager.GetInstance().GetEntryByID(paramJson).effectObject;
+			var entry = GambitEffectManager.GetInstance().GetEntryByID(paramJson);
+			resource = entry != null ? entry.effectObject : null;
 		}
 
 		if( resource == null)
