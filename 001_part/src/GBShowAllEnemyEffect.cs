@@ -63,15 +63,15 @@ public class GBShowAllEnemyEffect : GambitCommand {
 
 			Vector3 center = Vector3.zero;
 			// A PvP target is itself the Enemy. For a tile, the first enemy object on it is used.
-			Enemy enemyObject = tile.GetComponent<Enemy>();
-			if(enemyObject == null){
+			Enemy enemyObject = enemyTiles[i].GetComponent<Enemy>();
+			if(enemyObject == null && tile != null){
 				enemyObject = tile.GetObjectsOfType(TileObjectType.Enemy)[0].GetComponent<Enemy>();
 			}
 			if (enemyObject) {
 				// Uses the sprite's world center, falling back to the tile's local position.
 				center = new Vector3 (enemyObject.GetCenterOfSpriteInWorldPosition ().x, enemyObject.GetCenterOfSpriteInWorldPosition ().y, transform.position.z);
 			} else {
-				center = tile.transform.localPosition;
+				center = enemyTiles[i].transform.localPosition;
 			}
 			center.z = 0;
 
