@@ -252,12 +252,10 @@ public class TraversalEventViewController : ContinentUIController {
 			GameUIButton.BlockAllButtons();
 		}
 		GameUILayout layout = GetComponent<GameUILayout>();
-		// Flipped for this hide only and flipped back when it completes, so later Hide calls slide
-		// toward the usual side.
+		// Flipped for this hide only. Hide fixes its target when called, so the offset is flipped
+		// back at once and a stopped hide cannot leave it flipped.
 		layout.hideOffset = -layout.hideOffset;
 		layout.Hide(animated, delegate() {
-			layout.hideOffset = -layout.hideOffset;
-			
 			gameObject.SetActive(false);
 			
 			if(animated) {
@@ -268,6 +266,7 @@ public class TraversalEventViewController : ContinentUIController {
 				didFinishDelegate();
 			}
 		});
+		layout.hideOffset = -layout.hideOffset;
 	}
 
 	//-------------------------------------------------------------------------
