@@ -248,8 +248,8 @@ public class RaidManager
 
                 // A missing bonus or base key counts as 0, so a response without them yields zero
                 // values rather than an error.
-                float goldAbilityBonusPercent = data.Keys.Contains("percent_gold_bonus") ? float.Parse(data["percent_gold_bonus"].ToJson()) : 0f;
-                float expAbilityBonusPercent = data.Keys.Contains("percent_exp_bonus") ? float.Parse(data["percent_exp_bonus"].ToJson()) : 0f;
+                float goldAbilityBonusPercent = data.Keys.Contains("percent_gold_bonus") ? float.Parse(data["percent_gold_bonus"].ToJson(), System.Globalization.CultureInfo.InvariantCulture) : 0f;
+                float expAbilityBonusPercent = data.Keys.Contains("percent_exp_bonus") ? float.Parse(data["percent_exp_bonus"].ToJson(), System.Globalization.CultureInfo.InvariantCulture) : 0f;
 
                 int goldBase = data.Keys.Contains("gold_base") ? int.Parse(data["gold_base"].ToJson()) : 0;
                 int expBase = data.Keys.Contains("exp_base") ? int.Parse(data["exp_base"].ToJson()) : 0;
