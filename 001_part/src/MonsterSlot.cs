@@ -330,9 +330,9 @@ public class MonsterSlot : MonoBehaviour
 	public void Clear()
 	{
 		// Removes every child of the card pivot, not only the attached card.
-		foreach(Transform t in cardPivot.transform)
+		for(int i = cardPivot.transform.childCount - 1; i >= 0; i--)
 		{	
-			GameObject.DestroyImmediate(t.gameObject);
+			GameObject.DestroyImmediate(cardPivot.transform.GetChild(i).gameObject);
 		}
 
 		card = null;
