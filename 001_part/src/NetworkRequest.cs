@@ -120,7 +120,7 @@ public class NetworkRequest
 		requestStr += " " + mUrl;
 
 		// header
-		Hashtable tHeaders = GenerateHeaders(this.accessToken, GenerateChecksum(mParameter.data), this.seqId, this.timestamp, this.version, (string)mParameter.headers["Content-Type"]);
+		Hashtable tHeaders = mIsGetMethod ? null : GenerateHeaders(this.accessToken, GenerateChecksum(mParameter.data), this.seqId, this.timestamp, this.version, (string)mParameter.headers["Content-Type"]);
 		if(tHeaders != null && !mIsGetMethod)
 		{
 			foreach(DictionaryEntry tPair in tHeaders)
