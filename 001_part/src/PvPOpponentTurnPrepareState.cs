@@ -10,6 +10,9 @@ public class PvPOpponentTurnPrepareState : PvPTurnPrepareState
 		pvpLabyrinth.currentTeam = pvpLabyrinth.opponentTeam;
 		
 		base.EvStateEnter ();
+		if (pvpLabyrinth.IsAbort ()) {
+			return;
+		}
 		
 		PvpInGameUIController.GetInstance ().UpdateAutoTurnButton ();
 		PLLuaManager.GetInstance ().RaiseEvent ("OnOpponentTurnDidStart");

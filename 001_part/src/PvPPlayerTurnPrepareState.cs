@@ -12,6 +12,9 @@ public class PvPPlayerTurnPrepareState : PvPTurnPrepareState {
 		// sees the player team.
 		labyrinth.currentTeam = labyrinth.playerTeam;
 		base.EvStateEnter();
+		if (labyrinth.IsAbort()) {
+			return;
+		}
 		// The tap hint is skipped on the first turn (turnCount 0) even when auto mode is on.
 		if (PvpInGameUIController.GetInstance().isAutoTurnEnabled && labyrinth.turnCount > 0) {
 			PvpInGameUIController.GetInstance().ShowPopupAt(PopupUIWindowPosition.Bottom, string.Empty, "画面をタップしてコマンド選択", true);
