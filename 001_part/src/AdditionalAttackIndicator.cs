@@ -6,6 +6,7 @@ public class AdditionalAttackIndicator : MonoBehaviour
 	/// At most one animation runs at a time; cleared when it completes or is stopped.
 	/// </summary>
 	ABGAction showingAnimation;
+	bool isHiding;
 
 	/// <summary>
 	/// Stop the running animation so it no longer acts on this object.
@@ -19,7 +20,7 @@ public class AdditionalAttackIndicator : MonoBehaviour
 
 	public void Show(bool animated, float delay = 0f)
 	{
-		if( gameObject.activeSelf ) {
+		if( gameObject.activeSelf && !isHiding ) {
 			return;
 		}
 
@@ -28,6 +29,7 @@ public class AdditionalAttackIndicator : MonoBehaviour
 			showingAnimation = null;
 		}
 
+		isHiding = false;
 		gameObject.SetActive( true );
 
 		if( animated ) {
@@ -70,6 +72,7 @@ public class AdditionalAttackIndicator : MonoBehaviour
 			showingAnimation = null;
 		}
 
+		isHiding = animated;
 		if( animated ) {
 			float time = 0.15f;
 
@@ -81,8 +84,7 @@ public class AdditionalAttackIndicator : MonoBehaviour
 				.Play(
 					() => {
 						showingAnimation = null;
-						// Deactivation waits for the fade to finish; until then the marker still
-						// counts as shown, so Show returns early.
+						isHiding = false;
 						gameObject.SetActive( false );
 					}
 				)
