@@ -59,6 +59,7 @@ public class DummyMenuGroupController : MonoBehaviour {
 		{
 			showingAnimation.Stop();
 			showingAnimation = null;
+			this.gameObject.SetActive(false);
 		}
 
 		// 開いてたら無視
