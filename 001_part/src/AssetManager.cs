@@ -98,7 +98,9 @@ public class AssetManager {
 	public void ForceUpdateAssets()
 	{
 		foreach (var asset in mAssetList) {
-			PlayerPrefs.SetString(asset.url, string.Empty);
+			if (!string.IsNullOrEmpty (asset.url)) {
+				PlayerPrefs.SetString(asset.url, string.Empty);
+			}
 		}
 		PlayerPrefs.Save();
 	}
