@@ -40,6 +40,17 @@ public class BootTests : IDisposable
 	}
 
 	[Fact]
+	public void TheTimesOfAServerOnUtcAreReadWithItsZeroOffset()
+	{
+		mSession.BootToLobby();
+		ApplicationManager settings = ApplicationManager.GetInstance();
+		((ApplicationJSON)GameSession.FieldOf(settings, "application").GetValue(settings)).server_timezone = "UTC";
+
+		Assert.Equal("+00:00", settings.GetUtcOffset());
+		Assert.Equal(new DateTime(2026, 12, 13, 9, 0, 0, DateTimeKind.Utc).ToLocalTime(), settings.GetLocalDateTime("2026-12-13 09:00:00"));
+	}
+
+	[Fact]
 	public void FirstBootGoesToTheTutorialLabyrinth()
 	{
 		AppInfo.tutorialProgress = 0;

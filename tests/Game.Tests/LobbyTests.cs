@@ -353,6 +353,31 @@ public class LobbyTests : IDisposable
 	}
 
 	[Fact]
+	public void AnExpAndGoldRewardNamesEachInItsOwnUnit()
+	{
+		Assert.Equal("EXP 50ポイント、ゴールド 100ゴールド", Content.GetContentName(new ContentJSON { exp = 50, gold = 100 }));
+	}
+
+	[Fact]
+	public void ALoginBonusThatTheCardDoesNotHoldStillLetsTheCardClose()
+	{
+		mSession.BootToLobby();
+		LoginBonusCard card = null;
+		LoginBonusManager.GetInstance().UpdateLoginBonusCardRequest((current, next) => card = current, () => { });
+		GameSession.Await(() => card != null, "/loginbonus/card, /loginbonus/ids");
+
+		// LobbyUIController.CheckLoginBonus with a received bonus of another card.
+		LoginBonusUIController bonusUI = UnityEngine.Object.Instantiate(LoginBonusPrefab()) as LoginBonusUIController;
+		bonusUI.Hide(false);
+		bonusUI.SetLoginBonusCard(card);
+		bonusUI.SetReceivedLoginBonusID("lb_of_another_card");
+		bool shown = false;
+		bonusUI.Show(true, () => shown = true);
+		GameSession.Await(() => shown, "the card's close button");
+		Assert.True(bonusUI.GetComponentsInChildren<GameUIButton>().Single(button => button.name == "closeButton").IsEnabled());
+	}
+
+	[Fact]
 	public void TheLobbyOfANewGameDayShowsItsLoginBonusThenThePvpDailyRankingRewardOnce()
 	{
 		mSession.BootToLobby();

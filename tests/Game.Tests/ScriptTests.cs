@@ -86,6 +86,44 @@ public class ScriptTests : IDisposable
 	}
 
 	[Fact]
+	public void SkillCommandsHitEachEnemyTheyReachOnceAndAMonstersHealthAttackUsesThePlayersHealth()
+	{
+		Enemy[] enemies = EnterTheFloorAndOpenItsEnemies(2, 3);
+		Labyrinth labyrinth = Labyrinth.GetInstance();
+		Player player = Player.GetInstance();
+		// The first monster's skill (PLLuaManager.CallActiveSkill selects it) aimed at the enemy of row 2: GBElementAttackRow at half the monster's attack, without element, over its whole column and no other row.
+		player.mLastSelectedMonsterIndex = 0;
+		Monster monster = player.monsters[0].GetComponent<Monster>();
+		GBElementAttackRow row = monster.gameObject.AddComponent<GBElementAttackRow>();
+		row.InitParams("None,0.5,0,1");
+		labyrinth.mSelectTarget = SelectTarget.Enemy;
+		labyrinth.selectedObject = enemies[0].gameObject;
+		row.PlayAction();
+		Assert.Equal(enemies.Select(e => e.maxHealth - ((int)(monster.attack * row.modifier) - e.defense)), enemies.Select(e => e.health));
+
+		// GBPlayerHealthAttack played by the monster: a tenth of the player's health, without armour.
+		int[] health = enemies.Select(e => e.health).ToArray();
+		GBPlayerHealthAttack healthAttack = monster.gameObject.AddComponent<GBPlayerHealthAttack>();
+		healthAttack.InitParams("0.1");
+		healthAttack.PlayAction();
+		Assert.Equal(new[] { health[0] - player.health / 10, health[1] }, enemies.Select(e => e.health));
+	}
+
+	[Fact]
+	public void ASleepingEnemysBuffsTickOnceWhenItsPoisonWakesIt()
+	{
+		Enemy enemy = EnterTheFloorAndOpenItsEnemies(2)[0];
+		// Two buffs of an enemy still asleep that end this turn, the last a poison (GBBuffHeal below 0), whose tick on a passing turn (Labyrinth.PassTurn) wakes it.
+		enemy.AddBuff(new Buff("ES0001") { buffType = "GBBuffMute" });
+		enemy.AddBuff(new Buff("ES0001") { buffType = "GBBuffHeal", mHealthAdd = -1f });
+		int health = enemy.health;
+		Labyrinth.GetInstance().mbPassingTurn = true;
+		enemy.UpdateWaitTime();
+		Assert.Equal(health - 1, enemy.health);
+		Assert.False(enemy.HasBuffOfType("GBBuffHeal") || enemy.HasBuffOfType("GBBuffMute"));
+	}
+
+	[Fact]
 	public void TheBombTappedOnItsTileHitsEveryEnemyOfTheFloor()
 	{
 		Enemy[] enemies = EnterTheFloorAndOpenItsEnemies(2, 3);
