@@ -131,9 +131,21 @@ public class BotManager
             },
             (NetworkResponse response) =>
             {
-                // A failed list fetch re-sends at once with no alert; cancel is only passed along
-                // and is not called on this path.
-                RetryUpdateBotListRequest(success, cancel);
+                // A failed list fetch shows an alert; the user can re-send it or cancel.
+                PLNetworkManager.ShowNetworkErrorAlertView(
+                    "通信に失敗しました",
+                    response.error,
+                    () => 
+                    {
+                        RetryUpdateBotListRequest(success, cancel);
+                    },
+                    () => 
+                    {
+                        if (cancel != null)
+                        {
+                            cancel();
+                        }
+                    });
             });
     }
     
@@ -144,7 +156,7 @@ public class BotManager
     public void SetBots(NetworkResponse response)
     {
         JsonData json = JsonMapper.ToObject(response.result);
-        if (json["bots"] == null)
+        if (!json.Keys.Contains("bots") || json["bots"] == null)
         {
             return;
         }
@@ -201,7 +213,20 @@ public class BotManager
             },
             (NetworkResponse response) => 
             {
-                RetryShowBotRequest(user_id, success, cancel);
+                PLNetworkManager.ShowNetworkErrorAlertView(
+                    "通信に失敗しました",
+                    response.error,
+                    () => 
+                    {
+                        RetryShowBotRequest(user_id, success, cancel);
+                    },
+                    () => 
+                    {
+                        if (cancel != null)
+                        {
+                            cancel();
+                        }
+                    });
             });
     }
 
@@ -258,7 +283,7 @@ public class BotManager
     {
         JsonData json = JsonMapper.ToObject(response.result);
         // If bots is null, success is not invoked, so the caller gets neither success nor cancel.
-        if (json["bots"] == null)
+        if (!json.Keys.Contains("bots") || json["bots"] == null)
         {
             return;
         }

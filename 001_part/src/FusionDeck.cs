@@ -436,6 +436,7 @@ public class FusionDeck : MonsterDeck {
 			GameUIUtility.SetAlphaRecursively(removeButton, 1.0f);
 			GameUIUtility.SetAlphaRecursively(fuseeMonsterMessage, 1.0f);
 			fuseeMonsterMessage.SetActive(true);
+			if (didFinishDelegate != null) { didFinishDelegate(); }
 		}
 	}
 	
@@ -467,6 +468,7 @@ public class FusionDeck : MonsterDeck {
 			removeButton.SetActive(false);
 			GameUIUtility.SetAlphaRecursively(baseMonsterMessage, 1.0f);
 			GameUIUtility.SetAlphaRecursively(fuseeMonsterMessage, .001f);
+			if (didFinishDelegate != null) { didFinishDelegate(); }
 		}
 	}
 	
@@ -490,9 +492,13 @@ public class FusionDeck : MonsterDeck {
 			float duration = 0.3f;
 			showingFuseeSlotsAnimation = QUABERENActionSet.Action(new QUABERENAction[] {
 				QUABERENActionNGUITweenColorAlphaRecursive.ActionTo(fuseeMonsterMessage, duration, .001f)
-			}).Play(delegate() { fuseeMonsterMessage.SetActive(false); });
+			}).Play(delegate() {
+				fuseeMonsterMessage.SetActive(false);
+				if (didFinishDelegate != null) { didFinishDelegate(); }
+			});
 		} else {
 			fuseeMonsterMessage.SetActive(false);
+			if (didFinishDelegate != null) { didFinishDelegate(); }
 		}
 	}
 
@@ -516,10 +522,12 @@ public class FusionDeck : MonsterDeck {
 			showingFuseeSlotsAnimation.Play(delegate() {
 				fuseeSlots.gameObject.SetActive(false);
 				if (!isShowBaseMonsterIndicator) { fuseeMonsterMessage.SetActive(false); }
+				if (didFinishDelegate != null) { didFinishDelegate(); }
 			});
 		} else {
 			fuseeSlots.gameObject.SetActive(false);
 			GameUIUtility.SetAlphaRecursively(fuseeMonsterMessage, alpha);
+			if (didFinishDelegate != null) { didFinishDelegate(); }
 		}
 	}
 	

@@ -31,12 +31,14 @@ public class GBShow3X3Effect : GambitCommand {
 			isRequredSound = false;
 		}
 		base.InitParams( paramJson );
-		// The whole string is parsed, so "3,true" fails the int parse and "3" is looked up as an
+		// The first sub-parameter is parsed as an index; otherwise it is looked up as an
 		// ID.
-		if (int.TryParse (paramJson, out index)) {
-						resource = GambitEffectManager.GetInstance ().GetEntryByIndex (index).effectObject;
+		if (int.TryParse (subParams [0], out index)) {
+						var entry = GambitEffectManager.GetInstance ().GetEntryByIndex (index);
+						resource = entry != null ? entry.effectObject : null;
 				} else {
-						resource = GambitEffectManager.GetInstance ().GetEntryByID (subParams [0]).effectObject;
+						var entry = GambitEffectManager.GetInstance ().GetEntryByID (subParams [0]);
+						resource = entry != null ? entry.effectObject : null;
 				}
 		// Falls back to entry 0 when the chosen entry has no effect object.
 		if(resource == null)
@@ -70,6 +72,10 @@ public class GBShow3X3Effect : GambitCommand {
 				}
 				center = labyrinth.selectedObject.GetComponent<Enemy> ().parentTile;
 			} else if (labyrinth.mSelectTarget == SelectTarget.Tile || labyrinth.mSelectTarget == SelectTarget.Fog) {
+				if (labyrinth.selectedObject == null) {
+					PlayNextCommand ();
+					return;
+				}
 				center = labyrinth.selectedObject.GetComponent<Tile> ();
 			} else {
 				center = Player.GetInstance ().GetCurrentTile ();

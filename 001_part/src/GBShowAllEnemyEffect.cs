@@ -11,7 +11,7 @@ public class GBShowAllEnemyEffect : GambitCommand {
 	public GBShowAllEnemyEffect () {}
 	
 	/// <summary>
-	/// Params are "effect index or ID, sound flag". "3,true" is looked up as ID "3", and only
+	/// Params are "effect index or ID, sound flag". "3,true" is looked up as index 3, and only
 	/// lowercase "true" enables sound.
 	/// </summary>
 	public override void InitParams(string paramJson){
@@ -31,10 +31,12 @@ public class GBShowAllEnemyEffect : GambitCommand {
 			isRequredSound = false;
 		}
 		base.InitParams( paramJson );
-		if (int.TryParse (paramJson, out index)) {
-						resource = GambitEffectManager.GetInstance ().GetEntryByIndex (index).effectObject;
+		if (int.TryParse (subParams [0], out index)) {
+						var entry = GambitEffectManager.GetInstance ().GetEntryByIndex (index);
+						resource = entry != null ? entry.effectObject : null;
 				} else {
-						resource = GambitEffectManager.GetInstance ().GetEntryByID (subParams [0]).effectObject;
+						var entry = GambitEffectManager.GetInstance ().GetEntryByID (subParams [0]);
+						resource = entry != null ? entry.effectObject : null;
 				}
 		if(resource == null)
 		{
@@ -61,15 +63,15 @@ public class GBShowAllEnemyEffect : GambitCommand {
 
 			Vector3 center = Vector3.zero;
 			// A PvP target is itself the Enemy. For a tile, the first enemy object on it is used.
-			Enemy enemyObject = tile.GetComponent<Enemy>();
-			if(enemyObject == null){
+			Enemy enemyObject = enemyTiles[i].GetComponent<Enemy>();
+			if(enemyObject == null && tile != null){
 				enemyObject = tile.GetObjectsOfType(TileObjectType.Enemy)[0].GetComponent<Enemy>();
 			}
 			if (enemyObject) {
 				// Uses the sprite's world center, falling back to the tile's local position.
 				center = new Vector3 (enemyObject.GetCenterOfSpriteInWorldPosition ().x, enemyObject.GetCenterOfSpriteInWorldPosition ().y, transform.position.z);
 			} else {
-				center = tile.transform.localPosition;
+				center = enemyTiles[i].transform.localPosition;
 			}
 			center.z = 0;
 

@@ -69,14 +69,16 @@ public class GBShowAllEnemyEffectPos : GambitCommand
 			this.scaleY = float.Parse(array[5]);
 		}
 		base.InitParams(paramJson);
-		// A purely numeric whole string is taken as an index; otherwise field 0 is used as an ID.
-		if (int.TryParse(paramJson, out this.index))
+		// A numeric field 0 is taken as an index; otherwise it is used as an ID.
+		if (int.TryParse(array[0], out this.index))
 		{
-			this.resource = GambitEffectManager.GetInstance().GetEntryByIndex(this.index).effectObject;
+			var entry = GambitEffectManager.GetInstance().GetEntryByIndex(this.index);
+			this.resource = entry != null ? entry.effectObject : null;
 		}
 		else
 		{
-			this.resource = GambitEffectManager.GetInstance().GetEntryByID(array[0]).effectObject;
+			var entry = GambitEffectManager.GetInstance().GetEntryByID(array[0]);
+			this.resource = entry != null ? entry.effectObject : null;
 		}
 		// Falls back to entry 0 when the chosen entry has no effect object.
 		if (this.resource == null)
@@ -104,8 +106,8 @@ public class GBShowAllEnemyEffectPos : GambitCommand
 		{
 			Tile component2 = list[i].GetComponent<Tile>();
 			Vector3 a = Vector3.zero;
-			Enemy component3 = component2.GetComponent<Enemy>();
-			if (component3 == null)
+			Enemy component3 = list[i].GetComponent<Enemy>();
+			if (component3 == null && component2 != null)
 			{
 				// A tile without its own Enemy uses its first enemy object; this throws if there
 				// is none.
@@ -117,7 +119,7 @@ public class GBShowAllEnemyEffectPos : GambitCommand
 			}
 			else
 			{
-				a = component2.transform.localPosition;
+				a = list[i].transform.localPosition;
 			}
 			a.z = 0f;
 			a.x += this.posAddX;

@@ -34,11 +34,13 @@ public class GBShowColEffect : GambitCommand {
 
 		if(int.TryParse(splitted[0], out index))
 		{
-			resource = GambitEffectManager.GetInstance().GetEntryByIndex(index).effectObject;
+			var entry = GambitEffectManager.GetInstance().GetEntryByIndex(index);
+			resource = entry != null ? entry.effectObject : null;
 		}
 		else
 		{
-			resource = GambitEffectManager.GetInstance().GetEntryByID(splitted[0]).effectObject;
+			var entry = GambitEffectManager.GetInstance().GetEntryByID(splitted[0]);
+			resource = entry != null ? entry.effectObject : null;
 		}
 
 		if (resource == null)
@@ -96,6 +98,11 @@ public class GBShowColEffect : GambitCommand {
 		}
 		else if (lab.mSelectTarget == SelectTarget.Tile || lab.mSelectTarget == SelectTarget.Fog)
 		{
+			if(lab.selectedObject == null)
+			{
+				this.PlayNextCommand();
+				return;
+			}
 			// Tile and Fog targets both take the Tile component of the selection.
 			baseTile = lab.selectedObject.GetComponent<Tile>();
 		}

@@ -17,8 +17,7 @@ public class GBShowPlayerEffect : GambitCommand {
 	}
 	
 	/// <summary>
-	/// Same parameter rules as GBShowEnemyEffect: an index is only parsed when there is no sound
-	/// field.
+	/// Same parameter rules as GBShowEnemyEffect.
 	/// </summary>
 	public override void InitParams(string paramJson)
 	{
@@ -42,13 +41,15 @@ public class GBShowPlayerEffect : GambitCommand {
 
 		base.InitParams(paramJson);
 		
-		if(int.TryParse(paramJson,out index))
+		if(int.TryParse(splitted[0],out index))
 		{
-			resource = GambitEffectManager.GetInstance().GetEntryByIndex(index).effectObject;
+			var entry = GambitEffectManager.GetInstance().GetEntryByIndex(index);
+			resource = entry != null ? entry.effectObject : null;
 		}
 		else
 		{
-			resource = GambitEffectManager.GetInstance().GetEntryByID(splitted[0]).effectObject;
+			var entry = GambitEffectManager.GetInstance().GetEntryByID(splitted[0]);
+			resource = entry != null ? entry.effectObject : null;
 		}
 		
 		if (resource == null)

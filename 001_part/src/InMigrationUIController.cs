@@ -33,6 +33,7 @@ public class InMigrationUIController : GameUIScrollViewController {
 		// Stop animation
 		if (showingAnimation != null) {
 			showingAnimation.Stop();
+			showingAnimation = null;
 		}
 		
 		// Both fields are emptied each time the screen opens, so earlier input is never shown
@@ -55,6 +56,7 @@ public class InMigrationUIController : GameUIScrollViewController {
 			float duration = 0.3f;
 			showingAnimation = QUABERENActionNGUITweenColorAlpha.Action(overlay, duration, 0.001f, 1.00f)
 				.Play(delegate {
+					showingAnimation = null;
 					migrationIDField.selected = true;
 					GameUIButton.UnblockAllButtons();
 					
@@ -73,13 +75,11 @@ public class InMigrationUIController : GameUIScrollViewController {
 		}
 	}
 	
-	/// <summary>
-	/// The non-animated path deactivates the screen without invoking didFinishDelegate.
-	/// </summary>
 	public override void Hide(bool animated, Action didFinishDelegate = null) {
 		// Stop animation
 		if (showingAnimation != null) {
 			showingAnimation.Stop();
+			showingAnimation = null;
 		}
 		
 		// Layout
@@ -94,6 +94,7 @@ public class InMigrationUIController : GameUIScrollViewController {
 			float duration = 0.3f;
 			showingAnimation = QUABERENActionNGUITweenColorAlpha.ActionTo(overlay, duration, 0.001f)
 				.Play(delegate {
+					showingAnimation = null;
 					gameObject.SetActive(false);
 					GameUIButton.UnblockAllButtons();
 					
@@ -104,6 +105,8 @@ public class InMigrationUIController : GameUIScrollViewController {
 			// Overlay
 			GameUIUtility.SetAlphaRecursively(overlay, 0.001f);	
 			gameObject.SetActive(false);
+			GameUIButton.UnblockAllButtons();
+			if (didFinishDelegate != null) { didFinishDelegate(); }
 		}
 	}
 	

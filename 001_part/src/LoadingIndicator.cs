@@ -388,7 +388,6 @@ public class LoadingIndicator : MonoBehaviour
         base.gameObject.SetActive(true);
         if (animated)
         {
-            // didFinishDelegate is called only on this animated path.
             this.showingAnimation = QUABERENActionSequential.Action(new QUABERENAction[]
                 {
                     QUABERENActionDelay.Action(delay),
@@ -412,6 +411,10 @@ public class LoadingIndicator : MonoBehaviour
                 this.overlayIndicatorContainer.SetActive(true);
                 this.simpleIndicatorContainer.SetActive(false);
                 this.progressBar.transform.parent.gameObject.SetActive(isProgressEnabled);
+                if (didFinishDelegate != null)
+                {
+                    didFinishDelegate();
+                }
             });
         }
     }
@@ -578,7 +581,7 @@ public class LoadingIndicator : MonoBehaviour
         }
         else if (fadeTips)
         {
-            QUABERENActionSequential.Action(new QUABERENAction[]
+            this.showingAnimation = QUABERENActionSequential.Action(new QUABERENAction[]
             {
                 QUABERENActionDelay.Action(delay),
                 QUABERENActionNGUITweenColorAlphaRecursive.ActionTo(this.loadingTips, this.showingAnimationDuration, 0.001f)
@@ -592,7 +595,7 @@ public class LoadingIndicator : MonoBehaviour
         }
         else
         {
-            QUABERENActionDelay.Action(delay).Play(delegate
+            this.showingAnimation = QUABERENActionDelay.Action(delay).Play(delegate
             {
                 this.overlayIndicatorContainer.SetActive(false);
                 this.simpleIndicatorContainer.SetActive(false);

@@ -189,11 +189,11 @@ public class LoginBonusUIController : GameUIController {
 				});
 			});
 		} else {
-			// The non-animated path opens no slot, shows no reward and never calls
-			// didFinishDelegate.
+			// The non-animated path opens no slot and shows no reward.
 			GameUIUtility.SetAlphaRecursively(overlay, 1.00f);
 			GameUIUtility.SetAlphaRecursively(content, 1.00f);
 			content.transform.localScale = Vector3.one;
+			if (didFinishDelegate != null) { didFinishDelegate(); }
 		}
 		// Runs immediately, before the animated chain has finished.
 		base.Show(animated);
@@ -205,7 +205,6 @@ public class LoginBonusUIController : GameUIController {
 			showingAnimation.Stop();
 		}
 	
-		// The non-animated path deactivates the view without invoking didFinishDelegate.
 		if (animated) {
 			GameUIButton.BlockAllButtons();
 			float duration = animationDuration;
@@ -226,6 +225,8 @@ public class LoginBonusUIController : GameUIController {
 			});
 		} else {
 			DidHide();
+			GameUIButton.UnblockAllButtons();
+			if (didFinishDelegate != null) { didFinishDelegate(); }
 		}
 		
 		base.Hide(animated);
@@ -238,6 +239,8 @@ public class LoginBonusUIController : GameUIController {
 	public void ShowContent(string loginBonusID, float delay = 0.0f, Action didFinishDelegate = null) {
 		if (!string.IsNullOrEmpty(loginBonusID) && slotDict.ContainsKey(loginBonusID)) {
 			slotDict[loginBonusID].Open(true, delay, didFinishDelegate);
+		} else if (didFinishDelegate != null) {
+			didFinishDelegate();
 		}
 	}
 	
@@ -275,7 +278,12 @@ public class LoginBonusUIController : GameUIController {
 					
 					ShowNextContentPartly(loginBonusID);
 				});
+				return;
 			}
+		}
+		
+		if (didFinishDelegate != null) {
+			didFinishDelegate();
 		}
 	}
 	

@@ -95,6 +95,7 @@ public class MessageDetailViewController : MonoBehaviour
 		if (showingAnimation != null)
 		{
 			showingAnimation.Stop();
+			showingAnimation = null;
 		}
 		gameObject.SetActive(true);
 		if (animated)
@@ -110,6 +111,7 @@ public class MessageDetailViewController : MonoBehaviour
 			// All buttons are unblocked only when the opening animation completes.
 			showingAnimation.Play(delegate
 			{
+				showingAnimation = null;
 				GameUIButton.UnblockAllButtons();
 			});
 		}
@@ -131,14 +133,14 @@ public class MessageDetailViewController : MonoBehaviour
 		{
 			showingAnimation.Stop();
 		}
-		// This mirrors Show: a 0.3s fade to 0.001 and a shrink back to 0.5. didFinishDelegate is
-		// only called on this animated path; a non-animated hide ignores it.
+		// This mirrors Show: a 0.3s fade to 0.001 and a shrink back to 0.5.
 		if (animated)
 		{
 			float num = 0.3f;
 			showingAnimation = ABGActionSet.Action(ABGActionNGUITweenColorAlpha.ActionTo(overlay, num, 0.001f), ABGActionNGUITweenColorAlphaRecursive.ActionTo(content, num, 0.001f), ABGActioniTween.Action(content, "ScaleTo", "time", num, "scale", Vector3.one * 0.5f, "islocal", true, "easetype", iTween.EaseType.easeInQuint));
 			showingAnimation.Play(delegate
 			{
+				showingAnimation = null;
 				DidHide();
 				if (didFinishDelegate != null)
 				{
@@ -149,6 +151,10 @@ public class MessageDetailViewController : MonoBehaviour
 		else
 		{
 			DidHide();
+			if (didFinishDelegate != null)
+			{
+				didFinishDelegate();
+			}
 		}
 	}
 

@@ -23,7 +23,7 @@ public class RaidManager
 
     /// <summary>
     /// Passes the parsed event to success, or null when the response has no "event". A failure
-    /// re-sends the request at once, with no alert and no retry limit.
+    /// shows an alert; the user can re-send the request or cancel.
     /// </summary>
     public void ShowRaidEventRequest(Action<RaidEvent> success, Action cancel)
     {
@@ -35,7 +35,20 @@ public class RaidManager
             },
             response =>
             {
-                RetryShowRaidEventRequest(success, cancel);
+                PLNetworkManager.ShowNetworkErrorAlertView(
+                    "通信に失敗しました",
+                    response.error,
+                    () =>
+                    {
+                        RetryShowRaidEventRequest(success, cancel);
+                    },
+                    () =>
+                    {
+                        if (cancel != null)
+                        {
+                            cancel();
+                        }
+                    });
             });
     }
 
@@ -235,8 +248,8 @@ public class RaidManager
 
                 // A missing bonus or base key counts as 0, so a response without them yields zero
                 // values rather than an error.
-                float goldAbilityBonusPercent = data.Keys.Contains("percent_gold_bonus") ? float.Parse(data["percent_gold_bonus"].ToJson()) : 0f;
-                float expAbilityBonusPercent = data.Keys.Contains("percent_exp_bonus") ? float.Parse(data["percent_exp_bonus"].ToJson()) : 0f;
+                float goldAbilityBonusPercent = data.Keys.Contains("percent_gold_bonus") ? float.Parse(data["percent_gold_bonus"].ToJson(), System.Globalization.CultureInfo.InvariantCulture) : 0f;
+                float expAbilityBonusPercent = data.Keys.Contains("percent_exp_bonus") ? float.Parse(data["percent_exp_bonus"].ToJson(), System.Globalization.CultureInfo.InvariantCulture) : 0f;
 
                 int goldBase = data.Keys.Contains("gold_base") ? int.Parse(data["gold_base"].ToJson()) : 0;
                 int expBase = data.Keys.Contains("exp_base") ? int.Parse(data["exp_base"].ToJson()) : 0;
@@ -304,7 +317,7 @@ public class RaidManager
             {
                 LitJson.JsonData data = LitJson.JsonMapper.ToObject(request.response.result);
 
-                if (data["helpers"] != null && data["helpers"].Count > 0)
+                if (data.Keys.Contains("helpers") && data["helpers"] != null && data["helpers"].Count > 0)
                 {
                     RaidPlayerJSONContainer[] containers = LitJson.JsonMapper.ToObject<RaidPlayerJSONContainer[]>(data["helpers"].ToJson());
 

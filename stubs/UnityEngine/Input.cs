@@ -20,7 +20,7 @@ namespace UnityEngine
 			throw new ArgumentException("Index out of bounds.");
 		}
 
-		public static bool GetKey(KeyCode key)
+		public static bool GetKeyDown(KeyCode key)
 		{
 			return false;
 		}
