@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using static GameSession;
 
-// Jobs 20 (premium stones), 21 (item shop, box expansion, inventory use), 22 (friends), 26 (presents, message box), 28 (options), 29 (profile edit), 30 (account migration).
+// Premium stones, the item shop (box expansion, inventory use), friends, presents and the message box, options, the profile edit and account migration.
 public class AccountTests : IDisposable
 {
 	readonly GameSession mSession = new GameSession();

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Job 1, the boot: the title scene of the host example (TitleScene) with the real managers, against the game server stand-in run in-process.
+// The boot: the title scene of the host example (TitleScene) with the real managers, against the game server stand-in run in-process.
 public class BootTests : IDisposable
 {
 	readonly GameSession mSession = new GameSession();

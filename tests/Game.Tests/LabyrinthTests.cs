@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using static GameSession;
 
-// Jobs 6, 7, 8, 10, 11, 12 and 31: entering a labyrinth, what runs of it without its scene, the pause menu and in-run shop, finishing or resuming a run, raids, and the cloud backup of preferences and Lua flags.
+// Entering a labyrinth, what runs of it without its scene, the pause menu and in-run shop, finishing or resuming a run, raids, and the cloud backup of preferences and Lua flags.
 public class LabyrinthTests : IDisposable
 {
 	readonly GameSession mSession = new GameSession();
@@ -321,7 +321,7 @@ public class LabyrinthTests : IDisposable
 		GameSession.Await(() => Application.loadedLevelName == "Lobby", "the level Lobby");
 	}
 
-	// Job 10, from the menu button's handler (Labyrinth.ShowMenuWindow) and the in-run item shop's (InGameShopUIController.ShowWithItemShopView).
+	// The pause menu and the in-run shop, from the menu button's handler (Labyrinth.ShowMenuWindow) and the in-run item shop's (InGameShopUIController.ShowWithItemShopView).
 	[Fact]
 	public void TheInRunShopSellsAndThePauseMenuSavesTheVolumeAndItsRetireEndsTheRunWithoutItsRewards()
 	{

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using static GameSession;
 
-// Jobs 2 (the lobby's start-up checks), 3 (world map), 4 (locked event regions, traversal events), 5 (news, announcements), 23 (helper rewards), 25 (login bonus).
+// The lobby's start-up checks, the world map, locked event regions and traversal events, news and announcements, helper rewards and the login bonus.
 public class LobbyTests : IDisposable
 {
 	readonly GameSession mSession = new GameSession();

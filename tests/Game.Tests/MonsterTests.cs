@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using static GameSession;
 
-// Jobs 13 to 19: PvP and its box gacha, the monster box, fusion and evolution, sale, the encyclopedia and the gacha, from the lobby against the game server stand-in.
+// PvP and its box gacha, the monster box, fusion and evolution, sale, the encyclopedia and the gacha, from the lobby against the game server stand-in.
 public class MonsterTests : IDisposable
 {
 	readonly GameSession mSession = new GameSession();

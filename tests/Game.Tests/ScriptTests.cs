@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static GameSession;
 
-// Jobs 7, 8, 9, 13, 24 and 27 as the server stand-in's Lua scripts drive them: skills, items, the locked chest, the PvP rules and mission counts across runs.
+// The server stand-in's Lua scripts as the game runs them: skills, items, the locked chest, the PvP rules and mission counts across runs.
 public class ScriptTests : IDisposable
 {
 	readonly GameSession mSession = new GameSession();
@@ -260,12 +260,12 @@ public class ScriptTests : IDisposable
 		Assert.Equal(150f, skill.CalcSkillAttack(100f));
 	}
 
-	// Jobs 24 and 27: two runs of labyrinth 101 from the lobby, each on the floor that Labyrinth.Start builds, breaking fog with Tile.OpenTile (which counts each in the level's LabyrinthMissionManager) and ended by Labyrinth.ExitLabyrinthRequest, as the retire ends it, back to the lobby.
+	// Bingo and labyrinth missions: two runs of labyrinth 101 from the lobby, each on the floor that Labyrinth.Start builds, breaking fog with Tile.OpenTile (which counts each in the level's LabyrinthMissionManager) and ended by Labyrinth.ExitLabyrinthRequest, as the retire ends it, back to the lobby.
 	[Fact]
 	public void ABingoCellCountsTheFogBrokenOverTwoRuns()
 	{
 		mSession.BootToLobby();
-		MissionJSON mission = MiscJobsTests.SelectBingoCard("bundle_1:card_1").GetCellAt(1, 1).mission;
+		MissionJSON mission = MiscTests.SelectBingoCard("bundle_1:card_1").GetCellAt(1, 1).mission;
 		Assert.Equal("{\"count\":15}", mission.param_json);
 
 		// A run that breaks that many fogs with nothing under them; the in-game UI's fog and content are what ReturnToLobby plays.

@@ -6,14 +6,14 @@ using UnityEngine;
 using Xunit;
 using static GameSession;
 
-// Jobs 24 (bingo), 27 (labyrinth missions, achievements), 32 (tutorial), 33 (EldaRix links), 34 (deep links, campaigns), 35 (analytics), 36 (debug menu), 37 (ad-tracking test panels).
-public class MiscJobsTests : IDisposable
+// Bingo, labyrinth missions and achievements, the tutorial, EldaRix links, deep links and campaigns, analytics, the debug menu and the ad-tracking test panels.
+public class MiscTests : IDisposable
 {
 	readonly GameSession mSession = new GameSession();
 	readonly TextWriter mConsole = Console.Out;
 	readonly StringWriter mLog = new StringWriter();
 
-	public MiscJobsTests()
+	public MiscTests()
 	{
 		// The plug-in stand-ins and Application.OpenURL only log their calls.
 		Console.SetOut(TextWriter.Synchronized(mLog));
