@@ -1,447 +1,434 @@
+using UnityEngine;
+using System.Collections;
 using System;
+
+using System.Linq;
+
 using System.Collections.Generic;
 
-public class BingoLineRewardJSON
-{
-	public int line;
-	public ContentJSON content;
+using LitJson;
 
-	public override string ToString()
-	{	//	Debug use
-		string resText = "{\n";
 
-		resText += string.Format("line = {0}\n", line);
-		resText += string.Format("content = {0}\n", content.ToString());
+public class BingoManager
+{
+    public BingoManager()
+    {
+    }
 
-		resText += "}";
-		return resText;
-	}
-}
-public class BingoMissionJSON
-{
-	public string class_id;
-	public string name;
-}
-public class BingoCellJSON
-{
-	public int x = 0;
-	public int y = 0;
-	public string note;
-	public BingoMissionJSON mission;
-	public string param_json;
-}
-public class BingoCardJSON
-{
-	public string id;
-	public string name;
-	public BingoLineRewardJSON[] linerewards;
-	public BingoCellJSON[] cells;
-}
-public class BingoBundleJSON
-{
-	public string id;
-	public string name;
-	public bool enable;
-	public string open_time;
-	public string close_time;
-	public BingoCardJSON[] cards;
-}
-public class BingoLineJSON
-{
-	public int line;
-	public int[][] map;
-	public int score;
-}
-public class BingoProgressJSON
-{
-	public string created_at;
-	public string expired_at;
-	public BingoBundleJSON bundle;
-	public BingoCardJSON card;
-	public int[][] cells;
-	public BingoLineJSON[] lines;
-	public int reaches;
-	public int bingos;
-}
-
-public class BingoIDComponentJSON
-{
-	private static string separator = ":";
-	public string budle_id;
-	public string card_id;
-
-	public BingoIDComponentJSON() { }
-	public BingoIDComponentJSON(string packedID)
+    /// <summary>
+    /// Lazily created on first call with no locking, so it assumes all access comes from the Unity
+    /// main thread.
+    /// </summary>
+    private static BingoManager instance = null;
+	public static BingoManager GetInstance()
 	{
-		// Splitting into at most two parts keeps any later colons in the card id, so "b1:c:2"
-		// gives bundle "b1" and card "c:2". Input without a colon leaves both ids null.
-		string[] ids = packedID.Split(new string[] { separator }, 2, System.StringSplitOptions.None);
-
-		if (ids.Length >= 2)
+		if (instance == null)
 		{
-			bundle_id = ids[0];
-			card_id = ids[1];
+			instance = new BingoManager();
 		}
+		
+		return instance;
 	}
 
-#region Property
-	/// <summary>
-	/// Reads and writes the same storage as budle_id, so either name sees the same value.
-	/// </summary>
-	public string bundle_id { get { return budle_id; } set { budle_id = value; } }
-#endregion	//	Property
+    /// <summary>
+    /// Persisted in the current profile's preferences: reads give an empty string when no profile
+    /// is loaded, and writes are dropped without saving in that case.
+    /// </summary>
+    public string activeCardID
+    {
+        get
+        {
+            Profile profile = ProfileManager.GetInstance().currentProfile;
+            if(profile != null)
+            {
+                return profile.preferences.activeBingoCardID;
+            }
+            return string.Empty;
+        }
+        set
+        {
+            Profile profile = ProfileManager.GetInstance().currentProfile;
+            if(profile != null)
+            {
+                profile.preferences.activeBingoCardID = value;
+                ProfileManager.GetInstance().Save();
+            }
+        }
+    }
 
+    private BingoCardData _activeCardData;
+    public BingoCardData activeCardData
+    {
+        get
+        {
+            return _activeCardData;
+        }
+        set
+        {
+            _activeCardData = value;
+        }
+    }
 
-#region Method
-	public static string Pack(string bundleID, string cardID) { return bundleID + separator + cardID; }
-	public string Pack() { return Pack(bundle_id, card_id); }
-#endregion	//	Method
-}
+    /// <summary>
+    /// Builds the visible card list. Cards with a progress record come first (oldest created
+    /// first), then untouched cards from the bundles (earliest close time first). A card that has
+    /// progress is never listed twice, because the bundle pass skips any id already taken from
+    /// progresses.
+    /// </summary>
+    private BingoCardData[] ConstructBingoCardList(BingoBundleJSON[] bundles, BingoProgressJSON[] progresses)
+    {
+        List<BingoCardData> bingoCardList = new List<BingoCardData>();
+        Dictionary<string, BingoCardData> existingBingoCardList = new Dictionary<string, BingoCardData>();
+        // One timestamp is shared by every expiry and distribution check, so all cards in a single
+        // build are judged against the same instant.
+        DateTime now = DateTime.Now;
+        if(progresses != null)
+        {
+            // Sorts the caller's array in place. A missing or unparsable created_at falls back to
+            // DateTime.MinValue, so such entries sort first.
+            Array.Sort<BingoProgressJSON>(progresses,
+                                          delegate(BingoProgressJSON item1, BingoProgressJSON item2)
+                                          {
+                                              return DateTime.Compare(ApplicationManager.GetInstance().GetLocalDateTime(item1.created_at, DateTime.MinValue), ApplicationManager.GetInstance().GetLocalDateTime(item2.created_at, DateTime.MinValue));
+                                          }
+            );
 
+            // scanning progresses.
+            foreach(BingoProgressJSON progress in progresses)
+            {
+                BingoCardData newcard = new BingoCardData(progress.bundle, progress.card, progress);
+                if(!newcard.isEnabled)
+                {
+                    continue;
+                }
+                // A started card stays listed until its own expiry, even after its distribution
+                // window has closed; the window is checked only for cards that have no progress.
+                if(newcard.isStarted && newcard.expireDateTime < now)
+                {
+                    continue;
+                }
+                bingoCardList.Add(newcard);
+                // Dictionary.Add throws if two progresses yield the same id, so this relies on the
+                // server returning each card's progress once.
+                existingBingoCardList.Add(newcard.id, newcard);
+            }
+        }
 
-public class BingoCellData
-{
-	public int x = 0;
-	public int y = 0;
-	public string note;
-	public MissionJSON mission;
-	public BingoCellStatus status;
+        if(bundles != null)
+        {
+            // An unparsable close_time maps to DateTime.MinValue and sorts first.
+            Array.Sort<BingoBundleJSON>(bundles,
+                                        delegate(BingoBundleJSON item1, BingoBundleJSON item2)
+                                        {
+                                            return DateTime.Compare(ApplicationManager.GetInstance().GetLocalDateTime(item1.close_time, DateTime.MinValue), ApplicationManager.GetInstance().GetLocalDateTime(item2.close_time, DateTime.MinValue));
+                                        }
+            );
+            
+            // scanning answer cards.
+            foreach(BingoBundleJSON bundle in bundles)
+            {
+                foreach(BingoCardJSON card in bundle.cards)
+                {
+                    // Pack must produce the same id string that BingoCardData exposes as id, or
+                    // cards with progress would appear twice.
+                    if(existingBingoCardList.ContainsKey(BingoIDComponentJSON.Pack(bundle.id, card.id)))
+                    {
+                        continue;
+                    }
+                    BingoCardData newcard = new BingoCardData(bundle, card, null);
+                    if(!newcard.isEnabled)
+                    {
+                        continue;
+                    }
+                    if(newcard.distributionStartDateTime > now || newcard.distributionEndDateTime < now)
+                    {
+                        continue;
+                    }
+                    bingoCardList.Add(newcard);
+                    // Only the bundle pass updates _activeCardData here, so an active card that
+                    // already has progress keeps whatever value it held before this call.
+                    if(newcard.id == activeCardID)
+                    {
+                        _activeCardData = newcard;
+                    }
+                }
+            }
+        }
 
-	public BingoCellData() {}
-	public BingoCellData(string bundleID, string cardID, BingoCellJSON cell, BingoCellStatus status = BingoCellStatus.NotYetCleared)
-	{
-		// A null cell leaves mission null and the coordinates at 0.
-		if (cell == null) {	return;	}
+        return bingoCardList.ToArray();
+    }
 
-		x = cell.x;
-		y = cell.y;
-		note = cell.note;
+    public void GetBingoCardList(Action<BingoCardData[]> success, Action cancel)
+    {
+        // Unless the response carries progress ids, success fires once with just the bundle cards.
+        // Otherwise it fires only after every progress fetch has finished.
+        NetworkRequest req = PLNetworkManager.Instance.BingoListRequest();
+        req.Send(
+            delegate(NetworkResponse response)
+            {
+                BingoBundleJSON[] bundles = null;
+                JsonData rawpacked = JsonMapper.ToObject(response.result);
+                if(rawpacked.Keys.Contains("bingo"))
+                {
+                    JsonData rawBingo = rawpacked["bingo"];
+                    if(rawBingo.Keys.Contains("bundles"))
+                    {
+                        bundles = JsonMapper.ToObject<BingoBundleJSON[]>(rawBingo["bundles"].ToJson());
+                    }
+                    // The key really is spelled "progresss" and has to match the server payload
+                    // exactly.
+                    if(rawBingo.Keys.Contains("progresss"))
+                    {
+                        BingoIDComponentJSON[] progressComponents = JsonMapper.ToObject<BingoIDComponentJSON[]>(rawBingo["progresss"].ToJson());
+                        GetBingoProgresses(progressComponents,
+                                           delegate(BingoProgressJSON[] result)
+                                           {
+                                               success(ConstructBingoCardList(bundles, result));
+                                           }
+                        );
+                        // Returns here so success is not called a second time with null
+                        // progresses; the progress chain calls it later.
+                        return;
+                    }
+                }
+                success(ConstructBingoCardList(bundles, null));
+            },
+            delegate(NetworkResponse response)
+            {
+                QUABERENAlertView.Show("通信エラー", "ビンゴカード一覧を取得できませんでした。", "OK",
+                                  delegate()
+                                  {
+                                      if(AudioManager.GetInstance() != null)
+                                      {
+                                          AudioManager.GetInstance().PlaySE("MenuConfirm");
+                                      }
+                                      cancel();
+                                  }
+                );
+            },
+            null
+        );
+    }
 
-		mission = new MissionJSON();
-		// The mission id is bundle:card:x:y, for example "b1:c1:2:3". GetCellIncludesMission
-		// relies on this format to map a mission back to its cell.
-		mission.id = string.Format("{0}:{1}:{2}:{3}", bundleID, cardID, x, y);
-		if (cell.mission != null)
-		{
-			mission.class_id = cell.mission.class_id;
-			mission.name = cell.mission.name;
-		}
-		mission.param_json = cell.param_json;
-		// Any status other than NotYetCleared counts as cleared.
-		mission.cleared = (status != BingoCellStatus.NotYetCleared);
+    /// <summary>
+    /// Runs the progress requests one after another rather than in parallel: each request's
+    /// callback advances the enumerator, which starts the next request. Once the list is exhausted,
+    /// the finish delegate runs inside the final MoveNext.
+    /// </summary>
+    private void GetBingoProgresses(BingoIDComponentJSON[] idComponents, Action<BingoProgressJSON[]> didFinishDelegate = null)
+    {
+        Action iteration = null;
+        var enumerator = _GetBingoProgresses(idComponents, didFinishDelegate).GetEnumerator();
+        iteration = delegate()
+        {
+            if(!enumerator.MoveNext())
+            {
+                return;
+            }
+            enumerator.Current(iteration);
+        };
+        iteration();
+    }
+    /// <summary>
+    /// Failed fetches are skipped, so the result can hold fewer entries than idComponents and keeps
+    /// their order. An empty idComponents reports an empty array straight away.
+    /// </summary>
+    private IEnumerable<Action<Action>> _GetBingoProgresses(BingoIDComponentJSON[] idComponents, Action<BingoProgressJSON[]> didFinishDelegate = null)
+    {
+		List<BingoProgressJSON> progresses = new List<BingoProgressJSON>();
+        foreach(BingoIDComponentJSON idc in idComponents)
+        {
+            yield return delegate(Action callback)
+            {
+                GetBingoProgress(idc.bundle_id, idc.card_id,
+                                 delegate(BingoProgressJSON progress)
+                                 {
+                                     // A response without a "progress" key adds null here, and
+                                     // ConstructBingoCardList would then fail dereferencing it.
+                                     progresses.Add(progress);
+                                     callback();
+                                 },
+                                 delegate()
+                                 {
+                                     callback();
+                                 }
+                );
+            };
+        }
+        if(didFinishDelegate != null)
+        {
+            didFinishDelegate(progresses.ToArray());
+            yield break;
+        }
+    }
 
-		this.status = status;
-	}
+    /// <summary>
+    /// With ignoresError, the request disables automatic error handling and failures go straight to
+    /// cancel without an alert.
+    /// </summary>
+    private void GetBingoProgress(string bundleID, string cardID, Action<BingoProgressJSON> success, Action cancel, bool ignoresError = false)
+    {
+        NetworkRequest req = PLNetworkManager.Instance.BingoShowRequest(bundleID, cardID);
+        if(ignoresError)
+        {
+            req.hash["autoErrorHandling"] = false;
+        }
+        req.Send(
+            delegate(NetworkResponse response)
+            {
+                BingoProgressJSON progress = null;
+                JsonData rawpacked = JsonMapper.ToObject(response.result);
+                if(rawpacked.Keys.Contains("bingo"))
+                {
+                    JsonData rawBingo = rawpacked["bingo"];
+                    if(rawBingo.Keys.Contains("progress"))
+                    {
+                        progress = JsonMapper.ToObject<BingoProgressJSON>(rawBingo["progress"].ToJson());
+                    }
+                }
+                // Called even when the payload has no progress, passing null.
+                success(progress);
+            },
+            delegate(NetworkResponse response)
+            {
+                if(ignoresError)
+                {
+                    cancel();
+                    return;
+                }
+                QUABERENAlertView.Show("通信エラー", "ビンゴカードを取得できませんでした。", "OK",
+                                  delegate()
+                                  {
+                                      if(AudioManager.GetInstance() != null)
+                                      {
+                                          AudioManager.GetInstance().PlaySE("MenuConfirm");
+                                      }
+                                      cancel();
+                                  }
+                );
+            },
+            null
+        );
+    }
 
-	public override string ToString()
-	{	//	Debug use
-		string resText = "{\n";
+    private void GetBingoCard(string bundleID, string cardID, Action<BingoCardData> success, Action cancel, bool ignoresError = false)
+    {
+        GetBingoProgress(bundleID, cardID,
+                         delegate(BingoProgressJSON progress)
+                         {
+                             BingoCardData card = new BingoCardData(progress.bundle, progress.card, progress);
+                             DateTime now = DateTime.Now;
+                             // A card that has not started is shown only inside its distribution
+                             // window; a started card only until it expires. Otherwise the caller
+                             // gets null rather than cancel.
+                             if(!card.isStarted && (card.distributionStartDateTime > now || card.distributionEndDateTime < now) ||
+                                 card.isStarted && card.expireDateTime < now)
+                             {
+                                 success(null);
+                                 return;
+                             }
+                             if(card.id == activeCardID)
+                             {
+                                 _activeCardData = card;
+                             }
+                             success(card);
+                         },
+                         cancel,
+                         ignoresError
+        );
+    }
 
-		resText += string.Format("x = {0}\n", x);
-		resText += string.Format("y = {0}\n", y);
-		resText += string.Format("note = {0}\n", note);
-		resText += string.Format("mission.id = {0}\n", mission.id);
-		resText += string.Format("mission.class_id = {0}\n", mission.class_id);
-		resText += string.Format("mission.name = {0}\n", mission.name);
-		resText += string.Format("mission.param_json = {0}\n", mission.param_json);
-		resText += string.Format("status = {0}\n", status);
+    public void GetBingoCard(string id, Action<BingoCardData> success, Action cancel, bool ignoresError = false)
+    {
+        BingoIDComponentJSON bidc = new BingoIDComponentJSON(id);
+        GetBingoCard(bidc.bundle_id, bidc.card_id, success, cancel, ignoresError);
+    }
 
-		resText += "}";
-		return resText;
-	}
-}
+    /// <summary>
+    /// Unlike GetBingoCard, this also saves the card as active in the profile, which writes the
+    /// profile to storage.
+    /// </summary>
+    public void SelectBingoCard(string id, Action<BingoCardData> success, Action cancel, bool ignoresError = false)
+    {
+        BingoIDComponentJSON bidc = new BingoIDComponentJSON(id);
+        GetBingoProgress(bidc.bundle_id, bidc.card_id,
+                         delegate(BingoProgressJSON progress)
+                         {
+                             BingoCardData card = new BingoCardData(progress.bundle, progress.card, progress);
+                             DateTime now = DateTime.Now;
+                             if(!card.isStarted && (card.distributionStartDateTime > now || card.distributionEndDateTime < now) ||
+                                 card.isStarted && card.expireDateTime < now)
+                             {
+                                 success(null);
+                                 return;
+                             }
+                             _activeCardData = card;
+                             activeCardID = card.id;
+                             success(card);
+                         },
+                         cancel,
+                         ignoresError
+        );
+    }
 
-public class BingoLineData
-{
-	public int lineNumber;
-	public BingoCellCoordinate[] cellCoords;
-	public bool isBingo;
+    private void OpenBingoCells(string bundleID, string cardID, BingoCellCoordinate[] cellCoords, Action<BingoCardData, BingoCardData, BingoLineRewardJSON[]> success, Action cancel)
+    {
+        NetworkRequest req = PLNetworkManager.Instance.BingoOpenRequest(bundleID, cardID, cellCoords);
+        req.Send(
+            delegate(NetworkResponse response)
+            {
+                JsonData rawpacked = JsonMapper.ToObject(response.result);
+                if(rawpacked.Keys.Contains("bingo"))
+                {
+                    JsonData rawBingo = rawpacked["bingo"];
+                    // The pre-open progress is kept so callers can compare it with the state after
+                    // opening, for example to animate newly opened cells.
+                    if(rawBingo.Keys.Contains("progress_before"))
+                    {
+                        BingoProgressJSON progress = JsonMapper.ToObject<BingoProgressJSON>(rawBingo["progress_before"].ToJson());
+                        BingoCardData prevCardData = new BingoCardData(progress.bundle, progress.card, progress);
+                        BingoLineRewardJSON[] rewards = null;
+                        if(rawBingo.Keys.Contains("rewards"))
+                        {
+                            rewards = JsonMapper.ToObject<BingoLineRewardJSON[]>(rawBingo["rewards"].ToJson());
+                        }
+                        // Fetches fresh progress instead of reading it from this response. Errors
+                        // in that fetch always show an alert, because ignoresError is false.
+                        GetBingoProgress(progress.bundle.id, progress.card.id,
+                                         delegate(BingoProgressJSON newProgress)
+                                         {
+                                             BingoCardData newCardData = new BingoCardData(newProgress.bundle, newProgress.card, newProgress);
+                                             success(prevCardData, newCardData, rewards);
+                                         },
+                                         cancel,
+                                         false
+                        );
+                        return;
+                    }
+                }
+                // A response with no "progress_before" reports success with all nulls, not cancel.
+                success(null, null, null);
+            },
+            delegate(NetworkResponse response)
+            {
+                QUABERENAlertView.Show("通信エラー", "ビンゴカードを更新できませんでした。", "OK",
+                                  delegate()
+                                  {
+                                      if(AudioManager.GetInstance() != null)
+                                      {
+                                          AudioManager.GetInstance().PlaySE("MenuConfirm");
+                                      }
+                                      cancel();
+                                  }
+                );
+            },
+            null
+        );
+    }
 
-	public BingoLineData() {}
-	public BingoLineData(BingoLineJSON line)
-	{
-		if (line == null) {	return; }
-
-		//	ライン番号
-		lineNumber = line.line;
-
-		//	座標リスト
-		cellCoords = new BingoCellCoordinate[line.map.Length];
-		for (int index = 0; index < line.map.Length; index++)
-		{
-			// Each map entry is read as [x, y] and must hold at least two values.
-			cellCoords[index] = new BingoCellCoordinate(line.map[index][0], line.map[index][1]);
-		}
-
-		//	ビンゴかどうか
-		isBingo = (line.score >= line.map.Length);
-	}
-
-#region Method
-	/// <summary>
-	/// Array.Find returns null when no coordinate matches, so this is a presence test.
-	/// </summary>
-	public bool ContainsCellCoordinate(int x, int y)
-	{
-		BingoCellCoordinate coord = System.Array.Find<BingoCellCoordinate>(cellCoords, item => item.x == x && item.y == y);
-		return (coord != null);
-	}
-
-	public override string ToString()
-	{	//	Debug use
-		string resText = "{\n";
-
-		string coordsText = string.Empty;
-		foreach (BingoCellCoordinate coord in cellCoords)
-		{
-			if (!string.IsNullOrEmpty(coordsText))
-			{
-				coordsText += ", ";
-			}
-			coordsText += coord.ToString();
-		}
-		resText += string.Format("lineNumber = {0}\n", lineNumber);
-		resText += string.Format("cellCoords = [{0}]\n", coordsText);
-		resText += string.Format("isBingo = {0}\n", isBingo);
-
-		resText += "}";
-		return resText;
-	}
-#endregion	//	Method
-}
-
-public class BingoCardData
-{
-	public string id;
-	public string name;
-	public BingoLineRewardJSON[] lineRewards;
-	public BingoCellData[] cells;
-	public bool isEnabled;
-	public DateTime distributionStartDateTime;
-	public DateTime distributionEndDateTime;
-	public bool isStarted;	//	false:未開始, true:開始済み
-	public DateTime startDateTime;
-	public DateTime expireDateTime;
-	public BingoLineData[] lines;
-	public BingoIDComponentJSON idComponent;
-
-	public BingoCardData() {}
-	public BingoCardData(BingoBundleJSON bundle, BingoCardJSON card, BingoProgressJSON progress = null)
-	{
-		// With a null bundle or card, every field keeps its default, including a null idComponent.
-		if (bundle == null || card == null) {	return; }
-
-		id = BingoIDComponentJSON.Pack(bundle.id, card.id);	//	識別子はbundle:card
-		idComponent = new BingoIDComponentJSON(id);
-		name = card.name;
-		lineRewards = card.linerewards;	//	ライン達成報酬リスト
-
-		//	カードに関わるミッション
-		if (progress != null)
-		{
-			List<BingoCellData> resCells = new List<BingoCellData>();
-			// Progress cells are indexed from zero but card coordinates start at 1, so status for
-			// (x, y) is read from progress.cells[x - 1][y - 1]. Rows may differ in length.
-			for (int x = 1; x <= progress.cells.Length; ++x)	//	座標（1, 1）からスタート
-			{
-				for (int y = 1; y <= progress.cells[x - 1].Length; ++y)
-				{
-					BingoCellJSON cell = System.Array.Find<BingoCellJSON>(card.cells, item => item.x == x && item.y == y);
-
-					// A coordinate present in progress but absent from the card gets a placeholder
-					// cell. It has an empty note, no mission class and "{}" parameters, so every
-					// progress slot still yields a cell.
-					if (cell == null)
-					{	// NOTE: ビンゴカードマスタ上のセルの座標と、セル管理データのインデックスが連動していることを前提に処理.
-						cell = new BingoCellJSON();
-						cell.x = x;
-						cell.y = y;
-						cell.note = string.Empty;
-						cell.mission = null;
-						cell.param_json = "{}";
-					}
-
-					// The raw progress integer is cast straight to BingoCellStatus. Values must
-					// match the enum's numbering.
-					resCells.Add(new BingoCellData(bundle.id, card.id, cell, (BingoCellStatus)progress.cells[x - 1][y - 1]));
-				}
-			}
-			cells = resCells.ToArray();
-		}
-		else
-		{
-			cells = new BingoCellData[card.cells.Length];
-			for (int index = 0; index < card.cells.Length; index++)
-			{
-				cells[index] = new BingoCellData(bundle.id, card.id, card.cells[index], BingoCellStatus.NotYetCleared);
-			}	//	for (int index = 0; index < card.cells.Length; index++)
-		}
-
-		//	配置順にソート（左上から右下へ向かって走査していけば座標値でソートできる）
-		System.Array.Sort<BingoCellData>(cells,
-			(item1, item2) =>
-			{
-				if (item1.x == item2.x && item1.y == item2.y) {	return 0;	}
-				if (item1.y < item2.y || (item1.y == item2.y && item1.x < item2.x)) {	return -1; }
-				return 1;
-			}
-		);
-
-		//	カード公開設定
-		isEnabled = bundle.enable;
-
-		//	カード配信開始時間
-		distributionStartDateTime = (!string.IsNullOrEmpty(bundle.open_time)) ? ApplicationManager.GetInstance().GetLocalDateTime(bundle.open_time) : DateTime.MinValue;
-
-		//	カード配信終了時間
-		distributionEndDateTime = (!string.IsNullOrEmpty(bundle.close_time)) ? ApplicationManager.GetInstance().GetLocalDateTime(bundle.close_time) : DateTime.MaxValue;
-
-		//	開始済みか
-		if (progress != null)	//	ビンゴカード達成情報がある場合
-		{
-			// Start time, expiry and lines are only set when progress exists. Otherwise lines
-			// stays null, which ToString checks for.
-			isStarted = true;
-
-			//	カード達成開始時間
-			startDateTime = (!string.IsNullOrEmpty(progress.created_at)) ? ApplicationManager.GetInstance().GetLocalDateTime(progress.created_at) : DateTime.MinValue;
-
-			//	カード達成終了時間
-			expireDateTime = (!string.IsNullOrEmpty(progress.expired_at)) ? ApplicationManager.GetInstance().GetLocalDateTime(progress.expired_at) : DateTime.MaxValue;
-
-			//	ライン集合
-			lines = new BingoLineData[progress.lines.Length];
-			for (int index = 0; index < progress.lines.Length; index++)
-			{
-				BingoLineData lineData = new BingoLineData(progress.lines[index]);
-				lines[index] = lineData;
-			}
-		}
-		else
-		{
-			isStarted = false;
-		}
-	}
-
-#region Property
-	/// <summary>
-	/// Empty when the card was built by the default constructor or from a null bundle or card.
-	/// </summary>
-	public string bundleID { get { return (idComponent != null) ? idComponent.bundle_id : string.Empty; } }
-	public string cardID { get { return (idComponent != null) ? idComponent.card_id : string.Empty; } }
-#endregion	//	Property
-
-#region Method
-	public BingoCellData GetCellAt(int x, int y)
-	{
-		return System.Array.Find<BingoCellData>(cells, item => (item.x == x && item.y == y));
-	}
-
-	/// <summary>
-	/// Expects every cell to have a mission, which holds for cells built from a non-null cell.
-	/// </summary>
-	public BingoCellData GetCellIncludesMission(string missionID)
-	{
-		return System.Array.Find<BingoCellData>(cells, item => (item.mission.id == missionID));
-	}
-
-	public BingoLineData[] GetLinesIncludeCellAt(int x, int y)
-	{
-		return System.Array.FindAll<BingoLineData>(lines, item => item.ContainsCellCoordinate(x, y));
-	}
-
-	/// <summary>
-	/// Returns this card's cells, carrying this card's status, whose status differs from the cell
-	/// at the same coordinate in target. Coordinates missing from target are skipped.
-	/// </summary>
-	public BingoCellData[] CompareCellsTo(BingoCardData target)
-	{
-		List<BingoCellData> resCells = new List<BingoCellData>();
-
-		foreach (BingoCellData cell in cells)
-		{
-			BingoCellData compiledData = target.GetCellAt(cell.x, cell.y);
-			if (compiledData != null && cell.status != compiledData.status)
-			{
-				resCells.Add(cell);
-			}
-		}
-
-		return resCells.ToArray();
-	}
-
-	public override string ToString()
-	{	//	Debug use
-		string resText = "{\n";
-
-		//	ライン達成報酬リスト
-		string rewardsText = string.Empty;
-		foreach (BingoLineRewardJSON reward in lineRewards)
-		{
-			if (!string.IsNullOrEmpty(rewardsText))
-			{
-				rewardsText += ", ";
-			}
-			rewardsText += reward.ToString();
-		}
-
-		//	カードに関わるミッション
-		string cellsText = string.Empty;
-		foreach (BingoCellData cell in cells)
-		{
-			if (!string.IsNullOrEmpty(cellsText))
-			{
-				cellsText += ", ";
-			}
-			cellsText += cell.ToString();
-		}
-
-		//	ライン集合
-		string linesText = string.Empty;
-		if (lines != null)
-		{
-			foreach (BingoLineData line in lines)
-			{
-				if (!string.IsNullOrEmpty(linesText))
-				{
-					linesText += ", ";
-				}
-				linesText += line.ToString();
-			}
-		}
-
-		resText += string.Format("id = {0}\n", id);
-		resText += string.Format("name = {0}\n", name);
-		resText += string.Format("lineRewards = [{0}]\n", rewardsText);
-		resText += string.Format("cells = [{0}]\n", cellsText);
-		resText += string.Format("isEnabled = {0}\n", isEnabled);
-		resText += string.Format("distributionStartDateTime = {0}\n", distributionStartDateTime);
-		resText += string.Format("distributionEndDateTime = {0}\n", distributionEndDateTime);
-		resText += string.Format("isStarted = {0}\n", isStarted);
-		resText += string.Format("startDateTime = {0}\n", startDateTime);
-		resText += string.Format("expireDateTime = {0}\n", expireDateTime);
-		resText += string.Format("lines = [{0}]\n", linesText);
-
-		resText += "}";
-		return resText;
-	}
-#endregion	//	Method
-}
-
-public class BingoCellCoordinate
-{
-	public int x;
-	public int y;
-
-	public BingoCellCoordinate() {}
-	public BingoCellCoordinate(int x, int y)
-	{
-		this.x = x;
-		this.y = y;
-	}
-
-	public override string ToString()
-	{	//	Debug use
-		return string.Format("{{x = {0}, y = {1}}}", x, y);
-	}
+    public void OpenBingoCells(string id, BingoCellCoordinate[] cellCoords, Action<BingoCardData, BingoCardData, BingoLineRewardJSON[]> success, Action cancel)
+    {
+        BingoIDComponentJSON bidc = new BingoIDComponentJSON(id);
+        OpenBingoCells(bidc.bundle_id, bidc.card_id, cellCoords, success, cancel);
+    }
 }
