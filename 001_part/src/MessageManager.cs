@@ -85,9 +85,8 @@ public class MessageManager
 
         if (json.Keys.Contains("unread_ids") && json["unread_ids"] != null)
         {
-            // Despite the variable name, these are the unread ids.
-            string[] readIds = JsonMapper.ToObject<string[]>(json["unread_ids"].ToJson());
-            foreach(string id in readIds)
+            string[] unreadIds = JsonMapper.ToObject<string[]>(json["unread_ids"].ToJson());
+            foreach(string id in unreadIds)
             {
                 this.mUnreadMessageIds.Add(id);
             }
