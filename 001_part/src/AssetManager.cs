@@ -144,7 +144,7 @@ public class AssetManager {
 	public void StartUpdateAssetsRequest(Action<float> progress, Action success) {
 		bIsDownloading = true;
 
-		if (AppInfo.tutorialProgress == 0 && Application.loadedLevelName.Equals ("TitleScreen")) {
+		if (AppInfo.tutorialProgress == (int)AppInfo.TutorialProgress.ENTER_LABYRINTH && Application.loadedLevelName.Equals ("TitleScreen")) {
 			FileUtility.MoveTutorialFiles (() => {
 				_StartUpdateAssetsRequest(progress, success);
 			});
@@ -184,7 +184,7 @@ public class AssetManager {
 		if (updateAssetProgress >= mAssetList.Count) {
 			Debug.Log ("Finished updating assets");
 
-			if (QUABERENLuaManager.IsInitialized () && AppInfo.tutorialProgress >= 2) {
+			if (QUABERENLuaManager.IsInitialized () && AppInfo.tutorialProgress >= (int)AppInfo.TutorialProgress.GET_MONSTER) {
 				PLLuaManager.GetInstance ().SaveLuaFlag ();
 				PLLuaManager.GetInstance ().ResetLuaContext ();
 				PLLuaManager.GetInstance ().luaContext.DoString ("require \"Battle\"");
@@ -208,7 +208,7 @@ public class AssetManager {
 				isUpdate = IsAssetUpdated (asset);
 			}
 		
-		if (AppInfo.tutorialProgress == 0 && Application.loadedLevelName.Equals ("TitleScreen")) {
+		if (AppInfo.tutorialProgress == (int)AppInfo.TutorialProgress.ENTER_LABYRINTH && Application.loadedLevelName.Equals ("TitleScreen")) {
 			// 始めたばかりで，初回起動の最初の画面では、チュートリアルのアセットのみDL
 			if(string.IsNullOrEmpty(asset.url) || !asset.url.Contains("lua"))
 				isUpdate = false;
@@ -254,7 +254,7 @@ public class AssetManager {
 	int GetTotalAssetSize() {
 		int total = 0;
 		foreach (AssetJSON asset in mAssetList) {
-			if (AppInfo.tutorialProgress == 0 && Application.loadedLevelName.Equals ("TitleScreen")) {
+			if (AppInfo.tutorialProgress == (int)AppInfo.TutorialProgress.ENTER_LABYRINTH && Application.loadedLevelName.Equals ("TitleScreen")) {
 				if (!string.IsNullOrEmpty (asset.url) && asset.url.Contains ("lua")) {
 					total += asset.size;
 				}

@@ -147,7 +147,7 @@ public class InMigrationUIController : GameUIScrollViewController {
 			PlayerPrefs.SetString("SequenceId", response.meta.seq_id);
 			
 			// Skip tutorials
-			AppInfo.tutorialProgress = 2;
+			AppInfo.tutorialProgress = (int)AppInfo.TutorialProgress.GET_MONSTER;
 			
 			// Load
 			PlayerPrefs.SetInt("LoadOnStart", 0);

@@ -1140,7 +1140,7 @@ public class Labyrinth : StateMachine {
 					UnityEngine.Object.FindObjectOfType<TitleScreen>().DestroySelf();
 				}
 				
-				if (AppInfo.tutorialProgress == 0) {
+				if (AppInfo.tutorialProgress == (int)AppInfo.TutorialProgress.ENTER_LABYRINTH) {
 					PLLuaManager.GetInstance().ResetInit();
 				}
 				Application.LoadLevel("TitleScreen");
@@ -1171,7 +1171,7 @@ public class Labyrinth : StateMachine {
 
 		ReloadStageArtData(mJSONLabyrinthData.stages[Player.GetInstance().floorNumber - 1].stageArtData);
 		// The tutorial's first floor does not switch the Lua level here.
-		if (AppInfo.tutorialProgress == 0 && Player.GetInstance().floorNumber == 1) {
+		if (AppInfo.tutorialProgress == (int)AppInfo.TutorialProgress.ENTER_LABYRINTH && Player.GetInstance().floorNumber == 1) {
 
 		} else {
 			PLLuaManager.GetInstance().ChangeLevel(mJSONLabyrinthData.lua_id);
@@ -1187,7 +1187,7 @@ public class Labyrinth : StateMachine {
 		LabyrinthMissionManager.GetInstance().Init();
 
 		ReloadStageArtData(mJSONLabyrinthData.stages[Player.GetInstance().floorNumber - 1].stageArtData);
-		if (AppInfo.tutorialProgress == 0 && Player.GetInstance().floorNumber == 1) {
+		if (AppInfo.tutorialProgress == (int)AppInfo.TutorialProgress.ENTER_LABYRINTH && Player.GetInstance().floorNumber == 1) {
 
 		} else {
 			Action func = new Action(() => {
@@ -1382,8 +1382,8 @@ public class Labyrinth : StateMachine {
 	}
 	
 	public void ShowVictoryResult(LabyrinthResult result) {
-		if (mJSONLabyrinthData.region_id == "tutorial" && AppInfo.tutorialProgress == 0) {
-			AppInfo.tutorialProgress = 1;
+		if (mJSONLabyrinthData.region_id == "tutorial" && AppInfo.tutorialProgress == (int)AppInfo.TutorialProgress.ENTER_LABYRINTH) {
+			AppInfo.tutorialProgress = (int)AppInfo.TutorialProgress.EXIT_LABYRINTH;
 		}
 		Action didFinishShowingResultDelegate = () => {
 			Action func = new Action(() => {
@@ -2459,7 +2459,7 @@ public class Labyrinth : StateMachine {
 		player.walking = false;
 		
 		// The tutorial's first floor skips Lua and boss handling and turns input back on at once.
-		if (AppInfo.tutorialProgress == 0 && Player.GetInstance().floorNumber == 1) {
+		if (AppInfo.tutorialProgress == (int)AppInfo.TutorialProgress.ENTER_LABYRINTH && Player.GetInstance().floorNumber == 1) {
 			EndEnteringFloor ();
 		} else {
 			// When the boss reveal is delayed and bosses remain, or when OpenBossTilesIfNecessary

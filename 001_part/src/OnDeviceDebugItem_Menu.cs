@@ -355,7 +355,7 @@ public class OnDeviceDebugItem_Menu : OnDeviceDebugItem
 
         if(GUILayout.Button("Reset tutorial progress", GUILayout.Height(33)))
         {
-            AppInfo.tutorialProgress = 0;
+            AppInfo.tutorialProgress = (int)AppInfo.TutorialProgress.ENTER_LABYRINTH;
         }
 
         if(GUILayout.Button("Clear local cache", GUILayout.Height(33)))

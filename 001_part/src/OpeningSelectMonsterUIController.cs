@@ -235,9 +235,9 @@ public class OpeningSelectMonsterUIController : MonoBehaviour {
 		NetworkRequest request = PLNetworkManager.Instance.AddMonster(monsterID);
 		request.Send((response) => {
 			// Tutorial progress is only raised to 2, never lowered.
-			if (2 > AppInfo.tutorialProgress)
+			if ((int)AppInfo.TutorialProgress.GET_MONSTER > AppInfo.tutorialProgress)
 			{
-				AppInfo.tutorialProgress = 2;
+				AppInfo.tutorialProgress = (int)AppInfo.TutorialProgress.GET_MONSTER;
 			}
 
 			ProfileManager.GetInstance().UpdateProfile(() => {

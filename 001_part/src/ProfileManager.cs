@@ -98,7 +98,7 @@ public class ProfileManager : MonoBehaviour
 		PLNetworkManager.Instance.uiid = uiid;
 		AppInfo.tutorialProgress = tutorialProgress;
 		// Preferences are flagged for reloading only once tutorial progress has reached 2.
-		if (AppInfo.tutorialProgress >= 2)
+		if (AppInfo.tutorialProgress >= (int)AppInfo.TutorialProgress.GET_MONSTER)
 		{
 			PlayerPrefs.SetInt("NeedsToLoadPreferences", 1);
 		}

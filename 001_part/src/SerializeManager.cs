@@ -375,7 +375,7 @@ public class SerializeManager
 	public void
 	SaveGame(bool inbLevelOnly = false)
 	{
-		if(AppInfo.tutorialProgress == 0 ||
+		if(AppInfo.tutorialProgress == (int)AppInfo.TutorialProgress.ENTER_LABYRINTH ||
 		   mbEnableSaveLoad == false)
 		{
 			return;
@@ -408,7 +408,7 @@ public class SerializeManager
 			return;
 		}
 		
-		if (labyrinth.mJSONLabyrinthData.region_id == "tutorial" && AppInfo.tutorialProgress == 0)
+		if (labyrinth.mJSONLabyrinthData.region_id == "tutorial" && AppInfo.tutorialProgress == (int)AppInfo.TutorialProgress.ENTER_LABYRINTH)
 		{
 			return;
 		}

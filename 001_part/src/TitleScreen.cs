@@ -75,13 +75,13 @@ public class TitleScreen : MonoBehaviour
 
 		PlayerPrefs.SetString ("LastLoginDate", DateTime.Today.ToString ());
 		// チュートリアル後のロビーで残りのアセットを展開する
-		PlayerPrefs.SetInt ("UnpackResources", AppInfo.tutorialProgress == 0 ? 1 : 0);
+		PlayerPrefs.SetInt ("UnpackResources", AppInfo.tutorialProgress == (int)AppInfo.TutorialProgress.ENTER_LABYRINTH ? 1 : 0);
 		PlayerPrefs.Save ();
 
 		if (PlayerPrefs.GetInt ("LoadOnStart") == 1) {
 			Debug.Log ("TitleScreen: resume labyrinth");
 			Application.LoadLevel ("InGameLabyrinth");
-		} else if (AppInfo.tutorialProgress == 0) {
+		} else if (AppInfo.tutorialProgress == (int)AppInfo.TutorialProgress.ENTER_LABYRINTH) {
 			Debug.Log ("TitleScreen: tutorial labyrinth");
 			EnterTutorialLabyrinth ();
 		} else {

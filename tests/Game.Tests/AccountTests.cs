@@ -340,7 +340,7 @@ public class AccountTests : IDisposable
 		Assert.Equal(mSession.server.State.Uiid, PLNetworkManager.Instance.uiid);
 		Assert.Equal(mSession.server.State.AccessToken, PLNetworkManager.Instance.accessToken);
 		Assert.False(PlayerPrefs.HasKey("Profile"));
-		Assert.Equal(2, AppInfo.tutorialProgress);
+		Assert.Equal((int)AppInfo.TutorialProgress.GET_MONSTER, AppInfo.tutorialProgress);
 
 		Application.LoadLevel("TitleScreen");
 		Assert.True(FrameLoop.RunUntil(() => Application.loadedLevelName == "Lobby", 120f), "still on " + Application.loadedLevelName);

@@ -53,7 +53,7 @@ public class BootTests : IDisposable
 	[Fact]
 	public void FirstBootGoesToTheTutorialLabyrinth()
 	{
-		AppInfo.tutorialProgress = 0;
+		AppInfo.tutorialProgress = (int)AppInfo.TutorialProgress.ENTER_LABYRINTH;
 
 		Application.LoadLevel("TitleScreen");
 		Assert.True(FrameLoop.RunUntil(() => Application.loadedLevelName != "TitleScreen", 120f), "still on the title");

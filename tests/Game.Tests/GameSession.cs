@@ -46,7 +46,7 @@ public class GameSession : IDisposable
 	// The boot of a player whose tutorial is done, from the title to the lobby.
 	public void BootToLobby()
 	{
-		AppInfo.tutorialProgress = 2;
+		AppInfo.tutorialProgress = (int)AppInfo.TutorialProgress.GET_MONSTER;
 		Application.LoadLevel("TitleScreen");
 		Assert.True(FrameLoop.RunUntil(() => Application.loadedLevelName == "Lobby", 120f), "still on " + Application.loadedLevelName);
 	}

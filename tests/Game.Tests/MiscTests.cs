@@ -134,12 +134,12 @@ public class MiscTests : IDisposable
 	[Fact]
 	public void FirstMonsterChoiceAddsItAndTheNextBootReachesTheLobby()
 	{
-		AppInfo.tutorialProgress = 0;
+		AppInfo.tutorialProgress = (int)AppInfo.TutorialProgress.ENTER_LABYRINTH;
 		Application.LoadLevel("TitleScreen");
 		Assert.True(FrameLoop.RunUntil(() => Application.loadedLevelName != "TitleScreen", 120f), "still on the title");
 		Assert.Equal("InGameLabyrinth", Application.loadedLevelName);
 		// The tutorial labyrinth was cleared (Labyrinth.cs raises the progress to 1).
-		AppInfo.tutorialProgress = 1;
+		AppInfo.tutorialProgress = (int)AppInfo.TutorialProgress.EXIT_LABYRINTH;
 
 		GameObject root = new GameObject("OpeningSelectMonster");
 		root.SetActive(false);
@@ -162,7 +162,7 @@ public class MiscTests : IDisposable
 
 		Assert.Contains(CurrentProfile.monsterBox, monster => monster.mID == "PL0015");
 		Assert.Contains("FiveRocks: TrackEvent 進行度, 御三家選択, PL0015", Log);
-		Assert.Equal(2, AppInfo.tutorialProgress);
+		Assert.Equal((int)AppInfo.TutorialProgress.GET_MONSTER, AppInfo.tutorialProgress);
 		Assert.Equal("2", File.ReadAllText(FileUtility.applicationFolder + "cache.0"));
 
 		Application.LoadLevel("TitleScreen");
