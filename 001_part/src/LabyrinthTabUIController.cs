@@ -1753,7 +1753,7 @@ public class LabyrinthTabUIController : GameUINavigationController {
 		
 		LoadingIndicator.Hide(true, 0f, false);
 		switch(updateMonsterTeamRequest.response.meta.status){
-		case 0:
+		case (int)MetaJSON.StatusCode.STATUS_OK:
 			yield return StartCoroutine (ProfileManager.GetInstance().LoginUser(() => {
 				if (didFinishDelegate != null)
 				{
@@ -1785,7 +1785,7 @@ public class LabyrinthTabUIController : GameUINavigationController {
 		enterLabyrinthRequest.hash ["autoErrorHandling"] = false;
 		yield return StartCoroutine(enterLabyrinthRequest.Send());
 		
-		if (enterLabyrinthRequest.response.error == null && enterLabyrinthRequest.response.meta.status == 0) {
+		if (enterLabyrinthRequest.response.error == null && enterLabyrinthRequest.response.meta.status == (int)MetaJSON.StatusCode.STATUS_OK) {
 			PreferencesManager.GetInstance().SavePreferences();
 			int currentStamina = ProfileManager.GetInstance().CalculateCurrentStaminaPoint();
 			// This is only a label animation from the current stamina to current minus cost. The

@@ -311,7 +311,7 @@ public class MonsterManagementUIController : GameUINavigationController
         LoadingIndicator.Hide(true, 0.0f, false);
 
         var responseStatus = request.response.meta.status;
-        if (responseStatus == 0)
+        if (responseStatus == (int)MetaJSON.StatusCode.STATUS_OK)
         {
             // ok
             yield return this.StartCoroutine(ProfileManager.GetInstance().LoginUser(() => {

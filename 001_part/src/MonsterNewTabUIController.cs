@@ -330,7 +330,7 @@ public class MonsterNewTabUIController : GameUINavigationController
 
         int status = request.response.meta.status;
 
-        if (status != 0) {
+        if (status != (int)MetaJSON.StatusCode.STATUS_OK) {
             // The deck is still unsent, so the tab stays dirty until a later upload succeeds.
             isMonsterDeckUpdated = true;
         } else {

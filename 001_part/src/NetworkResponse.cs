@@ -292,7 +292,7 @@ public class NetworkResponse {
 			}
 			else
 			{
-				return(this.meta.status == 0);
+				return(this.meta.status == (int)MetaJSON.StatusCode.STATUS_OK);
 			}
 		}
 	}

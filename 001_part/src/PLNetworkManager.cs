@@ -1829,7 +1829,7 @@ public class PLNetworkManager
 		NetworkRequest request = networkRequestQueue[0];
 		// A request that already holds a successful reply is reported without being sent again.
 		// Success here means no error and status 0.
-		if(request.response != null && request.response.error == null && request.response.meta.status == 0)
+		if(request.response != null && request.response.error == null && request.response.meta.status == (int)MetaJSON.StatusCode.STATUS_OK)
 		{
 			// Request succeeded
 			success(request.response);
