@@ -179,15 +179,15 @@ public class PvPTeam : MonoBehaviour
     {
         get
         {
-            float num = 0f;
+            float total = 0f;
             foreach (PvPActor actor in this.actors)
             {
                 if (actor.willUseSkill)
                 {
-                    num += actor.requiredSkillPoints;
+                    total += actor.requiredSkillPoints;
                 }
             }
-            return num;
+            return total;
         }
     }
 
@@ -199,15 +199,15 @@ public class PvPTeam : MonoBehaviour
     {
         get
         {
-            float num = 0f;
+            float total = 0f;
             foreach (PvPActor actor in this.actors)
             {
                 if (actor.willUseSkill && actor.hasCommandReserved)
                 {
-                    num += actor.requiredSkillPoints;
+                    total += actor.requiredSkillPoints;
                 }
             }
-            return num;
+            return total;
         }
     }
 
@@ -367,9 +367,9 @@ public class PvPTeam : MonoBehaviour
         this.actors = null;
         while (this.indicatorList.Count != 0)
         {
-            GameObject gameObject = this.indicatorList[0];
-            this.indicatorList.Remove(gameObject);
-            UnityEngine.Object.DestroyObject(gameObject, 0.1f);
+            GameObject indicator = this.indicatorList[0];
+            this.indicatorList.Remove(indicator);
+            UnityEngine.Object.DestroyObject(indicator, 0.1f);
         }
         this.indicatorList = null;
         while (this.fogList.Count != 0)
@@ -383,28 +383,28 @@ public class PvPTeam : MonoBehaviour
 
     public void LoadPlayerData(bool enableIndicator = true, Action<GameObject> didFinishLoadingImageDelegate = null)
     {
-        Profile instance = ProfileManager.GetInstance().currentProfile;
+        Profile profile = ProfileManager.GetInstance().currentProfile;
         this.spareMonsters.Clear();
-        int num = 0;
-        for (int i = 0; i < instance.pvp.deck.monsters.Count; i++)
+        int fieldedCount = 0;
+        for (int i = 0; i < profile.pvp.deck.monsters.Count; i++)
         {
-            if (!(instance.pvp.deck.monsters[i] == null))
+            if (!(profile.pvp.deck.monsters[i] == null))
             {
-                string id = instance.pvp.deck.monsters[i].id;
+                string id = profile.pvp.deck.monsters[i].id;
                 if (!string.IsNullOrEmpty(id))
                 {
                     // The first four usable entries take the field and every later one becomes a
                     // reserve, in deck order. Null entries and entries without an id neither use a
                     // slot nor become reserves.
-                    if (num >= 4)
+                    if (fieldedCount >= 4)
                     {
-                        this.spareMonsters.Add(instance.pvp.deck.monsters[i]);
+                        this.spareMonsters.Add(profile.pvp.deck.monsters[i]);
                     }
                     else
                     {
-                        PvPActor actor = this.CreateActorObject(num, enableIndicator);
-                        actor.InitPlayer(instance.GetMonsterDataForUID(id), base.gameObject, didFinishLoadingImageDelegate);
-                        num++;
+                        PvPActor actor = this.CreateActorObject(fieldedCount, enableIndicator);
+                        actor.InitPlayer(profile.GetMonsterDataForUID(id), base.gameObject, didFinishLoadingImageDelegate);
+                        fieldedCount++;
                     }
                 }
             }
@@ -426,7 +426,7 @@ public class PvPTeam : MonoBehaviour
     public void LoadOpponentData(PvpOpponentJSON opponent, bool enableIndicator = true, Action<GameObject> didFinishLoadingImageDelegate = null)
     {
         this.spareMonsters.Clear();
-        int num = 0;
+        int fieldedCount = 0;
         for (int i = 0; i < opponent.monsters.Length; i++)
         {
             if (!(opponent.monsters[i] == null))
@@ -435,15 +435,15 @@ public class PvPTeam : MonoBehaviour
                 {
                     // The opponent lineup follows the same rule: the first four entries with a
                     // master id are placed on the field and the rest are held in reserve.
-                    if (num >= 4)
+                    if (fieldedCount >= 4)
                     {
                         this.spareMonsters.Add(opponent.monsters[i]);
                     }
                     else
                     {
-                        PvPActor actor = this.CreateActorObject(num, enableIndicator);
+                        PvPActor actor = this.CreateActorObject(fieldedCount, enableIndicator);
                         actor.InitOpponent(opponent.monsters[i], base.gameObject, didFinishLoadingImageDelegate);
-                        num++;
+                        fieldedCount++;
                     }
                 }
             }
@@ -458,52 +458,52 @@ public class PvPTeam : MonoBehaviour
 
     public PvPActor CreateActorObject(int enemyNumber, bool enableIndicator = true)
     {
-        GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(this.pvpEnemyPrefab);
-        PvPActor component = gameObject.GetComponent<PvPActor>();
-        component.transform.parent = base.transform;
-        component.transform.localPosition = Vector3.zero;
-        component.transform.localScale = Vector3.one;
-        component.numberInTeam = enemyNumber;
+        GameObject actorObject = (GameObject)UnityEngine.Object.Instantiate(this.pvpEnemyPrefab);
+        PvPActor actor = actorObject.GetComponent<PvPActor>();
+        actor.transform.parent = base.transform;
+        actor.transform.localPosition = Vector3.zero;
+        actor.transform.localScale = Vector3.one;
+        actor.numberInTeam = enemyNumber;
         // When the slot index is past the end, the new actor is appended. Otherwise it replaces
         // the actor in that slot, inherits its position, and the old object is destroyed.
         if (enemyNumber >= this.actors.Count)
         {
-            this.actors.Add(component);
+            this.actors.Add(actor);
         }
         else
         {
-            PvPActor pvPActor = this.actors[enemyNumber];
-            component.transform.localPosition = pvPActor.transform.localPosition;
+            PvPActor replacedActor = this.actors[enemyNumber];
+            actor.transform.localPosition = replacedActor.transform.localPosition;
             // The replacement keeps the old slot's layout, so a refilled fighter appears exactly
             // where the fallen one stood.
-            component.defaultPosition = component.transform.localPosition;
-            this.actors[enemyNumber] = component;
-            UnityEngine.Object.Destroy(pvPActor.gameObject);
+            actor.defaultPosition = actor.transform.localPosition;
+            this.actors[enemyNumber] = actor;
+            UnityEngine.Object.Destroy(replacedActor.gameObject);
         }
         // Without an indicator, SetupActorState is never called for this actor.
         if (!enableIndicator)
         {
-            return component;
+            return actor;
         }
-        GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(this.pvpEnemyIndicatorPrefab);
-        gameObject2.transform.parent = base.transform;
-        gameObject2.transform.localPosition = Vector3.zero;
-        gameObject2.transform.localScale = Vector3.one;
+        GameObject indicator = (GameObject)UnityEngine.Object.Instantiate(this.pvpEnemyIndicatorPrefab);
+        indicator.transform.parent = base.transform;
+        indicator.transform.localPosition = Vector3.zero;
+        indicator.transform.localScale = Vector3.one;
         // Indicators are indexed by slot just like actors. A replacement indicator takes over the
         // old indicator's position before the old one is destroyed.
         if (enemyNumber >= this.indicatorList.Count)
         {
-            this.indicatorList.Add(gameObject2);
+            this.indicatorList.Add(indicator);
         }
         else
         {
-            GameObject gameObject3 = this.indicatorList[enemyNumber];
-            gameObject2.transform.localPosition = gameObject3.transform.localPosition;
-            this.indicatorList[enemyNumber] = gameObject2;
-            UnityEngine.Object.Destroy(gameObject3);
+            GameObject replacedIndicator = this.indicatorList[enemyNumber];
+            indicator.transform.localPosition = replacedIndicator.transform.localPosition;
+            this.indicatorList[enemyNumber] = indicator;
+            UnityEngine.Object.Destroy(replacedIndicator);
         }
-        component.SetupActorState(gameObject2);
-        return component;
+        actor.SetupActorState(indicator);
+        return actor;
     }
 
     /// <summary>
@@ -517,11 +517,11 @@ public class PvPTeam : MonoBehaviour
         Element elementTypeFromString = MonsterManager.GetElementTypeFromString(stringValue);
         foreach (PvPActor item in this.actors)
         {
-            // Every actor still receives the InitPassiveSkillAndStadiumBuff call, and the flag
+            // Every actor still receives the InitPassiveSkillAndStadiumBuff call, and isNewActor
             // tells it whether this is its first setup.
-            bool flag = newActors == null || (newActors != null && newActors.Contains(item));
-            item.InitPassiveSkillAndStadiumBuff(flag);
-            if (flag)
+            bool isNewActor = newActors == null || (newActors != null && newActors.Contains(item));
+            item.InitPassiveSkillAndStadiumBuff(isNewActor);
+            if (isNewActor)
             {
                 // An empty or unknown configured element is expected to resolve to Element.None,
                 // in which case no stadium buff is added.
@@ -566,25 +566,25 @@ public class PvPTeam : MonoBehaviour
     /// </summary>
     public void PlanTurnActionsForActors()
     {
-        bool flag = true;
+        bool rejectsRepeatedBuff = true;
         this.actionOrder.Clear();
         this.skillOrder.Clear();
         this.attackers.Clear();
         PvPTeam targetTeam = PvPLabyrinth.GetInstance().targetTeam;
-        List<PvPBattleSimulator> list = new List<PvPBattleSimulator>();
+        List<PvPBattleSimulator> skillCandidates = new List<PvPBattleSimulator>();
         // This first simulation is the baseline worth. A skill is only considered if its own
         // simulation scores higher than this baseline.
-        PvPBattleSimulator pvPBattleSimulator = new PvPBattleSimulator(this, targetTeam);
-        pvPBattleSimulator.ComputeWorthOfAttacing();
-        PvPBattleSimulator pvPBattleSimulator2 = new PvPBattleSimulator(this, targetTeam);
-        pvPBattleSimulator2.MakeAIActorsToAttack(true);
+        PvPBattleSimulator baselineSimulator = new PvPBattleSimulator(this, targetTeam);
+        baselineSimulator.ComputeWorthOfAttacing();
+        PvPBattleSimulator attackSimulator = new PvPBattleSimulator(this, targetTeam);
+        attackSimulator.MakeAIActorsToAttack(true);
         List<PvPActor> livePvPActors = this.GetLivePvPActors();
         using (List<PvPActor>.Enumerator enumerator = this.actors.GetEnumerator())
         {
             while (enumerator.MoveNext())
             {
                 PvPActor actor = enumerator.Current;
-                PvPSimulatedActor aIActor = pvPBattleSimulator2.GetAIActor(actor);
+                PvPSimulatedActor aIActor = attackSimulator.GetAIActor(actor);
                 if (aIActor != null)
                 {
                     if (!aIActor.IsDead())
@@ -613,22 +613,22 @@ public class PvPTeam : MonoBehaviour
                             actor.attackTarget = aIActor.target;
                             if (actor.DoseMatchToMySkillTarget(actor.attackTarget))
                             {
-                                List<PvPActor> livePvPActors2 = actor.attackTarget.myTeam.GetLivePvPActors();
-                                PvPActor pvPActor = null;
+                                List<PvPActor> targetTeamMembers = actor.attackTarget.myTeam.GetLivePvPActors();
+                                PvPActor strongestMember = null;
                                 // This picks the ally with higher health that also has a higher
                                 // health ratio than the current pick. Debuff-style skills are
                                 // aimed at that stronger target instead of the attack target.
-                                foreach (PvPActor item in livePvPActors2)
+                                foreach (PvPActor item in targetTeamMembers)
                                 {
-                                    if (pvPActor == null)
+                                    if (strongestMember == null)
                                     {
-                                        pvPActor = item;
+                                        strongestMember = item;
                                     }
-                                    if (pvPActor.numberInTeam != item.numberInTeam)
+                                    if (strongestMember.numberInTeam != item.numberInTeam)
                                     {
-                                        if (pvPActor.health < item.health && pvPActor.health / pvPActor.maxHealth < item.health / item.maxHealth)
+                                        if (strongestMember.health < item.health && strongestMember.health / strongestMember.maxHealth < item.health / item.maxHealth)
                                         {
-                                            pvPActor = item;
+                                            strongestMember = item;
                                         }
                                     }
                                 }
@@ -636,7 +636,7 @@ public class PvPTeam : MonoBehaviour
                                 {
                                     case PvPActiveSkillType.StatusDown:
                                     case PvPActiveSkillType.Snooze:
-                                        actor.SetSkillTarget(pvPActor);
+                                        actor.SetSkillTarget(strongestMember);
                                         break;
                                     default:
                                         actor.SetSkillTarget(actor.attackTarget);
@@ -655,83 +655,83 @@ public class PvPTeam : MonoBehaviour
             }
         }
         // Skills are chosen automatically only for the opponent or when auto-turn is on. Otherwise
-        // the list stays empty and only the attack pass below reserves commands.
+        // skillCandidates stays empty and only the attack pass below reserves commands.
         if (this.teamId == PvPTeamId.OpponentTeamId || PvpInGameUIController.GetInstance().isAutoTurnEnabled)
         {
             using (List<PvPActor>.Enumerator enumerator2 = this.actors.GetEnumerator())
             {
                 while (enumerator2.MoveNext())
                 {
-                    PvPActor actor2 = enumerator2.Current;
-                    if (!actor2.IsDead() && !actor2.IsConfused())
+                    PvPActor actor = enumerator2.Current;
+                    if (!actor.IsDead() && !actor.IsConfused())
                     {
-                        PvPBattleSimulator pvPBattleSimulator3 = new PvPBattleSimulator(this, targetTeam);
-                        pvPBattleSimulator3.ComputeWorthOfSkill(actor2, pvPBattleSimulator3.GetAIActor(actor2.skillTarget));
-                        if (pvPBattleSimulator3.simulatedWorthOfSkill > pvPBattleSimulator.simulatedWorthOfSkill)
+                        PvPBattleSimulator skillSimulator = new PvPBattleSimulator(this, targetTeam);
+                        skillSimulator.ComputeWorthOfSkill(actor, skillSimulator.GetAIActor(actor.skillTarget));
+                        if (skillSimulator.simulatedWorthOfSkill > baselineSimulator.simulatedWorthOfSkill)
                         {
-                            list.Add(pvPBattleSimulator3);
+                            skillCandidates.Add(skillSimulator);
                         }
                     }
                 }
             }
         }
-        // The list is sorted so the highest simulated worth comes first. The integer subtraction
+        // skillCandidates is sorted so the highest simulated worth comes first. The integer subtraction
         // assumes worth values too small to overflow.
-        list.Sort((PvPBattleSimulator a, PvPBattleSimulator b) => b.simulatedWorthOfSkill - a.simulatedWorthOfSkill);
-        List<string> list2 = new List<string>();
-        Dictionary<string, List<string>> dictionary = new Dictionary<string, List<string>>();
-        List<PvPActiveSkillType> list3 = new List<PvPActiveSkillType>();
-        int num = 0;
-        int num2 = 0;
+        skillCandidates.Sort((PvPBattleSimulator a, PvPBattleSimulator b) => b.simulatedWorthOfSkill - a.simulatedWorthOfSkill);
+        List<string> reservedSkillIDs = new List<string>();
+        Dictionary<string, List<string>> buffTargetSlots = new Dictionary<string, List<string>>();
+        List<PvPActiveSkillType> reservedSkillTypes = new List<PvPActiveSkillType>();
+        int reservedSkillCount = 0;
+        int actingActorCount = 0;
         using (List<PvPActor>.Enumerator enumerator3 = livePvPActors.GetEnumerator())
         {
             while (enumerator3.MoveNext())
             {
-                PvPActor pvPActor2 = enumerator3.Current;
-                if (pvPActor2.CanExecuteAction())
+                PvPActor liveActor = enumerator3.Current;
+                if (liveActor.CanExecuteAction())
                 {
-                    num2++;
+                    actingActorCount++;
                 }
             }
         }
-        foreach (PvPBattleSimulator current in list)
+        foreach (PvPBattleSimulator candidate in skillCandidates)
         {
-            Debug.Log(current.simulatedWorthOfSkill);
+            Debug.Log(candidate.simulatedWorthOfSkill);
         }
         // Candidates are taken best-first. The first actor that cannot use its skill ends all
         // further skill planning, even for lower-ranked actors.
-        while (list.Count > 0)
+        while (skillCandidates.Count > 0)
         {
-            PvPBattleSimulator pvPBattleSimulator4 = list[0];
-            list.RemoveAt(0);
-            PvPActor evaluatedActor = pvPBattleSimulator4.EvaluatedActor;
+            PvPBattleSimulator bestCandidate = skillCandidates[0];
+            skillCandidates.RemoveAt(0);
+            PvPActor evaluatedActor = bestCandidate.EvaluatedActor;
             if (evaluatedActor.canUseSkill)
             {
-                List<PvPActor> livePvPActors3 = evaluatedActor.myTeam.GetLivePvPActors();
-                bool flag2 = false;
-                bool flag3 = false;
-                bool willUseSkill;
+                List<PvPActor> teammates = evaluatedActor.myTeam.GetLivePvPActors();
+                bool isRejected = false;
+                bool targetTaken = false;
+                bool retargeted;
                 // The actor is retargeted to another live teammate while its current target would
                 // duplicate a planned skill of the same type or already carries the buff. The loop
                 // ends once the target is free or none is left.
                 do
                 {
-                    willUseSkill = false;
-                    flag3 = false;
+                    retargeted = false;
+                    targetTaken = false;
                     if (!(evaluatedActor.skillTarget == null))
                     {
-                        using (List<PvPActor>.Enumerator enumerator5 = livePvPActors3.GetEnumerator())
+                        using (List<PvPActor>.Enumerator enumerator5 = teammates.GetEnumerator())
                         {
                             while (enumerator5.MoveNext())
                             {
-                                PvPActor current2 = enumerator5.Current;
-                                if (current2.willUseSkill)
+                                PvPActor teammate = enumerator5.Current;
+                                if (teammate.willUseSkill)
                                 {
-                                    if (current2.activeSkillData.skillType_ == evaluatedActor.activeSkillData.skillType_)
+                                    if (teammate.activeSkillData.skillType_ == evaluatedActor.activeSkillData.skillType_)
                                     {
-                                        if (current2.skillTarget == evaluatedActor.skillTarget)
+                                        if (teammate.skillTarget == evaluatedActor.skillTarget)
                                         {
-                                            flag3 = true;
+                                            targetTaken = true;
                                         }
                                     }
                                 }
@@ -744,15 +744,15 @@ public class PvPTeam : MonoBehaviour
                                     Buff buffByType = evaluatedActor.skillTarget.GetBuffByType("GBBuffHeal");
                                     if (buffByType != null && buffByType.mHealthAdd < 0f)
                                     {
-                                        flag3 = true;
+                                        targetTaken = true;
                                     }
-                                    if (!flag3)
+                                    if (!targetTaken)
                                     {
                                         if (!string.IsNullOrEmpty(evaluatedActor.activeSkillData.buff_))
                                         {
                                             if (evaluatedActor.skillTarget.GetBuffByType(evaluatedActor.activeSkillData.buff_) != null)
                                             {
-                                                flag3 = true;
+                                                targetTaken = true;
                                             }
                                         }
                                     }
@@ -764,17 +764,17 @@ public class PvPTeam : MonoBehaviour
                                 // live and acting actors and one skill already reserved, 4 - 2 = 2
                                 // is below 4 * 2 / 3 = 2 in integer math, so this test does not
                                 // block; a second reservation would.
-                                if (num2 - (num + 1) < livePvPActors.Count * 2 / 3)
+                                if (actingActorCount - (reservedSkillCount + 1) < livePvPActors.Count * 2 / 3)
                                 {
-                                    flag2 = true;
+                                    isRejected = true;
                                 }
-                                if (!flag3)
+                                if (!targetTaken)
                                 {
                                     if (!string.IsNullOrEmpty(evaluatedActor.activeSkillData.buff_))
                                     {
                                         if (evaluatedActor.skillTarget.GetBuffByType(evaluatedActor.activeSkillData.buff_) != null)
                                         {
-                                            flag3 = true;
+                                            targetTaken = true;
                                         }
                                     }
                                 }
@@ -784,75 +784,75 @@ public class PvPTeam : MonoBehaviour
                             case PvPActiveSkillType.Status:
                             case PvPActiveSkillType.Invisible:
                             case PvPActiveSkillType.Snooze:
-                                if (!flag3)
+                                if (!targetTaken)
                                 {
                                     if (!string.IsNullOrEmpty(evaluatedActor.activeSkillData.buff_))
                                     {
                                         if (evaluatedActor.skillTarget.GetBuffByType(evaluatedActor.activeSkillData.buff_) != null)
                                         {
-                                            flag3 = true;
+                                            targetTaken = true;
                                         }
                                     }
                                 }
                                 break;
                         }
-                        if (flag3)
+                        if (targetTaken)
                         {
                             evaluatedActor.SetSkillTarget(evaluatedActor.skillTarget.GetAnotherLiveTeamMember());
-                            flag3 = false;
-                            willUseSkill = true;
+                            targetTaken = false;
+                            retargeted = true;
                         }
                         continue;
                     }
                 }
-                while (willUseSkill && evaluatedActor.skillTarget != null);
+                while (retargeted && evaluatedActor.skillTarget != null);
                 switch (evaluatedActor.activeSkillData.skillType_)
                 {
                     case PvPActiveSkillType.AttackUp:
-                        flag2 |= list3.Contains(evaluatedActor.activeSkillData.skillType_);
+                        isRejected |= reservedSkillTypes.Contains(evaluatedActor.activeSkillData.skillType_);
                         // This rejects the skill if a configured attack-enhance skill has already
                         // been reserved this turn, or if another AttackUp has been reserved.
-                        flag2 |= PLLuaManager.GetInstance().HasBuffWithID(PLLuaManager.GetInstance().GetStringValue("attackEnhanceSkills", string.Empty), list2);
+                        isRejected |= PLLuaManager.GetInstance().HasBuffWithID(PLLuaManager.GetInstance().GetStringValue("attackEnhanceSkills", string.Empty), reservedSkillIDs);
                         break;
                     case PvPActiveSkillType.DefenceUp:
-                        flag2 |= PLLuaManager.GetInstance().HasBuffWithID(PLLuaManager.GetInstance().GetStringValue("defenceEnhanceSkills", string.Empty), list2);
+                        isRejected |= PLLuaManager.GetInstance().HasBuffWithID(PLLuaManager.GetInstance().GetStringValue("defenceEnhanceSkills", string.Empty), reservedSkillIDs);
                         break;
                     case PvPActiveSkillType.Invisible:
-                        flag2 |= PLLuaManager.GetInstance().HasBuffWithID(PLLuaManager.GetInstance().GetStringValue("transparentSkills", string.Empty), list2);
+                        isRejected |= PLLuaManager.GetInstance().HasBuffWithID(PLLuaManager.GetInstance().GetStringValue("transparentSkills", string.Empty), reservedSkillIDs);
                         break;
                 }
                 // A buff already planned by an earlier skill blocks this one. Wide-range skills
                 // are blocked outright; single-target skills are blocked only when they hit the
                 // same slot.
-                if (!string.IsNullOrEmpty(evaluatedActor.activeSkillData.buff_) && dictionary.ContainsKey(evaluatedActor.activeSkillData.buff_) && evaluatedActor.skillTarget != null)
+                if (!string.IsNullOrEmpty(evaluatedActor.activeSkillData.buff_) && buffTargetSlots.ContainsKey(evaluatedActor.activeSkillData.buff_) && evaluatedActor.skillTarget != null)
                 {
                     if (evaluatedActor.activeSkillData.range_ > 1)
                     {
-                        flag2 |= flag;
+                        isRejected |= rejectsRepeatedBuff;
                     }
-                    else if (dictionary[evaluatedActor.activeSkillData.buff_].Contains(evaluatedActor.skillTarget.numberInTeam.ToString()))
+                    else if (buffTargetSlots[evaluatedActor.activeSkillData.buff_].Contains(evaluatedActor.skillTarget.numberInTeam.ToString()))
                     {
-                        flag2 |= flag;
+                        isRejected |= rejectsRepeatedBuff;
                     }
                 }
                 // Rejected candidates are skipped without counting toward the reserved-skill total
                 // used in the two-thirds test.
-                if (flag2 || evaluatedActor.skillTarget == null || !evaluatedActor.CanExecuteAction())
+                if (isRejected || evaluatedActor.skillTarget == null || !evaluatedActor.CanExecuteAction())
                 {
                     continue;
                 }
-                num++;
-                PvPSimulatedActor aIActor2 = pvPBattleSimulator2.GetAIActor(evaluatedActor);
+                reservedSkillCount++;
+                PvPSimulatedActor aIActor2 = attackSimulator.GetAIActor(evaluatedActor);
                 evaluatedActor.ReserveActionToUseSkill((evaluatedActor.skillTarget != null) ? evaluatedActor.skillTarget : aIActor2.target, 0, null);
-                list2.Add(evaluatedActor.activeSkillID);
-                list3.Add(evaluatedActor.activeSkillData.skillType_);
+                reservedSkillIDs.Add(evaluatedActor.activeSkillID);
+                reservedSkillTypes.Add(evaluatedActor.activeSkillData.skillType_);
                 if (!string.IsNullOrEmpty(evaluatedActor.activeSkillData.buff_))
                 {
-                    if (!dictionary.ContainsKey(evaluatedActor.activeSkillData.buff_))
+                    if (!buffTargetSlots.ContainsKey(evaluatedActor.activeSkillData.buff_))
                     {
-                        dictionary.Add(evaluatedActor.activeSkillData.buff_, new List<string>());
+                        buffTargetSlots.Add(evaluatedActor.activeSkillData.buff_, new List<string>());
                     }
-                    dictionary[evaluatedActor.activeSkillData.buff_].Add(evaluatedActor.skillTarget.numberInTeam.ToString());
+                    buffTargetSlots[evaluatedActor.activeSkillData.buff_].Add(evaluatedActor.skillTarget.numberInTeam.ToString());
                 }
             }
             else
@@ -866,15 +866,15 @@ public class PvPTeam : MonoBehaviour
         {
             while (enumerator6.MoveNext())
             {
-                PvPActor actor3 = enumerator6.Current;
-                PvPSimulatedActor aIActor3 = pvPBattleSimulator2.GetAIActor(actor3);
+                PvPActor actor = enumerator6.Current;
+                PvPSimulatedActor aIActor3 = attackSimulator.GetAIActor(actor);
                 if (aIActor3 != null)
                 {
                     if (!aIActor3.IsDead())
                     {
-                        if (!actor3.willUseSkill)
+                        if (!actor.willUseSkill)
                         {
-                            actor3.ReserveActionToAttack(aIActor3.target, 0, null);
+                            actor.ReserveActionToAttack(aIActor3.target, 0, null);
                         }
                     }
                 }
@@ -905,24 +905,24 @@ public class PvPTeam : MonoBehaviour
 
     public float ShowActionSelector(Action endDelegate = null)
     {
-        float num = 0f;
-        float num2 = 0.05f;
+        float delay = 0f;
+        float delayStep = 0.05f;
         foreach (PvPActor pvPActor in this.actors)
         {
             if (!pvPActor.IsDead() && !pvPActor.IsConfused())
             {
-                pvPActor.ShowActionSelector(num);
-                num += num2;
+                pvPActor.ShowActionSelector(delay);
+                delay += delayStep;
             }
         }
         if (endDelegate != null)
         {
-            ABGActionDelay.Action(num).Play(delegate
+            ABGActionDelay.Action(delay).Play(delegate
             {
                 endDelegate();
             });
         }
-        return num;
+        return delay;
     }
 
     public void ShowAllActionSelectors(Action endDelegate = null)
@@ -1036,7 +1036,7 @@ public class PvPTeam : MonoBehaviour
             // Starting from -1 makes the first increment land on slot 0.
             this.selectingActorIndex = -1;
         }
-        int num = this.selectingActorIndex;
+        int previousIndex = this.selectingActorIndex;
         for (;;)
         {
             this.selectingActorIndex++;
@@ -1064,9 +1064,9 @@ public class PvPTeam : MonoBehaviour
         }
         else
         {
-            if (num >= 0 && num <= this.actors.Count - 1)
+            if (previousIndex >= 0 && previousIndex <= this.actors.Count - 1)
             {
-                this.actors[num].HilightActionSelector(false, 0, null, false, true);
+                this.actors[previousIndex].HilightActionSelector(false, 0, null, false, true);
             }
             this.selectingActorIndex = -1;
             if (didFinishDelegate != null)
@@ -1097,25 +1097,25 @@ public class PvPTeam : MonoBehaviour
     {
         while (numCreate > 0)
         {
-            GameObject gameObject = UnityEngine.Object.Instantiate(PvPLabyrinth.GetInstance().fogPrefab) as GameObject;
-            gameObject.transform.parent = base.transform;
-            gameObject.transform.localPosition = Vector3.zero;
-            gameObject.transform.localScale = PvPLabyrinth.GetInstance().fogPrefab.transform.localScale;
+            GameObject fog = UnityEngine.Object.Instantiate(PvPLabyrinth.GetInstance().fogPrefab) as GameObject;
+            fog.transform.parent = base.transform;
+            fog.transform.localPosition = Vector3.zero;
+            fog.transform.localScale = PvPLabyrinth.GetInstance().fogPrefab.transform.localScale;
             float x = (float)UnityEngine.Random.Range(-300, 300);
             // Depth is picked between -10 and 70. Y is offset by 40 and Z by -50; for example, a
             // depth of 20 gives y = 60 and z = -30.
-            float num = UnityEngine.Random.Range(70f, -10f);
-            Vector3 localPosition = new Vector3(x, num + 40f, num - 50f);
+            float depth = UnityEngine.Random.Range(70f, -10f);
+            Vector3 localPosition = new Vector3(x, depth + 40f, depth - 50f);
             // Each fog starts at the target's position and then eases out to its random resting
             // spot.
-            gameObject.transform.localPosition = target.transform.localPosition;
-            float num2 = 1f;
+            fog.transform.localPosition = target.transform.localPosition;
+            float duration = 1f;
             ABGActionSet.Action(new ABGAction[]
             {
-                ABGActioniTween.Action(gameObject, "MoveTo", new object[]
+                ABGActioniTween.Action(fog, "MoveTo", new object[]
                 {
                     "time",
-                    num2,
+                    duration,
                     "position",
                     localPosition,
                     "islocal",
@@ -1124,7 +1124,7 @@ public class PvPTeam : MonoBehaviour
                     iTween.EaseType.easeOutQuint
                 })
             }).Play(null);
-            this.fogList.Add(gameObject);
+            this.fogList.Add(fog);
             numCreate--;
         }
     }
@@ -1141,35 +1141,35 @@ public class PvPTeam : MonoBehaviour
     /// </summary>
     public float RecoveryFog(PvPTeam enemyTeam, Vector3 endPos)
     {
-        float num = this.recoveryFogDuration;
+        float delay = this.recoveryFogDuration;
         while (enemyTeam.fogList.Count != 0)
         {
-            GameObject gameObject = enemyTeam.fogList[0];
-            Vector3 position = gameObject.transform.position;
-            PvPAttackController.GetInstance().RecoveryFogEffect(position, endPos, num, null);
-            enemyTeam.fogList.Remove(gameObject);
-            float duration = gameObject.gameObject.particleSystem.duration;
-            gameObject.gameObject.particleSystem.Stop();
-            UnityEngine.Object.DestroyObject(gameObject, duration);
-            num += this.recoveryFogDelta;
+            GameObject fog = enemyTeam.fogList[0];
+            Vector3 position = fog.transform.position;
+            PvPAttackController.GetInstance().RecoveryFogEffect(position, endPos, delay, null);
+            enemyTeam.fogList.Remove(fog);
+            float duration = fog.gameObject.particleSystem.duration;
+            fog.gameObject.particleSystem.Stop();
+            UnityEngine.Object.DestroyObject(fog, duration);
+            delay += this.recoveryFogDelta;
         }
-        return num;
+        return delay;
     }
 
     public void AdjustMonsterPosition()
     {
-        float num = 0f;
+        float slotWidth = 0f;
         // The field is 600 wide and is split evenly into slots starting at -300. For example, 4
         // actors each get 150, so they are centred at -225, -75, 75 and 225.
-        num = 1f / (float)this.actors.Count * 600f;
-        float num2 = -300f;
+        slotWidth = 1f / (float)this.actors.Count * 600f;
+        float posX = -300f;
         for (int i = 0; i < this.actors.Count; i++)
         {
-            float size = num;
+            float size = slotWidth;
             // Odd slots stand at the front and even slots sit back at 50 height and depth, which
             // gives a staggered line.
-            this.SetPosition(i, num2, size, (i & 1) != 0);
-            num2 += size;
+            this.SetPosition(i, posX, size, (i & 1) != 0);
+            posX += size;
         }
     }
 
@@ -1237,49 +1237,49 @@ public class PvPTeam : MonoBehaviour
     public void CollectFogs(int value, bool animated = true)
     {
         List<PvPActor> livePvPActors = this.GetLivePvPActors();
-        int num = 0;
-        foreach (PvPActor current in livePvPActors)
+        int disabledCount = 0;
+        foreach (PvPActor actor in livePvPActors)
         {
-            if (current.HasBuffOfType("GBBuffDisableSkillCharge", null))
+            if (actor.HasBuffOfType("GBBuffDisableSkillCharge", null))
             {
-                num++;
+                disabledCount++;
             }
         }
-        if (num >= 1)
+        if (disabledCount >= 1)
         {
             // Charge is cut in proportion to the live actors under the disable-charge buff. For
             // example, with 1 of 4 affected, a value of 8 becomes round(8 * 0.75) = 6.
-            value = Mathf.RoundToInt((float)value * (1f - (float)num / (float)livePvPActors.Count));
+            value = Mathf.RoundToInt((float)value * (1f - (float)disabledCount / (float)livePvPActors.Count));
         }
-        int num2 = 0;
-        foreach (PvPActor current2 in this.actors)
+        int healPerFog = 0;
+        foreach (PvPActor actor in this.actors)
         {
-            if (current2.IsDead())
+            if (actor.IsDead())
             {
                 continue;
             }
-            PassiveSkill passiveSkill = current2.passiveSkill;
+            PassiveSkill passiveSkill = actor.passiveSkill;
             if (passiveSkill != null)
             {
                 if (passiveSkill.skillType == PassiveSkillType.FogRecovery)
                 {
-                    int num3 = ((PSFogRecovery)passiveSkill).mRecoveryValue;
-                    num3 = ((num3 >= 1) ? num3 : 1);
+                    int recoveryValue = ((PSFogRecovery)passiveSkill).mRecoveryValue;
+                    recoveryValue = ((recoveryValue >= 1) ? recoveryValue : 1);
                     // Each FogRecovery passive adds its value divided by 5 using integer division,
                     // with a floor of 1 before dividing. This means a recovery value under 5 heals
                     // nothing.
-                    num2 += num3 / 5;
+                    healPerFog += recoveryValue / 5;
                 }
             }
         }
-        if (num2 * value > 0)
+        if (healPerFog * value > 0)
         {
-            foreach (PvPActor current3 in this.actors)
+            foreach (PvPActor actor in this.actors)
             {
-                if (!current3.IsDead())
+                if (!actor.IsDead())
                 {
                     // Every live actor is healed by the summed rate times the fog collected.
-                    current3.AddHealth(num2 * value, false, Element.None, true, 0, null, false, false, true, null);
+                    actor.AddHealth(healPerFog * value, false, Element.None, true, 0, null, false, false, true, null);
                 }
             }
         }
@@ -1340,20 +1340,20 @@ public class PvPTeam : MonoBehaviour
 
     public List<PvPActor> GetTeamMemberInRange(int number, int range, bool includeDeadActors = false, PvPBuffState exceptBuff = PvPBuffState.None)
     {
-        List<PvPActor> list = new List<PvPActor>();
+        List<PvPActor> members = new List<PvPActor>();
         // A range of 1 covers only the given slot, and each extra point widens the window by one
         // slot on each side, clamped to the team size.
-        int num = range - 1;
-        int num2 = this.GetActors().Count - 1;
-        int num3 = Mathf.Clamp(number - num, 0, num2);
-        int num4 = Mathf.Clamp(number + num, 0, num2);
-        for (int i = num3; i <= num4; i++)
+        int reach = range - 1;
+        int lastIndex = this.GetActors().Count - 1;
+        int first = Mathf.Clamp(number - reach, 0, lastIndex);
+        int last = Mathf.Clamp(number + reach, 0, lastIndex);
+        for (int i = first; i <= last; i++)
         {
             PvPActor pvPActor = this.GetPvPActor(i);
-            bool flag = false;
+            bool isExcluded = false;
             if (exceptBuff != PvPBuffState.None)
             {
-                foreach (Buff current in pvPActor.buffs)
+                foreach (Buff buff in pvPActor.buffs)
                 {
                     // Only StatusDown currently excludes anyone, namely actors that carry a
                     // damaging heal buff.
@@ -1361,21 +1361,21 @@ public class PvPTeam : MonoBehaviour
                     {
                         continue;
                     }
-                    if (current.buffType == "GBBuffHeal" && current.mHealthAdd < 0f)
+                    if (buff.buffType == "GBBuffHeal" && buff.mHealthAdd < 0f)
                     {
-                        flag = true;
+                        isExcluded = true;
                     }
                 }
             }
             if (!pvPActor.IsDead() || includeDeadActors)
             {
-                if (!flag)
+                if (!isExcluded)
                 {
-                    list.Add(pvPActor);
+                    members.Add(pvPActor);
                 }
             }
         }
-        return list;
+        return members;
     }
 
     public bool RefillWithSpareMonsters(float delay = 0f, Action didFinishDelegate = null)
@@ -1383,8 +1383,8 @@ public class PvPTeam : MonoBehaviour
         Profile currentProfile = ProfileManager.GetInstance().currentProfile;
         // The number of refills is limited by both the dead slots and the reserves left. The
         // return value reports whether any refill was scheduled.
-        int num = Mathf.Min(this.actors.Count - this.GetLivePvPActors().Count, this.spareMonsters.Count);
-        if (num >= 1)
+        int refillCount = Mathf.Min(this.actors.Count - this.GetLivePvPActors().Count, this.spareMonsters.Count);
+        if (refillCount >= 1)
         {
             ABGActionDelay.Action(delay).Play(delegate
             {
@@ -1437,7 +1437,7 @@ public class PvPTeam : MonoBehaviour
                 this.InitPassiveSkillAndStaduimBuff(refilledActors);
             });
         }
-        return num >= 1;
+        return refillCount >= 1;
     }
 
     private ABGActionSet CreateMonsterAppearAnimation(List<PvPActor> actors)
