@@ -1887,12 +1887,12 @@ public class Enemy : TileObject
                 int num_battles = InGameLogManager.GetInstance().GetLabyrinthAction().GetNumDefeatedEnemies(Player.GetInstance().floorNumber - 1) + 1;
                 int enemy_existed = 0;
 
-				// This scans a fixed 5 x 6 grid. enemy_existed counts unopened enemy tiles and
+				// This scans the whole 5 x 6 board. enemy_existed counts unopened enemy tiles and
 				// live enemies. num_keys counts enemy tiles, and the scan stops once a key tile is
 				// seen.
-				for(int x = 0; x < 5; x++)
+				for(int x = 0; x < Labyrinth.kNumRows; x++)
 				{
-					for(int y = 0; y < 6; y++)
+					for(int y = 0; y < Labyrinth.kNumCols; y++)
 					{
 						Tile tile = labyrinthInstance.mTiles[x, y].GetComponent<Tile>();
 

@@ -420,8 +420,8 @@ public class Labyrinth : StateMachine {
 		}
 		
 		StageData stage = mJSONLabyrinthData.stages[floorNumber - 1];
-		for (int row = 0; row < 5; ++row) {
-			for (int col = 0; col < 6; ++col) {
+		for (int row = 0; row < kNumRows; ++row) {
+			for (int col = 0; col < kNumCols; ++col) {
 				TileData tileData = stage.tiles[col][row];
 				// Any index outside the monster list, -1 included, takes the warning branch.
 				if (tileData.m >= 0 && tileData.m <= mJSONLabyrinthData.monsters.Count - 1) {
@@ -1845,8 +1845,8 @@ public class Labyrinth : StateMachine {
 
 		int tileNum = 0;
 		// These loops go column by column, but every tile is still stored in mTiles[row, col].
-		for( int col = 0; col < 6; ++col ) {
-			for( int row = 0; row < 5; ++row ) {
+		for( int col = 0; col < kNumCols; ++col ) {
+			for( int row = 0; row < kNumRows; ++row ) {
 				GameObject mTile = (GameObject)Instantiate(tileBackground);
 
 				GameObject tileParent = new GameObject(string.Format("TileParentRow{0}Col{1}", row, col));
@@ -2261,8 +2261,8 @@ public class Labyrinth : StateMachine {
 		FogController fogController = GetInstance().mFogController;
 		if (fogController) {
 			fogController.Refresh();
-			for (int row = 0; row < 5; row++) {
-				for (int col = 0; col < 6; col++) {
+			for (int row = 0; row < kNumRows; row++) {
+				for (int col = 0; col < kNumCols; col++) {
 					Tile tile = mTiles[row, col].GetComponent<Tile>();
 					if (tile.open || tile.breakable) {
 						fogController.Open(row, col, false, true);
