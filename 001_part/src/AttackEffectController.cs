@@ -260,7 +260,7 @@ public class AttackEffectController : MonoBehaviour {
 	/// element colour at alpha 0.5, and at 1 it is invisible.
 	/// </summary>
 	void UpdateAttackEnemyColor(float val) {
-		UITextureWithURL tmp = newMonsterAttackEffect.GetComponent<UITextureWithURL>();
+		UITextureWithURL effectTexture = newMonsterAttackEffect.GetComponent<UITextureWithURL>();
 
 		Color elementColor;
 		switch(monsterComponent.mElement){
@@ -282,17 +282,17 @@ public class AttackEffectController : MonoBehaviour {
 				elementColor = elementEffectColorPurple;
 				break;
 		}
-		tmp.color = Color.Lerp(Color.white, 
+		effectTexture.color = Color.Lerp(Color.white, 
 								 elementColor, 
 								 val);
 		
-		tmp.alpha = 1f - val;
+		effectTexture.alpha = 1f - val;
 	}
 	void UpdateAttackEffect(float val) {
 		// Reads the monster again from the player's current index rather than from
 		// monsterComponent.
 		Monster monster = player.monsters[player.CurrentMonsterAttackElementIndex].GetComponent<Monster>();
-		UITextureWithURL tmp = newMonsterAttackEffect.GetComponent<UITextureWithURL>();
+		UITextureWithURL effectTexture = newMonsterAttackEffect.GetComponent<UITextureWithURL>();
 		Color elementColor;
 		switch(monster.mElement){
 			default:
@@ -313,11 +313,11 @@ public class AttackEffectController : MonoBehaviour {
 				break;
 		}
 		
-		tmp.color = Color.Lerp(Color.white, 
+		effectTexture.color = Color.Lerp(Color.white, 
 								 elementColor, 
 								 val);
 		
-		tmp.alpha = 1f - val;
+		effectTexture.alpha = 1f - val;
 	}
 	
 	public void PlayCardSpawnEffect() {

@@ -177,19 +177,19 @@ public class BossUIController : MonoBehaviour
 
 			if(part != null)
 			{
-				Transform temp = part.CreateTransform();
+				Transform partTransform = part.CreateTransform();
 
 				if(partTransforms.ContainsKey(partName) == false)
 				{
-					partTransforms.Add(partName, temp);
+					partTransforms.Add(partName, partTransform);
 				}
 				else
 				{
-					partTransforms[partName] = temp;
+					partTransforms[partName] = partTransform;
 				}
 
 
-				return temp;
+				return partTransform;
 			}
 		}
 

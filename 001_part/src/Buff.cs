@@ -293,8 +293,8 @@ public class Buff
         // Random.Range with float bounds includes both ends, so a ratio of 1 or more always
         // recovers. If max equals min, the division gives positive infinity once count passes min,
         // which also always recovers.
-        float test = UnityEngine.Random.Range( 0, 1f );
-        bool isRecover = ( test <= ratio );
+        float roll = UnityEngine.Random.Range( 0, 1f );
+        bool isRecover = ( roll <= ratio );
         return isRecover;
     }
 

@@ -240,10 +240,10 @@ public class EvolutionAnimationController : MonoBehaviour
 		rarityTypeLayer.gameObject.SetActive(true);
 
 		SsPart rarityTypeLayerPart = rarityTypeLayer.GetPart("TypeSign");
-		Transform wityTypeLayerPartObj = rarityTypeLayerPart.CreateTransform();
+		Transform rarityTypeLayerPartTransform = rarityTypeLayerPart.CreateTransform();
 
 		GameObject rarityLabelObj = Instantiate(rarityLabelPrefab) as GameObject;
-		rarityLabelObj.transform.parent = wityTypeLayerPartObj;
+		rarityLabelObj.transform.parent = rarityTypeLayerPartTransform;
 		rarityLabelObj.transform.localScale = rarityLabelPrefab.transform.localScale;
 		rarityLabelObj.transform.localPosition = rarityLabelOffset;
 		rarityLabelObj.transform.localEulerAngles = Vector3.zero;

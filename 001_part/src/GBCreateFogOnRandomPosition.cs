@@ -11,12 +11,12 @@ public class GBCreateFogOnRandomPosition : GambitCommand
     public override void PlayAction()
     {
         Tile parentTile = GetComponent<Enemy>().parentTile;
-        List<GameObject> palterTile = Labyrinth.GetInstance().GetEmptyOpenTiles();
+        List<GameObject> emptyOpenTiles = Labyrinth.GetInstance().GetEmptyOpenTiles();
         // Picks one empty open tile. Nothing happens when there are none, or when the pick is this
         // enemy's tile.
-        if (palterTile.Count > 0)
+        if (emptyOpenTiles.Count > 0)
         { 
-            Tile randomTile = palterTile[Random.Range(0, palterTile.Count)].GetComponent<Tile>();
+            Tile randomTile = emptyOpenTiles[Random.Range(0, emptyOpenTiles.Count)].GetComponent<Tile>();
             if (randomTile != parentTile)
             {
                 randomTile.CloseTile();

@@ -26,10 +26,10 @@ public class GBElementDamageAbsorption : GBBuff
 		int remainingTurnDuration = 0;
 		Enemy enemy = GetComponent<Enemy>();
 		for (int i = 0; i < enemy.buffs.Count; i++) {
-			Buff temp = enemy.buffs [i];
+			Buff existingBuff = enemy.buffs [i];
 			
-			if (temp.buffType=="GBElementDamageAbsorption") {
-				remainingTurnDuration=temp.mRemainingTurnDuration;
+			if (existingBuff.buffType=="GBElementDamageAbsorption") {
+				remainingTurnDuration=existingBuff.mRemainingTurnDuration;
 				// Removal stops at the first match, so only one earlier absorption buff is
 				// replaced and carried over.
 				enemy.buffs.RemoveAt(i);

@@ -131,14 +131,14 @@ public class GameUIScrollNewController : GameUIController
 			// at collider height minus the start y, so the list cannot open past its end.
 			if (initialPosition.y < saveScrollPosotion.y)
 			{
-				float temp = scrollCollider.size.y - initialPosition.y;
-				if (temp > saveScrollPosotion.y)
+				float scrollLimit = scrollCollider.size.y - initialPosition.y;
+				if (scrollLimit > saveScrollPosotion.y)
 				{
 					initialPosition.y = saveScrollPosotion.y;
 				}
 				else
 				{
-					initialPosition.y = temp;
+					initialPosition.y = scrollLimit;
 				}
 			}
 		}

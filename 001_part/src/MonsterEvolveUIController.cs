@@ -110,10 +110,10 @@ public class MonsterEvolveUIController : MonsterNewBoxUIController
 		// giving [B*,A,C], and the loop stops once size drops below i.
 		for (int i = 0, size = sortedMonsterData.Count - 1; size >= i; size--)
 		{
-			MonsterData moudt = sortedMonsterData[size];
-			if (!profile.IsMonsterInAnyDeck(moudt.mUID)) continue;
+			MonsterData monsterData = sortedMonsterData[size];
+			if (!profile.IsMonsterInAnyDeck(monsterData.mUID)) continue;
 			sortedMonsterData.RemoveAt(size);
-			sortedMonsterData.Insert(0, moudt);
+			sortedMonsterData.Insert(0, monsterData);
 			size++;
 			i++;
 		}

@@ -249,17 +249,17 @@ public class MonsterFusionUIController : MonsterNewBoxUIController
 			card.SetSelectable();
 		}
 		
-		// The loop counts right shifts until 1 << 4 reaches zero, so magicNum ends at 4 (16, 8, 4,
+		// The loop counts right shifts until 1 << 4 reaches zero, so deckStatusIndex ends at 4 (16, 8, 4,
 		// 2, 1, 0 gives five shifts starting from -1). That value is passed as the start index for
 		// the staggered status display.
-		var magicNum = -1;
-		var soryBit2 = 1 << 4;
-		while(soryBit2 != 0)
+		var deckStatusIndex = -1;
+		var bit = 1 << 4;
+		while(bit != 0)
 		{
-			soryBit2 >>= 1;
-			magicNum++;
+			bit >>= 1;
+			deckStatusIndex++;
 		}
-		this.ShowCardStatus(1, magicNum);
+		this.ShowCardStatus(1, deckStatusIndex);
 		this.viewerUI.SetOnFilterButton(FilterDialogUIContoller.IsFiltering(this.mbShowingMonsters, this.monsterFilterBitMask));
 	}
 

@@ -46,8 +46,8 @@ public class OnDeviceDebugItem_Labyrinth : OnDeviceDebugItem
 	{
 		// The reply must hold a "labyrinth" object. Only that object is re-serialized and handed
 		// to the profile for loading.
-		JsonData asdf = JsonMapper.ToObject(inNetworkResponse.result);
-		string labyrinthJson = asdf["labyrinth"].ToJson();
+		JsonData result = JsonMapper.ToObject(inNetworkResponse.result);
+		string labyrinthJson = result["labyrinth"].ToJson();
 		ProfileManager.GetInstance().mJSONToLoad = labyrinthJson;
 		// Marks the next labyrinth start as loading from JSON, not from the saved game. Setting
 		// LoadOnStart to 0 also hides "Load Save Game".

@@ -3514,8 +3514,8 @@ public class Player : MonoBehaviour {
 					if (targetTile.referenceTile.GetComponent<Tile>().GetObjectsOfType(TileObjectType.Enemy).Count > 0
 						&& !targetTile.referenceTile.GetComponent<Tile>().GetObjectsOfType(TileObjectType.Enemy)[0].GetComponent<Enemy>().IsDead()) {
 						labyrinth.gameState = GameState.PlayerAttacking;
-						GameObject _targetEyemy = targetTile.referenceTile.GetComponent<Tile> ().GetObjectsOfType (TileObjectType.Enemy) [0];
-						StartCoroutine( StartAttackSequence( _targetEyemy.GetComponent<Enemy>()));
+						GameObject targetEnemy = targetTile.referenceTile.GetComponent<Tile> ().GetObjectsOfType (TileObjectType.Enemy) [0];
+						StartCoroutine( StartAttackSequence( targetEnemy.GetComponent<Enemy>()));
 					}
 					else if (!inbWalkOnly) {
 						targetTile.referenceTile.GetComponent<Tile>().ClickObjects();

@@ -380,7 +380,7 @@ public class PvpResultDialogController : MonoBehaviour
 	/// </summary>
 	void barUpdateSub(int irank,int ipoint, int inowpoint)
 	{
-		int amaripnt = 0;
+		int overflowPoints = 0;
 		
 		int nowpoint = inowpoint;
 		int lRankMin = GetRankPoint(irank);//現ランクの下限
@@ -391,12 +391,12 @@ public class PvpResultDialogController : MonoBehaviour
 		// so the bar just fills.
 		if(nowpoint > lRankMax && lRankMax > 0)
 		{
-			amaripnt = Mathf.Max(nowpoint - lRankMax,0);
+			overflowPoints = Mathf.Max(nowpoint - lRankMax,0);
 			barRate = 1f;
 		}
 		else
 		{
-			amaripnt = 0;
+			overflowPoints = 0;
 			barRate = 1f;
 			
 			if(lRankMax > lRankMin)
@@ -462,7 +462,7 @@ public class PvpResultDialogController : MonoBehaviour
 		{
 			// No overflow means this is the last band, so the count-up sound loop is stopped here
 			// and nowhere else on the normal path.
-			if(amaripnt == 0)
+			if(overflowPoints == 0)
 			{
 				barAnimPlaying = false;
 				if(AudioManager.GetInstance() != null)

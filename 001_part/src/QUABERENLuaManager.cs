@@ -135,10 +135,10 @@ public class QUABERENLuaManager {
 		
 		
 		
-		string savedesu = UnityEngine.PlayerPrefs.GetString(kLuaSaveData);
+		string savedLuaData = UnityEngine.PlayerPrefs.GetString(kLuaSaveData);
 		
-		if((savedesu != null) && (savedesu.GetType() == typeof(System.String))) {
-			mLuaContext.DoString(savedesu);
+		if((savedLuaData != null) && (savedLuaData.GetType() == typeof(System.String))) {
+			mLuaContext.DoString(savedLuaData);
 		}
 		
 		

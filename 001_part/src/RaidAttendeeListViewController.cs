@@ -206,18 +206,18 @@ public class RaidAttendeeListViewController : GameUIScrollViewController
 			string userId = item.Key;
 			if (!nicknames.ContainsKey(userId) || !damages.ContainsKey(userId)) continue;
 			
-			RaidAttendeeListItem tmp = Instantiate(this.listItemPrefab) as RaidAttendeeListItem;
-			tmp.transform.parent = this.contentsGrid.transform;
+			RaidAttendeeListItem listItem = Instantiate(this.listItemPrefab) as RaidAttendeeListItem;
+			listItem.transform.parent = this.contentsGrid.transform;
 			
-			tmp.transform.localScale = listItemPrefab.transform.localScale;
-			tmp.transform.localPosition = listItemPrefab.transform.localPosition;
+			listItem.transform.localScale = listItemPrefab.transform.localScale;
+			listItem.transform.localPosition = listItemPrefab.transform.localPosition;
 			
 			QUABERENActionDelay action = QUABERENActionDelay.Action( 0 );
 			action.Play( delegate () {} );
 			
-			tmp.SetUp(nicknames[userId], damages[userId]);
+			listItem.SetUp(nicknames[userId], damages[userId]);
 
-			this.listItems.Add(tmp);
+			this.listItems.Add(listItem);
 		}
 		
 		// Paging runs before the count label and layout so that only the first page's rows are

@@ -16,16 +16,16 @@ public class RaidButton : GameUIButton {
 					// list is empty.
 					return DateTime.MinValue;
 				}
-				Raid tmp = null;
+				Raid earliestClosingRaid = null;
 				foreach (Raid raid in raids) {
-					if (tmp == null || raid.close_time < tmp.close_time) {
-						tmp = raid;
+					if (earliestClosingRaid == null || raid.close_time < earliestClosingRaid.close_time) {
+						earliestClosingRaid = raid;
 					}
 				}
-				if (tmp == null) {
+				if (earliestClosingRaid == null) {
 					return DateTime.MinValue;
 				} else {
-					return tmp.close_time;
+					return earliestClosingRaid.close_time;
 				}
 			};
 		}

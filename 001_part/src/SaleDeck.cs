@@ -14,7 +14,7 @@ public class SaleDeck : MonsterDeck
 
 	int currentGold;
 	int newGold;
-	ABGAction shoiwngSaleSlotsAnimation;
+	ABGAction showingSaleSlotsAnimation;
 
 	void Start()
 	{
@@ -31,13 +31,13 @@ public class SaleDeck : MonsterDeck
 	/// </summary>
 	public void ShowSaleSlots(bool animated, System.Action didFinishDelegate = null)
 	{
-		if (shoiwngSaleSlotsAnimation != null)
+		if (showingSaleSlotsAnimation != null)
 		{
-			shoiwngSaleSlotsAnimation.Stop();
+			showingSaleSlotsAnimation.Stop();
 		}
 		if (animated)
 		{
-			shoiwngSaleSlotsAnimation = ABGActionSet.Action (
+			showingSaleSlotsAnimation = ABGActionSet.Action (
 				ABGActionNGUITweenColorAlphaRecursive.ActionTo(saleTextMessage, 0.3f, 0.001f)
 				).Play(() => {
 				saleTextMessage.SetActive(false);
@@ -59,15 +59,15 @@ public class SaleDeck : MonsterDeck
 	
 	public void HideSaleSlots(bool animated = true, System.Action didFinishDelegate = null)
 	{
-		if (shoiwngSaleSlotsAnimation != null)
+		if (showingSaleSlotsAnimation != null)
 		{
-			shoiwngSaleSlotsAnimation.Stop();
+			showingSaleSlotsAnimation.Stop();
 		}
 		// Activated first, so the fade-in below is visible.
 		saleTextMessage.SetActive(true);
 		if (animated)
 		{
-			shoiwngSaleSlotsAnimation = ABGActionSet.Action (
+			showingSaleSlotsAnimation = ABGActionSet.Action (
 				ABGActionNGUITweenColorAlphaRecursive.ActionTo(saleTextMessage, 0.3f, 1.0f)
 				).Play(() => {
 				if (didFinishDelegate != null)

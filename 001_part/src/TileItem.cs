@@ -108,10 +108,10 @@ public class TileItem : TileObject
 		transform.localPosition = kPosition;
 
         // アイテムアイコン無いって事はアレか、不正な物　仕方が無いからデストロイで
-        ItemMasterJSON hogeMaster = ItemManager.GetInstance().GetItemMasterWithID (mParentTile.mTileData.dI);
+        ItemMasterJSON itemMaster = ItemManager.GetInstance().GetItemMasterWithID (mParentTile.mTileData.dI);
         // Items without a master icon leave objectStack and are destroyed. Destroy is deferred to
         // the end of the frame, so the creator can still read the TileItem component right away.
-        if (hogeMaster == null || string.IsNullOrEmpty (hogeMaster.icon)) {
+        if (itemMaster == null || string.IsNullOrEmpty (itemMaster.icon)) {
 			Tile parentTile = mParentTile.GetComponent<Tile>();
 			for(int i = 0; i < parentTile.objectStack.Count; ++i ) {
 				if( parentTile.objectStack[i] == this.gameObject ) {
