@@ -1895,10 +1895,10 @@ public class Labyrinth : StateMachine {
 		horizontalSprite.PlayDirection = SsAnimePlayDirection.Forward;
 		verticalSprite.ResetAnimationStatus();
 		horizontalSprite.ResetAnimationStatus();
-		// 2 plays the vertical motion unflipped and 0 flipped; 3 plays the horizontal motion
-		// unflipped and 1 flipped.
+		// Down plays the vertical motion unflipped and Up flipped; Left plays the horizontal motion
+		// unflipped and Right flipped.
 		switch (inDirection) {
-			case 2:
+			case (int)DirectionEnum.Down:
 				verticalSprite.gameObject.SetActive (true);
 				verticalSprite.vFlip = false;
 				verticalSprite.PlayCount = 1;
@@ -1906,7 +1906,7 @@ public class Labyrinth : StateMachine {
 					mJumpFloor = Player.GetInstance ().floorNumber;
 				};
 			break;
-			case 3:
+			case (int)DirectionEnum.Left:
 				horizontalSprite.gameObject.SetActive (true);
 				horizontalSprite.hFlip = false;
 				horizontalSprite.PlayCount = 1;
@@ -1914,7 +1914,7 @@ public class Labyrinth : StateMachine {
 					mJumpFloor = Player.GetInstance ().floorNumber;
 				};
 				break;
-			case 0:
+			case (int)DirectionEnum.Up:
 				verticalSprite.gameObject.SetActive (true);
 				verticalSprite.vFlip = true;
 				verticalSprite.PlayCount = 1;
@@ -1922,7 +1922,7 @@ public class Labyrinth : StateMachine {
 					mJumpFloor = Player.GetInstance ().floorNumber;
 				};
 				break;
-			case 1:
+			case (int)DirectionEnum.Right:
 				horizontalSprite.gameObject.SetActive (true);
 				horizontalSprite.hFlip = true;
 				horizontalSprite.PlayCount = 1;
@@ -1953,7 +1953,7 @@ public class Labyrinth : StateMachine {
 		horizontalSprite.ResetAnimationStatus();
 
 		switch (direction) {
-		case 2:
+		case (int)DirectionEnum.Down:
 			verticalSprite.gameObject.SetActive (true);
 			verticalSprite.vFlip = true;
 			verticalSprite.PlayCount = 1;
@@ -1961,7 +1961,7 @@ public class Labyrinth : StateMachine {
 				verticalSprite.gameObject.SetActive(false);
 			};
 			break;
-		case 3:
+		case (int)DirectionEnum.Left:
 			horizontalSprite.gameObject.SetActive(true);
 			horizontalSprite.hFlip = true;
 			horizontalSprite.PlayCount = 1;
@@ -1969,7 +1969,7 @@ public class Labyrinth : StateMachine {
 				verticalSprite.gameObject.SetActive(false);
 			};
 			break;
-		case 0:
+		case (int)DirectionEnum.Up:
 			verticalSprite.gameObject.SetActive(true);
 			verticalSprite.vFlip = false;
 			verticalSprite.PlayCount = 1;
@@ -1977,7 +1977,7 @@ public class Labyrinth : StateMachine {
 				verticalSprite.gameObject.SetActive(false);
 			};
 			break;
-		case 1:
+		case (int)DirectionEnum.Right:
 			horizontalSprite.gameObject.SetActive(true);
 			horizontalSprite.hFlip = false;
 			horizontalSprite.PlayCount = 1;
@@ -1993,12 +1993,12 @@ public class Labyrinth : StateMachine {
 	}
 
 	/// <summary>
-	/// Directions as used here: 3 is the left border (row 0), 1 the right (row 4), 2 the bottom
-	/// (col 5) and 0 the top. The border piece at that spot is hidden and replaced by exit art.
+	/// Directions as used here: Left is the left border (row 0), Right the right (row 4), Down the
+	/// bottom (col 5) and Up the top. The border piece at that spot is hidden and replaced by exit art.
 	/// </summary>
 	public void RemoveBorder(int inRow, int inCol, int inDirection) {
 		TileMapManager tileMapManager = TileMapManager.GetInstance();
-		if (inRow == 0 && inCol >= 0 && inDirection == 3 && inCol < this.mLeftOverlays.Count && this.mLeftOverlays[inCol] != null) {
+		if (inRow == 0 && inCol >= 0 && inDirection == (int)DirectionEnum.Left && inCol < this.mLeftOverlays.Count && this.mLeftOverlays[inCol] != null) {
 			mLeftOverlays[inCol].SetActive(false);
 			
 			if(tileMapManager.tilesets[0].tileBasedEdges && tileMapManager.tilesets[0].GetGIDWithKeyValue("TileType", "LeftExitPrefab") != 0) {
@@ -2027,7 +2027,7 @@ public class Labyrinth : StateMachine {
 			thisCollider.size = new Vector3(1.5f, 1, 1);
 			thisCollider.center = new Vector3(0,0,0);
 		}
-		else if ( inRow == 4 && inCol >= 0 && inDirection == 1 && inCol < this.mRightOverlays.Count && this.mRightOverlays[inCol] != null ) {
+		else if ( inRow == 4 && inCol >= 0 && inDirection == (int)DirectionEnum.Right && inCol < this.mRightOverlays.Count && this.mRightOverlays[inCol] != null ) {
 			mRightOverlays[inCol].SetActive(false);
 			
 			if(tileMapManager.tilesets[0].tileBasedEdges && tileMapManager.tilesets[0].GetGIDWithKeyValue("TileType", "RightExitPrefab") != 0) {
@@ -2055,7 +2055,7 @@ public class Labyrinth : StateMachine {
 			thisCollider.size = new Vector3(1.5f, 1, 1);
 			thisCollider.center = new Vector3(0,0,0);
 		}
-		else if ( inRow >= 0 && inCol == 5 && inDirection == 2 && inRow < this.mBottomOverlays.Count && this.mBottomOverlays[inRow] != null ) {
+		else if ( inRow >= 0 && inCol == 5 && inDirection == (int)DirectionEnum.Down && inRow < this.mBottomOverlays.Count && this.mBottomOverlays[inRow] != null ) {
 			mBottomOverlays[inRow].SetActive(false);
 
 			GameObject borderTopBottom = null;
@@ -2100,7 +2100,7 @@ public class Labyrinth : StateMachine {
 			thisCollider.center = new Vector3(0,0,0);
 
 		}
-		else if ( inDirection == 0 && inRow < this.mTopOverlays.Count && this.mTopOverlays[inRow] != null ) {
+		else if ( inDirection == (int)DirectionEnum.Up && inRow < this.mTopOverlays.Count && this.mTopOverlays[inRow] != null ) {
 			mTopOverlays[inRow].SetActive(false);
 			
 			GameObject borderTopBottom = null;
