@@ -22,8 +22,8 @@ public class EF_ManaMistGetController : MonoBehaviour
     private Action<Vector3> animEndDelegate;
     public void Initialize(Vector3 start, Vector3 end, Vector3 initDirection, float initDuration, Action<Vector3> hitDelegate = null)
     {
-        ParticleSystem component = base.GetComponent<ParticleSystem>();
-        if (component == null)
+        ParticleSystem particles = base.GetComponent<ParticleSystem>();
+        if (particles == null)
         {
             return;
         }
@@ -31,11 +31,11 @@ public class EF_ManaMistGetController : MonoBehaviour
         this.endPosition = end;
         // Each random range leans away from initDirection on that axis. For example, with x > 0
         // the x range becomes [-1, 0], and when x = 0 it spans [-1, 1].
-        float num = (initDirection.x < 0f) ? 0f : -1f;
-        float num2 = (initDirection.x > 0f) ? 0f : 1f;
-        float num3 = (initDirection.y < 0f) ? 0f : 1f;
-        float num4 = (initDirection.y > 0f) ? 0f : -1f;
-        this.startDirection = Vector3.up * UnityEngine.Random.Range(num4, num3) + Vector3.right * UnityEngine.Random.Range(num, num2);
+        float minX = (initDirection.x < 0f) ? 0f : -1f;
+        float maxX = (initDirection.x > 0f) ? 0f : 1f;
+        float maxY = (initDirection.y < 0f) ? 0f : 1f;
+        float minY = (initDirection.y > 0f) ? 0f : -1f;
+        this.startDirection = Vector3.up * UnityEngine.Random.Range(minY, maxY) + Vector3.right * UnityEngine.Random.Range(minX, maxX);
         this.startDirection.Normalize();
         // Tangent length is 2 * roundSize, so a bigger roundSize gives a wider arc.
         this.startDirection *= 2f * this.roundSize;
@@ -56,8 +56,8 @@ public class EF_ManaMistGetController : MonoBehaviour
         {
             return;
         }
-        float num = Time.time - this.startTime;
-        if (num > this.duration)
+        float elapsed = Time.time - this.startTime;
+        if (elapsed > this.duration)
         {
             this.DidMove();
             return;
@@ -66,18 +66,18 @@ public class EF_ManaMistGetController : MonoBehaviour
         // moving player instead of a fixed endPosition.
         if (!Labyrinth.GetInstance().IsPvp())
         {
-            this.UpdateValue(num * this.timeInterval);
+            this.UpdateValue(elapsed * this.timeInterval);
             return;
         }
-        this.PvPUpdateValue(num * this.timeInterval);
+        this.PvPUpdateValue(elapsed * this.timeInterval);
     }
     private void UpdateValue(float val)
     {
         // The target is half a tile to the right of the player sprite, converted into this
         // labyrinth's local space.
-        float d = Labyrinth.GetInstance().GetTileSize() / 2f;
-        Vector3 vector = Player.GetInstance().playerSprite.gameObject.transform.localPosition;
-        Vector3 targetPos = vector - Labyrinth.GetInstance().GetLabyrinthOffset() + new Vector3(d, 0f, 0f);
+        float halfTileSize = Labyrinth.GetInstance().GetTileSize() / 2f;
+        Vector3 playerPosition = Player.GetInstance().playerSprite.gameObject.transform.localPosition;
+        Vector3 targetPos = playerPosition - Labyrinth.GetInstance().GetLabyrinthOffset() + new Vector3(halfTileSize, 0f, 0f);
         Vector3 pointByHermite = HermiteCalculator.GetPointByHermite(this.startPosition, targetPos, this.startDirection, this.endDirection, val);
         // z is fixed at -100 so the effect draws in front of the labyrinth.
         pointByHermite.z = -100f;
@@ -85,18 +85,18 @@ public class EF_ManaMistGetController : MonoBehaviour
     }
     public void PvPInitialize(Vector3 start, Vector3 end, Vector3 initDirection, float initDuration, Action<Vector3> hitDelegate = null)
     {
-        ParticleSystem component = base.GetComponent<ParticleSystem>();
-        if (component == null)
+        ParticleSystem particles = base.GetComponent<ParticleSystem>();
+        if (particles == null)
         {
             return;
         }
         this.startPosition = start;
         this.endPosition = end;
-        float num = (initDirection.x < 0f) ? 0f : -1f;
-        float num2 = (initDirection.x > 0f) ? 0f : 1f;
-        float num3 = (initDirection.y < 0f) ? 0f : 1f;
-        float num4 = (initDirection.y > 0f) ? 0f : -1f;
-        this.startDirection = Vector3.up * UnityEngine.Random.Range(num4, num3) + Vector3.right * UnityEngine.Random.Range(num, num2);
+        float minX = (initDirection.x < 0f) ? 0f : -1f;
+        float maxX = (initDirection.x > 0f) ? 0f : 1f;
+        float maxY = (initDirection.y < 0f) ? 0f : 1f;
+        float minY = (initDirection.y > 0f) ? 0f : -1f;
+        this.startDirection = Vector3.up * UnityEngine.Random.Range(minY, maxY) + Vector3.right * UnityEngine.Random.Range(minX, maxX);
         this.startDirection.Normalize();
         this.startDirection *= 2f * this.roundSize;
         this.endDirection = (-Vector3.up * UnityEngine.Random.Range(-1f, 1f) + Vector3.right * UnityEngine.Random.Range(-1f, 1f)) * this.roundSize;
@@ -124,8 +124,8 @@ public class EF_ManaMistGetController : MonoBehaviour
             // actually ended at the player.
             this.animEndDelegate(this.endPosition);
         }
-        ParticleSystem component = base.GetComponent<ParticleSystem>();
-        component.enableEmission = false;
+        ParticleSystem particles = base.GetComponent<ParticleSystem>();
+        particles.enableEmission = false;
         UnityEngine.Object.Destroy(base.gameObject, this.finishDelay);
         // isEnd stops Update from calling DidMove again during the destroy delay.
         this.isEnd = true;

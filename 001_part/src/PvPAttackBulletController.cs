@@ -80,53 +80,53 @@ public class PvPAttackBulletController : MonoBehaviour
 		this.dir1 *= this.singleAttackRoundScale;
 		this.dir2 += Vector3.right * UnityEngine.Random.Range(-1f, 1f) + Vector3.up * UnityEngine.Random.Range(-1f, 1f);
 		this.dir2 *= this.singleAttackRoundScale;
-		float num = this.singleAttackDuration * this.speed;
+		float flightDuration = this.singleAttackDuration * this.speed;
 		// Circle size multiplier: 1 for neutral matchups, effectiveScaleRatio for strong ones and
 		// non_effectiveScaleRatio for weak ones. Light and Dark are only ever strong against each
 		// other, never weak.
-		float num2 = 1f;
+		float circleScale = 1f;
 		switch (attacker.GetAttackElement())
 		{
 		case Element.Fire:
 			if (target.mElement == Element.Water)
 			{
-				num2 = this.non_effectiveScaleRatio;
+				circleScale = this.non_effectiveScaleRatio;
 			}
 			else if (target.mElement == Element.Green)
 			{
-				num2 = this.effectiveScaleRatio;
+				circleScale = this.effectiveScaleRatio;
 			}
 			break;
 		case Element.Water:
 			if (target.mElement == Element.Fire)
 			{
-				num2 = this.effectiveScaleRatio;
+				circleScale = this.effectiveScaleRatio;
 			}
 			else if (target.mElement == Element.Green)
 			{
-				num2 = this.non_effectiveScaleRatio;
+				circleScale = this.non_effectiveScaleRatio;
 			}
 			break;
 		case Element.Green:
 			if (target.mElement == Element.Fire)
 			{
-				num2 = this.non_effectiveScaleRatio;
+				circleScale = this.non_effectiveScaleRatio;
 			}
 			else if (target.mElement == Element.Water)
 			{
-				num2 = this.effectiveScaleRatio;
+				circleScale = this.effectiveScaleRatio;
 			}
 			break;
 		case Element.Light:
 			if (target.mElement == Element.Dark)
 			{
-				num2 = this.effectiveScaleRatio;
+				circleScale = this.effectiveScaleRatio;
 			}
 			break;
 		case Element.Dark:
 			if (target.mElement == Element.Light)
 			{
-				num2 = this.effectiveScaleRatio;
+				circleScale = this.effectiveScaleRatio;
 			}
 			break;
 		}
@@ -135,42 +135,42 @@ public class PvPAttackBulletController : MonoBehaviour
 		for (int i = 0; i < this.step; i++)
 		{
 			// Later circles are smaller: with the defaults, circle 0 is 256, circle 1 is 256/1.1 ≈
-			// 233, and circle 3 is 256/1.3 ≈ 197 (times num2).
-			float d = this.elementCircleLastScale * num2;
-			d /= (float)i * this.scaleRatio + 1f;
-			GameObject gameObject = UnityEngine.Object.Instantiate(this.attackElementEffect) as GameObject;
-			this.elementCircleList[i] = gameObject;
-			UnityEngine.Object.Destroy(gameObject, num);
-			gameObject.transform.parent = base.transform;
-			gameObject.transform.localPosition = attacker.transform.localPosition - Vector3.forward * 60f;
-			gameObject.transform.localScale = Vector3.zero;
-			UITextureWithURL component = gameObject.GetComponent<UITextureWithURL>();
+			// 233, and circle 3 is 256/1.3 ≈ 197 (times circleScale).
+			float circleSize = this.elementCircleLastScale * circleScale;
+			circleSize /= (float)i * this.scaleRatio + 1f;
+			GameObject circle = UnityEngine.Object.Instantiate(this.attackElementEffect) as GameObject;
+			this.elementCircleList[i] = circle;
+			UnityEngine.Object.Destroy(circle, flightDuration);
+			circle.transform.parent = base.transform;
+			circle.transform.localPosition = attacker.transform.localPosition - Vector3.forward * 60f;
+			circle.transform.localScale = Vector3.zero;
+			UITextureWithURL circleTexture = circle.GetComponent<UITextureWithURL>();
 			this.lastSingleAttackEffectTarget = new Vector3(fieldPosition.x, fieldPosition.y, fieldPosition.z);
 			switch (attacker.GetAttackElement())
 			{
 			case Element.Fire:
-				component.color = TopUIEffectController.GetInstance().elementEffectColorRed;
+				circleTexture.color = TopUIEffectController.GetInstance().elementEffectColorRed;
 				break;
 			case Element.Water:
-				component.color = TopUIEffectController.GetInstance().elementEffectColorBlue;
+				circleTexture.color = TopUIEffectController.GetInstance().elementEffectColorBlue;
 				break;
 			case Element.Green:
-				component.color = TopUIEffectController.GetInstance().elementEffectColorGreen;
+				circleTexture.color = TopUIEffectController.GetInstance().elementEffectColorGreen;
 				break;
 			case Element.Light:
-				component.color = TopUIEffectController.GetInstance().elementEffectColorYellow;
+				circleTexture.color = TopUIEffectController.GetInstance().elementEffectColorYellow;
 				break;
 			case Element.Dark:
-				component.color = TopUIEffectController.GetInstance().elementEffectColorPurple;
+				circleTexture.color = TopUIEffectController.GetInstance().elementEffectColorPurple;
 				break;
 			}
-			gameObject.transform.localScale = Vector3.one * this.elementCircleFirstScale;
-			iTween.ScaleTo(gameObject, iTween.Hash(new object[]
+			circle.transform.localScale = Vector3.one * this.elementCircleFirstScale;
+			iTween.ScaleTo(circle, iTween.Hash(new object[]
 			{
 				"islocal",
 				true,
 				"scale",
-				Vector3.one * d,
+				Vector3.one * circleSize,
 				"time",
 				this.singleAttackCircleScaleUpDuration * this.speed
 			}));
@@ -180,7 +180,7 @@ public class PvPAttackBulletController : MonoBehaviour
 		iTween.ValueTo(base.gameObject, iTween.Hash(new object[]
 		{
 			"time",
-			num,
+			flightDuration,
 			"from",
 			0f,
 			"to",
@@ -194,7 +194,7 @@ public class PvPAttackBulletController : MonoBehaviour
 		iTween.ValueTo(base.gameObject, iTween.Hash(new object[]
 		{
 			"time",
-			num * 0.15f,
+			flightDuration * 0.15f,
 			"from",
 			0f,
 			"to",
@@ -204,7 +204,7 @@ public class PvPAttackBulletController : MonoBehaviour
 			"easetype",
 			this.circleEaseType
 		}));
-		return num;
+		return flightDuration;
 	}
 
 	private void BlankUpdate(float val)
@@ -218,8 +218,8 @@ public class PvPAttackBulletController : MonoBehaviour
 	/// </summary>
 	private void UpdateSingleAttackEffect(float val)
 	{
-		int num = this.elementCircleList.Length;
-		for (int i = 0; i < num; i++)
+		int circleCount = this.elementCircleList.Length;
+		for (int i = 0; i < circleCount; i++)
 		{
 			if (!(this.elementCircleList[i] == null))
 			{

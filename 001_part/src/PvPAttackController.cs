@@ -131,20 +131,20 @@ public class PvPAttackController : MonoBehaviour
 			return;
 		}
 		// The int cast truncates, so with the defaults of 2 and 6 the base count is 2 to 5.
-		int num = (int)UnityEngine.Random.Range(PLLuaManager.GetInstance().GetFloatValue("createFogMin", 2f), PLLuaManager.GetInstance().GetFloatValue("createFogMax", 6f));
+		int fogCount = (int)UnityEngine.Random.Range(PLLuaManager.GetInstance().GetFloatValue("createFogMin", 2f), PLLuaManager.GetInstance().GetFloatValue("createFogMax", 6f));
 		PassiveSkill passiveSkill = vsController.attacker.passiveSkill;
 		if (passiveSkill != null && passiveSkill.skillType == PassiveSkillType.SkillCostBonus)
 		{
-			int num2 = ((PSSkillCostBonus)passiveSkill).value;
+			int costBonus = ((PSSkillCostBonus)passiveSkill).value;
 			// The bonus value is clamped to at least 1. For example, a value of 3 gives a factor
 			// of 1.6, so 4 fog becomes 6.
-			num2 = ((num2 < 1) ? 1 : num2);
-			float d = 1f + num2 * 0.2f;
-			num = (int)(num * d);
+			costBonus = ((costBonus < 1) ? 1 : costBonus);
+			float factor = 1f + costBonus * 0.2f;
+			fogCount = (int)(fogCount * factor);
 		}
 		// When the labyrinth disallows fog generation, exactly one fog is still created.
-		num = ((!PvPLabyrinth.GetInstance().IsAbleToGenerateFog()) ? 1 : num);
-		vsController.target.myTeam.CreateFog(vsController.target, num);
+		fogCount = ((!PvPLabyrinth.GetInstance().IsAbleToGenerateFog()) ? 1 : fogCount);
+		vsController.target.myTeam.CreateFog(vsController.target, fogCount);
 	}
 
 	private void FinishDamageAnimation(PvPAttackRecorder vsController)
@@ -161,14 +161,14 @@ public class PvPAttackController : MonoBehaviour
 	/// </summary>
 	public float ShowSingleAttackEffect(PvPActor attacker, PvPActor target)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(this.attackBulletPrefab) as GameObject;
-		gameObject.transform.parent = base.transform;
-		gameObject.transform.localPosition = Vector3.zero;
-		gameObject.transform.localScale = Vector3.one;
-		PvPAttackBulletController component = gameObject.GetComponent<PvPAttackBulletController>();
-		float num = component.Init(attacker, target);
-		UnityEngine.Object.DestroyObject(component.gameObject, num);
-		return num;
+		GameObject bullet = UnityEngine.Object.Instantiate(this.attackBulletPrefab) as GameObject;
+		bullet.transform.parent = base.transform;
+		bullet.transform.localPosition = Vector3.zero;
+		bullet.transform.localScale = Vector3.one;
+		PvPAttackBulletController bulletController = bullet.GetComponent<PvPAttackBulletController>();
+		float flightDuration = bulletController.Init(attacker, target);
+		UnityEngine.Object.DestroyObject(bulletController.gameObject, flightDuration);
+		return flightDuration;
 	}
 
 	public void ShowHitEffect(PvPActor inAttacker, PvPActor inTarget, bool isCritical = false)
@@ -182,56 +182,56 @@ public class PvPAttackController : MonoBehaviour
 	/// </summary>
 	public void ShowHitEffect(Element element, PvPActor inTarget, bool isCritical = false)
 	{
-		GameObject gameObject = null;
-		string str = string.Empty;
+		GameObject hitEffect = null;
+		string soundName = string.Empty;
 		switch (element)
 		{
 		case Element.Fire:
 		default:
-			gameObject = (UnityEngine.Object.Instantiate(TopUIEffectController.GetInstance().redEffect) as GameObject);
-			str = "AttackFireHit";
+			hitEffect = (UnityEngine.Object.Instantiate(TopUIEffectController.GetInstance().redEffect) as GameObject);
+			soundName = "AttackFireHit";
 			break;
 		case Element.Water:
-			gameObject = (UnityEngine.Object.Instantiate(TopUIEffectController.GetInstance().blueEffect) as GameObject);
-			str = "AttackIceHit";
+			hitEffect = (UnityEngine.Object.Instantiate(TopUIEffectController.GetInstance().blueEffect) as GameObject);
+			soundName = "AttackIceHit";
 			break;
 		case Element.Green:
-			gameObject = (UnityEngine.Object.Instantiate(TopUIEffectController.GetInstance().greenEffect) as GameObject);
-			str = "AttackGreenHit";
+			hitEffect = (UnityEngine.Object.Instantiate(TopUIEffectController.GetInstance().greenEffect) as GameObject);
+			soundName = "AttackGreenHit";
 			break;
 		case Element.Light:
-			gameObject = (UnityEngine.Object.Instantiate(TopUIEffectController.GetInstance().yellowEffect) as GameObject);
-			str = "AttackThunderHit";
+			hitEffect = (UnityEngine.Object.Instantiate(TopUIEffectController.GetInstance().yellowEffect) as GameObject);
+			soundName = "AttackThunderHit";
 			break;
 		case Element.Dark:
-			gameObject = (UnityEngine.Object.Instantiate(TopUIEffectController.GetInstance().purpleEffect) as GameObject);
-			str = "AttackDarkHit";
+			hitEffect = (UnityEngine.Object.Instantiate(TopUIEffectController.GetInstance().purpleEffect) as GameObject);
+			soundName = "AttackDarkHit";
 			break;
 		}
-		if (gameObject == null)
+		if (hitEffect == null)
 		{
 			Debug.Log("ShowHitEffect() : Error !");
 			return;
 		}
 		if (isCritical)
 		{
-			str += "2";
+			soundName += "2";
 		}
 		else
 		{
-			str += "1";
+			soundName += "1";
 		}
-		AudioManager.GetInstance().PlaySE(str, Vector3.zero);
-		gameObject.transform.parent = base.transform;
-		gameObject.transform.localScale = Vector3.one;
-		Vector3 localPosition = gameObject.transform.localPosition;
+		AudioManager.GetInstance().PlaySE(soundName, Vector3.zero);
+		hitEffect.transform.parent = base.transform;
+		hitEffect.transform.localScale = Vector3.one;
+		Vector3 localPosition = hitEffect.transform.localPosition;
 		Vector3 fieldPosition = inTarget.GetFieldPosition(PvPActor.Pivot.Center);
 		localPosition.x = fieldPosition.x;
 		localPosition.y = fieldPosition.y;
 		// Depth comes from y, so targets lower on screen draw further forward.
 		localPosition.z = fieldPosition.y - 100f;
-		gameObject.transform.localPosition = localPosition;
-		UnityEngine.Object.Destroy(gameObject.gameObject, 3f);
+		hitEffect.transform.localPosition = localPosition;
+		UnityEngine.Object.Destroy(hitEffect.gameObject, 3f);
 	}
 
 	public void DeadSmokeEffect(PvPActor target)
@@ -252,15 +252,15 @@ public class PvPAttackController : MonoBehaviour
 	{
 		if (attackRecorder.interactType != PvPInteractType.Miss)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(this.damageLabelEffect) as GameObject;
-			gameObject.transform.parent = base.transform;
-			gameObject.transform.localScale = Vector3.one;
+			GameObject damageLabel = UnityEngine.Object.Instantiate(this.damageLabelEffect) as GameObject;
+			damageLabel.transform.parent = base.transform;
+			damageLabel.transform.localScale = Vector3.one;
 			Vector3 fieldPosition = attackRecorder.target.GetFieldPosition(PvPActor.Pivot.Center);
 			fieldPosition.z -= 200f;
-			gameObject.transform.localPosition = fieldPosition;
-			gameObject.GetComponent<DamageLabelController>().reciever = reciever;
-			gameObject.GetComponent<DamageLabelController>().Callback = callBack;
-			gameObject.GetComponent<DamageLabelController>().StartShowSequence(attackRecorder.targetDamage, element, attackRecorder.mbCritical, affinity, false, false);
+			damageLabel.transform.localPosition = fieldPosition;
+			damageLabel.GetComponent<DamageLabelController>().reciever = reciever;
+			damageLabel.GetComponent<DamageLabelController>().Callback = callBack;
+			damageLabel.GetComponent<DamageLabelController>().StartShowSequence(attackRecorder.targetDamage, element, attackRecorder.mbCritical, affinity, false, false);
 		}
 		if (attackRecorder.mbCritical)
 		{
@@ -271,27 +271,27 @@ public class PvPAttackController : MonoBehaviour
 		}
 		if (attackRecorder.interactType == PvPInteractType.Miss)
 		{
-			Vector3 position2 = attackRecorder.target.transform.position;
-			position2.z = -60f;
+			Vector3 missPosition = attackRecorder.target.transform.position;
+			missPosition.z = -60f;
 			// The miss label is cloned from a scene object found by name, so an object named
 			// "DamageLabel" must exist in the scene.
-			GameObject gameObject2 = UnityEngine.Object.Instantiate(GameObject.Find("DamageLabel"), position2, Quaternion.identity) as GameObject;
-			gameObject2.transform.parent = base.transform;
-			gameObject2.transform.localScale = Vector3.one;
-			Vector3 fieldPosition2 = attackRecorder.target.GetFieldPosition(PvPActor.Pivot.Center);
-			fieldPosition2.z -= 200f;
-			gameObject2.transform.localPosition = fieldPosition2;
-			gameObject2.GetComponent<UISysFontLabel>().FontSize = 32;
-			gameObject2.GetComponent<UISysFontLabel>().Text = "MISS";
-			gameObject2.GetComponent<UISysFontLabel>().color = Color.red;
-			iTween.MoveTo(gameObject2, iTween.Hash(new object[]
+			GameObject missLabel = UnityEngine.Object.Instantiate(GameObject.Find("DamageLabel"), missPosition, Quaternion.identity) as GameObject;
+			missLabel.transform.parent = base.transform;
+			missLabel.transform.localScale = Vector3.one;
+			Vector3 missFieldPosition = attackRecorder.target.GetFieldPosition(PvPActor.Pivot.Center);
+			missFieldPosition.z -= 200f;
+			missLabel.transform.localPosition = missFieldPosition;
+			missLabel.GetComponent<UISysFontLabel>().FontSize = 32;
+			missLabel.GetComponent<UISysFontLabel>().Text = "MISS";
+			missLabel.GetComponent<UISysFontLabel>().color = Color.red;
+			iTween.MoveTo(missLabel, iTween.Hash(new object[]
 			{
 				"y",
-				gameObject2.transform.position.y + 0.01f,
+				missLabel.transform.position.y + 0.01f,
 				"time",
 				2f
 			}));
-			UnityEngine.Object.Destroy(gameObject2, 1.5f);
+			UnityEngine.Object.Destroy(missLabel, 1.5f);
 			if (AudioManager.GetInstance() != null)
 			{
 				AudioManager.GetInstance().PlaySE("Miss", 1f, 1f, 0f, 0f);
@@ -301,19 +301,19 @@ public class PvPAttackController : MonoBehaviour
 
 	public void RecoveryFogEffect(Vector3 startPos, Vector3 endPos, float duration, Action<Vector3> hitDelegate = null)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(this.manaFogGetEffectPrefab) as GameObject;
-		EF_ManaMistGetController component = gameObject.GetComponent<EF_ManaMistGetController>();
+		GameObject effect = UnityEngine.Object.Instantiate(this.manaFogGetEffectPrefab) as GameObject;
+		EF_ManaMistGetController mist = effect.GetComponent<EF_ManaMistGetController>();
 		GameObject effectPivot = PvpInGameUIController.GetInstance().GetEffectPivot();
 		UIRoot uiroot = GameUIUtility.FindComponentInParents<UIRoot>(effectPivot);
 		Camera cam = GameUIUtility.FindComponentInParents<Camera>(effectPivot);
 		startPos = GameUIUtility.WorldToUIPoint(startPos, uiroot, cam);
 		endPos = GameUIUtility.WorldToUIPoint(endPos, uiroot, cam);
-		component.gameObject.SetActive(false);
-		component.transform.parent = effectPivot.transform;
-		Vector3 localScale = component.transform.localScale;
+		mist.gameObject.SetActive(false);
+		mist.transform.parent = effectPivot.transform;
+		Vector3 localScale = mist.transform.localScale;
 		localScale.x = (localScale.y = (localScale.z = 1f));
-		component.transform.localScale = localScale;
-		component.PvPInitialize(startPos, endPos, Vector3.zero, duration, hitDelegate);
+		mist.transform.localScale = localScale;
+		mist.PvPInitialize(startPos, endPos, Vector3.zero, duration, hitDelegate);
 	}
 
 	/// <summary>
@@ -335,9 +335,9 @@ public class PvPAttackController : MonoBehaviour
 
 	public void ShowTargetScope(List<PvPActor> list, bool isAnim = true, bool autoHide = true, PvPActor sender = null)
 	{
-		foreach (PvPActor current in list)
+		foreach (PvPActor target in list)
 		{
-			this.ShowTargetScopeImpl(current, isAnim, autoHide, sender);
+			this.ShowTargetScopeImpl(target, isAnim, autoHide, sender);
 		}
 	}
 
@@ -382,7 +382,7 @@ public class PvPAttackController : MonoBehaviour
 		if (isAnim)
 		{
 			scope.transform.localScale = Vector3.one * this.scopeStartScale;
-			float num = 0.15f;
+			float duration = 0.15f;
 			ABGActionSequential abgactionSequential = ABGActionSequential.Action(new ABGAction[]
 			{
 				ABGActionSet.Action(new ABGAction[]
@@ -390,7 +390,7 @@ public class PvPAttackController : MonoBehaviour
 					ABGActioniTween.Action(scope, "ScaleTo", new object[]
 					{
 						"time",
-						num,
+						duration,
 						"scale",
 						Vector3.one,
 						"islocal",
@@ -398,7 +398,7 @@ public class PvPAttackController : MonoBehaviour
 						"easetype",
 						iTween.EaseType.easeInQuint
 					}),
-					ABGActionNGUITweenColorAlphaRecursive.Action(scope, num, 0.001f, 1f)
+					ABGActionNGUITweenColorAlphaRecursive.Action(scope, duration, 0.001f, 1f)
 				}),
 				ABGActionMethod.Action(delegate
 				{
@@ -463,9 +463,9 @@ public class PvPAttackController : MonoBehaviour
 		{
 			while (this.targetScopeObjects.Count != 0)
 			{
-				GameObject gameObject = this.targetScopeObjects[0];
+				GameObject scope = this.targetScopeObjects[0];
 				this.targetScopeObjects.RemoveAt(0);
-				UnityEngine.Object.DestroyObject(gameObject);
+				UnityEngine.Object.DestroyObject(scope);
 			}
 		}
 		this.targetScopeObjects = null;
@@ -473,8 +473,8 @@ public class PvPAttackController : MonoBehaviour
 
 	public float EvaluationOfAttackPriority(PvPActor attacker, PvPActor target)
 	{
-		float num = 0f;
-		return num;
+		float priority = 0f;
+		return priority;
 	}
 
 	public void PvPAIAttackEvaluation(PvPActor attacker, PvPActor target)

@@ -63,23 +63,23 @@ public class PvPBattleSimulator
 
 	private List<PvPSimulatedActor> MakeAIActors(PvPTeam pvpTeam)
 	{
-		List<PvPSimulatedActor> list = new List<PvPSimulatedActor>();
-		foreach (PvPActor current in pvpTeam.GetActors())
+		List<PvPSimulatedActor> simulatedActors = new List<PvPSimulatedActor>();
+		foreach (PvPActor actor in pvpTeam.GetActors())
 		{
-			list.Add(new PvPSimulatedActor(current));
+			simulatedActors.Add(new PvPSimulatedActor(actor));
 		}
-		return list;
+		return simulatedActors;
 	}
 
 	public void CopyContext(PvPBattleSimulator src)
 	{
-		foreach (PvPSimulatedActor current in src.myTeamAIActors)
+		foreach (PvPSimulatedActor actor in src.myTeamAIActors)
 		{
-			this.myTeamAIActors.Add(current.Clone());
+			this.myTeamAIActors.Add(actor.Clone());
 		}
-		foreach (PvPSimulatedActor current2 in src.opponentTeamAIActors)
+		foreach (PvPSimulatedActor actor in src.opponentTeamAIActors)
 		{
-			this.opponentTeamAIActors.Add(current2.Clone());
+			this.opponentTeamAIActors.Add(actor.Clone());
 		}
 	}
 
@@ -89,18 +89,18 @@ public class PvPBattleSimulator
 	/// </summary>
 	private void MakeAIActorsToAttack(List<PvPSimulatedActor> currentTeam, List<PvPSimulatedActor> targetTeam, PvPSimulatedActor exceptedActor = null, bool randomOrder = false)
 	{
-		PvPSimulatedActor pvPSimulatedActor = null;
-		foreach (PvPSimulatedActor current in currentTeam)
+		PvPSimulatedActor firstAliveTarget = null;
+		foreach (PvPSimulatedActor attacker in currentTeam)
 		{
-			if (!current.IsDead())
+			if (!attacker.IsDead())
 			{
-				if (pvPSimulatedActor == null)
+				if (firstAliveTarget == null)
 				{
-					pvPSimulatedActor = PvPBattleSimulator.GetAliveActor(targetTeam);
+					firstAliveTarget = PvPBattleSimulator.GetAliveActor(targetTeam);
 				}
-				if (exceptedActor == null || current.actor.numberInTeam != exceptedActor.actor.numberInTeam)
+				if (exceptedActor == null || attacker.actor.numberInTeam != exceptedActor.actor.numberInTeam)
 				{
-					current.AttackBestTarget(targetTeam, pvPSimulatedActor, randomOrder);
+					attacker.AttackBestTarget(targetTeam, firstAliveTarget, randomOrder);
 				}
 			}
 		}
@@ -112,27 +112,27 @@ public class PvPBattleSimulator
 	}
 
 	/// <summary>
-	/// Teams alternate attacks. After the swap, list holds the team that was just attacked, so only
+	/// Teams alternate attacks. After the swap, attackingTeam holds the team that was just attacked, so only
 	/// that team's survival ends the loop. The loop is capped at 100 half-turns.
 	/// </summary>
 	private void SimulateWholeBattle()
 	{
-		List<PvPSimulatedActor> list = this.myTeamAIActors;
+		List<PvPSimulatedActor> attackingTeam = this.myTeamAIActors;
 		List<PvPSimulatedActor> targetTeam = this.opponentTeamAIActors;
-		int num = 0;
+		int halfTurns = 0;
 		do
 		{
-			this.MakeAIActorsToAttack(list, targetTeam, null, false);
-			List<PvPSimulatedActor> list2 = targetTeam;
-			targetTeam = list;
-			list = list2;
-			num++;
-			foreach (PvPSimulatedActor current in list)
+			this.MakeAIActorsToAttack(attackingTeam, targetTeam, null, false);
+			List<PvPSimulatedActor> attackedTeam = targetTeam;
+			targetTeam = attackingTeam;
+			attackingTeam = attackedTeam;
+			halfTurns++;
+			foreach (PvPSimulatedActor actor in attackingTeam)
 			{
-				current.CountUpTurn();
+				actor.CountUpTurn();
 			}
 		}
-		while (!PvPBattleSimulator.IsBattleOver(list) && num < 100);
+		while (!PvPBattleSimulator.IsBattleOver(attackingTeam) && halfTurns < 100);
 	}
 
 	/// <summary>
@@ -141,16 +141,16 @@ public class PvPBattleSimulator
 	/// </summary>
 	private void ComputeWorthOfBattleResult()
 	{
-		int num = 0;
-		foreach (PvPSimulatedActor current in this.myTeamAIActors)
+		int worth = 0;
+		foreach (PvPSimulatedActor actor in this.myTeamAIActors)
 		{
-			num += current.Health;
+			worth += actor.Health;
 		}
-		foreach (PvPSimulatedActor current2 in this.opponentTeamAIActors)
+		foreach (PvPSimulatedActor actor in this.opponentTeamAIActors)
 		{
-			num -= current2.Health;
+			worth -= actor.Health;
 		}
-		this.simulatedWorthOfSkill = num;
+		this.simulatedWorthOfSkill = worth;
 		this.simulatedWorthOfSkill = (int)(this.simulatedWorthOfSkill * PLLuaManager.GetInstance().GetFloatFunctionValue("_testBaseSillRandomize", 1f));
 	}
 
@@ -172,40 +172,40 @@ public class PvPBattleSimulator
 		{
 			return;
 		}
-		int num = 0;
-		float num2 = this.myTeam.actualSkillPoints;
+		int round = 0;
+		float skillPoints = this.myTeam.actualSkillPoints;
 		do
 		{
-			if (num2 >= evaluatingActor.requiredSkillPoints)
+			if (skillPoints >= evaluatingActor.requiredSkillPoints)
 			{
 				PvPSimulatedActor aiactor = this.GetAIActor(evaluatingActor);
 				aiactor.UseSkill(this, bestAttackTarget, null);
-				num2 = -1000f;
+				skillPoints = -1000f;
 			}
 			// In the first round the evaluated actor does not also attack normally, because its
 			// turn went to the skill, or was skipped if it had too few points.
-			this.MakeAIActorsToAttack(this.myTeamAIActors, this.opponentTeamAIActors, (num == 0) ? this.GetAIActor(this.evaluatedActor) : null, false);
+			this.MakeAIActorsToAttack(this.myTeamAIActors, this.opponentTeamAIActors, (round == 0) ? this.GetAIActor(this.evaluatedActor) : null, false);
 			this.MakeAIActorsToAttack(this.opponentTeamAIActors, this.myTeamAIActors, null, false);
-			foreach (PvPSimulatedActor current in this.myTeamAIActors)
+			foreach (PvPSimulatedActor actor in this.myTeamAIActors)
 			{
-				current.CountUpTurn();
+				actor.CountUpTurn();
 			}
-			foreach (PvPSimulatedActor current2 in this.opponentTeamAIActors)
+			foreach (PvPSimulatedActor actor in this.opponentTeamAIActors)
 			{
-				current2.CountUpTurn();
+				actor.CountUpTurn();
 			}
-			num2 += 2f;
-			num++;
+			skillPoints += 2f;
+			round++;
 		}
-		while (!PvPBattleSimulator.IsBattleOver(this.myTeamAIActors) && !PvPBattleSimulator.IsBattleOver(this.opponentTeamAIActors) && num < 100);
+		while (!PvPBattleSimulator.IsBattleOver(this.myTeamAIActors) && !PvPBattleSimulator.IsBattleOver(this.opponentTeamAIActors) && round < 100);
 		this.ComputeWorthOfBattleResult();
 	}
 
 	public static bool IsBattleOver(List<PvPSimulatedActor> targetTeam)
 	{
-		foreach (PvPSimulatedActor current in targetTeam)
+		foreach (PvPSimulatedActor actor in targetTeam)
 		{
-			if (!current.IsDead())
+			if (!actor.IsDead())
 			{
 				return false;
 			}
@@ -215,24 +215,24 @@ public class PvPBattleSimulator
 
 	public static List<PvPSimulatedActor> GetAliveActors(List<PvPSimulatedActor> team)
 	{
-		List<PvPSimulatedActor> list = new List<PvPSimulatedActor>();
-		foreach (PvPSimulatedActor current in team)
+		List<PvPSimulatedActor> aliveActors = new List<PvPSimulatedActor>();
+		foreach (PvPSimulatedActor actor in team)
 		{
-			if (!current.IsDead())
+			if (!actor.IsDead())
 			{
-				list.Add(current);
+				aliveActors.Add(actor);
 			}
 		}
-		return list;
+		return aliveActors;
 	}
 
 	public static PvPSimulatedActor GetAliveActor(List<PvPSimulatedActor> team)
 	{
-		foreach (PvPSimulatedActor current in team)
+		foreach (PvPSimulatedActor actor in team)
 		{
-			if (!current.IsDead())
+			if (!actor.IsDead())
 			{
-				return current;
+				return actor;
 			}
 		}
 		return null;
@@ -240,18 +240,18 @@ public class PvPBattleSimulator
 
 	public PvPSimulatedActor GetAIActor(PvPActor actor)
 	{
-		foreach (PvPSimulatedActor current in this.myTeamAIActors)
+		foreach (PvPSimulatedActor simulatedActor in this.myTeamAIActors)
 		{
-			if (current.actor == actor)
+			if (simulatedActor.actor == actor)
 			{
-				return current;
+				return simulatedActor;
 			}
 		}
-		foreach (PvPSimulatedActor current2 in this.opponentTeamAIActors)
+		foreach (PvPSimulatedActor simulatedActor in this.opponentTeamAIActors)
 		{
-			if (current2.actor == actor)
+			if (simulatedActor.actor == actor)
 			{
-				return current2;
+				return simulatedActor;
 			}
 		}
 		return null;

@@ -111,50 +111,50 @@ public class PvpViewController : GameUINavigationController
 	{
 		Profile currentProfile = ProfileManager.GetInstance().currentProfile;
 		PvpJSON pvp = currentProfile.pvp;
-		int num = ((pvp == null) ? 0 : pvp.rank);
-		int num2 = num + 1;
-		PvpRankTableJSON rankTable = PvpManager.GetInstance().GetRankTable(num);
-		PvpRankTableJSON rankTable2 = PvpManager.GetInstance().GetRankTable(num2);
-		int num3 = ((pvp != null) ? pvp.rankpoint : 0);
-		int num4 = ((rankTable != null) ? rankTable.rankpoint : 0);
-		int num5 = ((rankTable2 != null) ? rankTable2.rankpoint : 0);
+		int rank = ((pvp == null) ? 0 : pvp.rank);
+		int nextRank = rank + 1;
+		PvpRankTableJSON rankTable = PvpManager.GetInstance().GetRankTable(rank);
+		PvpRankTableJSON nextRankTable = PvpManager.GetInstance().GetRankTable(nextRank);
+		int rankPoint = ((pvp != null) ? pvp.rankpoint : 0);
+		int rankBandStart = ((rankTable != null) ? rankTable.rankpoint : 0);
+		int nextRankPoint = ((nextRankTable != null) ? nextRankTable.rankpoint : 0);
 		shougouLabel.Text = ((rankTable == null) ? string.Empty : rankTable.name);
 		// Icon names pad the rank to four digits, so rank 7 gives "PR0007.png".
-		string spriteName = "PR" + $"{num:D4}" + ".png";
+		string spriteName = "PR" + $"{rank:D4}" + ".png";
 		shougouIcon.SetIcon(spriteName);
 		// The bar fills by progress within the current rank band. Example: thresholds 100 and 250
 		// with 160 points give 60/150 = 0.4, so the x scale is 40.
-		int num6 = num5 - num4;
-		int num7 = num3 - num4;
+		int bandWidth = nextRankPoint - rankBandStart;
+		int pointsIntoBand = rankPoint - rankBandStart;
 		// A band of zero or less, such as a missing next-rank table, shows a full bar rather than
 		// dividing by zero. The ratio is not clamped, so points outside the band push the bar past
 		// 0 or 100.
-		float num8 = ((num6 > 0) ? ((float)num7 / (float)num6) : 1f);
-		barSpr.transform.localScale = new Vector3(100f * num8, barSpr.transform.localScale.y, barSpr.transform.localScale.z);
+		float barRatio = ((bandWidth > 0) ? ((float)pointsIntoBand / (float)bandWidth) : 1f);
+		barSpr.transform.localScale = new Vector3(100f * barRatio, barSpr.transform.localScale.y, barSpr.transform.localScale.z);
 		// Clamped at zero so points beyond the next threshold never show a negative remainder.
-		int value = Mathf.Max(num5 - num3, 0);
-		nextExpLabel.SetValue(value);
-		int num9 = 0;
-		string text = string.Empty;
-		int num10 = 0;
-		int num11 = 0;
+		int pointsToNextRank = Mathf.Max(nextRankPoint - rankPoint, 0);
+		nextExpLabel.SetValue(pointsToNextRank);
+		int dailyRank = 0;
+		string dailyRankClassName = string.Empty;
+		int wins = 0;
+		int losses = 0;
 		if (currentProfile.pvp != null)
 		{
 			PvpDailyRankingJSON dailyranking = currentProfile.pvp.dailyranking;
 			if (dailyranking != null)
 			{
-				num9 = dailyranking.rank_tmp;
-				text = dailyranking.rank_tmp_name;
+				dailyRank = dailyranking.rank_tmp;
+				dailyRankClassName = dailyranking.rank_tmp_name;
 			}
 			// Wins are status[2] and losses status[4]; a shorter array shows 0 for the missing
 			// entry.
-			num10 = ((currentProfile.pvp.status.Length >= 3) ? currentProfile.pvp.status[2] : 0);
-			num11 = ((currentProfile.pvp.status.Length >= 5) ? currentProfile.pvp.status[4] : 0);
+			wins = ((currentProfile.pvp.status.Length >= 3) ? currentProfile.pvp.status[2] : 0);
+			losses = ((currentProfile.pvp.status.Length >= 5) ? currentProfile.pvp.status[4] : 0);
 		}
 		// A daily rank below 1 counts as unranked and shows "-".
-		rankingLabel.Text = ((num9 >= 1) ? num9.ToString() : "-");
-		rankingClassLabel.Text = text;
-		winLoseCountLabel.Text = $"{num10}勝{num11}敗";
+		rankingLabel.Text = ((dailyRank >= 1) ? dailyRank.ToString() : "-");
+		rankingClassLabel.Text = dailyRankClassName;
+		winLoseCountLabel.Text = $"{wins}勝{losses}敗";
 		// The bonus panel appears only from a two-win streak; otherwise the explanatory text shows
 		// instead. Attack and health display the same percent.
 		if (AppInfo.consecutiveWin >= 2)
@@ -179,13 +179,13 @@ public class PvpViewController : GameUINavigationController
 	/// </summary>
 	public void SetUpBackground()
 	{
-		string text = string.Empty;
+		string textureSuffix = string.Empty;
 		string stringValue = PLLuaManager.GetInstance().GetStringValue("PvP.stadiumBuffElement");
 		if (!string.IsNullOrEmpty(stringValue) && stringValue != "None")
 		{
-			text = "_" + stringValue;
+			textureSuffix = "_" + stringValue;
 		}
-		string beginLoadingPath = FileUtility.ResourceURL("Textures", backgroundTextureName, text, "jpg");
+		string beginLoadingPath = FileUtility.ResourceURL("Textures", backgroundTextureName, textureSuffix, "jpg");
 		Action beginLoadingHandler = delegate
 		{
 			ShowBackground(animated: true);
@@ -463,9 +463,9 @@ public class PvpViewController : GameUINavigationController
 		}
 		else
 		{
-			string title2 = $"{pvpEntryTicketInventoryName}が足りません";
-			string message2 = "*賢者の石*を購入しますか？";
-			QUABERENAlertView.Show(title2, message2, "購入する", QUABERENAlertViewButtonColor.Default, delegate
+			string title = $"{pvpEntryTicketInventoryName}が足りません";
+			string message = "*賢者の石*を購入しますか？";
+			QUABERENAlertView.Show(title, message, "購入する", QUABERENAlertViewButtonColor.Default, delegate
 			{
 				if ((bool)AudioManager.GetInstance())
 				{
