@@ -33,13 +33,13 @@ public class GBShowAllEnemyEffectPos : GambitCommand
 	/// </summary>
 	public override void InitParams(string paramJson)
 	{
-		string[] array = paramJson.Split(new char[]
+		string[] fields = paramJson.Split(new char[]
 		{
 			','
 		});
-		if (array.Length > 1)
+		if (fields.Length > 1)
 		{
-			if (array[1] == "true")
+			if (fields[1] == "true")
 			{
 				this.isRequredSound = true;
 			}
@@ -52,32 +52,32 @@ public class GBShowAllEnemyEffectPos : GambitCommand
 		{
 			this.isRequredSound = false;
 		}
-		if (array.Length > 2)
+		if (fields.Length > 2)
 		{
-			this.posAddX = float.Parse(array[2]);
+			this.posAddX = float.Parse(fields[2]);
 		}
-		if (array.Length > 3)
+		if (fields.Length > 3)
 		{
-			this.posAddY = float.Parse(array[3]);
+			this.posAddY = float.Parse(fields[3]);
 		}
-		if (array.Length > 4)
+		if (fields.Length > 4)
 		{
-			this.scaleX = float.Parse(array[4]);
+			this.scaleX = float.Parse(fields[4]);
 		}
-		if (array.Length > 5)
+		if (fields.Length > 5)
 		{
-			this.scaleY = float.Parse(array[5]);
+			this.scaleY = float.Parse(fields[5]);
 		}
 		base.InitParams(paramJson);
 		// A numeric field 0 is taken as an index; otherwise it is used as an ID.
-		if (int.TryParse(array[0], out this.index))
+		if (int.TryParse(fields[0], out this.index))
 		{
 			var entry = GambitEffectManager.GetInstance().GetEntryByIndex(this.index);
 			this.resource = entry != null ? entry.effectObject : null;
 		}
 		else
 		{
-			var entry = GambitEffectManager.GetInstance().GetEntryByID(array[0]);
+			var entry = GambitEffectManager.GetInstance().GetEntryByID(fields[0]);
 			this.resource = entry != null ? entry.effectObject : null;
 		}
 		// Falls back to entry 0 when the chosen entry has no effect object.
@@ -89,61 +89,61 @@ public class GBShowAllEnemyEffectPos : GambitCommand
 
 	public override void PlayAction()
 	{
-		List<GameObject> list = new List<GameObject>();
+		List<GameObject> targets = new List<GameObject>();
 		if (Labyrinth.GetInstance().IsPvp())
 		{
-			PvPActor component = base.GetComponent<PvPActor>();
-			foreach (PvPActor current in component.GetSkillTargets())
+			PvPActor actor = base.GetComponent<PvPActor>();
+			foreach (PvPActor target in actor.GetSkillTargets())
 			{
-				list.Add(current.gameObject);
+				targets.Add(target.gameObject);
 			}
 		}
 		else
 		{
-			list = Labyrinth.GetInstance().GetTilesWithObjectTypes(TileObjectType.Enemy);
+			targets = Labyrinth.GetInstance().GetTilesWithObjectTypes(TileObjectType.Enemy);
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < targets.Count; i++)
 		{
-			Tile component2 = list[i].GetComponent<Tile>();
-			Vector3 a = Vector3.zero;
-			Enemy component3 = list[i].GetComponent<Enemy>();
-			if (component3 == null && component2 != null)
+			Tile tile = targets[i].GetComponent<Tile>();
+			Vector3 effectPosition = Vector3.zero;
+			Enemy enemy = targets[i].GetComponent<Enemy>();
+			if (enemy == null && tile != null)
 			{
 				// A tile without its own Enemy uses its first enemy object; this throws if there
 				// is none.
-				component3 = component2.GetObjectsOfType(TileObjectType.Enemy)[0].GetComponent<Enemy>();
+				enemy = tile.GetObjectsOfType(TileObjectType.Enemy)[0].GetComponent<Enemy>();
 			}
-			if (component3)
+			if (enemy)
 			{
-				a = new Vector3(component3.GetCenterOfSpriteInWorldPosition().x, component3.GetCenterOfSpriteInWorldPosition().y, base.transform.position.z);
+				effectPosition = new Vector3(enemy.GetCenterOfSpriteInWorldPosition().x, enemy.GetCenterOfSpriteInWorldPosition().y, base.transform.position.z);
 			}
 			else
 			{
-				a = list[i].transform.localPosition;
+				effectPosition = targets[i].transform.localPosition;
 			}
-			a.z = 0f;
-			a.x += this.posAddX;
-			a.y += this.posAddY;
-			GameObject gameObject = UnityEngine.Object.Instantiate(this.resource) as GameObject;
+			effectPosition.z = 0f;
+			effectPosition.x += this.posAddX;
+			effectPosition.y += this.posAddY;
+			GameObject effect = UnityEngine.Object.Instantiate(this.resource) as GameObject;
 			// Position is set in world space after parenting, then local z is zeroed so the effect
 			// sits on the UI plane.
-			gameObject.transform.parent = TopUIEffectController.GetInstance().transform;
-			gameObject.transform.position = a;
-			Vector3 localPosition = gameObject.transform.localPosition;
+			effect.transform.parent = TopUIEffectController.GetInstance().transform;
+			effect.transform.position = effectPosition;
+			Vector3 localPosition = effect.transform.localPosition;
 			localPosition.z = 0f;
-			gameObject.transform.localPosition = localPosition;
-			gameObject.transform.localScale = new Vector3(this.scaleX, this.scaleY);
+			effect.transform.localPosition = localPosition;
+			effect.transform.localScale = new Vector3(this.scaleX, this.scaleY);
 			// Sound plays only for the first spawned effect, so many enemies give one sound.
 			if (i == 0)
 			{
-				EffectAudioPlayer component4 = gameObject.GetComponent<EffectAudioPlayer>();
-				if (component4 && this.isRequredSound)
+				EffectAudioPlayer audioPlayer = effect.GetComponent<EffectAudioPlayer>();
+				if (audioPlayer && this.isRequredSound)
 				{
-					component4.PlaySE();
+					audioPlayer.PlaySE();
 				}
 			}
 			// Each effect is destroyed 5 seconds after spawning.
-			UnityEngine.Object.Destroy(gameObject, 5f);
+			UnityEngine.Object.Destroy(effect, 5f);
 		}
 		this.PlayNextCommand();
 	}

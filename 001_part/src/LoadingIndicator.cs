@@ -106,8 +106,8 @@ public class LoadingIndicator : MonoBehaviour
             {
                 LoadingIndicator.prefab = (FileUtility.LoadResource(LoadingIndicator.prefabName) as GameObject);
             }
-            GameObject gameObject = UnityEngine.Object.Instantiate(LoadingIndicator.prefab) as GameObject;
-            LoadingIndicator.sharedInstance = gameObject.GetComponent<LoadingIndicator>();
+            GameObject indicatorObject = UnityEngine.Object.Instantiate(LoadingIndicator.prefab) as GameObject;
+            LoadingIndicator.sharedInstance = indicatorObject.GetComponent<LoadingIndicator>();
             LoadingIndicator.sharedInstance.Init();
         }
         return LoadingIndicator.sharedInstance;
@@ -220,9 +220,9 @@ public class LoadingIndicator : MonoBehaviour
     /// </summary>
     public void SetBehaviorForTutorial()
     {
-        foreach (GameObject gameObject in this.hideObjsForWhiteBG)
+        foreach (GameObject hideObj in this.hideObjsForWhiteBG)
         {
-            gameObject.SetActive(false);
+            hideObj.SetActive(false);
         }
         this.defaultType = LoadingIndicatorType.Simple;
         this.showTips = false;
@@ -243,9 +243,9 @@ public class LoadingIndicator : MonoBehaviour
 
     public void SetBehaviorForTitleToLobby()
     {
-        foreach (GameObject gameObject in this.hideObjsForWhiteBG)
+        foreach (GameObject hideObj in this.hideObjsForWhiteBG)
         {
-            gameObject.SetActive(true);
+            hideObj.SetActive(true);
         }
         this.defaultType = LoadingIndicatorType.Simple;
         // Tips are turned on only when the Tips Lua contents file exists.
@@ -271,9 +271,9 @@ public class LoadingIndicator : MonoBehaviour
     /// </summary>
     public void SetBehaviorBetweenLobbyAndGame()
     {
-        foreach (GameObject gameObject in this.hideObjsForWhiteBG)
+        foreach (GameObject hideObj in this.hideObjsForWhiteBG)
         {
-            gameObject.SetActive(false);
+            hideObj.SetActive(false);
         }
         this.defaultType = LoadingIndicatorType.Simple;
         this.showTips = FileUtility.ExistsContentsFile("LuaScripts", "Tips", string.Empty, "lua");
@@ -294,9 +294,9 @@ public class LoadingIndicator : MonoBehaviour
 
     public void SetBehaviorForIdling()
     {
-        foreach (GameObject gameObject in this.hideObjsForWhiteBG)
+        foreach (GameObject hideObj in this.hideObjsForWhiteBG)
         {
-            gameObject.SetActive(false);
+            hideObj.SetActive(false);
         }
         this.defaultType = LoadingIndicatorType.Overlay;
         this.showTips = false;
@@ -350,11 +350,11 @@ public class LoadingIndicator : MonoBehaviour
         {
             this.showingAnimation.Stop();
         }
-        UISprite component = this.overlay.GetComponent<UISprite>();
-        if (component != null)
+        UISprite overlaySprite = this.overlay.GetComponent<UISprite>();
+        if (overlaySprite != null)
         {
             // The overlay sprite is drawn only while tips are off.
-            component.enabled = (this.showTips ? false : true);
+            overlaySprite.enabled = (this.showTips ? false : true);
         }
         // The overlay is left out while an object named OpeningPrefab is in the scene.
         this.overlay.SetActive(GameObject.Find("OpeningPrefab") == null);
@@ -425,10 +425,10 @@ public class LoadingIndicator : MonoBehaviour
         {
             this.showingAnimation.Stop();
         }
-        UISprite component = this.overlay.GetComponent<UISprite>();
-        if (component != null)
+        UISprite overlaySprite = this.overlay.GetComponent<UISprite>();
+        if (overlaySprite != null)
         {
-            component.enabled = (this.showTips ? false : true);
+            overlaySprite.enabled = (this.showTips ? false : true);
         }
         this.overlay.SetActive(GameObject.Find("OpeningPrefab") == null);
         this.loadingTips.SetActive(this.showTips);
@@ -441,8 +441,8 @@ public class LoadingIndicator : MonoBehaviour
             if (PlayerPrefs.GetInt("NeedsToLoadPreferences") != 1 && (DateTime.Now - this.lastTipsShowed).TotalSeconds > 7.0)
             {
                 string randomTips = PLLuaManager.GetRandomTips();
-                UISysFontLabel component2 = this.loadingTips.transform.Find("TipsText").GetComponent<UISysFontLabel>();
-                component2.Text = randomTips;
+                UISysFontLabel tipsLabel = this.loadingTips.transform.Find("TipsText").GetComponent<UISysFontLabel>();
+                tipsLabel.Text = randomTips;
             }
             this.lastTipsShowed = DateTime.Now;
             GameUIUtility.SetAlphaRecursively(this.loadingTips, 1f);
@@ -486,16 +486,16 @@ public class LoadingIndicator : MonoBehaviour
         // The versus screen is created once under Camera/Anchor and reused by later calls.
         if (this.pvpLoadingObj == null)
         {
-            GameObject gameObject = base.gameObject.transform.FindChild("Camera/Anchor").gameObject;
+            GameObject anchor = base.gameObject.transform.FindChild("Camera/Anchor").gameObject;
             this.pvpLoadingObj = (UnityEngine.Object.Instantiate(this.pvpLoadingPrefab) as GameObject);
-            this.pvpLoadingObj.transform.parent = gameObject.transform;
+            this.pvpLoadingObj.transform.parent = anchor.transform;
             this.pvpLoadingObj.transform.localScale = Vector3.one;
             this.pvpLoadingObj.transform.localPosition = new Vector3(0f, 0f, 20f);
         }
         this.pvpLoadingObj.SetActive(true);
         // Init runs on every show, including when the object is reused.
-        PvpLoading component = this.pvpLoadingObj.GetComponent<PvpLoading>();
-        component.Init();
+        PvpLoading pvpLoading = this.pvpLoadingObj.GetComponent<PvpLoading>();
+        pvpLoading.Init();
         if (base.gameObject.activeSelf)
         {
             delay = 0f;

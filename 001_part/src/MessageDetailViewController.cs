@@ -105,9 +105,9 @@ public class MessageDetailViewController : MonoBehaviour
 			content.transform.localScale = Vector3.one * 0.5f;
 			// The overlay fades in over 0.3s. The content waits 0.1s, then fades and scales from
 			// 0.5 to 1 over 0.2s, so both finish together at 0.3s.
-			float num = 0.1f;
-			float num2 = 0.3f;
-			showingAnimation = ABGActionSet.Action(ABGActionNGUITweenColorAlpha.ActionTo(overlay, num2, 1f), ABGActionSequential.Action(ABGActionDelay.Action(num), ABGActionSet.Action(ABGActionNGUITweenColorAlphaRecursive.ActionTo(content, num2 - num, 1f), ABGActioniTween.Action(content, "ScaleTo", "time", num2 - num, "scale", Vector3.one, "islocal", true, "easetype", iTween.EaseType.easeOutQuint))));
+			float contentDelay = 0.1f;
+			float duration = 0.3f;
+			showingAnimation = ABGActionSet.Action(ABGActionNGUITweenColorAlpha.ActionTo(overlay, duration, 1f), ABGActionSequential.Action(ABGActionDelay.Action(contentDelay), ABGActionSet.Action(ABGActionNGUITweenColorAlphaRecursive.ActionTo(content, duration - contentDelay, 1f), ABGActioniTween.Action(content, "ScaleTo", "time", duration - contentDelay, "scale", Vector3.one, "islocal", true, "easetype", iTween.EaseType.easeOutQuint))));
 			// All buttons are unblocked only when the opening animation completes.
 			showingAnimation.Play(delegate
 			{
@@ -136,8 +136,8 @@ public class MessageDetailViewController : MonoBehaviour
 		// This mirrors Show: a 0.3s fade to 0.001 and a shrink back to 0.5.
 		if (animated)
 		{
-			float num = 0.3f;
-			showingAnimation = ABGActionSet.Action(ABGActionNGUITweenColorAlpha.ActionTo(overlay, num, 0.001f), ABGActionNGUITweenColorAlphaRecursive.ActionTo(content, num, 0.001f), ABGActioniTween.Action(content, "ScaleTo", "time", num, "scale", Vector3.one * 0.5f, "islocal", true, "easetype", iTween.EaseType.easeInQuint));
+			float duration = 0.3f;
+			showingAnimation = ABGActionSet.Action(ABGActionNGUITweenColorAlpha.ActionTo(overlay, duration, 0.001f), ABGActionNGUITweenColorAlphaRecursive.ActionTo(content, duration, 0.001f), ABGActioniTween.Action(content, "ScaleTo", "time", duration, "scale", Vector3.one * 0.5f, "islocal", true, "easetype", iTween.EaseType.easeInQuint));
 			showingAnimation.Play(delegate
 			{
 				showingAnimation = null;
@@ -179,15 +179,15 @@ public class MessageDetailViewController : MonoBehaviour
 
 	public void EnableScrolling()
 	{
-		UIDraggablePanel component = scrollView.GetComponent<UIDraggablePanel>();
-		component.enabled = true;
+		UIDraggablePanel draggablePanel = scrollView.GetComponent<UIDraggablePanel>();
+		draggablePanel.enabled = true;
 	}
 
 	public void DisableScrolling()
 	{
-		UIDraggablePanel component = scrollView.GetComponent<UIDraggablePanel>();
-		component.RestrictWithinBounds(true);
-		component.enabled = false;
+		UIDraggablePanel draggablePanel = scrollView.GetComponent<UIDraggablePanel>();
+		draggablePanel.RestrictWithinBounds(true);
+		draggablePanel.enabled = false;
 	}
 
 	public void ScrollTo(float y)

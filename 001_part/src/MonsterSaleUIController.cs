@@ -62,12 +62,12 @@ public class MonsterSaleUIController : MonsterNewBoxUIController
 		base.DidCreateMonsterCard(card);
 		if (card != null)
 		{
-			MonsterCard card2 = this.GetCurrentDeck().GetCard(card.GetUID());
-			if (card2 != null)
+			MonsterCard saleDeckCard = this.GetCurrentDeck().GetCard(card.GetUID());
+			if (saleDeckCard != null)
 			{
 				card.Select(true);
 				// Slot indices are zero-based, so the card in slot 0 shows the number 1.
-				card.ShowSelectedNumber(card2.GetSlot().GetIndex() + 1);
+				card.ShowSelectedNumber(saleDeckCard.GetSlot().GetIndex() + 1);
 			}
 			else
 			{
@@ -82,11 +82,11 @@ public class MonsterSaleUIController : MonsterNewBoxUIController
 		base.DidCreateMaterialCard(card);
 		if (card != null)
 		{
-			MonsterCard card2 = this.GetCurrentDeck().GetCard(card.GetUID());
-			if (card2 != null)
+			MonsterCard saleDeckCard = this.GetCurrentDeck().GetCard(card.GetUID());
+			if (saleDeckCard != null)
 			{
 				card.Select(true);
-				card.ShowSelectedNumber(card2.GetSlot().GetIndex() + 1);
+				card.ShowSelectedNumber(saleDeckCard.GetSlot().GetIndex() + 1);
 			}
 			else
 			{
@@ -100,22 +100,22 @@ public class MonsterSaleUIController : MonsterNewBoxUIController
 	{
 		// Passing true includes inactive cards, so cards scrolled out of view also become
 		// selectable.
-		foreach (MonsterCard current in this.viewerUI.GetComponentsInChildren<MonsterCard>(true))
+		foreach (MonsterCard card in this.viewerUI.GetComponentsInChildren<MonsterCard>(true))
 		{
-			current.SetSelectable();
+			card.SetSelectable();
 		}
-		// Counts the right shifts until 16 reaches zero: 16, 8, 4, 2, 1 gives five steps, so num
+		// Counts the right shifts until 16 reaches zero: 16, 8, 4, 2, 1 gives five steps, so deckStatusIndex
 		// ends at 4, the bit index of the 16 flag that ShowCardStatus adds for cards in a deck.
-		int num = -1;
-		for (int num2 = 16; num2 != 0; num2 >>= 1)
+		int deckStatusIndex = -1;
+		for (int bit = 16; bit != 0; bit >>= 1)
 		{
-			num++;
+			deckStatusIndex++;
 		}
-		this.ShowCardStatus(1, num);
+		this.ShowCardStatus(1, deckStatusIndex);
 		// Monsters and materials keep separate filter masks; the one for the list on show decides
 		// whether the filter button is lit.
-		uint num3 = (this.mbShowingMonsters != MonsterBoxType.Monster) ? this.materialFilterBitMask : this.monsterFilterBitMask;
-		this.viewerUI.SetOnFilterButton(FilterDialogUIContoller.IsFiltering(this.mbShowingMonsters, num3));
+		uint filterBitMask = (this.mbShowingMonsters != MonsterBoxType.Monster) ? this.materialFilterBitMask : this.monsterFilterBitMask;
+		this.viewerUI.SetOnFilterButton(FilterDialogUIContoller.IsFiltering(this.mbShowingMonsters, filterBitMask));
 	}
 
 	public override void ShowCardStatus(int keys = 15, int startIndex = -1)

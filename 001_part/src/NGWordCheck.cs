@@ -27,13 +27,13 @@ public class NGWordCheck
             UnityEngine.Debug.Log("NGWord Check : Is enmty");
             return NGWordCheck.Result.IS_EMPTY_TEXT;
         }
-        string text = inputText.Trim();
-        if (string.IsNullOrEmpty(text))
+        string trimmedText = inputText.Trim();
+        if (string.IsNullOrEmpty(trimmedText))
         {
             UnityEngine.Debug.Log("NGWord Check : Is enmty");
             return NGWordCheck.Result.IS_SPACE_ONLY;
         }
-        char[] array = new char[]
+        char[] ignoredChars = new char[]
         {
             ' ',
             '-',
@@ -61,18 +61,18 @@ public class NGWordCheck
         };
         // Strips spaces, hyphens, long vowel marks and half- and full-width digits 1 to 9 and 0;
         // if nothing remains, the name counts as digits only, so "12-34" fails.
-        string text2 = string.Copy(text);
-        for (int i = 0; i < array.Length; i++)
+        string digitsStripped = string.Copy(trimmedText);
+        for (int i = 0; i < ignoredChars.Length; i++)
         {
-            text2 = text2.Replace(array[i].ToString(), string.Empty);
+            digitsStripped = digitsStripped.Replace(ignoredChars[i].ToString(), string.Empty);
         }
-        if (text2.Length == 0)
+        if (digitsStripped.Length == 0)
         {
             return NGWordCheck.Result.IS_NUMBER_ONLY;
         }
         // Only whole tokens match, compared case-insensitively, so a banned word inside a longer
         // token passes.
-        string[] array2 = text.Split(new char[]
+        string[] tokens = trimmedText.Split(new char[]
         {
             ' ',
             ',',
@@ -85,11 +85,11 @@ public class NGWordCheck
             '．',
             '，'
         }, StringSplitOptions.RemoveEmptyEntries);
-        for (int i = 0; i < array2.Length; i++)
+        for (int i = 0; i < tokens.Length; i++)
         {
             for (int j = 0; j < ngWordList.Length; j++)
             {
-                if (array2[i].ToUpper() == ngWordList[j].ToUpper())
+                if (tokens[i].ToUpper() == ngWordList[j].ToUpper())
                 {
                     return NGWordCheck.Result.IS_NGWORD;
                 }

@@ -26,20 +26,20 @@ public class NameEntryFieldController : MonoBehaviour
     /// </summary>
     private void Initialize()
     {
-        UIWidget[] componentsInChildren = base.GetComponentsInChildren<UIWidget>();
-        for (int i = 0; i < componentsInChildren.Length; i++)
+        UIWidget[] widgets = base.GetComponentsInChildren<UIWidget>();
+        for (int i = 0; i < widgets.Length; i++)
         {
-            UIWidget uIWidget = componentsInChildren[i];
+            UIWidget uIWidget = widgets[i];
             if (!(uIWidget == this.bg))
             {
                 uIWidget.alpha = 0f;
                 uIWidget.transform.localPosition += Vector3.zero;
             }
         }
-        SysFontText[] componentsInChildren2 = base.GetComponentsInChildren<SysFontText>();
-        for (int j = 0; j < componentsInChildren2.Length; j++)
+        SysFontText[] texts = base.GetComponentsInChildren<SysFontText>();
+        for (int j = 0; j < texts.Length; j++)
         {
-            SysFontText sysFontText = componentsInChildren2[j];
+            SysFontText sysFontText = texts[j];
             sysFontText.FontColor = new Color(1f, 1f, 1f, 0f);
         }
         base.gameObject.SetActive(false);
@@ -142,10 +142,10 @@ public class NameEntryFieldController : MonoBehaviour
     private void UpdateContentsAlpha(float val)
     {
         // Overlay and bg are skipped here because the overlay has its own tween.
-        UIWidget[] componentsInChildren = base.GetComponentsInChildren<UIWidget>();
-        for (int i = 0; i < componentsInChildren.Length; i++)
+        UIWidget[] widgets = base.GetComponentsInChildren<UIWidget>();
+        for (int i = 0; i < widgets.Length; i++)
         {
-            UIWidget uIWidget = componentsInChildren[i];
+            UIWidget uIWidget = widgets[i];
             if (!(uIWidget == this.overlay))
             {
                 if (!(uIWidget == this.bg))
@@ -155,10 +155,10 @@ public class NameEntryFieldController : MonoBehaviour
                 }
             }
         }
-        SysFontText[] componentsInChildren2 = base.GetComponentsInChildren<SysFontText>();
-        for (int j = 0; j < componentsInChildren2.Length; j++)
+        SysFontText[] texts = base.GetComponentsInChildren<SysFontText>();
+        for (int j = 0; j < texts.Length; j++)
         {
-            SysFontText sysFontText = componentsInChildren2[j];
+            SysFontText sysFontText = texts[j];
             sysFontText.FontColor = new Color(1f, 1f, 1f, val);
         }
     }

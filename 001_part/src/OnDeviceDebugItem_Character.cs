@@ -84,8 +84,8 @@ public class OnDeviceDebugItem_Character : OnDeviceDebugItem
 			}
 			else
 			{
-				Profile currentProfile = ProfileManager.GetInstance().currentProfile;
-				currentProfile.money += this.intMoney;
+				Profile profile = ProfileManager.GetInstance().currentProfile;
+				profile.money += this.intMoney;
 				ProfileManager.GetInstance().Save();
 				SocialBarUIController.GetInstance().UpdateLabels(false);
 			}
@@ -100,8 +100,8 @@ public class OnDeviceDebugItem_Character : OnDeviceDebugItem
 				this.premiumCurrencyValue = "0";
 				this.intPremiumCurrency = 0;
 			}
-			Profile currentProfile2 = ProfileManager.GetInstance().currentProfile;
-			currentProfile2.premiumCurrency += this.intPremiumCurrency;
+			Profile profile = ProfileManager.GetInstance().currentProfile;
+			profile.premiumCurrency += this.intPremiumCurrency;
 			ProfileManager.GetInstance().Save();
 			// The profile is saved in every scene, but the social bar labels are refreshed only in
 			// the Lobby.
@@ -155,8 +155,8 @@ public class OnDeviceDebugItem_Character : OnDeviceDebugItem
 				this.staminaValue = "0";
 				this.intStamina = 0;
 			}
-			Profile currentProfile3 = ProfileManager.GetInstance().currentProfile;
-			currentProfile3.stamina += this.intStamina;
+			Profile profile = ProfileManager.GetInstance().currentProfile;
+			profile.stamina += this.intStamina;
 			ProfileManager.GetInstance().Save();
 			if (Application.loadedLevelName.Equals("Lobby"))
 			{
@@ -184,15 +184,15 @@ public class OnDeviceDebugItem_Character : OnDeviceDebugItem
 		GUILayout.Label(string.Empty, new GUILayoutOption[0]);
 		if (GUILayout.Button("Max Level Current Deck", OnDeviceDebugItem.mStyleButton, GUILayout.Height(33f)))
 		{
-			Profile currentProfile4 = ProfileManager.GetInstance().currentProfile;
+			Profile profile = ProfileManager.GetInstance().currentProfile;
 			// Only the first four deck slots are raised, so monsterIDs must hold at least four
 			// entries. Each edited copy is written back with ReplaceMonster before a single Save.
 			for (int i = 0; i < 4; i++)
 			{
-				MonsterData monsterData = currentProfile4.GetMonsterDataForUID(currentProfile4.monsterDeck.monsterIDs[i]);
+				MonsterData monsterData = profile.GetMonsterDataForUID(profile.monsterDeck.monsterIDs[i]);
 				MonsterArchetype monsterArchetypeFromID = MonsterManager.GetInstance().GetMonsterArchetypeFromID(monsterData.mID);
 				monsterData.mLevel = monsterArchetypeFromID.mMaxLevel;
-				currentProfile4.ReplaceMonster(monsterData);
+				profile.ReplaceMonster(monsterData);
 			}
 			ProfileManager.GetInstance().Save();
 			// The home deck view is refreshed only when that object exists in the loaded scene.

@@ -124,15 +124,15 @@ public class OptionsViewController : GameUIScrollViewController
 
     protected override void Layout()
     {
-        float num = Mathf.Abs(this.contentsGrid.cellHeight) * (float)this.contentsGrid.transform.childCount;
-        float num2 = this.colliderTopMargin + this.frameBorderWidth + this.backgroundTopMargin + num + this.backgroundBottomMargin + this.frameBorderWidth + this.colliderBottomMargin;
-        num2 = Mathf.Max(num2, this.scrollView.clipRange.w);
-        float num3 = num2 - this.colliderTopMargin - this.colliderBottomMargin;
-        float num4 = num3 - this.frameBorderWidth * 2f;
-        this.frame.transform.localScale = new Vector3(this.frame.transform.localScale.x, num3, this.frame.transform.localScale.z);
-        this.background.transform.localScale = new Vector3(this.background.transform.localScale.x, num4, this.background.transform.localScale.z);
-        this.scrollCollider.center = new Vector2(0f, -num2 / 2f);
-        this.scrollCollider.size = new Vector2(this.scrollCollider.size.x, num2);
+        float contentsHeight = Mathf.Abs(this.contentsGrid.cellHeight) * (float)this.contentsGrid.transform.childCount;
+        float colliderHeight = this.colliderTopMargin + this.frameBorderWidth + this.backgroundTopMargin + contentsHeight + this.backgroundBottomMargin + this.frameBorderWidth + this.colliderBottomMargin;
+        colliderHeight = Mathf.Max(colliderHeight, this.scrollView.clipRange.w);
+        float frameHeight = colliderHeight - this.colliderTopMargin - this.colliderBottomMargin;
+        float backgroundHeight = frameHeight - this.frameBorderWidth * 2f;
+        this.frame.transform.localScale = new Vector3(this.frame.transform.localScale.x, frameHeight, this.frame.transform.localScale.z);
+        this.background.transform.localScale = new Vector3(this.background.transform.localScale.x, backgroundHeight, this.background.transform.localScale.z);
+        this.scrollCollider.center = new Vector2(0f, -colliderHeight / 2f);
+        this.scrollCollider.size = new Vector2(this.scrollCollider.size.x, colliderHeight);
         base.Layout();
     }
 
@@ -216,13 +216,13 @@ public class OptionsViewController : GameUIScrollViewController
 
     private void DidSEVolumeSliderChange()
     {
-        int num = (int)GameUIUtility.Round(this.seVolumeSlider.sliderValue * (float)ProfileManager.maxVolume);
-        if (num != ProfileManager.GetInstance().currentProfile.userSettings.volumeSE && AudioManager.GetInstance() != null)
+        int volume = (int)GameUIUtility.Round(this.seVolumeSlider.sliderValue * (float)ProfileManager.maxVolume);
+        if (volume != ProfileManager.GetInstance().currentProfile.userSettings.volumeSE && AudioManager.GetInstance() != null)
         {
             AudioManager.GetInstance().PlaySE("MenuConfirm", 1f, 1f, 0f, 0f);
         }
         this.isModified = true;
-        this.UpdateSEVolume(num);
+        this.UpdateSEVolume(volume);
     }
 
     private void DidPressRescueNotificationButton()

@@ -54,23 +54,23 @@ public class OthersMenuViewController : GameUIScrollViewController
 
     protected override void Layout()
     {
-        int num = 0;
+        int activeRowCount = 0;
         foreach (Transform transform in this.contentsGrid.transform)
         {
             if (transform.gameObject.activeSelf)
             {
-                num++;
+                activeRowCount++;
             }
         }
-        float num2 = Mathf.Abs(this.contentsGrid.cellHeight) * (float)num;
-        float num3 = this.colliderTopMargin + this.frameBorderWidth + this.backgroundTopMargin + num2 + this.backgroundBottomMargin + this.frameBorderWidth + this.colliderBottomMargin;
-        num3 = Mathf.Max(num3, this.scrollView.clipRange.w);
-        float num4 = num3 - this.colliderTopMargin - this.colliderBottomMargin;
-        float num5 = num4 - this.frameBorderWidth * 2f;
-        this.frame.transform.localScale = new Vector3(this.frame.transform.localScale.x, num4, this.frame.transform.localScale.z);
-        this.background.transform.localScale = new Vector3(this.background.transform.localScale.x, num5, this.background.transform.localScale.z);
-        this.scrollCollider.center = new Vector2(0f, -num3 / 2f);
-        this.scrollCollider.size = new Vector2(this.scrollCollider.size.x, num3);
+        float contentsHeight = Mathf.Abs(this.contentsGrid.cellHeight) * (float)activeRowCount;
+        float colliderHeight = this.colliderTopMargin + this.frameBorderWidth + this.backgroundTopMargin + contentsHeight + this.backgroundBottomMargin + this.frameBorderWidth + this.colliderBottomMargin;
+        colliderHeight = Mathf.Max(colliderHeight, this.scrollView.clipRange.w);
+        float frameHeight = colliderHeight - this.colliderTopMargin - this.colliderBottomMargin;
+        float backgroundHeight = frameHeight - this.frameBorderWidth * 2f;
+        this.frame.transform.localScale = new Vector3(this.frame.transform.localScale.x, frameHeight, this.frame.transform.localScale.z);
+        this.background.transform.localScale = new Vector3(this.background.transform.localScale.x, backgroundHeight, this.background.transform.localScale.z);
+        this.scrollCollider.center = new Vector2(0f, -colliderHeight / 2f);
+        this.scrollCollider.size = new Vector2(this.scrollCollider.size.x, colliderHeight);
         base.Layout();
     }
 
@@ -95,10 +95,10 @@ public class OthersMenuViewController : GameUIScrollViewController
 
     public void SetUp()
     {
-        bool flag = PLLuaManager.GetInstance().GetBoolValue("Flag.isPresentStoneForGachaTutorialEnded", false);
-        flag = flag || PLLuaManager.GetInstance().GetBoolValue("Flag.isGachaTutorialEnded", false);
+        bool gachaTutorialEnded = PLLuaManager.GetInstance().GetBoolValue("Flag.isPresentStoneForGachaTutorialEnded", false);
+        gachaTutorialEnded = gachaTutorialEnded || PLLuaManager.GetInstance().GetBoolValue("Flag.isGachaTutorialEnded", false);
         this.achievementButton.gameObject.SetActive(true);
-        this.outMigrationButton.gameObject.SetActive(flag);
+        this.outMigrationButton.gameObject.SetActive(gachaTutorialEnded);
         this.contentsGrid.repositionNow = true;
         this.Layout();
     }
@@ -171,12 +171,12 @@ public class OthersMenuViewController : GameUIScrollViewController
         {
             AudioManager.GetInstance().PlaySE("MenuConfirm", 1f, 1f, 0f, 0f);
         }
-        bool flag = GPGinterface.authenticatedCheck();
-        if (!flag)
+        bool isAuthenticated = GPGinterface.authenticatedCheck();
+        if (!isAuthenticated)
         {
             GPGinterface.GooglePlayGamesActivate();
         }
-        if (!flag)
+        if (!isAuthenticated)
         {
             GPGinterface.GooglePlayGamesSignIn(delegate(bool ret)
             {

@@ -56,25 +56,25 @@ public class PlayerRankManager
 		});
 		this.monsterBoxExpansionList.Clear();
 		this.materialBoxExpansionList.Clear();
-		int num = 0;
-		int num2 = 0;
+		int monsterSlotTotal = 0;
+		int materialSlotTotal = 0;
 		for (int i = 1; i <= this.maxRank; i++)
 		{
 			if (this.mPlayerRankTable.ContainsKey(i.ToString()))
 			{
 				if (this.mPlayerRankTable[i.ToString()].monster_slot > 0)
 				{
-					num += this.mPlayerRankTable[i.ToString()].monster_slot;
+					monsterSlotTotal += this.mPlayerRankTable[i.ToString()].monster_slot;
 					this.maxMonsterBoxExpansionRank = this.mPlayerRankTable[i.ToString()].rank;
 				}
 				if (this.mPlayerRankTable[i.ToString()].material_slot > 0)
 				{
-					num2 += this.mPlayerRankTable[i.ToString()].material_slot;
+					materialSlotTotal += this.mPlayerRankTable[i.ToString()].material_slot;
 					this.maxMaterialBoxExpansionRank = this.mPlayerRankTable[i.ToString()].rank;
 				}
 			}
-			this.monsterBoxExpansionList.Add(num);
-			this.materialBoxExpansionList.Add(num2);
+			this.monsterBoxExpansionList.Add(monsterSlotTotal);
+			this.materialBoxExpansionList.Add(materialSlotTotal);
 		}
 	}
 

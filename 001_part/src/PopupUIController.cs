@@ -365,10 +365,10 @@ public class PopupUIController : MonoBehaviour
 		currentPopupUI   = null;
 		while (currentPopupUI == null && popupUIQueue.Count > 0)
 		{
-			PopupUI flag = popupUIQueue[0];
+			PopupUI nextPopup = popupUIQueue[0];
 			popupUIQueue.RemoveAt(0);
 			popupUIQueue.TrimExcess();
-			Show(flag);
+			Show(nextPopup);
 		}
 		if (currentPopupUI == null)
 		{
@@ -408,18 +408,18 @@ public class PopupUIController : MonoBehaviour
 	
 	public void AddMonsterIcon(MonsterData monsterData, PopupUIIconPosition iconPosition = PopupUIIconPosition.Left)
 	{
-		GameObject gameObject = Instantiate(iconPrefab) as GameObject;
-		CommonIcon commonIcon = gameObject.GetComponent<CommonIcon>();
+		GameObject iconObject = Instantiate(iconPrefab) as GameObject;
+		CommonIcon commonIcon = iconObject.GetComponent<CommonIcon>();
 		commonIcon.SetMonsterCard(monsterData);
-		AddIcon(gameObject);
+		AddIcon(iconObject);
 	}
 
 	public void AddMaterialIcon(MaterialData materialData, PopupUIIconPosition iconPosition = PopupUIIconPosition.Left)
 	{
-		GameObject gameObject = Instantiate(iconPrefab) as GameObject;
-		CommonIcon commonIcon = gameObject.GetComponent<CommonIcon>();
+		GameObject iconObject = Instantiate(iconPrefab) as GameObject;
+		CommonIcon commonIcon = iconObject.GetComponent<CommonIcon>();
 		commonIcon.SetMaterialCard(materialData);
-		AddIcon(gameObject);
+		AddIcon(iconObject);
 	}
 	
 	public void RemoveIcon()

@@ -434,49 +434,49 @@ public class TileBlocked : TileObject
 			
 			string centerTileEdgeIndexKey = "CenterTileEdge";
 			// Counts numbered variants. If "UpperLeftTileEdge1" and "UpperLeftTileEdge2" exist,
-			// the loop stops at num = 3 and each key gets a suffix from 0 to 2, with the upper
-			// bound excluded. The suffix-0 keys must then exist. With no numbered variants, num
+			// the loop stops at variantCount = 3 and each key gets a suffix from 0 to 2, with the upper
+			// bound excluded. The suffix-0 keys must then exist. With no numbered variants, variantCount
 			// stays 1 and the keys stay unsuffixed.
-			int num = 1;
-			string currKey = "UpperLeftTileEdge"+num;
+			int variantCount = 1;
+			string currKey = "UpperLeftTileEdge"+variantCount;
 			while(gTileMapManager.tilesets[0].GetGIDWithKeyValue("TileType",currKey)!=0)
 			{
-				num++;
-				currKey = "UpperLeftTileEdge"+num;
+				variantCount++;
+				currKey = "UpperLeftTileEdge"+variantCount;
 			}
 			// Each piece picks its variant on its own, so the tileset needs as many variants of
 			// every piece as it has of UpperLeftTileEdge.
-			if(num>1)
+			if(variantCount>1)
 			{
 				int rn = 0;
-				rn = UnityEngine.Random.Range(0,num);
+				rn = UnityEngine.Random.Range(0,variantCount);
 				upperLeftTileEdgeIndexKey += rn;
-				rn = UnityEngine.Random.Range(0,num);
+				rn = UnityEngine.Random.Range(0,variantCount);
 				lowerLeftTileEdgeIndexKey += rn;
-				rn = UnityEngine.Random.Range(0,num);
+				rn = UnityEngine.Random.Range(0,variantCount);
 				upperRightTileEdgeIndexKey += rn;
-				rn = UnityEngine.Random.Range(0,num);
+				rn = UnityEngine.Random.Range(0,variantCount);
 				lowerRightTileEdgeIndexKey += rn;
 				
-				rn = UnityEngine.Random.Range(0,num);
+				rn = UnityEngine.Random.Range(0,variantCount);
 				upperRightTileCornerEdgeIndexKey += rn;
-				rn = UnityEngine.Random.Range(0,num);
+				rn = UnityEngine.Random.Range(0,variantCount);
 				lowerRightTileCornerEdgeIndexKey += rn;
-				rn = UnityEngine.Random.Range(0,num);
+				rn = UnityEngine.Random.Range(0,variantCount);
 				upperLeftTileCornerEdgeIndexKey += rn;
-				rn = UnityEngine.Random.Range(0,num);
+				rn = UnityEngine.Random.Range(0,variantCount);
 				lowerLeftTileCornerEdgeIndexKey += rn;
 				
-				rn = UnityEngine.Random.Range(0,num);
+				rn = UnityEngine.Random.Range(0,variantCount);
 				rightTileEdgeIndexKey += rn;
-				rn = UnityEngine.Random.Range(0,num);
+				rn = UnityEngine.Random.Range(0,variantCount);
 				leftTileEdgeIndexKey += rn;
-				rn = UnityEngine.Random.Range(0,num);
+				rn = UnityEngine.Random.Range(0,variantCount);
 				bottomTileEdgeIndexKey += rn;
-				rn = UnityEngine.Random.Range(0,num);
+				rn = UnityEngine.Random.Range(0,variantCount);
 				topTileEdgeIndexKey += rn;
 				
-				rn = UnityEngine.Random.Range(0,num);
+				rn = UnityEngine.Random.Range(0,variantCount);
 				centerTileEdgeIndexKey += rn;
 			}
 			
@@ -553,20 +553,20 @@ public class TileBlocked : TileObject
 				theGIDArray[1,0] = gTileMapManager.tilesets[0].GetGIDWithKeyValue("TileType",centerTileEdgeIndexKey);
 			}
 			
-			GameObject obj5 = TileMapManager.GetInstance().GenerateObjectFromGIDArray(theGIDArray);
+			GameObject edgeObject = TileMapManager.GetInstance().GenerateObjectFromGIDArray(theGIDArray);
 			transform.localScale = new Vector3(1f,1f,1f);
-			obj5.transform.parent = transform;
+			edgeObject.transform.parent = transform;
 			
 			if(mParentTile.mTileData.t.Equals("CB"))
 			{
-				obj5.transform.localPosition = new Vector3(-47f,0f,26f);
+				edgeObject.transform.localPosition = new Vector3(-47f,0f,26f);
 			}
 			else
 			{
-				obj5.transform.localPosition = new Vector3(-47f,0f,0f);
+				edgeObject.transform.localPosition = new Vector3(-47f,0f,0f);
 			}
 			
-			obj5.transform.localScale = new Vector3(1f,1f,1f);
+			edgeObject.transform.localScale = new Vector3(1f,1f,1f);
 			
 			// For "CB", ornaments and sprites come from each quadrant's piece, 58 units apart. The
 			// tracked sprites from Start are replaced.
@@ -646,19 +646,19 @@ public class TileBlocked : TileObject
 						topBottomWallsGIDArray[0,1] = gTileMapManager.tilesets[0].GetGIDWithKeyValue("TileType",centerTileEdgeIndexKey);
 					}
 					
-					GameObject obj6 = TileMapManager.GetInstance().GenerateObjectFromGIDArray(topBottomWallsGIDArray);
-					obj6.transform.parent = transform;
+					GameObject topBottomWall = TileMapManager.GetInstance().GenerateObjectFromGIDArray(topBottomWallsGIDArray);
+					topBottomWall.transform.parent = transform;
 					
 					if(mParentTile.row==0)
 					{
-						obj6.transform.localPosition = new Vector3(-105f,0f,-0.1f);
+						topBottomWall.transform.localPosition = new Vector3(-105f,0f,-0.1f);
 					}
 					else
 					{
-						obj6.transform.localPosition = new Vector3(68f,0f,-0.1f);
+						topBottomWall.transform.localPosition = new Vector3(68f,0f,-0.1f);
 					}
 					
-					obj6.transform.localScale = new Vector3(1f,1f,1f);
+					topBottomWall.transform.localScale = new Vector3(1f,1f,1f);
 				}
 				
 				if(mParentTile.col==0 || mParentTile.col==5)
@@ -686,19 +686,19 @@ public class TileBlocked : TileObject
 						leftRightWallsGIDArray[1,0] = gTileMapManager.tilesets[0].GetGIDWithKeyValue("TileType",centerTileEdgeIndexKey);
 					}
 					
-					GameObject obj7 = TileMapManager.GetInstance().GenerateObjectFromGIDArray(leftRightWallsGIDArray);
-					obj7.transform.parent = transform;
+					GameObject leftRightWall = TileMapManager.GetInstance().GenerateObjectFromGIDArray(leftRightWallsGIDArray);
+					leftRightWall.transform.parent = transform;
 					
 					if(mParentTile.col==0)
 					{
-						obj7.transform.localPosition = new Vector3(-47f,58f,-0.1f);
+						leftRightWall.transform.localPosition = new Vector3(-47f,58f,-0.1f);
 					}
 					else
 					{
-						obj7.transform.localPosition = new Vector3(-47f,-115f,-0.1f);
+						leftRightWall.transform.localPosition = new Vector3(-47f,-115f,-0.1f);
 					}
 					
-					obj7.transform.localScale = new Vector3(1f,1f,1f);
+					leftRightWall.transform.localScale = new Vector3(1f,1f,1f);
 				}
 			}
 		}

@@ -96,26 +96,26 @@ public class UserDetailViewController : MonoBehaviour
 			lastLogin  = ApplicationManager.GetInstance().GetLocalDateTime(user.updated_at);
 		}
 		else if (userData is Bot) {
-			Bot user2 = userData as Bot;
-			user = user2.user;
+			Bot bot = userData as Bot;
+			user = bot.user;
 			rank = user.rank;
 			name = user.nickname;
 			bio = user.bio;
-			mainMonster = new MonsterData(user2.leader_monster);
+			mainMonster = new MonsterData(bot.leader_monster);
 			lastLogin  = ApplicationManager.GetInstance().GetLocalDateTime(user.updated_at);
 		}
 		else if (userData is Profile) {
-			Profile user3 = userData as Profile;
+			Profile profile = userData as Profile;
 			// A null user makes ShowWithDetail show the popup at once without a server request.
 			user = null;
-			rank = user3.rank;
-			name = user3.name;
-			bio = user3.bio;
-			mainMonster = user3.GetMonsterDataForUID(user3.monsterDeck.leaderMonster);
+			rank = profile.rank;
+			name = profile.name;
+			bio = profile.bio;
+			mainMonster = profile.GetMonsterDataForUID(profile.monsterDeck.leaderMonster);
 			// This is reference equality, so only the exact currentProfile instance counts as the
 			// user's own profile. Any other Profile shows a last-login line instead of the ID and
 			// currency.
-			isCurrentUserMyself = (user3 == ProfileManager.GetInstance().currentProfile);
+			isCurrentUserMyself = (profile == ProfileManager.GetInstance().currentProfile);
 		}
 		else if (userData is BotDetail) {
 			BotDetail botDetail = userData as BotDetail;
