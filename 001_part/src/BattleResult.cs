@@ -32,7 +32,7 @@ public class BattleResult {
 		float mcritCount = 0;
 		for (int i = 0; i < playerActiveBuffs.Count; i++) 
 		{
-			if((int)playerActiveBuffs[i].mAOEType == (int)AOEType.Normal 
+			if(playerActiveBuffs[i].mAOEType == AOEType.Normal 
 				&& playerActiveBuffs[i].mAttack > 0
 				&& playerActiveBuffs[i].mCriticalChance == 0)
 			{
@@ -148,7 +148,7 @@ public class BattleResult {
 		}
 		
 		mFinalAttack = mFinalAttack - (int)(mFinalAttack*totalEBUpgradeAmount);
-		Element dElement = ((Enemy)inTarget.GetComponent<Enemy>()).mElement;
+		Element dElement = inTarget.GetComponent<Enemy>().mElement;
 		// Dark and Light never get the 0.5 penalty, but lose 10% whenever they are not strong; 75
 		// becomes 67 after truncation.
 		if(aElement == Element.Dark || aElement == Element.Light) {

@@ -87,8 +87,8 @@ public class DummyMissionListController : GameUIScrollViewController {
 		background.transform.localScale = new Vector3(background.transform.localScale.x, backgroundHeight, background.transform.localScale.z);
 
 		// Update collider.
-		scrollCollider.center = (Vector2)new Vector2(0f, -dummyEventMissionListHeight / 2);
-		scrollCollider.size = (Vector2)new Vector2(scrollCollider.size.x, dummyEventMissionListHeight);
+		scrollCollider.center = new Vector2(0f, -dummyEventMissionListHeight / 2);
+		scrollCollider.size = new Vector2(scrollCollider.size.x, dummyEventMissionListHeight);
 
 		base.Layout();
 	}

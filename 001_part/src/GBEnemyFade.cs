@@ -10,7 +10,7 @@ public class GBEnemyFade : GambitCommand
 		{
 			// The next command runs from the tween's finish callback after kAlphaDuration. Without
 			// an Enemy the chain advances at once.
-			TweenAlpha alphaTween = GetComponent<Enemy>().loadedMonsterTexture.gameObject.AddComponent<TweenAlpha>() as TweenAlpha;
+			TweenAlpha alphaTween = GetComponent<Enemy>().loadedMonsterTexture.gameObject.AddComponent<TweenAlpha>();
 			alphaTween.to = 0;
 			alphaTween.duration = kAlphaDuration;
 			alphaTween.eventReceiver = gameObject;

@@ -101,7 +101,7 @@ public class InGameLogManager
 
         // Fixed-size array filled from the front; null slots are stages not yet reached. With
         // maxStage 3, Initialize leaves stages[0] set and stages[1] and stages[2] null.
-        labyrinthAction.stages = new StageActionJSON[(int)maxStage];
+        labyrinthAction.stages = new StageActionJSON[maxStage];
 
         // Counts only filled deck slots, so the party is packed. With deck ["a", "", "b"], "a"
         // becomes monster_1 with skillGaugeArray[0] and "b" becomes monster_2 with
@@ -174,8 +174,8 @@ public class InGameLogManager
         monster.id = monsterData.mUID;
         monster.skill_gauge = skillGauge;
         monster.master_id = monsterData.mID;
-        monster.level = (int)monsterData.mLevel;
-        monster.skill_level = (int)monsterData.mActiveSkillLevel;
+        monster.level = monsterData.mLevel;
+        monster.skill_level = monsterData.mActiveSkillLevel;
 
         // Only indexes 0 to 4 have a slot; any higher index is dropped without notice.
         switch (index)
@@ -399,7 +399,7 @@ public class InGameLogManager
     public void UpdateAppearMonster(int id, int treasure_id)
     {
         // id is used directly as the array index of the enemy in the current stage.
-        int enemyIndex = (int)id;
+        int enemyIndex = id;
         int stageIndex = GetStageActionIndex();
         if (labyrinthAction.stages != null && stageIndex < labyrinthAction.stages.Length)
         {

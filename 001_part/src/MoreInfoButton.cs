@@ -32,9 +32,9 @@ public class MoreInfoButton : MonoBehaviour
 
 		// This requires the parent to have an InventoryHighlightUIController whose selected object
 		// carries a MonsterCard.
-		InventoryHighlightUIController hController = (InventoryHighlightUIController)this.transform.parent.GetComponent<InventoryHighlightUIController>();
+		InventoryHighlightUIController hController = this.transform.parent.GetComponent<InventoryHighlightUIController>();
 
-		MonsterCard card = (MonsterCard)hController.mCurrentSelectedObject.GetComponent<MonsterCard>();
+		MonsterCard card = hController.mCurrentSelectedObject.GetComponent<MonsterCard>();
 		string uid = card.GetMonsterUID ();
 		// A monster UID takes precedence. The material is shown only when that UID is empty, and
 		// when both are empty only the sound plays.

@@ -219,8 +219,7 @@ public class NetworkRequest
 	private byte[] ComputeHash (byte[] bytes)
 	{
 		System.Security.Cryptography.HashAlgorithm hashAlgorithm = new System.Security.Cryptography.SHA1CryptoServiceProvider ();
-		byte[] retVal = hashAlgorithm.ComputeHash (bytes);
-		return retVal;
+		return hashAlgorithm.ComputeHash (bytes);
 	}
 	
 	private string ToHexString (byte[] bytes)

@@ -977,8 +977,7 @@ public class PLLuaManager : QUABERENLuaManager {
 	}
 
 	public LuaTable GetLabyrinthMissionParams(string missionID) {
-		LuaTable retVal = LabyrinthMissionManager.GetLabyrinthMissionParams(missionID);
-		return retVal;
+		return LabyrinthMissionManager.GetLabyrinthMissionParams(missionID);
 	}
 
 	public void _EnableManaFogSystem() {

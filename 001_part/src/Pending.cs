@@ -10,7 +10,7 @@ public class Pending
     {
         // Only the exact string "sent" becomes Sent. Any other value, including null, becomes
         // Receive.
-        request = (PendingRequest)( ( inContainer.request == "sent" ) ? PendingRequest.Sent : PendingRequest.Receive );
+        request = ( inContainer.request == "sent" ) ? PendingRequest.Sent : PendingRequest.Receive;
         user = inContainer.user;
         leader_monster = inContainer.leader_monster;
     }

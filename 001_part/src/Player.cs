@@ -3561,7 +3561,7 @@ public class Player : MonoBehaviour {
 				
 				//open tile
 				if (targetTile.referenceTile != null) {
-					Tile referenceTile = targetTile.referenceTile.GetComponent<Tile>() as Tile;
+					Tile referenceTile = targetTile.referenceTile.GetComponent<Tile>();
 					referenceTile.breakable = true;
 					referenceTile.OpenTile(true, false, false, bPlayHealingCloudEffect, false, false, true);
 				}
@@ -3850,7 +3850,7 @@ public class Player : MonoBehaviour {
 		}
 		
 		for (int i = 0; i < monsters.Count; i++) {
-			Monster monster = monsters[i].GetComponent<Monster>() as Monster;
+			Monster monster = monsters[i].GetComponent<Monster>();
 			if ( monster != null )
 			{
 				AddExperience(inExperience, inbPlaySE, monster);
@@ -3863,7 +3863,7 @@ public class Player : MonoBehaviour {
 	/// </summary>
 	public void StockSkills(int count, bool animated) {
 		for (int i = 0; i < mMonsters.Count; i++) {
-			Monster monster = mMonsters[i].GetComponent<Monster>() as Monster;
+			Monster monster = mMonsters[i].GetComponent<Monster>();
 			monster.SetBoostValue(monster.mSkillBoostRequirement * count, animated);
 		}
 	}

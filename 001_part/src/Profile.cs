@@ -97,18 +97,18 @@ public class Profile
 		mName = inContainer.user.nickname;
 		mBio = inContainer.user.bio;
 		mIcon = inContainer.user.icon;
-		mMoney = (int)inContainer.gold;
-		mPremiumCurrency = (int)inContainer.stone;
+		mMoney = inContainer.gold;
+		mPremiumCurrency = inContainer.stone;
 		mRank = inContainer.user.rank;
 		mGroup = inContainer.user.group;
-		mExperience = (int)inContainer.exp;
+		mExperience = inContainer.exp;
 		// An empty start string leaves the DateTime at its default value.
 		if (!string.IsNullOrEmpty(inContainer.stamina_start))
 		{
 			mStaminaStart = ApplicationManager.GetInstance().GetLocalDateTime(inContainer.stamina_start);
 		}
 		
-		mStamina = (int)inContainer.stamina_point;
+		mStamina = inContainer.stamina_point;
 		
 		if (!string.IsNullOrEmpty(inContainer.battle_start))
 		{

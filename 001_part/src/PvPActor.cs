@@ -328,10 +328,10 @@ public class PvPActor : Enemy
 		mMonsterID = enemyData.monsterID;//Monster 의 ID 
 		mAttack = enemyData.damage;
 		mDefense = enemyData.armor;
-		mMaxHealth = (int)enemyData.maxLife;
+		mMaxHealth = enemyData.maxLife;
 		baseMaxHealth = mMaxHealth;
 		mMaxWaitTime = enemyData.waitTurn;
-		mHealth = (int)enemyData.life;
+		mHealth = enemyData.life;
 		monsterLevel = enemyData.monsterLevel;
 		skillLevel = enemyData.skillLevel;
 		
@@ -586,7 +586,7 @@ public class PvPActor : Enemy
 	{
 		float animTime = 0.4f;
 		
-		TweenScale tweenScale = gameObject.AddComponent<TweenScale>() as TweenScale;
+		TweenScale tweenScale = gameObject.AddComponent<TweenScale>();
 		tweenScale.from = new Vector3(1.0f, 1.0f, 1.0f);
 		tweenScale.to = new Vector3(1.5f, 1.5f, 1.0f);
 		tweenScale.duration = animTime/2.0f;

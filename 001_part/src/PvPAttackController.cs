@@ -473,8 +473,7 @@ public class PvPAttackController : MonoBehaviour
 
 	public float EvaluationOfAttackPriority(PvPActor attacker, PvPActor target)
 	{
-		float priority = 0f;
-		return priority;
+		return 0f;
 	}
 
 	public void PvPAIAttackEvaluation(PvPActor attacker, PvPActor target)

@@ -306,8 +306,8 @@ public class PvpResultDialogController : MonoBehaviour
 		if(parentUI != null && parentUI.npcReward != null)
 		{
 			ContentJSON npcReward = parentUI.npcReward;
-			rankingUpRewardIcon.SetUp((ContentJSON)npcReward);
-			rankingUpRewardLabel.Text = Content.GetContentName((ContentJSON)npcReward);
+			rankingUpRewardIcon.SetUp(npcReward);
+			rankingUpRewardLabel.Text = Content.GetContentName(npcReward);
 			rankingUpRewardTypeLabel.Text = "勝利\n報酬";
 	        rankingUpRewardDescriptionLabel.Text = string.Empty;
 	        

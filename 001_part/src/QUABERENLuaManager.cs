@@ -206,8 +206,7 @@ public class QUABERENLuaManager {
 			LuaInterface.LuaFunction function = mLuaContext.GetFunction(inFunc);
 			
 			if(function != null) {
-				object[] ret = function.Call();
-				return ret;
+				return function.Call();
 			}
 			return null;
 		}
@@ -229,15 +228,13 @@ public class QUABERENLuaManager {
 	public object[] CallFunction(string inFunc, string inArg1, string inArg2) {
 		LuaInterface.LuaFunction function = mLuaContext.GetFunction(inFunc);
 		
-		object[] ret = function.Call(inArg1, inArg2);
-		return ret;
+		return function.Call(inArg1, inArg2);
 	}
 	
 	public object[] CallFunction(string inFunc, string inArg1, string inArg2, string inArg3) {
 		LuaInterface.LuaFunction function = mLuaContext.GetFunction(inFunc);
 		
-		object[] ret = function.Call(inArg1, inArg2, inArg3);
-		return ret;
+		return function.Call(inArg1, inArg2, inArg3);
 	}
 	
 	public bool RaiseEvent(string inEvent, params object[] args) {

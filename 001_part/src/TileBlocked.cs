@@ -88,7 +88,7 @@ public class TileBlocked : TileObject
 			int theGIDId = 0;
 			// "CB" pieces are not built here. Update builds them through RefreshTileSprite once
 			// meshes exist. This GID is only used to look up a SpriteStudio prefab.
-			if(((Tile)mParentTile.GetComponent<Tile>()).mTileData.t.Equals("CB"))
+			if(mParentTile.GetComponent<Tile>().mTileData.t.Equals("CB"))
 			{
 				UpdateSurroundingTileCorners();
 				
@@ -234,7 +234,7 @@ public class TileBlocked : TileObject
 		
 		// Non-"CB" cells on the grid border (rows 0/4, columns 0/5) count the outside as blocked,
 		// so walls merge into the border. "CB" keeps closed edges there.
-		if(!((Tile)mParentTile.GetComponent<Tile>()).mTileData.t.Equals("CB"))
+		if(!mParentTile.GetComponent<Tile>().mTileData.t.Equals("CB"))
 		{
 			if(mParentTile.row==0)
 			{
@@ -729,9 +729,9 @@ public class TileBlocked : TileObject
 			// The seam takes the variant the left neighbour already chose, so both halves of a
 			// joint match. A neighbour that has not drawn yet still holds -1, so whichever tile
 			// draws first picks the variant.
-			if((mTileCornerFlags & TileCornerFlags.Left)!=0 && mParentTile.row>0 && Labyrinth.GetInstance().mTiles[(int)mParentTile.row-1, (int)mParentTile.col].GetComponent<Tile>().GetObjectsOfType(TileObjectType.Blocked).Count>0)
+			if((mTileCornerFlags & TileCornerFlags.Left)!=0 && mParentTile.row>0 && Labyrinth.GetInstance().mTiles[mParentTile.row-1, mParentTile.col].GetComponent<Tile>().GetObjectsOfType(TileObjectType.Blocked).Count>0)
 			{
-				TileBlocked leftTileBlocked = Labyrinth.GetInstance().mTiles[(int)mParentTile.row-1, (int)mParentTile.col].GetComponent<Tile>().GetObjectsOfType(TileObjectType.Blocked)[0].GetComponent<TileBlocked>();
+				TileBlocked leftTileBlocked = Labyrinth.GetInstance().mTiles[mParentTile.row-1, mParentTile.col].GetComponent<Tile>().GetObjectsOfType(TileObjectType.Blocked)[0].GetComponent<TileBlocked>();
 				if(leftTileBlocked.mRandomRightEdgeNum>-1)
 				{
 					rightEdgeKey = "MiddleEdgeRight"+leftTileBlocked.mRandomRightEdgeNum;
@@ -749,9 +749,9 @@ public class TileBlocked : TileObject
 				rightEdgeKey = "MiddleEdgeRight"+randEdgeNum;
 			}
 			
-			if((mTileCornerFlags & TileCornerFlags.Right)!=0 && mParentTile.row<4 && Labyrinth.GetInstance().mTiles[(int)mParentTile.row+1, (int)mParentTile.col].GetComponent<Tile>().GetObjectsOfType(TileObjectType.Blocked).Count>0)
+			if((mTileCornerFlags & TileCornerFlags.Right)!=0 && mParentTile.row<4 && Labyrinth.GetInstance().mTiles[mParentTile.row+1, mParentTile.col].GetComponent<Tile>().GetObjectsOfType(TileObjectType.Blocked).Count>0)
 			{
-				TileBlocked rightTileBlocked = Labyrinth.GetInstance().mTiles[(int)mParentTile.row+1, (int)mParentTile.col].GetComponent<Tile>().GetObjectsOfType(TileObjectType.Blocked)[0].GetComponent<TileBlocked>();
+				TileBlocked rightTileBlocked = Labyrinth.GetInstance().mTiles[mParentTile.row+1, mParentTile.col].GetComponent<Tile>().GetObjectsOfType(TileObjectType.Blocked)[0].GetComponent<TileBlocked>();
 				if(rightTileBlocked.mRandomLeftEdgeNum>-1)
 				{
 					leftEdgeKey = "MiddleEdgeLeft"+rightTileBlocked.mRandomLeftEdgeNum;

@@ -73,7 +73,7 @@ namespace GameServer
 			case "/friend/show":
 				return ObjectOf("friendship", Friendship(request.Get("user_id")));
 			case "/friend/list":
-				return ObjectOf("friendships", new JsonArray(mFriendIds.Select(id => (JsonNode)Friendship(id)).ToArray()));
+				return ObjectOf("friendships", new JsonArray(mFriendIds.Select(id => Friendship(id)).ToArray()));
 			case "/friend/request":
 				return RequestFriend(request, request.Get("user_id"));
 			case "/friend/delete":
@@ -83,7 +83,7 @@ namespace GameServer
 			case "/friend/pending/show":
 				return ObjectOf("pending", Pending(FindPending(request.Get("user_id"))));
 			case "/friend/pending/list":
-				return ObjectOf("pendings", new JsonArray(mPendings.Select(p => (JsonNode)Pending(p)).ToArray()));
+				return ObjectOf("pendings", new JsonArray(mPendings.Select(p => Pending(p)).ToArray()));
 			case "/friend/pending/answer":
 				return AnswerPending(request, request.Get("user_id"), request.Get("action") == "accept");
 			case "/bot/search":

@@ -36,8 +36,7 @@ public class SsPart
 	public Transform CreateTransform()
 	{
 		if (mTransform == null) {
-			GameObject go = new GameObject(_res.Name);
-			mTransform = go.transform;
+			mTransform = new GameObject(_res.Name).transform;
 			mTransform.parent = mSprite.transform;
 			mTransform.localPosition = Vector3.zero;
 			mTransform.localRotation = Quaternion.identity;

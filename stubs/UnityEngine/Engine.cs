@@ -219,8 +219,7 @@ namespace UnityEngine
 			List<GameObject> all = new List<GameObject>();
 			Collect(root, all);
 			foreach (GameObject g in all) g.mDestroying = true;
-			bool active = root.activeInHierarchy;
-			if (active) {
+			if (root.activeInHierarchy) {
 				foreach (GameObject g in all) {
 					if (!g.activeInHierarchy) continue;
 					foreach (Component c in g.mComponents.ToArray()) {

@@ -56,8 +56,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				byte[] b = bytes;
-				using (StreamReader reader = new StreamReader(new MemoryStream(b), Encoding.UTF8, true)) {
+				using (StreamReader reader = new StreamReader(new MemoryStream(bytes), Encoding.UTF8, true)) {
 					return reader.ReadToEnd();
 				}
 			}
