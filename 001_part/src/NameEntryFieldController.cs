@@ -278,7 +278,7 @@ public class NameEntryFieldController : MonoBehaviour
         int status = request.response.meta.status;
         // Status 0 counts as success. The user is then logged in again before the success callback
         // runs.
-        if (status == 0)
+        if (status == (int)MetaJSON.StatusCode.STATUS_OK)
         {
             yield return base.StartCoroutine(ProfileManager.GetInstance().LoginUser(delegate
                 {

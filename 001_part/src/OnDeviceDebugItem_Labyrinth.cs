@@ -34,7 +34,7 @@ public class OnDeviceDebugItem_Labyrinth : OnDeviceDebugItem
 	{
 		// The list is replaced only on success. On error or a non-zero status, the previous list,
 		// or null, stays, and null hides the scroll view.
-		if(inNetworkResponse.error ==null && inNetworkResponse.meta.status == 0)
+		if(inNetworkResponse.error ==null && inNetworkResponse.meta.status == (int)MetaJSON.StatusCode.STATUS_OK)
 		{
 			string result = inNetworkResponse.result;
 			

@@ -678,7 +678,7 @@ public class UserDetailViewController : MonoBehaviour
 		int status = request.response.meta.status;
 		// Status 0 counts as success. The profile is then reloaded before didSucceedDelegate runs,
 		// so currentProfile holds the new name.
-		if (status == 0) {
+		if (status == (int)MetaJSON.StatusCode.STATUS_OK) {
 			yield return StartCoroutine(ProfileManager.GetInstance().LoginUser(delegate() {
 				if (didSucceedDelegate != null) {
 					didSucceedDelegate.Invoke();
