@@ -146,17 +146,17 @@ public class FriendMenuViewController : GameUIController
 		{
 			if (i > currentGameVersionStr.Count - 1)
 			{
-				currentconditionIsAvaiable = false;
+				currentconditionIsAvaiable = true;
 				break;
 			}
 			if (float.Parse(currentInivtationAvailableVersionStr[i]) > float.Parse(currentGameVersionStr[i]))
 			{
-				currentconditionIsAvaiable = false;
+				currentconditionIsAvaiable = true;
 				break;
 			}
 			if (float.Parse(currentInivtationAvailableVersionStr[i]) < float.Parse(currentGameVersionStr[i]))
 			{
-				currentconditionIsAvaiable = true;
+				currentconditionIsAvaiable = false;
 				break;
 			}
 		}

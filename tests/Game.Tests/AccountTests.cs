@@ -162,6 +162,24 @@ public class AccountTests : IDisposable
 		GameSession.Await(() => pendings != null, "/friend/pending/list");
 		Assert.Equal(PendingRequest.Sent, Assert.Single(pendings).request);
 
+		// The friend menu, as its Show sets it up in the opened book, offers its two invitation buttons (entries 3 and 4) to an app newer than the version that invitations need, or longer with the same first parts.
+		ApplicationJSON settings = (ApplicationJSON)FieldOf(ApplicationManager.GetInstance(), "application").GetValue(ApplicationManager.GetInstance());
+		GameObject buttonPrefab = MonsterTests.Wire(Widget<GameUIButton>(new GameObject("Prefabs"), "MenuButton")).gameObject;
+		FriendMenuViewController menu = MonsterTests.SceneObject<FriendMenuViewController>("FriendMenuViewGroup", m => {
+			SetField(m, "menuButtonPrefab", buttonPrefab);
+			SetField(m, "menuButtonLabels", new[] { "0", "1", "2", "3", "4" });
+			SetField(m, "menuButtonCallbacks", new string[5]);
+		});
+		foreach (string version in new[] { "0.9", "1.0" })
+		{
+			settings.available_invitation_version = version;
+			menu.SetUp();
+			FrameLoop.RunFrame();
+			GameUIButton[] buttons = ((BookUIController)FieldOf(menu, "bookUI").GetValue(menu)).GetContentsGrid().GetComponentsInChildren<GameUIButton>(true);
+			Assert.Equal(5, buttons.Length);
+			Assert.All(buttons.SelectMany(button => button.GetComponentsInChildren<UIWidget>(true)), widget => Assert.True(widget.enabled));
+		}
+
 		bool created = false;
 		CampaignManager campaign = CampaignManager.GetInstance();
 		campaign.CreateInviteCodeRequest(ApplicationManager.GetInstance().GetInviteCampaignID(), () => created = true, () => { });
