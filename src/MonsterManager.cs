@@ -540,7 +540,7 @@ public class MonsterManager {
 
 		case "Tan":
 			multiplyRatio = Mathf.Tan(normalizedLevel); // The growth ratio is 1.5574 when the normalizedLevel is 1.0
-			multiplyRatio *= 1.5574f;
+			multiplyRatio /= 1.5574f;
 			break;
 
 		case "Normal":

@@ -387,6 +387,9 @@ public class MonsterTests : IDisposable
 		}
 		MonsterData fused = CurrentProfile.GetMonsterDataForUID("m1");
 		Assert.Equal(100, fused.mExperience);
+		// At its top level a monster's attack reaches its maximum on every growth table, "Tan" too.
+		MonsterArchetype archetype = MonsterManager.GetInstance().GetMonsterArchetypeFromID(fused.mID);
+		Assert.Equal(archetype.mMaxAttack, fused.GetAttackByUsingTable("Tan", archetype.mMaxLevel, false));
 		Assert.False(Owns("m3"));
 		Assert.Equal(1, CurrentProfile.GetTotalSellPoint());
 	}
