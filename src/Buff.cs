@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using System.Reflection;
+using System.Globalization;
 
 public class Buff
 {
@@ -58,9 +59,9 @@ public class Buff
     }
 
     /// <summary>
-    /// Floats arrive as strings written by Serialize with ToString. float.Parse reads them in the
-    /// current culture, so loading must run under the culture that saved them. A null value throws
-    /// ArgumentNullException and a non-numeric one throws FormatException.
+    /// Floats arrive as strings written by Serialize in the invariant culture, and are read back in
+    /// it whatever the device's language. A null value throws ArgumentNullException and a
+    /// non-numeric one throws FormatException.
     /// </summary>
     public Buff( BuffSerialize inBuffSerialize )
     {
@@ -72,15 +73,15 @@ public class Buff
         mbStageOnly = inBuffSerialize.mbStageOnly;
         mbAttackUse = inBuffSerialize.mbAttackUse;
 
-        mAttack = float.Parse( inBuffSerialize.mAttack );
-        mDefense = float.Parse( inBuffSerialize.mDefense );
-        mOtherDefense = float.Parse( inBuffSerialize.mOtherDefense );
-        mCriticalChance = float.Parse( inBuffSerialize.mCriticalChance );
-        mCriticalDamage = float.Parse( inBuffSerialize.mCriticalDamage );
-        mHitChance = float.Parse( inBuffSerialize.mHitChance );
+        mAttack = float.Parse( inBuffSerialize.mAttack, CultureInfo.InvariantCulture );
+        mDefense = float.Parse( inBuffSerialize.mDefense, CultureInfo.InvariantCulture );
+        mOtherDefense = float.Parse( inBuffSerialize.mOtherDefense, CultureInfo.InvariantCulture );
+        mCriticalChance = float.Parse( inBuffSerialize.mCriticalChance, CultureInfo.InvariantCulture );
+        mCriticalDamage = float.Parse( inBuffSerialize.mCriticalDamage, CultureInfo.InvariantCulture );
+        mHitChance = float.Parse( inBuffSerialize.mHitChance, CultureInfo.InvariantCulture );
         mbSleepAttackBonus = inBuffSerialize.mbSleepAttackBonus;
         mbSleep = inBuffSerialize.mbSleep;
-        mHealthAdd = float.Parse( inBuffSerialize.mHealthAdd );
+        mHealthAdd = float.Parse( inBuffSerialize.mHealthAdd, CultureInfo.InvariantCulture );
         mbPercentage = inBuffSerialize.mbPercentage;
         mItemID = inBuffSerialize.mItemID;
         mEffectPrefabName = inBuffSerialize.mEffectPrefabName;
@@ -88,41 +89,41 @@ public class Buff
         mbInvisible = inBuffSerialize.mbInvisible;
         mIsHideStateIconLabel = inBuffSerialize.mIsHideStateIconLabel;
         mbIsKey = inBuffSerialize.mbIsKey;
-        mElementAttackBonusAmount = float.Parse( inBuffSerialize.mElementAttackBonusAmount );
-        mOtherAttackBonusAmount = float.Parse( inBuffSerialize.mOtherAttackBonusAmount );
+        mElementAttackBonusAmount = float.Parse( inBuffSerialize.mElementAttackBonusAmount, CultureInfo.InvariantCulture );
+        mOtherAttackBonusAmount = float.Parse( inBuffSerialize.mOtherAttackBonusAmount, CultureInfo.InvariantCulture );
         mAOEType = Buff.GetAOETypeForString( inBuffSerialize.mAOEType );
 
         mElementResistBonus = MonsterManager.GetElementTypeFromString( inBuffSerialize.mElementResistBonus );
         mElementAttackBonus = MonsterManager.GetElementTypeFromString( inBuffSerialize.mElementAttackBonus );
 
         mbMute = inBuffSerialize.mbMute;
-        mEvasion = float.Parse( inBuffSerialize.mEvasion );
+        mEvasion = float.Parse( inBuffSerialize.mEvasion, CultureInfo.InvariantCulture );
         mbDoubleAttack = inBuffSerialize.mbDoubleAttack;
 
         mIsIndefinitePeriod = inBuffSerialize.mIsIndefinitePeriod;
         mIsHideStateIcon = inBuffSerialize.mIsHideStateIcon;
         mMonsterId = inBuffSerialize.mMonsterId;
 
-        mKillupAttackBonus = float.Parse( inBuffSerialize.mKillupAttackBonus );
+        mKillupAttackBonus = float.Parse( inBuffSerialize.mKillupAttackBonus, CultureInfo.InvariantCulture );
         mElementDamageAbsorption = MonsterManager.GetElementTypeFromString( inBuffSerialize.mElementDamageAbsorption );
-        mElementDamageAbsorptionAmount = float.Parse( inBuffSerialize.mElementDamageAbsorptionAmount );
+        mElementDamageAbsorptionAmount = float.Parse( inBuffSerialize.mElementDamageAbsorptionAmount, CultureInfo.InvariantCulture );
         mSwitchAttackElement = MonsterManager.GetElementTypeFromString( inBuffSerialize.mSwitchAttackElement );
 
         disablementBuffType = inBuffSerialize.disablementBuffType;
         disablementBuffElement = MonsterManager.GetElementTypeFromString( inBuffSerialize.disablementBuffElement );
-        disablementBuffParam1 = float.Parse( inBuffSerialize.disablementBuffParam1 );
-        disablementBuffParam2 = float.Parse( inBuffSerialize.disablementBuffParam2 );
+        disablementBuffParam1 = float.Parse( inBuffSerialize.disablementBuffParam1, CultureInfo.InvariantCulture );
+        disablementBuffParam2 = float.Parse( inBuffSerialize.disablementBuffParam2, CultureInfo.InvariantCulture );
 
         deltaHealInitialDamage = inBuffSerialize.deltaHealInitialDamage;
         deltaHealDeltaDamage = inBuffSerialize.deltaHealDeltaDamage;
 
-        confuseBoost = float.Parse( inBuffSerialize.confuseBoost );
-        confuseSanity = float.Parse( inBuffSerialize.confuseSanity );
+        confuseBoost = float.Parse( inBuffSerialize.confuseBoost, CultureInfo.InvariantCulture );
+        confuseSanity = float.Parse( inBuffSerialize.confuseSanity, CultureInfo.InvariantCulture );
 
         recoverType = inBuffSerialize.recoverType;
         recoverTurnCount = inBuffSerialize.recoverTurnCount;
-        recoverMinTurn = float.Parse( inBuffSerialize.recoverMinTurn );
-        recoverMaxTurn = float.Parse( inBuffSerialize.recoverMaxTurn );
+        recoverMinTurn = float.Parse( inBuffSerialize.recoverMinTurn, CultureInfo.InvariantCulture );
+        recoverMaxTurn = float.Parse( inBuffSerialize.recoverMaxTurn, CultureInfo.InvariantCulture );
     }
 
     /// <summary>
@@ -194,7 +195,7 @@ public class Buff
     public float mElementDamageAbsorptionAmount { get; set; }
 
     /// <summary>
-    /// Every float is written with ToString in the current culture and read back by the
+    /// Every float is written with ToString in the invariant culture and read back by the
     /// BuffSerialize constructor with float.Parse, so the two must stay paired field by field.
     /// </summary>
     public BuffSerialize Serialize()
@@ -206,15 +207,15 @@ public class Buff
         result.mItemID = mItemID;
         result.mRemainingTurnDuration = mRemainingTurnDuration;
 
-        result.mAttack = mAttack.ToString();
-        result.mDefense = mDefense.ToString();
-        result.mOtherDefense = mOtherDefense.ToString();
-        result.mCriticalChance = mCriticalChance.ToString();
-        result.mCriticalDamage = mCriticalDamage.ToString();
-        result.mHitChance = mHitChance.ToString();
+        result.mAttack = mAttack.ToString(CultureInfo.InvariantCulture);
+        result.mDefense = mDefense.ToString(CultureInfo.InvariantCulture);
+        result.mOtherDefense = mOtherDefense.ToString(CultureInfo.InvariantCulture);
+        result.mCriticalChance = mCriticalChance.ToString(CultureInfo.InvariantCulture);
+        result.mCriticalDamage = mCriticalDamage.ToString(CultureInfo.InvariantCulture);
+        result.mHitChance = mHitChance.ToString(CultureInfo.InvariantCulture);
         result.mbSleepAttackBonus = mbSleepAttackBonus;
         result.mbSleep = mbSleep;
-        result.mHealthAdd = mHealthAdd.ToString();
+        result.mHealthAdd = mHealthAdd.ToString(CultureInfo.InvariantCulture);
         result.mbPercentage = mbPercentage;
         result.mbStageOnly = mbStageOnly;
         result.mbAttackUse = mbAttackUse;
@@ -228,36 +229,36 @@ public class Buff
         result.mbIsPassiveBonus = mbIsPassiveBonus;
         result.mbIsKey = mbIsKey;        
             
-        result.mElementAttackBonusAmount = mElementAttackBonusAmount.ToString();
-        result.mOtherAttackBonusAmount = mOtherAttackBonusAmount.ToString();
+        result.mElementAttackBonusAmount = mElementAttackBonusAmount.ToString(CultureInfo.InvariantCulture);
+        result.mOtherAttackBonusAmount = mOtherAttackBonusAmount.ToString(CultureInfo.InvariantCulture);
         result.mElementAttackBonus = MonsterManager.GetStringFromElementType( mElementAttackBonus );
         result.mbMute = mbMute;
-        result.mEvasion = mEvasion.ToString();
+        result.mEvasion = mEvasion.ToString(CultureInfo.InvariantCulture);
         result.mbDoubleAttack = mbDoubleAttack;
         
         result.mIsIndefinitePeriod = mIsIndefinitePeriod;
         result.mIsHideStateIcon = mIsHideStateIcon;
         result.mMonsterId = mMonsterId;
-        result.mKillupAttackBonus = mKillupAttackBonus.ToString();
+        result.mKillupAttackBonus = mKillupAttackBonus.ToString(CultureInfo.InvariantCulture);
         result.mElementDamageAbsorption = MonsterManager.GetStringFromElementType( mElementDamageAbsorption );
-        result.mElementDamageAbsorptionAmount = mElementDamageAbsorptionAmount.ToString();
+        result.mElementDamageAbsorptionAmount = mElementDamageAbsorptionAmount.ToString(CultureInfo.InvariantCulture);
         result.mSwitchAttackElement = MonsterManager.GetStringFromElementType( mSwitchAttackElement );
 
         result.disablementBuffType = disablementBuffType;
         result.disablementBuffElement = MonsterManager.GetStringFromElementType( disablementBuffElement );
-        result.disablementBuffParam1 = disablementBuffParam1.ToString();
-        result.disablementBuffParam2 = disablementBuffParam2.ToString();
+        result.disablementBuffParam1 = disablementBuffParam1.ToString(CultureInfo.InvariantCulture);
+        result.disablementBuffParam2 = disablementBuffParam2.ToString(CultureInfo.InvariantCulture);
 
         result.deltaHealInitialDamage = deltaHealInitialDamage;
         result.deltaHealDeltaDamage = deltaHealDeltaDamage;
 
-        result.confuseBoost = confuseBoost.ToString();
-        result.confuseSanity = confuseSanity.ToString();
+        result.confuseBoost = confuseBoost.ToString(CultureInfo.InvariantCulture);
+        result.confuseSanity = confuseSanity.ToString(CultureInfo.InvariantCulture);
 
         result.recoverType = recoverType;
         result.recoverTurnCount = recoverTurnCount;
-        result.recoverMinTurn = recoverMinTurn.ToString();
-        result.recoverMaxTurn = recoverMaxTurn.ToString();
+        result.recoverMinTurn = recoverMinTurn.ToString(CultureInfo.InvariantCulture);
+        result.recoverMaxTurn = recoverMaxTurn.ToString(CultureInfo.InvariantCulture);
 
         return result;
     }

@@ -148,11 +148,11 @@ public class InGameLogManager
                 break;
 
             case ExitLabyrinthReason.Retired:
-                labyrinthAction.status = "giveup";
+                labyrinthAction.status = "retire";
                 break;
 
             case ExitLabyrinthReason.GaveUp:
-                labyrinthAction.status = "retire";
+                labyrinthAction.status = "giveup";
                 break;
 
             case ExitLabyrinthReason.RaidTurnOver:

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using LitJson;
 using UnityEngine;
 using Xunit;
@@ -409,9 +410,10 @@ public class LabyrinthTests : IDisposable
 		Assert.True(menu.gameObject.activeSelf);
 		Assert.Equal(1, PlayerPrefs.GetInt("LoadOnStart"));
 
-		// Retire, confirmed: the exit chain pays no drop and no gold, and the lobby is loaded.
+		// Retire, confirmed: the run is logged as retired, the exit chain pays no drop and no gold, and the lobby is loaded.
 		menu.gameObject.SendMessage("DidPressRetireButton");
 		PressAlertButton("リタイアする");
+		Assert.Equal("retire", InGameLogManager.GetInstance().GetLabyrinthAction().status);
 		GameSession.Await(() => Application.loadedLevelName == "Lobby", "the level Lobby");
 		Assert.Equal(1000, CurrentProfile.money);
 		Assert.Equal(materials, CurrentProfile.materials.Count);
@@ -440,6 +442,30 @@ public class LabyrinthTests : IDisposable
 		Assert.Equal("InGameLabyrinth", Application.loadedLevelName);
 		Assert.Equal(1, Player.GetInstance().floorNumber);
 		Assert.True(Player.GetInstance().GetCurrentTile().open);
+
+		// A save with an enemy out on the floor (as a cleared stage makes it), on a device whose language writes 0,5: its Lua table and buffs come back as they were.
+		Tile tile = labyrinth.mTiles[2, 3].GetComponent<Tile>();
+		tile.OpenTile(false, true);
+		FrameLoop.RunUntil(() => false, 1f);
+		Enemy enemy = tile.GetObjectsOfType(TileObjectType.Enemy)[0].GetComponent<Enemy>();
+		PLLuaManager.GetInstance().luaContext.DoString(enemy.enemyLuaTableName + ".mood = \"angry\" " + enemy.enemyLuaTableName + ".warned = true " + enemy.enemyLuaTableName + ".rate = 0.5");
+		Buff buff = new Buff("GBBuffAttack");
+		buff.mAttack = 0.5f;
+		enemy.AddBuff(buff);
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		SerializeManager.GetInstance().SaveGame(false);
+		CultureInfo.CurrentCulture = culture;
+		ProfileManager.GetInstance().mJSONToLoad = null;
+		Application.LoadLevel("TitleScreen");
+		GameSession.Await(() => Application.loadedLevelName == "TitleScreen", "the title");
+		GameSession.Await(() => Application.loadedLevelName != "TitleScreen", "the boot");
+		labyrinth = InGameScene.Place();
+		FrameLoop.RunUntil(() => false, 2f);
+		enemy = labyrinth.mTiles[2, 3].GetComponent<Tile>().GetObjectsOfType(TileObjectType.Enemy)[0].GetComponent<Enemy>();
+		LuaInterface.LuaTable table = PLLuaManager.GetInstance().luaContext.GetTable(enemy.enemyLuaTableName);
+		Assert.Equal(new object[] { "angry", true, 0.5 }, new[] { table["mood"], table["warned"], table["rate"] });
+		Assert.Equal(0.5f, enemy.buffs.Find(b => b.mSkillID == "GBBuffAttack").mAttack);
 	}
 
 	[Fact]
