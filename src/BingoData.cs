@@ -347,7 +347,7 @@ public class BingoCardData
 
 	public BingoLineData[] GetLinesIncludeCellAt(int x, int y)
 	{
-		return System.Array.FindAll<BingoLineData>(lines, item => item.ContainsCellCoordinate(x, y));
+		return System.Array.FindAll<BingoLineData>(lines ?? new BingoLineData[0], item => item.ContainsCellCoordinate(x, y));
 	}
 
 	/// <summary>

@@ -177,6 +177,7 @@ public class GBShowEnemySkillCutInForTarget : GambitCommand
 				string messageBody = string.Format("しかし *{0}* のスキルは封じられている！",
 				                                   monsterArchetype.mName);
 				InGameUIController.GetInstance().ShowPopup("", messageBody);
+				this.player.allowRun = true;
 				FinishGambit();
 				yield break;
 			}

@@ -203,7 +203,7 @@ public class UserDetailViewController : MonoBehaviour
 	public void ShowWithDetail(UserDetailViewType type, bool animated = true, Action didFinishDelegate = null)
 	{
 		if (user == null) {
-			Show(type, animated);
+			Show(type, animated, didFinishDelegate);
 			return;
 		}
 
