@@ -464,14 +464,8 @@ public class SerializeManager
 
 						foreach(System.Collections.DictionaryEntry entry in dict)
 						{
-							// LoadGame pastes each value into a Lua assignment, so it is kept as Lua text: a string quoted,
-							// a boolean in lower case and a number in the invariant culture.
-							string luaValue = System.Convert.ToString(entry.Value, System.Globalization.CultureInfo.InvariantCulture);
-							if (entry.Value is string)
-								luaValue = "\"" + luaValue.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r") + "\"";
-							else if (entry.Value is bool)
-								luaValue = luaValue.ToLowerInvariant();
-							es.enemyLuaDictionary.Add(entry.Key.ToString(), luaValue);
+							// LoadGame pastes each value into a Lua assignment, so it is kept as Lua text.
+							es.enemyLuaDictionary.Add(entry.Key.ToString(), LabyrinthMissionManager.SerializeObjectForLua(entry.Value));
 						}
 					}
 					
