@@ -454,8 +454,14 @@ public class LabyrinthTests : IDisposable
 		enemy.AddBuff(buff);
 		CultureInfo culture = CultureInfo.CurrentCulture;
 		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-		SerializeManager.GetInstance().SaveGame(false);
-		CultureInfo.CurrentCulture = culture;
+		try
+		{
+			SerializeManager.GetInstance().SaveGame(false);
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 		ProfileManager.GetInstance().mJSONToLoad = null;
 		Application.LoadLevel("TitleScreen");
 		GameSession.Await(() => Application.loadedLevelName == "TitleScreen", "the title");
